@@ -1,0 +1,7 @@
+using CommunityToolkit.Maui.Core;
+
+namespace TalmeRix;
+
+public partial class CPREvalPersonalSimulatorPage : ContentPage
+{
+    }

@@ -1,0 +1,7 @@
+namespace TalmeRix;
+
+using Microsoft.Maui.Controls;
+
+public partial class TalmeRixKioskModePage : ContentPage
+{
+}

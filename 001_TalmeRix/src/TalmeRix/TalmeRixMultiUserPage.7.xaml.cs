@@ -1,0 +1,14 @@
+namespace TalmeRix;
+
+public partial class TalmeRixMultiUserPage : ContentPage
+{
+	public TalmeRixMultiUserPage()
+	{
+	
+	}
+	
+	public TalmeRixMultiUserPage(TalmeRixMultiUserPageModel model)
+	{
+		
+	}
+}

@@ -1,0 +1,8 @@
+using Microsoft.Maui.Controls;
+
+namespace TalmeRix
+{
+    public partial class TalmeRixMultiUserPage : ContentPage
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace TalmeRix;
+
+public partial class TestModeCuratorPage : ContentPage
+{
+}
