@@ -8,6 +8,18 @@ namespace TalmeRix;
 public static class MauiProgram
 {
     #region Methods
+    public static MauiApp CreateMauiApp()
+    {
+        MauiAppBuilder builder = MauiApp.CreateBuilder();
+        builder
+            .UseMauiApp<App>()
+            .ConfigureEssentials(essentials => essentials.OnAppAction(HandleAppActions));
+#if WINDOWS
+        builder.ConfigureLifecycleEvents(events => events.AddWindows(windows => windows.OnLaunched((application, args) => HandleAppActions(args.Arguments))));
+#endif
+        return builder.Build();
+    }
+
     /// <summary>
     /// Launch arguments are reduced to an action id so both entry points share one handler.
     /// </summary>
