@@ -8,7 +8,6 @@ using Plugin.BLE.Abstractions.Contracts;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using Microsoft.Maui.Hosting;
-using TalmeRix.Coaching;
 
 namespace TalmeRix;
 
