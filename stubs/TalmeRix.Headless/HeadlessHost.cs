@@ -33,6 +33,7 @@ public static class HeadlessHost
             Dispatcher = new HeadlessDispatcher();
             DispatcherProvider.SetCurrent(Dispatcher);
             HeadlessEssentials.Install(Dispatcher, dataDirectory);
+            HeadlessDevices.Register();
 
             Run(() =>
             {

@@ -176,15 +176,17 @@ namespace DeviceService
                         DeviceRead?.Invoke(this, new DeviceEventArgs() { DeviceId = Device.Id.ToString(), DeviceName = Device.Name, Command = "CRPEvalCompleteData", Param = result });
                         break;
                     case "CPRRealTimeData":
+                        // CPRComplete40 and CPRSetAck frames come under these two names with no
+                        // Data; the event is still raised.
                         CPRRealTimeData realTimeData = result.Data as CPRRealTimeData;
-                        realTimeData.DeviceID = Device.Id.ToString();
-                        realTimeData.DeviceName = Device.Name;
+                        realTimeData?.DeviceID = Device.Id.ToString();
+                        realTimeData?.DeviceName = Device.Name;
                         DeviceRead?.Invoke(this, new DeviceEventArgs() { DeviceId = Device.Id.ToString(), DeviceName = Device.Name, Command = "CPRRealTimeData", Param = result });
                         break;
                     case "CPRDeviceStatus":
                         CPRDeviceStatus status = result.Data as CPRDeviceStatus;
-                        status.DeviceID = Device.Id.ToString();
-                        status.DeviceName = Device.Name;
+                        status?.DeviceID = Device.Id.ToString();
+                        status?.DeviceName = Device.Name;
                         DeviceRead?.Invoke(this, new DeviceEventArgs() { Command = "CPRDeviceStatus", Param = result });
                     
                         break;

@@ -1,5 +1,4 @@
 using System.Text;
-using DeviceService.Common;
 
 namespace DeviceService;
 
@@ -214,7 +213,7 @@ public class EvvaZoBTSerialParser
 
                                 // The cycle is the low 6 bits of byte 3, and IsTrainingMode needs
                                 // byte 3 to equal 0x3F. The CC, AR and PC/HOT flag groups all read
-                                // the same bits of byte 4.
+                                // the same bits of byte 6; byte 4 (the kind) says which applies.
                                 currentResult.Data = new CPRCompleteStatusExtData()
                                 {
                                     CRPEvalEventDataCycle = _data[3] & 0x3F,
@@ -224,25 +223,25 @@ public class EvvaZoBTSerialParser
                                     IsTrainingMode = _data[3] == 0x3F,
                                     IsCCCompleteMode = EvvaZoCommand.GetBit(_data[3], 6),
                                     IsInitMode = EvvaZoCommand.GetBit(_data[3], 7),
-                                    HasCCRelaxError = EvvaZoCommand.GetBit(_data[4], 0),
-                                    HasCCDepthInSufficentError = EvvaZoCommand.GetBit(_data[4], 1),
-                                    HasCCDepthOverflowError = EvvaZoCommand.GetBit(_data[4], 2),
-                                    HasCCPostureError = EvvaZoCommand.GetBit(_data[4], 3),
-                                    HasCCIntervalError = EvvaZoCommand.GetBit(_data[4], 5),
-                                    HasARCapacityInsufficentError = EvvaZoCommand.GetBit(_data[4], 0),
-                                    HasARCapacityOverflowError = EvvaZoCommand.GetBit(_data[4], 1),
-                                    HasARInHInsufficentError = EvvaZoCommand.GetBit(_data[4], 2),
-                                    HasARInHOverflowError = EvvaZoCommand.GetBit(_data[4], 3),
-                                    HasARExHInsufficentError = EvvaZoCommand.GetBit(_data[4], 4),
-                                    HasARExHOverflowError = EvvaZoCommand.GetBit(_data[4], 5),
-                                    HasARBreathInsufficentError = EvvaZoCommand.GetBit(_data[4], 6),
-                                    HasABBreathOverflowError = EvvaZoCommand.GetBit(_data[4], 7),
-                                    HasPC1InsufficentError = EvvaZoCommand.GetBit(_data[4], 0),
-                                    HasPC1OverflowError = EvvaZoCommand.GetBit(_data[4], 1),
-                                    HasPC2InsufficentError = EvvaZoCommand.GetBit(_data[4], 2),
-                                    HasPC2OverflowError = EvvaZoCommand.GetBit(_data[4], 3),
-                                    HasHOTInsufficentError = EvvaZoCommand.GetBit(_data[4], 4),
-                                    HasHOTOverflowError = EvvaZoCommand.GetBit(_data[4], 5)
+                                    HasCCRelaxError = EvvaZoCommand.GetBit(_data[6], 0),
+                                    HasCCDepthInSufficentError = EvvaZoCommand.GetBit(_data[6], 1),
+                                    HasCCDepthOverflowError = EvvaZoCommand.GetBit(_data[6], 2),
+                                    HasCCPostureError = EvvaZoCommand.GetBit(_data[6], 3),
+                                    HasCCIntervalError = EvvaZoCommand.GetBit(_data[6], 5),
+                                    HasARCapacityInsufficentError = EvvaZoCommand.GetBit(_data[6], 0),
+                                    HasARCapacityOverflowError = EvvaZoCommand.GetBit(_data[6], 1),
+                                    HasARInHInsufficentError = EvvaZoCommand.GetBit(_data[6], 2),
+                                    HasARInHOverflowError = EvvaZoCommand.GetBit(_data[6], 3),
+                                    HasARExHInsufficentError = EvvaZoCommand.GetBit(_data[6], 4),
+                                    HasARExHOverflowError = EvvaZoCommand.GetBit(_data[6], 5),
+                                    HasARBreathInsufficentError = EvvaZoCommand.GetBit(_data[6], 6),
+                                    HasABBreathOverflowError = EvvaZoCommand.GetBit(_data[6], 7),
+                                    HasPC1InsufficentError = EvvaZoCommand.GetBit(_data[6], 0),
+                                    HasPC1OverflowError = EvvaZoCommand.GetBit(_data[6], 1),
+                                    HasPC2InsufficentError = EvvaZoCommand.GetBit(_data[6], 2),
+                                    HasPC2OverflowError = EvvaZoCommand.GetBit(_data[6], 3),
+                                    HasHOTInsufficentError = EvvaZoCommand.GetBit(_data[6], 4),
+                                    HasHOTOverflowError = EvvaZoCommand.GetBit(_data[6], 5)
 
                                 };
                                 var currentResult_38 = new ParserResult() { Result = "MoreNeed" };

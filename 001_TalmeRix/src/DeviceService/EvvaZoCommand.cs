@@ -14,6 +14,32 @@ namespace DeviceService
         const byte controlcommand = 0x11;
         const byte inquerycommand = 0x12;
 
+        // Command bytes of the frames the manikin and the relay send (byte 2). CPRAck is the
+        // command of the Ack frame below; 0x28 and 0x29 are the values the parser's traces name.
+        public const byte PackedData = 0x01;
+        public const byte PackedDataArrived = 0x02;
+        public const byte Connected = 0x03;
+        public const byte DisConnected = 0x04;
+        public const byte CPRPlayLang = 0x05;
+        public const byte CPRPlayUpLoadSound = 0x06;
+        public const byte CPRPlayCustomSoundInsert = 0x07;
+        public const byte CPRPlayMode = 0x08;
+        public const byte HandyDefine = 0x09;
+        public const byte CPRAck = 0x10;
+        public const byte CPRComplete = 0x20;
+        public const byte CPRCompleteStatusExt = 0x21;
+        public const byte CPRStatus = 0x22;
+        public const byte CPRStatus40 = 0x23;
+        public const byte CPRRealTimeCPRData = 0x24;
+        public const byte CPRComplete40 = 0x25;
+        public const byte CPRStatusExt = 0x26;
+        public const byte CPRLang = 0x27;
+        public const byte CPRCompleteStatusExt40 = 0x28;
+        public const byte CPREvalData = 0x29;
+        public const byte CPRError = 0x2A;
+        public const byte CPREvalExtData = 0x2B;
+        public const byte CPRSetAck = 0x2C;
+
         /// <summary>
         /// True when bit bitNumber (0 is the least significant bit) is set in b.
         /// </summary>

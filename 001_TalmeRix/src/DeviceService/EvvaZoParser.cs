@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using Microsoft.Maui.Controls.Shapes;
 using Newtonsoft.Json;
-using YoutubeExplode.Videos.ClosedCaptions;
 
 namespace DeviceService
 {
@@ -169,7 +168,8 @@ namespace DeviceService
                             // The low 6 bits of byte 3 give the cycle. Bit 6 gives
                             // IsCCCompleteMode and bit 7 gives IsInitMode. IsTrainingMode needs
                             // the whole byte to equal 0x3F: cycle 63 with both high bits clear.
-                            // Byte 6 is not read.
+                            // Byte 4 is the kind (1 CC, 2 AR, 3 posture change) and byte 6 holds
+                            // the error flags of that kind's group.
                             currentResult.Data = new CPRCompleteStatusExtData()
                             {
                                 CRPEvalEventDataCycle = _data[3] & 0x3F,
@@ -179,25 +179,25 @@ namespace DeviceService
                                 IsTrainingMode = _data[3] == 0x3F,
                                 IsCCCompleteMode = EvvaZoCommand.GetBit(_data[3], 6),
                                 IsInitMode = EvvaZoCommand.GetBit(_data[3], 7),
-                                HasCCRelaxError = EvvaZoCommand.GetBit(_data[4], 0),
-                                HasCCDepthInSufficentError = EvvaZoCommand.GetBit(_data[4], 1),
-                                HasCCDepthOverflowError = EvvaZoCommand.GetBit(_data[4], 2),
-                                HasCCPostureError = EvvaZoCommand.GetBit(_data[4], 3),
-                                HasCCIntervalError = EvvaZoCommand.GetBit(_data[4], 5),
-                                HasARCapacityInsufficentError = EvvaZoCommand.GetBit(_data[4], 0),
-                                HasARCapacityOverflowError = EvvaZoCommand.GetBit(_data[4], 1),
-                                HasARInHInsufficentError = EvvaZoCommand.GetBit(_data[4], 2),
-                                HasARInHOverflowError = EvvaZoCommand.GetBit(_data[4], 3),
-                                HasARExHInsufficentError = EvvaZoCommand.GetBit(_data[4], 4),
-                                HasARExHOverflowError = EvvaZoCommand.GetBit(_data[4], 5),
-                                HasARBreathInsufficentError = EvvaZoCommand.GetBit(_data[4], 6),
-                                HasABBreathOverflowError = EvvaZoCommand.GetBit(_data[4], 7),
-                                HasPC1InsufficentError = EvvaZoCommand.GetBit(_data[4], 0),
-                                HasPC1OverflowError = EvvaZoCommand.GetBit(_data[4], 1),
-                                HasPC2InsufficentError = EvvaZoCommand.GetBit(_data[4], 2),
-                                HasPC2OverflowError = EvvaZoCommand.GetBit(_data[4], 3),
-                                HasHOTInsufficentError = EvvaZoCommand.GetBit(_data[4], 4),
-                                HasHOTOverflowError = EvvaZoCommand.GetBit(_data[4], 5)
+                                HasCCRelaxError = EvvaZoCommand.GetBit(_data[6], 0),
+                                HasCCDepthInSufficentError = EvvaZoCommand.GetBit(_data[6], 1),
+                                HasCCDepthOverflowError = EvvaZoCommand.GetBit(_data[6], 2),
+                                HasCCPostureError = EvvaZoCommand.GetBit(_data[6], 3),
+                                HasCCIntervalError = EvvaZoCommand.GetBit(_data[6], 5),
+                                HasARCapacityInsufficentError = EvvaZoCommand.GetBit(_data[6], 0),
+                                HasARCapacityOverflowError = EvvaZoCommand.GetBit(_data[6], 1),
+                                HasARInHInsufficentError = EvvaZoCommand.GetBit(_data[6], 2),
+                                HasARInHOverflowError = EvvaZoCommand.GetBit(_data[6], 3),
+                                HasARExHInsufficentError = EvvaZoCommand.GetBit(_data[6], 4),
+                                HasARExHOverflowError = EvvaZoCommand.GetBit(_data[6], 5),
+                                HasARBreathInsufficentError = EvvaZoCommand.GetBit(_data[6], 6),
+                                HasABBreathOverflowError = EvvaZoCommand.GetBit(_data[6], 7),
+                                HasPC1InsufficentError = EvvaZoCommand.GetBit(_data[6], 0),
+                                HasPC1OverflowError = EvvaZoCommand.GetBit(_data[6], 1),
+                                HasPC2InsufficentError = EvvaZoCommand.GetBit(_data[6], 2),
+                                HasPC2OverflowError = EvvaZoCommand.GetBit(_data[6], 3),
+                                HasHOTInsufficentError = EvvaZoCommand.GetBit(_data[6], 4),
+                                HasHOTOverflowError = EvvaZoCommand.GetBit(_data[6], 5)
 
                             };
                             var currentResult_38 = new ParserResult() { Result = "MoreNeed" };

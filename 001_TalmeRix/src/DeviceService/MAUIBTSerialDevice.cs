@@ -146,9 +146,11 @@ namespace DeviceService
                         }
                         break;
                     case "CPRRealTimeData":
+                        // CPRComplete40 and CPRSetAck frames come under these two names with no
+                        // Data; the event is still raised.
                         var cprRealTimeData = pr.Data as CPRRealTimeData;
-                        cprRealTimeData.DeviceID = DeviceID;
-                        cprRealTimeData.DeviceName = DeviceName;
+                        cprRealTimeData?.DeviceID = DeviceID;
+                        cprRealTimeData?.DeviceName = DeviceName;
                         if (DeviceRead != null)
                         {
                             DeviceRead(this, new DeviceEventArgs { DeviceId = DeviceID, DeviceName = DeviceName, Command = DeviceEventArgs.LogEvent.CPRRealTimeData.ToString(), Param = pr });
@@ -156,8 +158,8 @@ namespace DeviceService
                         break;
                     case "CPRDeviceStatus":
                         var cprStatus = pr.Data as CPRDeviceStatus;
-                        cprStatus.DeviceID = DeviceID;
-                        cprStatus.DeviceName = DeviceName;
+                        cprStatus?.DeviceID = DeviceID;
+                        cprStatus?.DeviceName = DeviceName;
                         if (DeviceRead != null)
                         {
                             DeviceRead(this, new DeviceEventArgs { Command = DeviceEventArgs.LogEvent.CPRDeviceStatus.ToString(), Param = pr });

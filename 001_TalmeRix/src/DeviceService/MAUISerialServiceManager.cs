@@ -158,7 +158,7 @@ namespace DeviceService
                                         DeviceDisconnected?.Invoke(this, args);
                                     }
                                     result.First().Value.Dispose();
-                                    result.First().Value.DeviceRead -= DeviceRead;
+                                    result.First().Value.DeviceRead -= Device_DeviceRead;
                                     _connectedNTDevices.Remove(device.DeviceName);
                                 }
                             }
@@ -177,7 +177,7 @@ namespace DeviceService
                                     DeviceID = device.DeviceID,
                                     DeviceName = device.DeviceName
                                 };
-                                value.DeviceRead += DeviceRead;
+                                value.DeviceRead += Device_DeviceRead;
 
                                 _connectedNTDevices.Add(device.DeviceName, value);
                                 // Set on the first join and never cleared here, even after every
@@ -211,7 +211,7 @@ namespace DeviceService
                                         DeviceDisconnected?.Invoke(this, args);
                                     }
                                     result.First().Value.Dispose();
-                                    result.First().Value.DeviceRead -= DeviceRead;
+                                    result.First().Value.DeviceRead -= Device_DeviceRead;
 
                                     _connectedNTDevices.Remove(device.DeviceName);
                                 }
@@ -227,6 +227,14 @@ namespace DeviceService
 
         }
 
+        /// <summary>
+        /// Hands a manikin's reading on to whoever listens to this manager at that moment.
+        /// </summary>
+        private void Device_DeviceRead(object? sender, DeviceEventArgs e)
+        {
+            DeviceRead?.Invoke(sender, e);
+        }
+
         public event EventHandler<DeviceEventArgs> DeviceConnected;
         public event EventHandler<DeviceEventArgs> DeviceDisconnected;
         public event EventHandler<DeviceEventArgs> DeviceConnectionLost;
@@ -235,8 +243,8 @@ namespace DeviceService
 
 
         /// <summary>
-        /// Called when a port can no longer be used. The manikin table is searched by the port's
-        /// DeviceID, not by port name. The port's own handlers are removed before it is disposed,
+        /// Called when a port can no longer be used. The manikins reached through that port are
+        /// removed and reported. The port's own handlers are removed before it is disposed,
         /// so it raises no further events into this manager.
         /// </summary>
         private void Port_NotAvaiilableConnection(object? sender, EventArgs e)
@@ -245,12 +253,12 @@ namespace DeviceService
             if (device != null)
             {
 
-                var finddevice = _connectedNTDevices.Where(s => s.Key == device.DeviceID);
+                var finddevice = _connectedNTDevices.Where(s => s.Value.CurrentMAUISerial == device);
                 if ( finddevice.Any() )
                 {
                     foreach (var item in finddevice)
                     {
-                        item.Value.DeviceRead -= DeviceRead;
+                        item.Value.DeviceRead -= Device_DeviceRead;
                         if(DeviceDisconnected != null)
                         {
                             var args = new DeviceEventArgs 

@@ -226,6 +226,14 @@ namespace TalmeRix
         public string TimeStamp { get; set; }
 
     }
+    /// <summary>
+    /// One bar of a result: its kind (깊이, 속도, 이완, 자세) and level.
+    /// </summary>
+    public class CPRResultData
+    {
+        public string Kind { get; set; }
+        public double Level { get; set; }
+    }
     public class CPREvalResultDataTemplateSelector : DataTemplateSelector
     {
         public DataTemplate P400MedelDataItem { get; set; }

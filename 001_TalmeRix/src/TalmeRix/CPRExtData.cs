@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using static TalmeRix.CPRListView;
 
 namespace TalmeRix
 {
