@@ -209,7 +209,7 @@ namespace TalmeRix
                     CRPEvalAREventData se = item.Data as CRPEvalAREventData;
                     if (se != null)
                     {
-                        if (se.List.Count <= runcount)
+                        if (se.List.Count >= runcount)
                             return se.List[runcount - 1];
                     }
                 }
@@ -388,8 +388,8 @@ namespace TalmeRix
         /// <returns></returns>
         public static double GetCompressionRelaxationLevel(double mm)
         {
-            if (mm < 5)
-                return 0d;
+            if (mm < 2)
+                return 1d;
             else if (mm >= 2 && mm <= 2.9)
                 return 0.9d;
             else if (mm >= 3 && mm <= 3.9)
@@ -852,6 +852,7 @@ namespace TalmeRix
                                                 else
                                                 {
                                                     if (CCRunCount == 1)
+                                                    {
                                                         ccstarttime = timestamp;
                                                     //取上一次AR(Ventilation) 的結束時間
                                                     var p = this.GetARDataOnCycle(CycleCount - 1);
@@ -861,11 +862,12 @@ namespace TalmeRix
                                                         {
                                                             var ae = p.Data as CRPEvalAREventData;
                                                             // Each new maximum during Idle overwrites HOT, so
-                                                            // the value ends up at the sample where Compression
-                                                            // is entered.
+                                                            // the value ends up at the sample where the
+                                                            // cycle's first Compression is entered.
                                                             ae.HOT = timestamp - ae.HotTimestamp;
                                                             ae.PostureChangeTime2 = timestamp - ae.Timestamp;
                                                         }
+                                                    }
                                                     }
                                                 }
                                                 _currentCCState = CCState.Compression;

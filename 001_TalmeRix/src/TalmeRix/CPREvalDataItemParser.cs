@@ -317,10 +317,8 @@ namespace TalmeRix
             }
             // Session averages use every expected run, e.g. 30 runs x 2 cycles = 60 divisors.
             this.TotalCCILevel = comp_lv_cont_h = comp_lv_cont_h / (this.MAXCCRunCount * this.MaxCycleCount);
-            this.TotalCCPLevel = comp_lv_con_depth = comp_lv_con_depth / (this.MAXCCRunCount * this.MaxCycleCount);
+            this.TotalCCCLevel = comp_lv_con_depth = comp_lv_con_depth / (this.MAXCCRunCount * this.MaxCycleCount);
             this.TotalCCRLevel = comp_lv_relax_total = comp_lv_relax_total / (this.MAXCCRunCount * this.MaxCycleCount);
-            // This assignment overwrites TotalCCPLevel from the depth line above with the location
-            // average.
             this.TotalCCPLevel = comp_lv_loc_total = comp_lv_loc_total / (this.MAXCCRunCount * this.MaxCycleCount);
             // Mean of four 0..1-style averages scaled to 0..100, e.g. (1 + 0.5 + 1 + 1) / 4 * 100
             // = 87.5.
