@@ -153,6 +153,13 @@ public class DeviceTests
         Assert.False(manager.IsConnected);
     }
 
+    [Fact]
+    public async Task J5_ConnectKnown_DeviceNotInRangeFails()
+    {
+        await BluetoothDeviceServiceManager.Instance.TrySetStateAsync(true);
+        Assert.False(await BluetoothDeviceServiceManager.Instance.ConnectKnown(Guid.NewGuid()));
+    }
+
     // A pseudo-terminal has no modem lines: setting DTR on it fails (ENOTTY), where the relay's
     // USB serial line takes it. The test lets that one call do nothing; the rest is the real port.
     static Exception NoDtrOnPty(Exception __exception) => __exception is IOException ? null : __exception;
