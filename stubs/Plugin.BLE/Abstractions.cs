@@ -6,13 +6,8 @@ namespace Plugin.BLE.Abstractions
 {
     public enum BluetoothState
     {
-        Unknown,
-        Unavailable,
-        Unauthorized,
-        TurningOn,
-        On,
-        TurningOff,
         Off,
+        On,
     }
 
     public enum DeviceState
@@ -33,7 +28,6 @@ namespace Plugin.BLE.Abstractions.EventArgs
 
     public class DeviceErrorEventArgs : DeviceEventArgs
     {
-        public string ErrorMessage { get; set; }
     }
 
     public class CharacteristicUpdatedEventArgs : System.EventArgs
@@ -45,31 +39,14 @@ namespace Plugin.BLE.Abstractions.EventArgs
 
         public ICharacteristic Characteristic { get; }
     }
-
-    public class BluetoothStateChangedArgs : System.EventArgs
-    {
-        public BluetoothStateChangedArgs(BluetoothState oldState, BluetoothState newState)
-        {
-            OldState = oldState;
-            NewState = newState;
-        }
-
-        public BluetoothState OldState { get; }
-        public BluetoothState NewState { get; }
-    }
 }
 
 namespace Plugin.BLE.Abstractions.Exceptions
 {
     public class DeviceConnectionException : Exception
     {
-        public DeviceConnectionException(Guid deviceId, string deviceName, string message) : base(message)
+        public DeviceConnectionException(Guid deviceId, string deviceName, string message) : base($"{deviceName} ({deviceId}): {message}")
         {
-            DeviceId = deviceId;
-            DeviceName = deviceName;
         }
-
-        public Guid DeviceId { get; }
-        public string DeviceName { get; }
     }
 }

@@ -9,17 +9,13 @@ namespace Plugin.BLE.Abstractions.Contracts
     {
         BluetoothState State { get; }
         bool IsOn { get; }
-        bool IsAvailable { get; }
         IAdapter Adapter { get; }
-        event EventHandler<BluetoothStateChangedArgs> StateChanged;
         Task<bool> TrySetStateAsync(bool on);
     }
 
     public interface IAdapter
     {
-        bool IsScanning { get; }
         int ScanTimeout { get; set; }
-        IReadOnlyList<IDevice> DiscoveredDevices { get; }
         IReadOnlyList<IDevice> ConnectedDevices { get; }
         event EventHandler<DeviceEventArgs> DeviceDiscovered;
         event EventHandler<DeviceEventArgs> DeviceConnected;
@@ -62,7 +58,6 @@ namespace Plugin.BLE.Abstractions.Contracts
         IService Service { get; }
         event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
         Task StartUpdatesAsync(CancellationToken cancellationToken = default);
-        Task StopUpdatesAsync(CancellationToken cancellationToken = default);
         Task<int> WriteAsync(byte[] data, CancellationToken cancellationToken = default);
     }
 }

@@ -17,9 +17,7 @@ namespace Plugin.BLE
     {
         public BluetoothState State { get; private set; } = BluetoothState.Off;
         public bool IsOn => State == BluetoothState.On;
-        public bool IsAvailable => true;
         public IAdapter Adapter { get; }
-        public event EventHandler<BluetoothStateChangedArgs> StateChanged;
 
         public BluetoothLE()
         {
@@ -28,12 +26,7 @@ namespace Plugin.BLE
 
         public Task<bool> TrySetStateAsync(bool on)
         {
-            var old = State;
             State = on ? BluetoothState.On : BluetoothState.Off;
-            if (old != State)
-            {
-                StateChanged?.Invoke(this, new BluetoothStateChangedArgs(old, State));
-            }
             return Task.FromResult(true);
         }
     }
@@ -42,7 +35,6 @@ namespace Plugin.BLE
     {
         readonly BluetoothLE _radio;
         readonly List<SimulatedPeripheral> _inRange = new();
-        readonly List<IDevice> _discovered = new();
         readonly List<IDevice> _connected = new();
         CancellationTokenSource _scan;
 
@@ -51,9 +43,7 @@ namespace Plugin.BLE
             _radio = radio;
         }
 
-        public bool IsScanning => _scan != null;
         public int ScanTimeout { get; set; } = 10000;
-        public IReadOnlyList<IDevice> DiscoveredDevices { get { lock (_inRange) return _discovered.ToList(); } }
         public IReadOnlyList<IDevice> ConnectedDevices { get { lock (_inRange) return _connected.ToList(); } }
         public event EventHandler<DeviceEventArgs> DeviceDiscovered;
         public event EventHandler<DeviceEventArgs> DeviceConnected;
@@ -74,13 +64,12 @@ namespace Plugin.BLE
             lock (_inRange)
             {
                 _inRange.Remove(peripheral);
-                _discovered.Remove(peripheral);
                 wasConnected = _connected.Remove(peripheral);
             }
             if (wasConnected)
             {
                 peripheral.SetState(DeviceState.Disconnected);
-                DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs { Device = peripheral, ErrorMessage = "out of range" });
+                DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs { Device = peripheral });
             }
         }
 
@@ -93,12 +82,7 @@ namespace Plugin.BLE
             }
             var scan = _scan = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             List<SimulatedPeripheral> found;
-            lock (_inRange)
-            {
-                _discovered.Clear();
-                _discovered.AddRange(_inRange);
-                found = _inRange.ToList();
-            }
+            lock (_inRange) found = _inRange.ToList();
             foreach (var peripheral in found)
             {
                 if (scan.IsCancellationRequested) break;

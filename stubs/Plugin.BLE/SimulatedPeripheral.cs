@@ -109,12 +109,6 @@ namespace Plugin.BLE
             return Task.CompletedTask;
         }
 
-        public Task StopUpdatesAsync(CancellationToken cancellationToken = default)
-        {
-            IsUpdating = false;
-            return Task.CompletedTask;
-        }
-
         public Task<int> WriteAsync(byte[] data, CancellationToken cancellationToken = default)
         {
             if (!CanWrite || Service.Device.State != DeviceState.Connected)
