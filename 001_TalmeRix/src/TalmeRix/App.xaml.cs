@@ -1,3 +1,7 @@
+using System.Diagnostics;
+
+using CommunityToolkit.Maui.Views;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 
@@ -5,13 +9,34 @@ namespace TalmeRix;
 
 public partial class App : Application
 {
+    // The channel the mode selector sends the chosen mode on; only this app listens on it.
+    private readonly string _modeToken = Guid.NewGuid().ToString();
+
     public App()
     {
         InitializeComponent();
+
+        // Each mode opens its page in place of EmptyPage; a mode whose page is not in the app keeps
+        // EmptyPage.
+        WeakReferenceMessenger.Default.Register<MessageData, string>(this, _modeToken, (r, m) =>
+        {
+            Trace.WriteLine($"{GetType().Name} = {m.Command}");
+            Page? page = m.Command switch
+            {
+                _ => null,
+            };
+            if (page != null)
+            {
+                Windows[0].Page = page;
+            }
+        });
     }
 
     protected override Window CreateWindow(IActivationState? activationState)
     {
-        return new Window(new EmptyPage());
+        Window window = new Window(new EmptyPage());
+        // The mode selector opens over EmptyPage once the window is up.
+        window.Created += async (s, e) => await window.Page!.ShowPopupAsync(new CuratorModeSelectorPopup(_modeToken));
+        return window;
     }
 }

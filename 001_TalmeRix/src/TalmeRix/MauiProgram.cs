@@ -1,7 +1,11 @@
 using System.Threading.Tasks;
 
+using banditoth.MAUI.DeviceId;
+using Camera.MAUI;
+using CommunityToolkit.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
+using RGPopup.Maui;
 
 namespace TalmeRix;
 
@@ -13,6 +17,11 @@ public static class MauiProgram
         MauiAppBuilder builder = MauiApp.CreateBuilder();
         builder
             .UseMauiApp<App>()
+            .UseMauiCommunityToolkit()
+            .UseMauiCommunityToolkitMediaElement()
+            .UseMauiRGPopup()
+            .UseMauiCameraView()
+            .ConfigureDeviceIdProvider()
             .ConfigureEssentials(essentials => essentials.OnAppAction(HandleAppActions));
 #if WINDOWS
         builder.ConfigureLifecycleEvents(events => events.AddWindows(windows => windows.OnLaunched((application, args) => HandleAppActions(args.Arguments))));
