@@ -16,18 +16,18 @@ public partial class App : Application
     {
         InitializeComponent();
 
-        // Each mode opens its page in place of EmptyPage; a mode whose page is not in the app keeps
-        // EmptyPage.
+        // Each mode opens its page in place of EmptyPage, inside a Shell as the pages expect
+        // (Shell.Current); a mode whose page is not in the app keeps EmptyPage.
         WeakReferenceMessenger.Default.Register<MessageData, string>(this, _modeToken, (r, m) =>
         {
             Trace.WriteLine($"{GetType().Name} = {m.Command}");
-            Page? page = m.Command switch
+            ContentPage? page = m.Command switch
             {
                 _ => null,
             };
             if (page != null)
             {
-                Windows[0].Page = page;
+                Windows[0].Page = new Shell { Items = { page } };
             }
         });
     }
