@@ -39,7 +39,7 @@ namespace CommunityToolkit.Maui.Views
 
         internal Task<object?> Show(Page page)
         {
-            _closing = new TaskCompletionSource<object?>();
+            _closing = new TaskCompletionSource<object?>(TaskCreationOptions.RunContinuationsAsynchronously);
             Parent = page;
             OpenPopups.Add(this);
             Console.WriteLine($"[popup] shown: {GetType().Name}");
