@@ -23,6 +23,7 @@ public partial class App : Application
             Trace.WriteLine($"{GetType().Name} = {m.Command}");
             ContentPage? page = m.Command switch
             {
+                // One line per mode as its page comes in: "SelectPublicMode" => new TalmeRixMainPage(),
                 _ => null,
             };
             if (page != null)
