@@ -61,6 +61,8 @@ public static class HeadlessHost
 
     private static void Shown(Page page)
     {
+        // A page shown inside a Shell is named by the Shell's current page.
+        page = (page as Shell)?.CurrentPage ?? page;
         lock (ShownPages)
         {
             ShownPages.Add(page);
