@@ -10,5 +10,20 @@ namespace DravaRen.Data
         {
             return LoadDataFromJSON<DataItem>(jsondata);
         }
+
+        /// <summary>
+        /// Text that is not a JSON object (a bare code, say) gives null.
+        /// </summary>
+        public static JSONData GetJSONDataFromString(string jsondata)
+        {
+            try
+            {
+                return new JSONData(Newtonsoft.Json.Linq.JObject.Parse(jsondata));
+            }
+            catch (Newtonsoft.Json.JsonException)
+            {
+                return null;
+            }
+        }
     }
 }

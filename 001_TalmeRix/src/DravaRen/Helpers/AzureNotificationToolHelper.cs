@@ -6,7 +6,12 @@ using System.Threading.Tasks;
 
 namespace DravaRen.Helpers
 {
+    using DravaRen.Helpers.PushPayload;
+
     #region PNS Json Data structure
+    // Payload shapes, in their own namespace so that their names (Data, Message...) do not hide
+    // members of that name for files importing DravaRen.Helpers.
+    namespace PushPayload {
     /// <summary>
     /// Android payload. Json.NET takes the JSON keys from these lowercase property names as
     /// written, so renaming a property changes what the receiving app gets.
@@ -54,6 +59,7 @@ namespace DravaRen.Helpers
     {
         public string title { get; set; }
         public string body { get; set; }
+    }
     }
     #endregion
 

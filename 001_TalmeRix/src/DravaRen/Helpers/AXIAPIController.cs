@@ -1,0 +1,52 @@
+using System.Diagnostics;
+using System.Net.Mail;
+
+namespace DravaRen.Helpers
+{
+    /// <summary>
+    /// Spoken announcements and e-mail to the trainee. Speech goes through the platform's
+    /// text-to-speech; e-mail through the SMTP server that TALMERIX_SMTP names (default: this
+    /// machine).
+    /// </summary>
+    public class AXIAPIController
+    {
+        /// <summary>
+        /// speechid is an id of the cloud speech service the callers once used; the platform
+        /// voice needs only the text.
+        /// </summary>
+        public static Task SynthesisToSpeakerAsync(string speechid, string text)
+        {
+            return SynthesisToSpeakerFromCSAsync(text);
+        }
+
+        public static Task SynthesisToSpeakerFromCSAsync(string text)
+        {
+            return TextToSpeech.Default.SpeakAsync(text);
+        }
+
+        /// <summary>
+        /// Sends an HTML mail; a failure is traced and gives false, as SMSToolKit does.
+        /// </summary>
+        public static async Task<bool> EmailToCPRUser(string from, string to, string subject, string htmlbody)
+        {
+            try
+            {
+                using var client = new SmtpClient(Environment.GetEnvironmentVariable("TALMERIX_SMTP") ?? "localhost");
+                await client.SendMailAsync(new MailMessage(from, to, subject, htmlbody) { IsBodyHtml = true });
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine($"EmailToCPRUser = {ex.Message}");
+                return false;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The same controller under the name one kiosk version uses.
+    /// </summary>
+    public class CYVIRIOController : AXIAPIController
+    {
+    }
+}
