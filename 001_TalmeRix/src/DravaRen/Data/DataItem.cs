@@ -18,5 +18,10 @@ namespace DravaRen.Data
         {
             return DravaRen.Helpers.LocalStorageController.GetDataItemByName(this, name);
         }
+
+        public object GetParameterValue(string name)
+        {
+            return Properties.Get(name);
+        }
     }
 }

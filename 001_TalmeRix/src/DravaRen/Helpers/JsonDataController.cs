@@ -18,6 +18,11 @@ namespace DravaRen.Helpers
             return null;
         }
 
+        public static string GetJSONStringFromData<T>(T item)
+        {
+            return GetJSONStringFromData((object)item);
+        }
+
         public static T LoadDataFromJSON<T>(string jsondata)
         {
             // Null or empty input returns default(T), which is null for reference types.

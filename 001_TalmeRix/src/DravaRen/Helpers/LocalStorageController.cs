@@ -231,6 +231,33 @@ namespace DravaRen.Helpers
         }
 
         /// <summary>
+        /// The four roots as one store, under the name one page version uses.
+        /// </summary>
+        public LocalStorageController LocalStorageData => this;
+
+        /// <summary>
+        /// Removes the child items of every root in memory (their properties stay);
+        /// SaveItemsAsync writes the roots to disk.
+        /// </summary>
+        public Task DeleteItemsAsync()
+        {
+            foreach (var root in new[] { _filecontainerdataitem, _commondataitem, _axicprdatafnatadataitem, _dortaliodataitem })
+            {
+                root.Items.Clear();
+            }
+            return Task.CompletedTask;
+        }
+
+        public Task SaveItemsAsync()
+        {
+            SaveFileContainerDataItem();
+            SaveCommonDataItem();
+            SaveAXICPRDataItem();
+            SaveDORTALIODataItem();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
         /// Get-or-create. A missing child is appended to data.Items in memory only; call the
         /// matching Save method to keep it. The lookup goes through DataItem's own
         /// GetDataItemByName.
