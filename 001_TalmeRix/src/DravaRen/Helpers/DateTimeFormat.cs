@@ -2,14 +2,14 @@ using System;
 
 namespace DravaRen.Helpers
 {
-    public class DateTimeFormat
+    public static class DateTimeFormat
     {
         /// <summary>
         /// Gives short Korean relative text for a past time: "방금" under a minute, "N 분전" under an
         /// hour, "N 시간전" under a day, and "어제" plus the clock time for one day. Otherwise it gives
         /// the local short time. Example: 95 minutes ago has Hours 1, giving "1 시간전".
         /// </summary>
-        public static string EasyFormat(DateTime date,DateTimeKind kind = DateTimeKind.Utc)
+        public static string EasyFormat(this DateTime date,DateTimeKind kind = DateTimeKind.Utc)
         {
             string returnval = null;
             var timespan = DateTime.Now - date;
