@@ -6,8 +6,8 @@ using System.IO;
 namespace DravaRen.Helpers
 {
     /// <summary>
-    /// Process-wide holder of four DataItem roots, each stored as a JSON file in its own folder
-    /// under the app data directory. All four are loaded once, when Instance is first read.
+    /// Process-wide holder of three DataItem roots, each stored as a JSON file in its own folder
+    /// under the app data directory. All three are loaded once, when Instance is first read.
     /// In-memory edits reach disk only through the matching Save method.
     /// </summary>
     public class LocalStorageController
@@ -34,11 +34,6 @@ namespace DravaRen.Helpers
         private string axicprdatafn;
         private DravaRen.Data.DataItem _axicprdatafnatadataitem;
 
-
-        private const string dortaliodata = "dortaliodataitem.json";
-        private string dortaliodatafn;
-        private DravaRen.Data.DataItem _dortaliodataitem;
-
         /// <summary>
         /// Each path property creates its folder when missing, so the folders exist before
         /// LoadAppLocalData reads or writes the files.
@@ -48,7 +43,6 @@ namespace DravaRen.Helpers
             axicprdatafn = Path.Combine(AXICPRDataPath, axicprdata);
             commondatafn = Path.Combine(CommonDataPath, commondata);
             filecontainerdatafn = Path.Combine(FileContainerDataPath, filecontainerdata);
-            dortaliodatafn = Path.Combine(DORTALIODataPath, dortaliodata);
             LoadAppLocalData();
         }
         /// <summary>
@@ -103,25 +97,12 @@ namespace DravaRen.Helpers
             }
         }
 
-        public string DORTALIODataPath
-        {
-            get
-            {
-                var fullPath = Microsoft.Maui.Storage.FileSystem.AppDataDirectory;
-                if (Directory.Exists(Path.Combine(fullPath, "DORTALIO")) == false)
-                {
-                    Directory.CreateDirectory(Path.Combine(fullPath, "DORTALIO"));
-                }
-                return Path.Combine(fullPath, "DORTALIO");
-            }
-        }
-
 
         private void LoadAppLocalData()
         {
 
             // When LoadDataItem gives back null, a fresh root is built and saved at once, so the
-            // file exists on the next start. The other roots follow the same pattern.
+            // file exists on the next start. The other two roots follow the same pattern.
             if (_filecontainerdataitem == null)
             {
                 _filecontainerdataitem = DataController.LoadDataItem(filecontainerdatafn);
@@ -173,23 +154,6 @@ namespace DravaRen.Helpers
                 DataController.SaveDataItem(axicprdatafn, _axicprdatafnatadataitem);
             }
 
-            if (_dortaliodataitem == null)
-            {
-                _dortaliodataitem = DataController.LoadDataItem(dortaliodatafn);
-            }
-            if (_dortaliodataitem == null)
-            {
-                _dortaliodataitem = new DravaRen.Data.DataItem()
-                {
-                    Guid = Guid.NewGuid().ToString().ToUpper(),
-                    Name = "DORTALIOData",
-                    Properties = new DravaRen.Data.Properties(),
-                    Items = new List<DravaRen.Data.DataItem>(),
-                };
-
-                DataController.SaveDataItem(dortaliodatafn, _dortaliodataitem);
-            }
-
         }
 
         public void SaveFileContainerDataItem()
@@ -220,18 +184,22 @@ namespace DravaRen.Helpers
             return _axicprdatafnatadataitem;
         }
 
-        public void SaveDORTALIODataItem()
-        {
-            DataController.SaveDataItem(dortaliodatafn, _dortaliodataitem);
-        }
-
+        /// <summary>
+        /// DORTALIO is the AXICPR root under another name (DORTALIOPersonalMainPage is a part of
+        /// AXICPRPersonalMainPage): both names reach the same root and file.
+        /// </summary>
         public DravaRen.Data.DataItem GetDORTALIODataItem()
         {
-            return _dortaliodataitem;
+            return GetAXICPRDataItem();
+        }
+
+        public void SaveDORTALIODataItem()
+        {
+            SaveAXICPRDataItem();
         }
 
         /// <summary>
-        /// The four roots as one store, under the name one page version uses.
+        /// The three roots as one store, under the name one page version uses.
         /// </summary>
         public LocalStorageController LocalStorageData => this;
 
@@ -241,7 +209,7 @@ namespace DravaRen.Helpers
         /// </summary>
         public Task DeleteItemsAsync()
         {
-            foreach (var root in new[] { _filecontainerdataitem, _commondataitem, _axicprdatafnatadataitem, _dortaliodataitem })
+            foreach (var root in new[] { _filecontainerdataitem, _commondataitem, _axicprdatafnatadataitem })
             {
                 root.Items.Clear();
             }
@@ -253,7 +221,6 @@ namespace DravaRen.Helpers
             SaveFileContainerDataItem();
             SaveCommonDataItem();
             SaveAXICPRDataItem();
-            SaveDORTALIODataItem();
             return Task.CompletedTask;
         }
 
