@@ -11,8 +11,8 @@ namespace DravaRen.Helpers
     public class AXIAPIController
     {
         /// <summary>
-        /// speechid is an id of the cloud speech service the callers once used; the platform
-        /// voice needs only the text.
+        /// speechid (a guid or key that callers give a speech service) plays no part here: the
+        /// platform voice needs only the text.
         /// </summary>
         public static Task SynthesisToSpeakerAsync(string speechid, string text)
         {
