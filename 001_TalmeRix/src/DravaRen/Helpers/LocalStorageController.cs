@@ -185,6 +185,46 @@ namespace DravaRen.Helpers
         }
 
         /// <summary>
+        /// DORTALIO is the AXICPR root under another name (DORTALIOPersonalMainPage is a part of
+        /// AXICPRPersonalMainPage): both names reach the same root and file.
+        /// </summary>
+        public DravaRen.Data.DataItem GetDORTALIODataItem()
+        {
+            return GetAXICPRDataItem();
+        }
+
+        public void SaveDORTALIODataItem()
+        {
+            SaveAXICPRDataItem();
+        }
+
+        /// <summary>
+        /// The three roots as one store, under the name one page version uses.
+        /// </summary>
+        public LocalStorageController LocalStorageData => this;
+
+        /// <summary>
+        /// Removes the child items of every root in memory (their properties stay);
+        /// SaveItemsAsync writes the roots to disk.
+        /// </summary>
+        public Task DeleteItemsAsync()
+        {
+            foreach (var root in new[] { _filecontainerdataitem, _commondataitem, _axicprdatafnatadataitem })
+            {
+                root.Items.Clear();
+            }
+            return Task.CompletedTask;
+        }
+
+        public Task SaveItemsAsync()
+        {
+            SaveFileContainerDataItem();
+            SaveCommonDataItem();
+            SaveAXICPRDataItem();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
         /// Get-or-create. A missing child is appended to data.Items in memory only; call the
         /// matching Save method to keep it. The lookup goes through DataItem's own
         /// GetDataItemByName.
