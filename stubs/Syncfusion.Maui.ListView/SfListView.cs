@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 namespace Syncfusion.Maui.ListView;
 
-public enum ListViewSelectionMode { None, Single, Multiple }
+public enum ItemSelectionMode { None, Single, Multiple }
 public enum TouchGesture { Tap }
 public enum AutoFitMode { None, Height, DynamicHeight }
 public enum CachingStrategy { RecycleTemplate, CreateNewTemplate }
@@ -46,7 +46,7 @@ public class SfListView : ContentView
     public static readonly BindableProperty ItemSpacingProperty = Make<Thickness>(nameof(ItemSpacing));
     public static readonly BindableProperty ItemSizeProperty = Make(nameof(ItemSize), -1d);
     public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SfListView), null, BindingMode.TwoWay);
-    public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(ListViewSelectionMode), typeof(SfListView), ListViewSelectionMode.Single);
+    public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(ItemSelectionMode), typeof(SfListView), ItemSelectionMode.Single);
     public static readonly BindableProperty SelectionGestureProperty = BindableProperty.Create(nameof(SelectionGesture), typeof(TouchGesture), typeof(SfListView), TouchGesture.Tap);
     public static readonly BindableProperty SelectionBackgroundProperty = BindableProperty.Create(nameof(SelectionBackground), typeof(Brush), typeof(SfListView));
     public static readonly BindableProperty AutoFitModeProperty = BindableProperty.Create(nameof(AutoFitMode), typeof(AutoFitMode), typeof(SfListView), AutoFitMode.None);
@@ -66,7 +66,7 @@ public class SfListView : ContentView
     public Thickness ItemSpacing { get => (Thickness)GetValue(ItemSpacingProperty); set => SetValue(ItemSpacingProperty, value); }
     public double ItemSize { get => (double)GetValue(ItemSizeProperty); set => SetValue(ItemSizeProperty, value); }
     public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
-    public ListViewSelectionMode SelectionMode { get => (ListViewSelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
+    public ItemSelectionMode SelectionMode { get => (ItemSelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
     public TouchGesture SelectionGesture { get => (TouchGesture)GetValue(SelectionGestureProperty); set => SetValue(SelectionGestureProperty, value); }
     public Brush SelectionBackground { get => (Brush)GetValue(SelectionBackgroundProperty); set => SetValue(SelectionBackgroundProperty, value); }
     public AutoFitMode AutoFitMode { get => (AutoFitMode)GetValue(AutoFitModeProperty); set => SetValue(AutoFitModeProperty, value); }
@@ -134,7 +134,7 @@ public class SfListView : ContentView
     {
         ItemTapped?.Invoke(this, new ItemTappedEventArgs { DataItem = item });
         if (TapCommand?.CanExecute(TapCommandParameter ?? item) == true) TapCommand.Execute(TapCommandParameter ?? item);
-        if (SelectionMode == ListViewSelectionMode.None || Equals(SelectedItem, item)) return;
+        if (SelectionMode == ItemSelectionMode.None || Equals(SelectedItem, item)) return;
         SelectedItem = item;
         Paint();
         SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs { AddedItems = new List<object> { item } });
