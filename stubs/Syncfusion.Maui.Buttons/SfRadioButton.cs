@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion.Maui.Buttons.SfRadioButton, SfRadioGroup, CheckedChangedEventArgs and
-// StateChangedEventArgs (Syncfusion.Maui.Buttons): radio buttons in a group, one checked at a time; the group
+// StateChangedEventArgs (the args of SfCheckBox.StateChanged) (Syncfusion.Maui.Buttons): radio buttons in a group, one checked at a time; the group
 // raises CheckedChanged with the newly checked button as sender and as NewValue.
 namespace Syncfusion.Maui.Buttons;
 

@@ -117,7 +117,7 @@ public class SfListView : ContentView
     View Create(object item)
     {
         var content = (ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : ItemTemplate)?.CreateContent();
-        var view = content as View ?? (content as ViewCell)?.View ?? new Label { Text = item?.ToString() };
+        var view = content as View ?? new Label { Text = item?.ToString() };
         view = new ContentView { Content = view, Margin = ItemSpacing, BindingContext = item };
         if (ItemSize > 0 && AutoFitMode == AutoFitMode.None)
         {
