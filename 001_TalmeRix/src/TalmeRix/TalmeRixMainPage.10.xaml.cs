@@ -1,5 +1,4 @@
 using Azure;
-using Azure.Communication.Email;
 using Azure.Storage.Blobs;
 using Camera.MAUI;
 using System.Security.Cryptography.X509Certificates;
@@ -7,18 +6,13 @@ using Newtonsoft.Json.Converters;
 using Newtonsoft.Json;
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Extensions;
 using Syncfusion.Maui.Popup;
 using Syncfusion.Maui.DataForm;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions.Contracts;
 using SkiaSharp;
-using YoutubeExplode;
-using YoutubeExplode.Common;
 
-using YoutubeExplode.Videos.Streams;
 using Azure.Data.Tables;
-using Microsoft.CognitiveServices.Speech;
 using System.Linq.Expressions;
 using System.Net.Sockets;
 using System.Net.Mail;

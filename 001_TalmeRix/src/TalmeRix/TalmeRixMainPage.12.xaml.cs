@@ -7,7 +7,6 @@ using Microsoft.Maui.Graphics;
 using Newtonsoft.Json.Linq;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions.EventArgs;
-using Plugin.BLE.Abstractions.Extensions;
 using Plugin.BLE.Abstractions.Contracts;
 using Syncfusion.Maui.ProgressBar;
 using TalmeRix.AXIUI.AXIUIComponents;

@@ -1,9 +1,6 @@
 namespace TalmeRix;
 
-using PELTAVIA.CPRCuration;
 
-using Microsoft.CognitiveServices.Speech;
-using Microsoft.Graphics.Canvas.Text;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -17,7 +14,6 @@ using Syncfusion.Maui.Core;
 using Syncfusion.Maui.DataForm;
 
 using System;
-using YoutubeExplode;
 
 public partial class TalmeRixMainPage : ContentPage
 {

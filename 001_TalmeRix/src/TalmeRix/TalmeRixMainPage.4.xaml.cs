@@ -1,35 +1,25 @@
-using Camera.MAUI.ZXingHelper;
 using DravaRen.Data;
-using VelleRio.CloudService.Azure.CloudManager;
 using VelleRio.CloudService.Azure.CloudServices;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using CommunityToolkit.Mvvm.Messaging;
-using TalmeRix.PELTAVIAStorage;
 using DravaRen.Helpers;
-using TalmeRix.AXICPRControl;
 using Microsoft.Maui.Controls;
 
-using DravaRen.MicroPlatform;
 using TalmeRix.AXIUI;
 using TalmeRix.AXIUI.AXIUIComponents;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
 
 using Plugin.BLE.Abstractions.Contracts;
-using Plugin.BLE.Abstractions.Enumerations;
 using Microsoft.Maui.Platform;
 
 using System.Collections.ObjectModel;
 using System.Linq;
 
 using System.Xml.Linq;
-using static DeviceService;
+using DeviceService;
+using TalmeRix.GALTEVIA.GALTEVIAComponents.SpecificComponents;
 using System.Diagnostics;
 using Azure.Messaging.WebPubSub;
-using VelleRio.CloudService.Azure.CloudServices.AGoraCloudServices;
-using DravaRen.AXICPR.TalmeRix;
-using TalmeRix.Droid.Services;
-using Plugin.BLE.Abstractions.Extensions;
-using DravaRen.Azure.CloudManager;
 using Syncfusion.Maui.DataForm;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
@@ -42,7 +32,6 @@ using System.Net.Sockets;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Graphics;
 using RGPopup.Maui.Pages;
-using DravaRen.Services;
 using Newtonsoft.Json;
 
 namespace TalmeRix
@@ -210,7 +199,7 @@ namespace TalmeRix
                             // A reservation counts as in progress only while the operation state
                             // is not Standby. In that case the trainee is reminded by toast and by
                             // voice instead of being sent back to registration.
-                            if(CurrentPELTAVIACuratorReservationDataEntity != null && (CurrentCPROperationState != CPROperationState.Standby))
+                            if(CurrentPELTAVIACuratorReservationDataEntity != null && (CurrentCPROperationState != CPROperationState.StandBy))
                             {
                                 // Falls back to a generic participant label when the reservation
                                 // has no name, so the spoken message never starts with an empty
@@ -997,7 +986,7 @@ namespace TalmeRix
         /// The QR text may be JSON carrying a MicroCode value or the bare code itself. Nothing
         /// happens when no peer curator is linked.
         /// </summary>
-        async void EnterAdminPopupAccept()
+        async void EnterAdminPopupAcceptByQRCode()
         {
             string qrstring = Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("QRCode").Result;
             string microcode = "";

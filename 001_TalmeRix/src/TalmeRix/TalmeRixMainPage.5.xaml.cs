@@ -5,37 +5,23 @@ using System.Text;
 using CommunityToolkit.Maui;
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.MediaElement;
 
 using RGPopup.Maui.Extensions;
 
 using Syncfusion.Maui.Buttons;
 
-using TalmeRix.Popup;
-using TalmeRix.Popup.VM;
-using TalmeRix.Popup.GPT;
-using TalmeRix.Popup.Doavatar;
-using TalmeRix.ViewModels;
 using TalmeRix.Views;
 
 using DravaRen.Data;
-using DravaRen.Automaton;
 using DravaRen.Helpers;
-using DravaRen.Constants;
-using DravaRen.Curator.Commands;
 
 using TalmeRix.AXIUI;
 using TalmeRix.AXIUI.AXIUIComponents;
-using TalmeRix.AXIUI.AXIUIDataComponents;
 
-using DravaRenCable.Models;
 
 using VelleRio.CloudService.Azure;
-using VelleRio.CloudService.Data;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using VelleRio.CloudService.Azure.CloudServices;
-using VelleRio.CloudService.Azure.TableStorageServices;
-using TalmeRix.Models;
 
 namespace TalmeRix
 {
@@ -128,7 +114,6 @@ namespace TalmeRix
 
         public string MicroCodeLink { get; set; }
 
-        public ObservableCollection<CPRResultData> CPResultDataList { get; set; }
 
         #endregion
 
@@ -256,7 +241,7 @@ namespace TalmeRix
 
                     if (forcedownload)
                     {
-                        await CloudServices.ElleRelCloudServiceManagerV2.Instance.DownloadFileFromContainerAsync(contenturl, mediafile, blobcontainer);
+                        await VelleRio.CloudService.Azure.CloudServices.ElleRelCloudServiceManagerV2.Instance.DownloadFileFromContainerAsync(contenturl, mediafile, blobcontainer);
                         // A short pause between successive downloads.
                         await Task.Delay(100);
                     }
@@ -264,7 +249,7 @@ namespace TalmeRix
                     {
                         if (File.Exists(contenturl) == false)
                         {
-                            await CloudServices.ElleRelCloudServiceManagerV2.Instance.DownloadFileFromContainerAsync(contenturl, mediafile, blobcontainer);
+                            await VelleRio.CloudService.Azure.CloudServices.ElleRelCloudServiceManagerV2.Instance.DownloadFileFromContainerAsync(contenturl, mediafile, blobcontainer);
                             await Task.Delay(100);
                         }
                     }

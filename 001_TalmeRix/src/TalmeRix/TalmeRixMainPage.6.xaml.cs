@@ -5,7 +5,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Networking;
-using Microsoft.Maui.Controls.PlatformConfiguration.AppleSpecific;
 
 using System;
 using System.Linq;
@@ -22,7 +21,6 @@ using Syncfusion.Maui.ListView;
 
 using RGPopup.Maui.Services;
 using RGPopup.Maui.Pages;
-using RGPopup.Maui.Animations;
 
 using DravaRen.Data;
 using DravaRen.Helpers;
@@ -36,7 +34,6 @@ using DeviceService;
 using CommunityToolkit.Maui.Core;
 
 using System.IO;
-using DravaRen.Views.AXIUI;
 
 namespace TalmeRix;
 
@@ -282,9 +279,6 @@ public partial class TalmeRixMainPage : ContentPage
         }
     }
 
-    public ObservableCollection<PELTAVIABookViewModel> Contentltems { get; set; }
-    public ObservableCollection<CRPEvalCompleteDataViewModel> CPREvaltems { get; set; }
-    public PELTAVIABookViewModel CurrentSelectedPELTAVIABookViewModel { get; set; }
     /// <summary>
     /// Linear search by Guid. Returns null when there is no match, and the callers treat null as
     /// "not yet shown".

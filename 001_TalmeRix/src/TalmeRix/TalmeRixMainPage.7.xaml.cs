@@ -2,19 +2,14 @@ using TalmeRix;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
 using TalmeRix.CloudServices;
 using TalmeRix.Helpers;
-using TalmeRix.Models;
-using TalmeRix.Navigation;
-using TalmeRix.Pages;
+using DravaRen.Helpers;
 using TalmeRix.TableDataEntity;
 using TalmeRix.TableDataEntity.Specific;
-using TalmeRix.Utilities;
-using TalmeRix.ViewModels;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core.Platform;
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using DeviceBluePrint.Models;
 using DeviceService;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics.Platform;
@@ -29,11 +24,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Text;
-using static TalmeRix.AXIUI.AXIUIComponents.SpecificComponents.CPRTrainingPanelComponentView;
-using static TalmeRix.AXIUI.AXIUIComponents.SpecificComponents.I18NStrings;
-using static TalmeRix.AXIUI.AXIUIComponents.SpecificComponents.PreventionMessageTimelinePanel;
-using static TalmeRix.AXIUI.Helpers.DravaRenUIController;
-using static TalmeRix.AXIUI.UserSettingConationer;
+using TalmeRix.GALTEVIA.GALTEVIAComponents.SpecificComponents;
 using static TalmeRix.CloudServices.AICPRCloudServiceManagerV2;
 
 namespace TalmeRix;
@@ -50,7 +41,7 @@ public partial class TalmeRixMainPage : ContentPage
 	{
 		DravaRen.Data.DataItem data;
 
-		var received = message.Value;
+		var received = message;
 
 		System.Diagnostics.Trace.WriteLine("DeviceMessage = "+ received.Result);
 
@@ -315,7 +306,7 @@ public partial class TalmeRixMainPage : ContentPage
 					break;
 				}
 
-			case nameof(DeviceService.UserReservationRequest):
+			case "UserReservationRequest":
 				{
 					data = received.Data as DravaRen.Data.DataItem;
 
@@ -537,9 +528,9 @@ public partial class TalmeRixMainPage : ContentPage
 							// Playback starts only if the video file exists under
 							// AppDataDirectory. A missing file leaves the player silent and raises
 							// no error.
-							if (File.Exists(Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, file)))
+							if (File.Exists(System.IO.Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, file)))
 							{
-								this.mediaElement.Source = MediaSource.FromFile(Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, file));
+								this.mediaElement.Source = MediaSource.FromFile(System.IO.Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, file));
 
 								this.mediaElement.ShouldAutoPlay = true;
 								this.mediaElement.Play();

@@ -1,53 +1,29 @@
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
 using VelleRio.CloudService.Azure;
 using VelleRio.CloudService.Azure.TableDataEntity;
-using VelleRio.CloudService.PELTAVIA;
-using VelleRio.Model;
-using VelleRio.Model.Data;
 using Azure.Storage.Blobs;
 using RestSharp;
-using VelleRio.Model.PELTAVIA.AICPR;
 using Azure;
 using TalmeRix.Helpers;
 using Newtonsoft.Json;
 using Microsoft.Maui.LifecycleEvents;
 using Plugin.BLE.Abstractions.Contracts;
 using CommunityToolkit.Mvvm.Messaging;
-using VelleRio.CloudService.Azure.AISearch.Data;
-using TalmeRix.Data;
-using Azure.Search.Documents.Models;
-using Syncfusion.Pdf.Barcode;
 using SkiaSharp;
-using static VelleRio.CloudService.PELTAVIA.ChatGPT;
 using System.Runtime.CompilerServices;
 using Uri = System.Uri;
 using Syncfusion.Maui.ListView;
 using Camera.MAUI;
 using Syncfusion.Maui.Popup;
 using Syncfusion.Pdf;
-using VelleRio.Model.PELTAVIA.AICPR.CPRData;
-using TalmeRix.Models;
-using Syncfusion.Compression.Zip;
 using System.Diagnostics;
-using Bluetooth_SPP = TalmeRix.Helpers.Bluetooth_SPP;
-using Azure.Communication.Email;
-using TalmeRix.DataModel;
 using System.Security.Principal;
 using System.ComponentModel.DataAnnotations;
 using Color = Microsoft.Maui.Graphics.Color;
-using YoutubeExplode.Search;
-using Syncfusion.Maui.DataForm.Editors;
 using Microsoft.Maui.Graphics.Platform;
-using CommunityToolkit.Maui.Media;
-using Microsoft.CognitiveServices.Speech;
-using Microsoft.CognitiveServices.Speech.Audio;
 using static TalmeRix.TalmeRixMainPage;
-using TalmeRix.Resources.YouTube.Services;
-using YoutubeExplode;
 using System.Threading.Tasks;
-using Resolution = Camera.MAUI.Resolution;
 using System.Security.Cryptography;
 using Microsoft.Maui.Media;
 using DravaRen.Data;
@@ -57,7 +33,6 @@ namespace TalmeRix;
 
 public partial class TalmeRixMainPage : ContentPage
 {
-    public String? MicroCode { get; set; }
 
     private CPRInstructionState _CurrentCPRInstructionState = CPRInstructionState.StandBy;
 
