@@ -12,11 +12,17 @@ namespace DravaRen.Helpers
     /// </summary>
     public class SMSToolKit
     {        
-        public async static Task<bool> SendSMS(string code, string title, string msg, string phoneno, string usrname, string url)
+        /// <summary>
+        /// The messaging service's host, from $TALMERIX_SMS_HOST; by default a service on this machine
+        /// (the local functions host's address).
+        /// </summary>
+        static string SMSHost => Environment.GetEnvironmentVariable("TALMERIX_SMS_HOST") ?? "http://127.0.0.1:7071";
+
+        public async static Task<bool> SendSMS(string code, string title, string msg, string phoneno, string usrname, string link)
         {
             try
             {
-                var options = new RestClient("https://api.messaging.example/api/KakaoMsgAPI");
+                var options = new RestClient($"{SMSHost}/api/KakaoMsgAPI");
                 var request = new RestRequest
                 {
                     Method = Method.Get
@@ -26,9 +32,9 @@ namespace DravaRen.Helpers
                 .AddQueryParameter("msg", msg, true)
                 .AddQueryParameter("ph", phoneno, true)
                 .AddQueryParameter("usrname", usrname, true)
-                .AddQueryParameter("url", url, true);
+                .AddQueryParameter("url", link, true);
 
-                Trace.WriteLine($"code = {code} msg = {msg} url={url}");
+                Trace.WriteLine($"code = {code} msg = {msg} url={link}");
                 var response = await options.ExecuteAsync(request);
                 Trace.WriteLine($"Result ={response?.IsSuccessStatusCode}, {response.Content}");
                 if (response?.IsSuccessStatusCode == true)

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Text.Json;
 using Newtonsoft.Json.Linq;
-using Windows.Networking;
 using System.Net.Http.Headers;
 using System.Linq;
 using VelleRio.CloudService.Azure.TableDataEntity;

@@ -6,9 +6,6 @@ using System.Diagnostics;
 using Newtonsoft.Json;
 
 using System.Xml.Serialization;
-using YoutubeExplode;
-using YoutubeExplode.Videos.Streams;
-using YoutubeExplode.Videos;
 using Azure;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;

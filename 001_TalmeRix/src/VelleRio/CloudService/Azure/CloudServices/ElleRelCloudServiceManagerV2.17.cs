@@ -84,10 +84,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 {
                     _exception = ex;
                 }
-                // The paged query is disposed on both success and failure; a paging error is held
-                // until then and rethrown afterward, so it reaches the outer catch only after
-                // disposal.
-                await queryResultsMaxPerPage.DisposeAsync();
+                // A paging error is held and rethrown afterward, so it reaches the outer catch.
                 if (_exception is not null)
                     throw _exception;
 

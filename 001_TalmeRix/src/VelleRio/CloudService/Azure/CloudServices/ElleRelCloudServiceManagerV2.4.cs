@@ -11,7 +11,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
     /// <summary>
     /// 플랫폼 - KOM Cloud 서비스 관리자
     /// </summary>
-    public class ElleRelCloudServiceManagerV2
+    public partial class ElleRelCloudServiceManagerV2
     {
         private TableServiceClient tableServiceClient;
 

@@ -12,14 +12,12 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
-using CommunityToolkit.Maui.Core.Extensions;
 using Newtonsoft.Json.Linq;
 using Azure.Search.Documents;
 using Azure.Search.Documents.Models;
 using System.Text.Json;
 using Azure.Storage.Blobs.Models;
 using Azure.Search.Documents.Indexes;
-using Azure.Communication.Email;
 using VelleRio.CloudService.Azure.CloudServices;
 
 namespace VelleRio.CloudService.Azure.CloudServices

@@ -7,7 +7,6 @@ using VelleRio.CloudService.Azure.TableDataEntity;
 using System.Diagnostics;
 using Azure;
 using static System.Net.WebRequestMethods;
-using VelleRio.CloudService.Azure.TableEntity;
 
 
 namespace VelleRio.CloudService.Azure.CloudServices

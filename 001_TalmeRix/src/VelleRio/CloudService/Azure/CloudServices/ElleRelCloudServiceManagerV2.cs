@@ -1,5 +1,4 @@
 using Azure.Data.Tables;
-using VelleRio.CloudService.Azure.ResultModels;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using System;
 using System.Collections.Generic;

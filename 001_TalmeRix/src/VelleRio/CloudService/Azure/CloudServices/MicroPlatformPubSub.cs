@@ -5,7 +5,7 @@ using TalmeRix;
 using DravaRen.Data;
 using Newtonsoft.Json.Linq;
 using System.Diagnostics;
-using static DeviceService;
+using DeviceService;
 
 namespace VelleRio.CloudService.Azure.CloudServices
 {
