@@ -98,7 +98,9 @@ public class CloudTests
         Assert.True(await ElleRelCloudServiceManagerV2.Instance.DownloadFileFromContainerAsync(local, video, "cprcontents"));
         Assert.Equal(new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 }, File.ReadAllBytes(local));
         Assert.Equal(8, await ElleRelCloudServiceManagerV2.Instance.GetBlobFileSize(video, "cprcontents"));
+        // A failed download leaves no file: the pages take an existing file for a downloaded one.
         Assert.False(await ElleRelCloudServiceManagerV2.Instance.DownloadFileFromContainerAsync(local + ".missing", NewId(), "cprcontents"));
+        Assert.False(File.Exists(local + ".missing"));
     }
 
     [Fact]

@@ -78,7 +78,8 @@ namespace VelleRio.CloudService.Azure.CloudServices
         private const string _talkgroupdataitemstable = "talkgroupdataitemstable";
 
         /// <summary>
-        /// Downloads a blob into a local file; false when it is missing or the download fails.
+        /// Downloads a blob into a local file; false when it is missing or the download fails, and
+        /// then no file is left (callers take an existing file for a finished download).
         /// </summary>
         public async Task<bool> DownloadFileFromContainerAsync(string localFilePath, string blobName, string containerName)
         {
@@ -90,6 +91,8 @@ namespace VelleRio.CloudService.Azure.CloudServices
             catch (Exception ex)
             {
                 Trace.WriteLine(string.Format("Error in DownloadFileFromContainerAsync = {0}", ex.Message));
+                if (File.Exists(localFilePath))
+                    File.Delete(localFilePath);
             }
             return false;
         }
