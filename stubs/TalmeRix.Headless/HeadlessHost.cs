@@ -33,6 +33,7 @@ public static class HeadlessHost
             Dispatcher = new HeadlessDispatcher();
             DispatcherProvider.SetCurrent(Dispatcher);
             HeadlessEssentials.Install(Dispatcher, dataDirectory);
+            HeadlessDevices.Register();
 
             Run(() =>
             {
@@ -60,6 +61,8 @@ public static class HeadlessHost
 
     private static void Shown(Page page)
     {
+        // A page shown inside a Shell is named by the Shell's current page.
+        page = (page as Shell)?.CurrentPage ?? page;
         lock (ShownPages)
         {
             ShownPages.Add(page);
