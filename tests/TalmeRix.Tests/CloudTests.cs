@@ -2,7 +2,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Azure.Data.Tables;
+using Azure.Messaging.WebPubSub;
+using Azure.Messaging.WebPubSub.Clients;
 using Azure.Storage.Blobs;
+using CommunityToolkit.Mvvm.Messaging;
 using DravaRen.Helpers;
 using TalmeRix.CloudServices;
 using TalmeRix.Headless;
@@ -101,6 +104,34 @@ public class CloudTests
         // A failed download leaves no file: the pages take an existing file for a downloaded one.
         Assert.False(await ElleRelCloudServiceManagerV2.Instance.DownloadFileFromContainerAsync(local + ".missing", NewId(), "cprcontents"));
         Assert.False(File.Exists(local + ".missing"));
+    }
+
+    [Fact]
+    public async Task J15_GroupMessage_ArrivesAtTheOtherClientAsDeviceMessage()
+    {
+        HeadlessHost.Start();
+        string group = NewId();
+        MicroPlatformPubSub.Instance.Connect(group);
+        var other = new WebPubSubClient(new WebPubSubServiceClient("Endpoint=https://pubsub.example;AccessKey=<ACCESS_KEY>;Version=1.0;", "chatcpr").GetClientAccessUri());
+        await other.StartAsync();
+        await other.JoinGroupAsync(group);
+        var atOther = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        other.GroupMessageReceived += e => { if (e.Message.Data.ToString().Contains("WakeUp")) atOther.TrySetResult(e.Message.Data.ToString()); return Task.CompletedTask; };
+        var inProcess = new TaskCompletionSource<CPRDeviceCommand>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<DeviceMessage>(recipient, (_, m) => { if (m.Value.Data is CPRDeviceCommand c && c.DeviceCode == group) inProcess.TrySetResult(c); });
+        try
+        {
+            await other.SendToGroupAsync(group, BinaryData.FromString($"{{\"Result\":\"CPRDeviceCommand\",\"Data\":{{\"DeviceCode\":\"{group}\",\"Command\":\"StandBy\"}}}}"), WebPubSubDataType.Json);
+            MicroPlatformPubSub.Instance.SendTo(group, "{\"Result\":\"CPRDeviceCommand\",\"Data\":{\"Command\":\"WakeUp\"}}");
+
+            Assert.Equal("StandBy", (await inProcess.Task.WaitAsync(TimeSpan.FromSeconds(10))).Command);
+            Assert.Contains("\"WakeUp\"", await atOther.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+        finally
+        {
+            WeakReferenceMessenger.Default.UnregisterAll(recipient);
+        }
     }
 
     [Fact]

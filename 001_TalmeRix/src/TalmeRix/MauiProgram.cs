@@ -26,6 +26,7 @@ public static class MauiProgram
 #if WINDOWS
         builder.ConfigureLifecycleEvents(events => events.AddWindows(windows => windows.OnLaunched((application, args) => HandleAppActions(args.Arguments))));
 #endif
+        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.Start();
         return builder.Build();
     }
 
