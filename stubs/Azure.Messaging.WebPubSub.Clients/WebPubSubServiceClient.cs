@@ -18,8 +18,11 @@ namespace Azure.Messaging.WebPubSub
             _hub = hub;
         }
 
-        /// <summary>The URI a client connects with: wss://{endpoint host}/client/hubs/{hub}.</summary>
-        public Uri GetClientAccessUri(string userId = null, IEnumerable<string> roles = null)
+        /// <summary>
+        /// The URI a client connects with: wss://{endpoint host}/client/hubs/{hub}. The roles the app asks
+        /// for (send to and join groups) are all the in-process client does, so they are not carried.
+        /// </summary>
+        public Uri GetClientAccessUri(IEnumerable<string> roles = null)
         {
             return new UriBuilder(_endpoint) { Scheme = _endpoint.Scheme == "http" ? "ws" : "wss", Path = $"client/hubs/{_hub}" }.Uri;
         }
