@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Converters;
-using CommunityToolkit.Maui.Media;
 using DeviceService;
 using DravaRen.Helpers;
 using Microsoft.Maui;
@@ -21,7 +20,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 #nullable disable
-namespace TalmeRix.GALTEVIA.GALTEVIAComponents.SpecificComponents;
+namespace TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class CPRTrainingPanelComponentView : ContentView
@@ -397,6 +396,16 @@ public partial class CPRTrainingPanelComponentView : ContentView
     this.IsEvalComplete = true;
     this.OnPropertyChanged("IsEvalComplete");
     this.resultPanelView.UpdateCompleteData(data);
+  }
+
+  /// <summary>
+  /// The device reported the end of the evaluation: stops the clock and shows the result panel.
+  /// </summary>
+  public void ShowResults(CPRDeviceStatus data = null)
+  {
+    this.StopTimer();
+    this.IsEvalComplete = true;
+    this.OnPropertyChanged("IsEvalComplete");
   }
 
   private string _mode { get; set; }

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Timers;
-using WinRT;
 
 namespace TalmeRix.GALTEVIA.GALTEVIAComponents.SpecificComponents;
 
