@@ -27,4 +27,38 @@ public class ViewsTests
         Assert.Equal((73, true), (result.TotalCPRLevel, result.IsCCOnlyMode));
         Assert.Equal("압박점수", result.CPResultDataList[0].Kind);
     }
+
+    [Fact]
+    public void J26_TimelineChart_ChartsSessionAndZooms()
+    {
+        HeadlessHost.Start();
+        var chart = HeadlessHost.Run(() => new TalmeRix.Views.CPREvalTimelineChartViewPanel());
+        DateTime t0 = new(2026, 1, 1, 10, 0, 0);
+        var session = new List<CPRSequenceData>();
+        HeadlessHost.Run(() =>
+        {
+            chart.Init();
+            for (int i = 0; i < 16; i++)
+            {
+                var cc = new CPRSequenceData { CycleCount = 1, CCRunCount = i + 1, DataKind = "CRPEvalCCEventData", Data = new CRPEvalCCEventData { Date = t0.AddSeconds(i), CompressDept = 55 } };
+                session.Add(cc);
+                chart.Add(session, cc);
+            }
+        });
+        Assert.Equal(16, chart.CPREvalueData.Count);
+        Assert.Equal(0.55, chart.CPREvalueData[0].EvalValue);
+        Assert.Equal((t0, t0.AddSeconds(15)), (chart.CPREvalMinTime, chart.CPREvalMaxTime));
+        Assert.True(chart.CalacOverhalfCount && chart.CalacIsOverCCF);
+
+        int pages = 0;
+        chart.PlusButtonSelected += (_, _) => pages++;
+        HeadlessHost.Run(() => chart.NavigateCommand.Execute("ZoomIn"));
+        Assert.Equal(7.5, (chart.CPREvalMaxTime - chart.CPREvalMinTime).TotalSeconds);
+        HeadlessHost.Run(() => chart.NavigateCommand.Execute("PanRight"));
+        Assert.Equal(1, pages);
+
+        HeadlessHost.Run(() => chart.Update(session.Take(4).ToList()));
+        Assert.Equal(4, chart.CPREvalueData.Count);
+        Assert.False(chart.CalacOverhalfCount);
+    }
 }
