@@ -19,7 +19,7 @@ public partial class CPREvalMessagePopup : Popup
 {
     public int CaptureReadyTime { get; set; } = 5;
     IDispatcherTimer _reservationTimer;
-    CPRInstructionState _CurrentCPRInstructionState = null;
+    CPRInstructionState _CurrentCPRInstructionState;
     public CPREvalMessagePopup(CPRInstructionState state)
     {
         this.InitializeComponent();
