@@ -877,6 +877,10 @@ namespace TalmeRix
             // Messages are received only when sent with this page's type name as the token. Each
             // handler is marshalled to the main thread because it changes bound collections and
             // visibility.
+            // Messages from the console through the cloud channel (MicroPlatformPubSub hands them on in-process)
+            // go to the page's message handler, as those over the booth's Bluetooth link do.
+            WeakReferenceMessenger.Default.Register<DeviceMessage>(this, (r, m) => Dispatcher.Dispatch(() => _Instance_CRPDataIncomingMessageProtocal(this, m.Value)));
+
             WeakReferenceMessenger.Default.Register<MessageData, string>(this, GetType().Name, (r, m) =>
             {
                 MainThread.BeginInvokeOnMainThread(async () =>

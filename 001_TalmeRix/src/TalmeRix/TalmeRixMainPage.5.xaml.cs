@@ -306,7 +306,7 @@ namespace TalmeRix
                             // The layout is sized from mainViewGrid at this point, then refreshed
                             // from the page height in the same way as OnSizeAllocated.
                             var ret = AXIUIFrameManager.Instance.StartAXIUI(null, MDXContentItemCommand, (int)mainViewGrid.Width, (int)mainViewGrid.Height);
-                            mainViewGrid.Children.Add(ret);
+                            mainViewGrid.Children.Add((IView)ret);
                             if (AXIUIFrameManager.Instance.HeightBlockCount > 0 && AXIUIFrameManager.Instance.HeightBlockCount > 0)
                             {
                                 AXIUIFrameManager.Instance.UpdateAXUI(mainViewGrid,
