@@ -2,7 +2,6 @@ namespace TalmeRix;
 
 #region Class TalmeRixMainPage
 
-[Microsoft.Maui.Controls.Xaml.XamlFilePath("TalmeRixMainPage.xaml")]
 public partial class TalmeRixMainPage : Microsoft.Maui.Controls.ContentPage
 {
     #region PrivateClasses

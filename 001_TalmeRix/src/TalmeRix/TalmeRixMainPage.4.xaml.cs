@@ -17,7 +17,6 @@ using System.Linq;
 
 using System.Xml.Linq;
 using DeviceService;
-using TalmeRix.GALTEVIA.GALTEVIAComponents.SpecificComponents;
 using System.Diagnostics;
 using Azure.Messaging.WebPubSub;
 using Syncfusion.Maui.DataForm;

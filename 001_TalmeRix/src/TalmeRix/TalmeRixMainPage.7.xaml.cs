@@ -24,7 +24,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Text;
-using TalmeRix.GALTEVIA.GALTEVIAComponents.SpecificComponents;
+using static TalmeRix.AXIUI.AXIUIComponents.SpecificComponents.CPRTrainingPanelComponentView;
 using static TalmeRix.CloudServices.AICPRCloudServiceManagerV2;
 
 namespace TalmeRix;

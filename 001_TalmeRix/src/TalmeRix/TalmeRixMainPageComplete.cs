@@ -244,7 +244,7 @@ namespace TalmeRix
             /// <summary>
             /// 设备CPR Evalution Panel
             /// </summary>
-            public TalmeRix.GALTEVIA.GALTEVIAComponents.SpecificComponents.CPRTrainingPanelComponentView CPREvalPanelContent { get; set; }
+            public TalmeRix.AXIUI.AXIUIComponents.SpecificComponents.CPRTrainingPanelComponentView CPREvalPanelContent { get; set; }
             /// <summary>
             /// 初始化视图
             /// </summary>
