@@ -7,7 +7,6 @@ using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.Exceptions;
 using Plugin.BLE.Abstractions.EventArgs;
-using Plugin.BLE.Abstractions.Extensions;
 using DravaRen.Helpers;
 using Syncfusion.Maui.ListView;
 using YoutubeExplode;
