@@ -1,4 +1,5 @@
 using DeviceService;
+using Microsoft.Maui.Controls;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
 using TalmeRix.Headless;
 
@@ -87,5 +88,43 @@ public class ViewsTests
         HeadlessHost.Run(() => page.NavigateCommand.Execute("ExitPage"));
         HeadlessHost.Run(() => { });
         Assert.DoesNotContain(HeadlessHost.Window.Navigation.ModalStack, p => p is NavigationPage n && n.RootPage == page);
+    }
+
+    // The texts a view shows (labels and their spans).
+    static List<string> Texts(View view) => view.GetVisualTreeDescendants().OfType<Label>()
+        .SelectMany(l => l.FormattedText?.Spans.Select(s => s.Text) ?? [l.Text]).Where(t => t != null).ToList();
+
+    [Fact]
+    public void J26_ChatTranscript_ShowsCoachingItemsThroughTheirTemplates()
+    {
+        HeadlessHost.Start();
+        var chat = HeadlessHost.Run(() => new TalmeRix.Views.ChatPELTAVIAViewPanel());
+        var selector = (DataTemplateSelector)chat.Resources["chatTemplateSelector"];
+        HeadlessHost.Run(() =>
+        {
+            chat.Add("AddStartEval");
+            chat.Add("AddStartEvalMsg", null, "가습압박을 30회를 진행에 주세요");
+            chat.Add("AddEvalData", "CCEventCompression", 2, 17, new CRPEvalCCEventData(), null, null, true);
+            chat.Add("AddEvalData", "ChestCompressionEvData", new ChestCompressionEvData { CPRRunCount = 12, CPREvResult = 90 }, null, null);
+        });
+        var shown = HeadlessHost.Run(() => chat.TalkDataItemViewList.Select(item =>
+        {
+            var template = selector.SelectTemplate(item, chat);
+            var view = (View)template.CreateContent();
+            view.BindingContext = item;
+            return (template, texts: Texts(view));
+        }).ToList());
+
+        Assert.Same(chat.Resources["timeStampTemplate"], shown[0].template);
+        Assert.Contains(DateTime.Now.ToString("yyyy-MM-dd"), string.Join("", shown[0].texts));
+        Assert.Same(chat.Resources["genericTextTemplate"], shown[1].template);
+        Assert.Contains("가습압박을 30회를 진행에 주세요", shown[1].texts);
+        Assert.Same(chat.Resources["ccRunTextTemplate"], shown[2].template);
+        Assert.Contains("17", shown[2].texts);
+        Assert.Same(chat.Resources["cprRunTextTemplate"], shown[3].template);
+        Assert.Contains("90", shown[3].texts);
+
+        HeadlessHost.Run(chat.Clear);
+        Assert.Empty(chat.TalkDataItemViewList);
     }
 }

@@ -11,7 +11,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Net.WebSockets;
 using System.Windows.Input;
 
-using TalmeRix.Models;
 using Camera.MAUI;
 using CommunityToolkit.Maui.Alerts;
 using Microsoft.Maui;
@@ -25,7 +24,6 @@ using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Graphics.Platform;
 
-using WebViewCore;
 using DravaRen;
 using DravaRen.Data;
 using CommunityToolkit;
@@ -36,14 +34,6 @@ namespace TalmeRix.Views;
 
 public partial class ChatPELTAVIAViewDictionary : ResourceDictionary
 {
-	/// <summary>
-	/// Loads the XAML half of this dictionary; without it the resources declared there are never
-	/// added.
-	/// </summary>
-	public ChatPELTAVIAViewDictionary()
-	{
-		this.InitializeComponent();
-	}
 }
 
 public class ChatPELTAVIAViewItem : System.ComponentModel.INotifyPropertyChanged

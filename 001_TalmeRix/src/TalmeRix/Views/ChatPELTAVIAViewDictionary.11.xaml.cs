@@ -9,7 +9,6 @@ namespace TalmeRix.Views
     using CommunityToolkit.Maui.Behaviors;
     using Syncfusion.Maui.Buttons;
 #nullable disable
-    [XamlFilePath("Views\\ChatPELTAVIAViewDictionary.xaml")]
     public partial class ChatPELTAVIAViewDictionary : ResourceDictionary
     {
         /// <summary>

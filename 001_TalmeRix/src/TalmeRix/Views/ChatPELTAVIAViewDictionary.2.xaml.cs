@@ -17,11 +17,6 @@ namespace TalmeRix.Views;
 
 public partial class ChatPELTAVIAViewDictionary: ResourceDictionary        
 {
-    public ChatPELTAVIAViewDictionary()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Holds the owning dictionary so converter lookups can check its resources before the
     /// application's.

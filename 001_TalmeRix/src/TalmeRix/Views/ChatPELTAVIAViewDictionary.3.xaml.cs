@@ -9,7 +9,6 @@ using Microsoft.Maui.Graphics;
 
 using CommunityToolkit.Maui.Behaviors;
 
-using DravaRen.Implementations;
 using DravaRen.Helpers;
 
 using Syncfusion.Maui.Buttons;

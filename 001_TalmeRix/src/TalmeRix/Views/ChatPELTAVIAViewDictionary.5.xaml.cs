@@ -13,6 +13,10 @@ public partial class ChatPELTAVIAViewDictionary : global::Microsoft.Maui.Control
 {
     private sealed partial class bqy
     {
+        // The XAML parents (this dictionary) whose resources FindConverter searches.
+        readonly object[] parentValues;
+        internal bqy(params object[] parents) => parentValues = parents;
+
         /// <summary>
         /// Builds the visual tree for one chat row. Nearly all bindings are OneTime, so the item's
         /// layout, side, colour and shape are read once when the row is created; later changes to

@@ -13,6 +13,11 @@ namespace TalmeRix.Views;
 
 public partial class ChatPELTAVIAViewDictionary : ResourceDictionary {
     private sealed partial class bqz {
+        // The XAML parents (this dictionary) and name scopes the template resolves its resources in.
+        readonly object[] parentValues;
+        readonly NameScope _scope0 = new NameScope(), _scope16 = new NameScope();
+        internal bqz(params object[] parents) => parentValues = parents;
+
         /// <summary>
         /// Builds one chat entry for a ChatPELTAVIAViewItem. The root grid has three columns: Auto
         /// for the left side panel, Star for the message body and Auto for the right side panel.
