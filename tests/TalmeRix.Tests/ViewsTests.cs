@@ -127,4 +127,35 @@ public class ViewsTests
         HeadlessHost.Run(chat.Clear);
         Assert.Empty(chat.TalkDataItemViewList);
     }
+
+    static DravaRen.Data.DataItem Item(string name, params (string key, string value)[] properties)
+    {
+        var item = new DravaRen.Data.DataItem { Name = name };
+        foreach (var (key, value) in properties) item.Properties.Set(key, value);
+        return item;
+    }
+
+    [Fact]
+    public void J26_ReportPanel_ShowsCyclesOfAStoredResult()
+    {
+        // A stored compression-only result: one cycle of two compressions (as the pages save it).
+        var result = Item("CPREvalData", ("EvalUserName", "Public"), ("MaxCycleCount", "1"), ("MAXARRunCount", "0"), ("MAXCCRunCount", "2"),
+            ("TotalCPRLevel", "87.6"), ("TotalCCLevel", "87.6"), ("TotalARLevel", "0"), ("TotalHOTLevel", "0"), ("TotalCCFLevel", "0"));
+        for (int run = 1; run <= 2; run++)
+            result.Items.Add(Item("CRPEvalCCEventData", ("CycleCount", "1"), ("CCRunCount", $"{run}"), ("TimeStamp", $"2026-01-01T10:00:0{run}"),
+                ("CompressDept", "5500"), ("RelaxationHeight", "0"), ("IsCompressPostureStatus", "true"), ("CompressInterval", "55"), ("EventTimestamp", $"{run * 55}")));
+        var parser = new CPREvalDataItemParser();
+        parser.Parse(result);
+
+        HeadlessHost.Start();
+        var report = HeadlessHost.Run(() => new TalmeRix.Views.CPREvalReportViewPanel { IsVisible = false });
+        HeadlessHost.Run(() => report.Update(parser, true));
+
+        Assert.True(report.IsVisible && report.IsCCOnlyMode);
+        Assert.Empty(report.CPREvalCycleReportViewItemList);
+        var cycle = Assert.Single(report.CCOnlyCPREvalCycleReportViewItemList);
+        Assert.Equal("1", cycle.CycleCount);
+        Assert.Equal(Math.Round(parser.CycleResultList[0].DepthLevel * 100).ToString(), cycle.DepthLevel);
+        Assert.Equal(Math.Round(parser.TotalCPRLevel).ToString(), report.TotalCPRLevel);
+    }
 }

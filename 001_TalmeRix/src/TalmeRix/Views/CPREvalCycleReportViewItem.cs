@@ -1,6 +1,5 @@
 using SkiaSharp;
 using System.ComponentModel;
-using TalmeRix.ServiceAgents.CoreEngines;
 using System.Security.Cryptography;
 using Microsoft.Win32;
 using System.Linq.Expressions;
