@@ -158,4 +158,28 @@ public class ViewsTests
         Assert.Equal(Math.Round(parser.CycleResultList[0].DepthLevel * 100).ToString(), cycle.DepthLevel);
         Assert.Equal(Math.Round(parser.TotalCPRLevel).ToString(), report.TotalCPRLevel);
     }
+
+    [Fact]
+    public void J26_AXIUIFrame_BuildsBlocksWhoseTapsReachThePageCommand()
+    {
+        HeadlessHost.Start();
+        var taps = new List<TalmeRix.AXIUI.AXIUICommandParam>();
+        var command = new Command<object>(p => taps.Add((TalmeRix.AXIUI.AXIUICommandParam)p));
+        var manager = new TalmeRix.AXIUI.AXIUIFrameManager();
+        var root = new Grid();
+        HeadlessHost.Run(() => root.Children.Add((View)manager.StartAXIUI(null, command, 1000, 2000)));
+        HeadlessHost.Run(() => manager.UpdateAXUI(root, 50, 50));
+
+        Assert.IsType<AIBookContentItemView>(manager.GetAXUI(root, "ShowGroupBlockComponent", "AIBookContentItemView"));
+        var menu = root.GetVisualTreeDescendants().OfType<TalmeRix.AXIUI.AXIUIComponents.IconBlockComponentView>()
+            .Single(v => ((TalmeRix.AXIUI.AXIUIComponents.AXIUIItem)v.BindingContext).CommandParam.CommandParam == "MenuIconSelect");
+        var touch = menu.GetVisualTreeDescendants().OfType<View>().SelectMany(v => v.Behaviors).OfType<CommunityToolkit.Maui.Behaviors.TouchBehavior>().Single();
+        HeadlessHost.Run(() => touch.Command.Execute(touch.CommandParameter));
+
+        var tap = Assert.Single(taps);
+        Assert.Equal("MenuIconSelect", tap.CommandParam);
+        var item = manager.GetAXUIbyGuid(root, tap.Guid);
+        Assert.Same(menu.BindingContext, item);
+        Assert.NotNull(item.CurrentShadow);
+    }
 }

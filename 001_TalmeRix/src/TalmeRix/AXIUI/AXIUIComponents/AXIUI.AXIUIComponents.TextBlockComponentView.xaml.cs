@@ -1,6 +1,3 @@
-#if !PELTAVIA_HASWINAPPSDK && !PELTAVIA_HASUNO_WINUI && !PELTAVIA_HASWINUI && !PELTAVIA_HASMAUI && !PELTAVIA_HASVIEWS && !PELTAVIA_HASMAUIWebKit
-using Xamarin.Forms;
-#endif
 #if PELTAVIA_HASMAUI
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;

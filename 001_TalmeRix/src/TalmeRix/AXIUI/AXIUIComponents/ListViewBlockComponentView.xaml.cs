@@ -1,0 +1,15 @@
+namespace TalmeRix.AXIUI.AXIUIComponents;
+
+/// <summary>
+/// A block of the AXIUI frame grid, bound to its AXIUIItem (AXIUIFrameManager.StartAXIUI).
+/// </summary>
+public partial class ListViewBlockComponentView : ContentView, IAXIUIComponent
+{
+    public ListViewBlockComponentView()
+    {
+        InitializeComponent();
+    }
+
+    public string Guid { get; set; }
+    public DravaRen.Data.DataItem Data { get; set; }
+}
