@@ -135,15 +135,22 @@ public class ViewsTests
         return item;
     }
 
-    [Fact]
-    public void J26_ReportPanel_ShowsCyclesOfAStoredResult()
+    // A stored compression-only result: one cycle of two compressions (as the pages save it).
+    static DravaRen.Data.DataItem StoredResult()
     {
-        // A stored compression-only result: one cycle of two compressions (as the pages save it).
         var result = Item("CPREvalData", ("EvalUserName", "Public"), ("MaxCycleCount", "1"), ("MAXARRunCount", "0"), ("MAXCCRunCount", "2"),
             ("TotalCPRLevel", "87.6"), ("TotalCCLevel", "87.6"), ("TotalARLevel", "0"), ("TotalHOTLevel", "0"), ("TotalCCFLevel", "0"));
+        result.Guid = System.Guid.NewGuid().ToString();
         for (int run = 1; run <= 2; run++)
             result.Items.Add(Item("CRPEvalCCEventData", ("CycleCount", "1"), ("CCRunCount", $"{run}"), ("TimeStamp", $"2026-01-01T10:00:0{run}"),
                 ("CompressDept", "5500"), ("RelaxationHeight", "0"), ("IsCompressPostureStatus", "true"), ("CompressInterval", "55"), ("EventTimestamp", $"{run * 55}")));
+        return result;
+    }
+
+    [Fact]
+    public void J26_ReportPanel_ShowsCyclesOfAStoredResult()
+    {
+        var result = StoredResult();
         var parser = new CPREvalDataItemParser();
         parser.Parse(result);
 
@@ -181,5 +188,20 @@ public class ViewsTests
         var item = manager.GetAXUIbyGuid(root, tap.Guid);
         Assert.Same(menu.BindingContext, item);
         Assert.NotNull(item.CurrentShadow);
+    }
+
+    [Fact]
+    public void J26_DetailsPanel_LoadsTheStoredResultIntoChartAndReport()
+    {
+        HeadlessHost.Start();
+        var result = StoredResult();
+        DravaRen.Data.DataController.SaveDataItem(Path.Combine(FileSystem.AppDataDirectory, $"{result.Guid}.CPR.JSON"), result);
+        var details = HeadlessHost.Run(() => new CPRTrainingDetailsResultPanelComponentView());
+        HeadlessHost.Run(() => details.UpdateCompleteData(result));
+        HeadlessHost.Run(() => { });
+
+        Assert.Equal(("평가생", 88), (details.UserName, details.TotalCPRLevel));
+        Assert.Equal(2, details.FindByName<TalmeRix.Views.CPREvalTimelineChartViewPanel>("cprEvalTimelineChartViewPanel").CPREvalueData.Count);
+        Assert.Single(details.FindByName<TalmeRix.Views.CPREvalReportViewPanel>("cprEvalReportViewPanel").CCOnlyCPREvalCycleReportViewItemList);
     }
 }

@@ -7,8 +7,6 @@ using Microsoft.Maui.Graphics.Text;
 using SkiaSharp;
 using static Microsoft.Maui.Controls.Grid;
 
-using TalmeRix.ViewModels;
-using TalmeRix.Models;
 using Syncfusion.Maui.DataForm;
 
 namespace TalmeRix.Views;

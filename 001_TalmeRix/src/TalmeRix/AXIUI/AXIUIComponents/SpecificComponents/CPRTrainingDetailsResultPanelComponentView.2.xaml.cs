@@ -1,5 +1,4 @@
 using Azure.Search.Documents.Models;
-using CommunityToolkit.Maui.Extensions;
 using Syncfusion.Maui.Charts;
 using Microsoft.Maui.Controls;
 using System.ComponentModel;

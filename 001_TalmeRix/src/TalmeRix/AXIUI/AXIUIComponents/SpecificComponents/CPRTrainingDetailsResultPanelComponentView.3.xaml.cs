@@ -3,19 +3,11 @@ using SkiaSharp;
 using System.Dynamic;
 using Azure.Storage;
 using Azure.Storage.Blobs;
-using TalmeRix.CrossCutting;
 using System.Xml.Serialization;
-using Azure.Communication.Email;
-using RGPopup.Maui.Animations;
-using TalmeRix.PELTAVIAApp.Logic;
-using TalmeRix.Integration;
 
 
-using TalmeRix.PELTAVIAApp.Model;
-using TalmeRix.PELTAVIAApp.Utility;
 
 
-using TalmeRix.AXIUI.AXIUIComponents.AXIUIComponentObjects.Helper;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
 
 

@@ -11,38 +11,29 @@ using Microsoft.Maui.Platform;
 
 using Syncfusion.Maui.Popup;
 
-using TalmeRix.ViewModels;
 using TalmeRix.Views;
-using TalmeRix.MultiColourControl;
 using TalmeRix.Resources;
 
 using DravaRen;
 using DravaRen.Data;
-using DravaRen.Service;
 
 using System.IO;
 using System.Text.Json;
 
-using Azure.Communication.Email;
 
 using System.Net.Mime;
 
 using Microsoft.Maui.Storage;
 
 using TalmeRix.AXIUI;
-using CPRCalc;
 
-using DravaRen.Databinding;
-using TalmeRix.AXIUI.AXIUIComponents.BindingContexts;
 
-using TalmeRix.Controls;
 using System.Diagnostics;
 using System.Net.Http;
 
 using Microsoft.Maui.Graphics;
 using System.Net.Http.Json;
 using Microsoft.Maui.Controls.Shapes;
-using DravaRen.Communication;
 
 
 namespace TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;

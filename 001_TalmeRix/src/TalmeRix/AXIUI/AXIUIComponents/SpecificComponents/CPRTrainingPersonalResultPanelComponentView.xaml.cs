@@ -1,8 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using TalmeRix.PELTAVIAMethods;
-using TalmeRix.AXIUI.UITheme;
 using DeviceService;
 using Microsoft.Maui.Dispatching;
 using ContentPage = Microsoft.Maui.Controls.ContentPage;

@@ -1,7 +1,3 @@
-using TalmeRix.AXIUI.ModeObjects;
-using TalmeRix.CommonClasses;
-using TalmeRix.CommonModules;
-using TalmeRix.TrainingProcessManagement;
 using Syncfusion.Maui.Charts;
 using System.Collections.ObjectModel;
 using Color = Microsoft.Maui.Graphics.Color;
@@ -235,6 +231,7 @@ public partial class CPRTrainingResultPanelComponentView : ContentView, IDisposa
     public int ElapsedTimeMiliSecond { get; set; }
     public int ElapsedTimeMinute { get; set; }
     public ObservableCollection<CPRData> CPRDataList { get; set; }
+    public ObservableCollection<CPRData> CPRBCDataList { get; set; }
     public ObservableCollection<CPRResultData> CPResultDataList { get; set; }
    
 
@@ -260,6 +257,15 @@ public partial class CPRTrainingResultPanelComponentView : ContentView, IDisposa
     public int CPRPostureSucessCount { get; set; }
 
     public bool IsEvalComplete { get; set; }
+
+    /// <summary>
+    /// One point of the depth (CPRDataList) or breathing (CPRBCDataList) chart.
+    /// </summary>
+    public class CPRData
+    {
+        public string Time { get; set; }
+        public double Height { get; set; }
+    }
 
 
 }
