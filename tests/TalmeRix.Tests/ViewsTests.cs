@@ -15,6 +15,8 @@ public class ViewsTests
         HeadlessHost.Start();
         var panel = HeadlessHost.Run(() => new CPRTrainingPanelComponentView());
         HeadlessHost.Run(panel.InitView);
+        HeadlessHost.Run(() => { });
+        Assert.False(panel.IsEvalComplete);
 
         HeadlessHost.Run(() => panel.UpdateRealtimeData(new ChestCompressionEvData { CPRRunCount = 1, IsCPRDeptInsufficent = true }));
         Assert.Equal("더 깊게 누르세요  ", panel.Message);
