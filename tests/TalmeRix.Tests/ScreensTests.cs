@@ -27,4 +27,21 @@ public class ScreensTests
         Assert.Equal(false, Show(() => new CPREvalMessagePopup(CPRInstructionState.CompressInstruction), "CancelCommand", p => ((CPREvalMessagePopup)p).NavigateCommand));
         Assert.Equal(true, Show(() => new CPREvalStartMessagePopup(CPRInstructionState.CompressInstruction), "StartCommand", p => ((CPREvalStartMessagePopup)p).NavigateCommand));
     }
+
+    // J30: the other versions' screens compile once and load their XAML on the headless host.
+    [Fact]
+    public void J30_OtherScreens_AreBuilt()
+    {
+        HeadlessHost.Start();
+        Func<VisualElement>[] screens =
+        [
+            () => new CPRExperienceModePage(), () => new MyPage(), () => new SelviRixPortalPage(), () => new WebViewPage(),
+            () => new LanguageSelectPage(), () => new CPRCofCManager(),
+        ];
+        foreach (Func<VisualElement> create in screens)
+        {
+            VisualElement screen = HeadlessHost.Run(create);
+            Assert.NotNull(HeadlessHost.Run(() => screen is ContentPage page ? page.Content : ((ContentView)screen).Content));
+        }
+    }
 }

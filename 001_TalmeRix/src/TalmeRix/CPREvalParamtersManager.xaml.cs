@@ -1,10 +1,7 @@
-using CommunityToolkit.Maui.Storage;
-using Microsoft.CognitiveServices.Speech.Diagnostics.Logging;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using DravaRen;
 using DravaRen.Data;
 using DravaRen.Helpers;
-using DravaRen.Media;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Input;

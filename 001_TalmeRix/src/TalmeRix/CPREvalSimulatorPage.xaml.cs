@@ -6,7 +6,6 @@ using DravaRen.Helpers;
 using Microsoft.Maui.Dispatching;
 using System.ComponentModel;
 using System.Windows.Input;
-using TalmeRix.Services.HealthCareData;
 using Syncfusion.Maui.Buttons;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Layouts;
@@ -414,6 +413,9 @@ public partial class CPREvalSimulatorPage : ContentPage, INotifyPropertyChanged 
         _data = data;
         _entity = entity;
     }
+    public CPREvalSimulatorPage(DataItem data) : this(data, null)
+    {
+    }
     public CPREvalSimulatorPage(DataItem data, AICPRDataItemEntity entity)
     {
         this._data = data;
@@ -720,6 +722,8 @@ public partial class CPREvalSimulatorPage : ContentPage, INotifyPropertyChanged 
             if (param == "VoiceRecoginition" &&
             Application.Current.Windows[0].Page.Navigation.NavigationStack.LastOrDefault().Title != "AICardPCRWhatPopup")
                 await Application.Current.Windows[0].Page.Navigation.PushAsync(new AICardPCRWhatPopup("CPR-0000", "심폐 소생술"));
+            else
+                ExecuteNavigateCommand(param);
         }, (arg) => true) ;
 
         CPRErrorDataList = new ObservableCollection<CPRErrorData>();
@@ -731,14 +735,4 @@ public partial class CPREvalSimulatorPage : ContentPage, INotifyPropertyChanged 
         ((Command)NavigateCommand).ChangeCanExecute();
     }
 
-    /// <summary>
-    /// One bar of the fault chart: a label and its count. The count is a double so it can be bound
-    /// directly as a chart value.
-    /// </summary>
-    public class CPRErrorData
-    {
-        public string ErrorKind { get; set; }
-        public double ErrorCount { get; set; }
-        public int ArgbColor { get; set; }
-    }
 }

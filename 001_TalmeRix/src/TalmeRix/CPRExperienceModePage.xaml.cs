@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using System.Windows.Input;
-using TalmeRix.DeviceService;
+using DeviceService;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using RGPopup.Maui.Extensions;

@@ -1,9 +1,5 @@
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.Messaging;
-using DravaRen.Commons.Abstractions;
-using DravaRen.Commons.Models;
-using DravaRen.IService.Abstractions;
-using DravaRen.Services;
 using Microsoft.Maui.Storage;
 using System.Diagnostics;
 using System.Windows.Input;
