@@ -36,7 +36,8 @@ public class ScreensTests
         Func<VisualElement>[] screens =
         [
             () => new CPRExperienceModePage(), () => new MyPage(), () => new SelviRixPortalPage(), () => new WebViewPage(),
-            () => new LanguageSelectPage(), () => new CPRCofCManager(),
+            () => new LanguageSelectPage(), () => new CPRCofCManager(), () => new CPRResultFullAanalyticPage(),
+            () => new CPRResultFullAanalyticViewModel(),
         ];
         foreach (Func<VisualElement> create in screens)
         {

@@ -1,4 +1,3 @@
-using Camera.MAUI.ZXingHelper;
 using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.Messaging;

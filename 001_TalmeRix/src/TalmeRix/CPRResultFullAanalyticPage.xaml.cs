@@ -1,7 +1,5 @@
 using Camera.MAUI;
-using CommunityToolkit.Maui.Media;
 using CommunityToolkit.Mvvm.Messaging;
-using Microsoft.Graphics.Canvas;
 using DravaRen.Data;
 using Newtonsoft.Json;
 using Plugin.BLE.Abstractions;
