@@ -1,14 +1,10 @@
 using System.Diagnostics;
 using System.Text.Json;
-using TalmeRix.ViewModels;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
 using DeviceService;
-using DravaRen.Chat;
 using DravaRen.Data;
 using DravaRen.Helpers;
-using DravaRen.Index;
-using DravaRen.Net;
 using Microsoft.Maui.Devices;
 using Newtonsoft.Json;
 using Syncfusion.Maui.DataForm;
@@ -18,6 +14,7 @@ using System.Windows.Input;
 using Syncfusion.Maui.NavigationDrawer;
 using TalmeRix.AXIUI;
 using Plugin.BLE.Abstractions.Contracts;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Platform;
 using Microsoft.Maui.Storage;
 
@@ -183,6 +180,9 @@ namespace TalmeRix
                 switch (param)
                 {
                     case "VoiceRecoginition":
+                        break;
+                    default:
+                        OnCommandBtClicked(this, param);
                         break;
                 }
             }, (arg) =>

@@ -3,23 +3,14 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Networking;
 using DravaRen.Data;
-using DravaRen.Data.AXIUI.AXIUIComponents;
-using DravaRen.Device;
-using DravaRen.Device.IoT;
 using DravaRen.Helpers;
-using DravaRen.Models;
-using DravaRen.Platform;
-using DravaRen.Systems.Managers;
 
-using Microsoft.CognitiveServices.Speech;
-using Microsoft.CognitiveServices.Speech.Audio;
 
 
 using VelleRio.CloudService.Azure;
 using VelleRio.CloudService.Azure.CloudServices;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using Syncfusion.Maui.Buttons;
-using Syncfusion.Maui.PopupLayout;
 using System.Diagnostics;
 using System.Text;
 

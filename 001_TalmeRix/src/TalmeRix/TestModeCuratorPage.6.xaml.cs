@@ -1,4 +1,5 @@
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
+using TalmeRix.GALTEVIA.GALTEVIAComponents.SpecificComponents;
 using TalmeRix.CloudServices;
 using TalmeRix.Helpers;
 using TalmeRix.TableDataEntity.Specific;
@@ -8,7 +9,6 @@ using DeviceService;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Media;
 using Newtonsoft.Json;
@@ -26,7 +26,6 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Input;
-using Windows.Media.Capture;
 using static TalmeRix.TestModeCuratorPage;
 using static DravaRen.Data.DataController;
 using ListView = Microsoft.Maui.Controls.ListView;
@@ -310,33 +309,33 @@ public partial class TestModeCuratorPage : ContentPage
                         CRPEvalEventData data = obj as CRPEvalEventData;
                         switch (data.CRPEvalEventDataKind)
                         {
-                            case (int)CRPEvalEventDataKind.PressStart:
+                            case (int)CRPEvalEventDataKindEnum.ChestCompressionStart:
                                 {
                                     // Raw event fields are scaled for display. Data1 is multiplied
                                     // by 100 to give ms, so a raw 12 shows as 1200ms.
                                     ChatPELTAVIAViewPanelContent.Add("AddTestData", null, $"시작 : D{data.CRPEvalEventDataKind}, 횟수: {data.CRPEvalEventDataIndex} 압박시작시간: {data.CRPEvalEventData1 * 100}ms, HOT:{data.CRPEvalEventData1 * 100}ms ");
                                 }
                                 break;
-                            case (int)CRPEvalEventDataKind.PressCompress:
+                            case (int)CRPEvalEventDataKindEnum.ChestCompressionNthComplete:
                                 {
                                     // Depth and relax height are shown raw in mm. The interval is
                                     // multiplied by 10, so a raw 55 shows as 550ms.
                                     ChatPELTAVIAViewPanelContent.Add("AddTestData", null, $"가슴압박 : D{data.CRPEvalEventDataKind}, 횟수: {data.CRPEvalEventDataIndex} 압박깊이: {data.CRPEvalEventData1}mm, 이완높이:{data.CRPEvalEventData2}mm 압박간견:{data.CRPEvalEventData3 * 10}ms ");
                                 }
                                 break;
-                            case (int)CRPEvalEventDataKind.AIIntervalCompress:
+                            case (int)CRPEvalEventDataKindEnum.ResuscitationStart:
                                 {
                                     ChatPELTAVIAViewPanelContent.Add("AddTestData", null, $"인공호흡시작/간격 : D{data.CRPEvalEventDataKind}, 횟수: {data.CRPEvalEventDataIndex} 인공호흡시작: {data.CRPEvalEventData1 * 100}ms, 인공호흡사이:{data.CRPEvalEventData2 * 100}ms ");
                                 }
                                 break;
-                            case (int)CRPEvalEventDataKind.AIRun:
+                            case (int)CRPEvalEventDataKindEnum.ResuscitationNthInHComplete:
                                 {
                                     // Volume is multiplied by 10 to give ml, inhale by 10 ms and
                                     // breath by 100 ms. A raw volume of 50 shows as 500ml.
                                     ChatPELTAVIAViewPanelContent.Add("AddTestData", null, $"인공호흡 : D{data.CRPEvalEventDataKind}, 횟수: {data.CRPEvalEventDataIndex} 인공호흡량: {data.CRPEvalEventData1 * 10}ml, 흡기:{data.CRPEvalEventData2 * 10}ms, 호흡:{data.CRPEvalEventData3 * 100}ms ");
                                 }
                                 break;
-                            case (int)CRPEvalEventDataKind.AIInjaleComplete:
+                            case (int)CRPEvalEventDataKindEnum.ResuscitationNthExHComplete:
                                 {
                                     ChatPELTAVIAViewPanelContent.Add("AddTestData", null, $"인공호흡 : D{data.CRPEvalEventDataKind}, 횟수: {data.CRPEvalEventDataIndex} 호기: {data.CRPEvalEventData1 * 10}ms");
                                 }

@@ -4,21 +4,14 @@ using System.Linq;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using Azure.Communication.Email;
-using Azure.Messaging.WebPubSub.Client;
-using Azure.Search.Documents.Models;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Views;
 using DeviceService;
-using DravaRen.Api;
-using DravaRen.Api.Http;
-using DravaRen.Api.rest;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using Microsoft.Maui.Media;
 using Newtonsoft.Json.Serialization;
 using Page = Microsoft.Maui.Controls.Page;
-using CommunityToolkit.Maui.Storage;
 
 using Azure;
 using Microsoft.Maui.Storage;
@@ -32,12 +25,8 @@ using System.Resources;
 using Newtonsoft.Json;
 
 using SkiaSharp;
-using DravaRen.Api.ContentApi;
 
 using System.Runtime.CompilerServices;
-using PELTAVIADevice;
-using Maui.BLE.Sample;
-using Azure.Search.Documents.Indexes;
 using Azure.Storage.Blobs;
 
 using Camera.MAUI;
@@ -52,7 +41,6 @@ using Syncfusion.Maui.ListView;
 using Syncfusion.Maui.TabView;
 using Syncfusion.Maui.DataForm;
 
-using CommunityToolkit.Maui.Media;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Converters;
 using System.Data.Common;
@@ -84,18 +72,21 @@ public partial class TestModeCuratorPage : ContentPage
                 {
                     navigationDrawer.IsOpen = false;
                 });
+                OnStartTrainingButtonClicked();
                 break;
             case "RestartCPREval":
                 this.Dispatcher.Dispatch(() =>
                 {
                     navigationDrawer.IsOpen = false;
                 });
+                OnStartEvalButtonClicked();
                 break;
             case "RealtimeCPREval":
                 this.Dispatcher.Dispatch(() =>
                 {
                     navigationDrawer.IsOpen = false;
                 });
+                OnStartReatimeButtonClicked();
                 break;
             case "CheckCPRDevice":
                 if (DeviceService.BluetoothDeviceServiceManager.Instance.IsConnected == true)
@@ -131,17 +122,9 @@ public partial class TestModeCuratorPage : ContentPage
                 break;
             case "DoEvalCPR":
 
-                // Both timers are stopped before the evaluation panel opens, so their updates do
-                // not run alongside the evaluation. "ExitCPREval" stops the same two timers.
+                // Both timers are stopped, as "ExitCPREval" does.
                 this.timer.Stop();
                 this.updatetimer.Stop();
-                this.Dispatcher.Dispatch(() =>
-                {
-                    // The panel is created and animated through the dispatcher, so the UI work
-                    // runs on the main thread.
-                    CPREvalPanel cPREvalPanel = new CPREvalPanel(this);
-                    cPREvalPanel.AnimateToCenter();
-                });
 
                 break;
             case "ExitCPREval":

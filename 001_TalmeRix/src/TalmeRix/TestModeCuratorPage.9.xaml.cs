@@ -18,7 +18,6 @@ using Plugin.BLE.Abstractions.EventArgs;
 using Microsoft.Maui.Storage;
 using Microsoft.Maui.Controls;
 using static Microsoft.Maui.ApplicationModel.Permissions;
-using VelleRio.CloudServices;
 using VelleRio.CloudService.Azure.CloudServices;
 namespace TalmeRix
 {
@@ -77,7 +76,7 @@ namespace TalmeRix
 
 
                         List<string> filteraddress = new List<string>();
-                        // Only entries with a non-empty "LastConnectedDeviceAddress" are used. An
+                        // Only entries with a non-empty "LastConnectedDevice" (the device Id) are used. An
                         // entry without one gets no placeholder row and is not passed to the
                         // connect call.
                         foreach (DravaRen.Data.DataItem s in contentItem.Items)
@@ -87,7 +86,7 @@ namespace TalmeRix
 
                             string devicename = s.Properties.Get("LastConnectedDeviceName") as string;
 
-                            string deviceaddress = s.Properties.Get("LastConnectedDeviceAddress") as string;
+                            string deviceaddress = s.Properties.Get("LastConnectedDevice") as string;
 
 
                             if (!String.IsNullOrEmpty(deviceaddress))
@@ -161,7 +160,7 @@ namespace TalmeRix
 
                             string devicename = s.Properties.Get("LastConnectedDeviceName") as string;
 
-                            string deviceaddress = s.Properties.Get("LastConnectedDeviceAddress") as string;
+                            string deviceaddress = s.Properties.Get("LastConnectedDevice") as string;
 
                             if (!String.IsNullOrEmpty(deviceaddress))
                             {

@@ -8,14 +8,11 @@ using System.Diagnostics;
 using System.Net;
 using CommunityToolkit.Maui.Core;
 using DeviceService;
-using DravaRen.Devices;
 using System.Runtime.CompilerServices;
 using System.Collections.ObjectModel;
 using TalmeRix.Views;
-using Syncfusion.Maui.Core.Carousel;
 using Microsoft.Maui.Dispatching;
 using Syncfusion.Maui.DataForm;
-using NewLine.SharedModels.Entities;
 using DravaRen.Helpers;
 using Microsoft.Maui.Layouts;
 
@@ -114,7 +111,7 @@ public partial class TestModeCuratorPage : ContentPage
                 );
 
         };
-        Loaded += TalmeRixProPage_Loaded;
+        Loaded += ContentPage_Loaded;
     }
 
   
