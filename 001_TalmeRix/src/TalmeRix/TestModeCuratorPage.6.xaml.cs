@@ -1,5 +1,4 @@
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
-using TalmeRix.GALTEVIA.GALTEVIAComponents.SpecificComponents;
 using TalmeRix.CloudServices;
 using TalmeRix.Helpers;
 using TalmeRix.TableDataEntity.Specific;
