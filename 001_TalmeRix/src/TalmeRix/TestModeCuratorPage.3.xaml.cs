@@ -1,14 +1,10 @@
 using System.Diagnostics;
 using System.Text.Json;
-using TalmeRix.ViewModels;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
 using DeviceService;
-using DravaRen.Chat;
 using DravaRen.Data;
 using DravaRen.Helpers;
-using DravaRen.Index;
-using DravaRen.Net;
 using Microsoft.Maui.Devices;
 using Newtonsoft.Json;
 using Syncfusion.Maui.DataForm;
@@ -18,6 +14,7 @@ using System.Windows.Input;
 using Syncfusion.Maui.NavigationDrawer;
 using TalmeRix.AXIUI;
 using Plugin.BLE.Abstractions.Contracts;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Platform;
 using Microsoft.Maui.Storage;
 
@@ -183,6 +180,9 @@ namespace TalmeRix
                 switch (param)
                 {
                     case "VoiceRecoginition":
+                        break;
+                    default:
+                        OnCommandBtClicked(this, param);
                         break;
                 }
             }, (arg) =>
@@ -566,11 +566,11 @@ namespace TalmeRix
 
                                 parsedata.Result = "DataItem";
                                 parsedata.Data = dataItem;
-                                // The reply is sent from the thread pool so the Bluetooth write
-                                // does not block the UI dispatcher.
+                                // The reply goes to this console's micro-code group, as the sibling pages
+                                // send it, from the thread pool so it does not block the UI dispatcher.
                                 await Task.Run(async () =>
                                 {
-                                    await BluetoothDeviceServiceManager.Instance.RequestCRPDeviceInfo(parsedata);
+                                    VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JsonDataController.GetJSONStringFromData(parsedata));
 
                                 });
                             }
