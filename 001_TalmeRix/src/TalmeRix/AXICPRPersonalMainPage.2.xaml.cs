@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Core;
 using DeviceService;
-using DravaRen.AXIUI.AXIUIComponents.CommonComponents;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using Plugin.BLE;

@@ -1,8 +1,8 @@
 using System.ComponentModel;
+using TalmeRix.CloudServices;
 using System.Security.Cryptography;
 using System.Linq;
 using Azure;
-using Azure.Communication.Email;
 using System.Diagnostics;
 
 #if IOS || MACCATALYST
@@ -15,24 +15,16 @@ using Android.Provider;
 using WinRT;
 #endif
 
-using AXIKIOSK.Data;
 using Plugin.BLE.Abstractions.Contracts;
 using System.Xml.Linq;
 using DravaRen.Helpers;
-using TalmeRix.IntentService;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Platform;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
-using TalmeRix.CloudServices;
 using Microsoft.Maui.Controls.Xaml;
-using TalmeRix.Vector;
-using static TalmeRix.AXICPRLegacyMainPage;
 
-using static TalmeRix.BluetoothControlPage;
 
-using static TalmeRix.PELTAVIABookLegacyMainPage;
-using AXIKIOSK.Views;
 using DravaRen.Data;
 using Syncfusion.Maui.Popup;
 using TalmeRix.AXIUI;

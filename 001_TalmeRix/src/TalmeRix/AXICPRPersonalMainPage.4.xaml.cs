@@ -8,7 +8,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Microsoft.CognitiveServices.Speech;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
@@ -17,17 +16,9 @@ using Microsoft.Maui.Networking;
 using Syncfusion.Maui.Buttons;
 using Newtonsoft.Json;
 using DravaRen;
-using DravaRen.AXIUI;
 using DravaRen.Data;
-using DravaRen.Interfaces;
-using DravaRen.Handler;
-using DravaRen.Services;
 using DravaRen.Helpers;
-using DravaRen.AXIUI.AXIUIComponents;
-using DravaRen.AXIUI.AXIUILogics;
-using DravaRen.AXIUI.AXIUIDocuments;
 using VelleRio.CloudService.Azure.TableDataEntity;
-using VelleRio.Models.Common.Components;
 using DeviceService;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
@@ -785,10 +776,8 @@ public partial class AXICPRPersonalMainPage : ContentPage
                     DataItem coomonrootdata = LocalStorageController.Instance.GetCommonDataItem();
                     coomonrootdata.Name = "CysaLix.Net";
                     System.Diagnostics.Trace.WriteLine(string.Format("{0}, {1}", coomonrootdata.Guid, coomonrootdata.Name));
-                    NavigateMicroCPRReSourceCenterPage(null, null);
                     break;
                 case "PROFESSIONAL CURATOR":
-                    NavigateAXICPRPersonalMainPage(null, null);
                     break;
             }
         }

@@ -7,30 +7,6 @@ namespace TalmeRix;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class AXICPRPersonalMainPage : ContentPage
 {
-	public AXICPRPersonalMainPage()
-	{
-		InitializeComponent();
-		// This must come before SetNavigation and the checks below, which read the view model back
-		// through BindingContext.
-		BindingContext = new ViewModels.PersonalInformationViewModel();
-		((ViewModels.PersonalInformationViewModel)this.BindingContext).SetNavigation(Navigation);
-
-		// Ensure the PersonalInformation object and its properties are not null
-		if (((ViewModels.PersonalInformationViewModel)BindingContext).Person != null)
-		{
-			// Debug.WriteLine is compiled only into DEBUG builds, so these lines log nothing in
-			// release.
-			Debug.WriteLine($"Name: {((ViewModels.PersonalInformationViewModel)BindingContext).Person.Name}");
-			Debug.WriteLine($"Organization: {((ViewModels.PersonalInformationViewModel)BindingContext).Person.Organization}");
-			Debug.WriteLine($"Address: {((ViewModels.PersonalInformationViewModel)BindingContext).Person.Address}");
-			Debug.WriteLine($"Phone Number: {((ViewModels.PersonalInformationViewModel)BindingContext).Person.Phone}");
-			Debug.WriteLine($"Email: {((ViewModels.PersonalInformationViewModel)BindingContext).Person.Email}");
-		}
-		else
-		{
-			Debug.WriteLine("Person is null");
-		}
-	}
 
 	private sealed class CardTemplateLoader
 	{

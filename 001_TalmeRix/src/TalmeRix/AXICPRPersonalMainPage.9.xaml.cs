@@ -8,7 +8,7 @@ public partial class AXICPRPersonalMainPage : ContentPage
     /// <summary>
     /// Each call builds fresh views, so no element is shared between results.
     /// </summary>
-    private static object LoadDataTemplate()
+    private static object LoadEvalUserDataTemplate()
     {
         var cCRiAXICPRPersonalMainPage = new RoundRectangle
         {

@@ -16,7 +16,6 @@ using DravaRen.Data;
 using TalmeRix.Helpers;
 using SkiaSharp;
 using Camera.MAUI;
-using VelleRio.Contracts.Service.CPRService;
 using Microsoft.Maui.Graphics;
 
 namespace TalmeRix
@@ -107,6 +106,9 @@ namespace TalmeRix
                     }
                 };
                 InitPage();
+                cprEvalItemsView.ItemTemplate = LoadDataTemplate();
+                btDeviceItemsListView.ItemTemplate = new DataTemplate(() => new CardTemplateLoader().LoadDataTemplate());
+                evalUserItemsListView.ItemTemplate = new DataTemplate(LoadEvalUserDataTemplate);
             }
             catch (Exception exx)
             {

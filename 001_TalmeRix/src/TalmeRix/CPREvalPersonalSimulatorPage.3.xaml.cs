@@ -1,29 +1,14 @@
 using System.ComponentModel;
+using TalmeRix.CloudServices;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using PELTAVIAAppServices.CloudServices.Dtos.Responses;
 using Plugin.BLE.Abstractions.Contracts;
 using Syncfusion.Maui.Charts;
 using Syncfusion.Maui.DataForm;
 using Microsoft.Maui.Graphics;
-using PELTAVIAAppServices.AIServices;
-using PELTAVIAAppServices.CloudServices.Dtos.DBTables;
-using PELTAVIAAppServices.CloudServices.Dtos.Requests;
-using PELTAVIAAppServices.CloudServices.Dtos.Responses;
 using TalmeRix;
 using TalmeRix.AXIUI.AXIUIComponents;
-using TalmeRix.CloudServices;
-using TalmeRix.ViewModels.ExerciseViewModel.cpr;
 using TalmeRix.Views;
-using PELTAVIAAppServices.DataHandlers;
-using PELTAVIAAppServices.ExerciseAIHandlers;
-using PELTAVIAAppServices.ExerciseAIHandlers.cpr;
-using PELTAVIAAppServices.ExerciseAIHandlers.ExNetAdult;
-using PELTAVIADevicesLib.Infrastructures.OptCBLE;
-using PELTAVIADevicesLib.Infrastructures.OptCBLE.Devices;
-using PELTAVIADevicesLib.Infrastructures.OptCBLE.Devices.CompressionSensor;
-using PELTAVIALib.Services;
-using Microsoft.CognitiveServices.Speech;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Devices;
@@ -40,12 +25,6 @@ namespace TalmeRix;
 
 public partial class CPREvalPersonalSimulatorPage : ContentPage
 {
-    /// <summary>
-    /// Lazy defers building the page until Value is first read, and its default mode lets only one
-    /// thread run the factory, so every caller gets the same instance.
-    /// </summary>
-    private static readonly Lazy<CPREvalPersonalSimulatorPage> instanceHolder = new Lazy<CPREvalPersonalSimulatorPage>(() => { return new CPREvalPersonalSimulatorPage(); });
-
     async void progress_loop()
     {
         try
@@ -205,7 +184,7 @@ public partial class CPREvalPersonalSimulatorPage : ContentPage
         public double ErrorCount { get; set; }
     }
 
-    private async void Navigate(string param)
+    private async Task CommandClick(string param)
     {
         switch (param)
         {

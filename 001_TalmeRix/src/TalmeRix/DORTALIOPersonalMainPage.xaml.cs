@@ -1,5 +1,5 @@
-using TalmeRix.DeviceService;
 using CommunityToolkit.Maui;
+using DeviceService;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
 using DravaRen.Helpers;
@@ -9,7 +9,7 @@ using System.Diagnostics;
 
 namespace TalmeRix;
 
-public partial class DORTALIOPersonalMainPage : ContentPage
+public partial class AXICPRPersonalMainPage : ContentPage
 {
     /// <summary>
     /// Copies the tapped trainee onto every panel whose IsSelected is set. A notice is shown once

@@ -11,7 +11,7 @@ public partial class TalmeRixMultiUserPage : ContentPage
 		InitializeComponent();
 	}
 
-	private static View LoadDataTemplate()
+	private static View LoadEvalUserDataTemplate()
 	{
 		var itemGrid = new Grid
 		{

@@ -40,6 +40,7 @@ public partial class TalmeRixMultiUserPage : ContentPage
     {
         NavigateCommand = new Command<string>((string param) =>
         {
+            ExecuteNavigateCommand(param);
         },
         (string arg) => true);
 

@@ -8,7 +8,6 @@ using System;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using VelleRio.CloudService.Azure.CloudServices;
-using VelleRio.CloudService.Azure.IoTServices;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using System.Text;
 
@@ -22,7 +21,6 @@ using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using Syncfusion.Maui.Charts;
 using Syncfusion.Maui.Core;
-using CommunityToolkit.Maui.ImageSources;
 using Syncfusion.Maui.Buttons;
 using Syncfusion.Maui.ListView;
 using Syncfusion.Maui.Popup;
@@ -32,9 +30,7 @@ using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Maui.Core;
 using banditoth.MAUI.DeviceId;
 
-using VelleRio.TableComponentView;
 using System.Numerics;
-using PELTAVIAGraphics;
 using Microsoft.Maui.Controls;
 namespace TalmeRix
 {
@@ -521,7 +517,7 @@ namespace TalmeRix
         {
             if (e.DataItem is EvalUserViewModel userModel)
             {
-                foreach (var eval in CPREvaltems)
+                foreach (var eval in CPREvalltems)
                 {
                     Trace.WriteLine($"{eval.IsSelected} {userModel.EvalUserNameValue}");
                     if (eval.IsSelected)

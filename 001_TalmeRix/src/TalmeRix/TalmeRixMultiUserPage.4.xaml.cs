@@ -1,15 +1,8 @@
 using TalmeRix.Views;
-using AXIUI.Primitives;
-using AXIUI.UIBase.Chat;
 using Camera.MAUI;
-using DeviceService.Widgets;
-using InTheHand.Net;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics.Platform;
-using Microsoft.UI.Xaml.Controls;
-using Microsoft.UI.Xaml.Navigation;
 using Plugin.BLE.Abstractions.Contracts;
-using Shiny;
 using Syncfusion.Maui.Popup;
 using System;
 using System.Collections.Generic;
@@ -22,29 +15,18 @@ using System.Runtime.Intrinsics.X86;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using static SkiaSharp.HarfBuzz.SKShaper;
 using DravaRen.Data;
-using Position = AXIUI.UIBase.Position;
 using RGPopup.Maui;
 using SkiaSharp;
 using System.Data.Common;
 using System.Linq.Expressions;
-using AXIUI.UIBase;
 using Microsoft.Maui.Graphics.Platform;
-using SkiaSharp.Views.Maui;
-using AXIUI.AXIUIComponents.AXIUIComponentDatas;
-using PELTAVIABlueToothManagerService;
-using AXIUI.Util;
 using DeviceService;
 using System.Buffers;
-using AXIUI.UITool;
 using System.ComponentModel.Design;
 using Syncfusion.Pdf;
 using System.Diagnostics.Eventing.Reader;
-using Syncfusion.Maui.Core.Carousel;
-using AXIUI.VectorNodeUI;
 using System.Text;
-using AXIAILib.NetworkUtil;
 using Microsoft.Win32;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 using static Azure.Core.HttpHeader;
@@ -52,14 +34,11 @@ using System.Threading.Tasks;
 using Microsoft.Maui.Graphics;
 using System.Runtime.CompilerServices;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
-using Panel = AXIUI.UIBase.Panel;
 using static Azure.Core.HttpHeader;
-using DeviceService.DataObjects;
 #if WINDOWS
 using Microsoft.Maui.LifecycleEvents;
 using Windows.ApplicationModel.Preview;
 #else
-using Windows.Devices.SerialCommunication;
 #endif
 
 

@@ -1,4 +1,5 @@
 using CommunityToolkit.Maui.Core;
+using TalmeRix.CloudServices;
 using DeviceService;
 using Microsoft.Maui.Networking;
 using DravaRen.Helpers;
@@ -7,7 +8,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.ApplicationModel;
 using System.ComponentModel;
-using DravaRen.CommunicationServices;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
 using DravaRen.Data;
@@ -15,7 +15,6 @@ using Plugin.BLE.Abstractions.EventArgs;
 using Plugin.BLE.Abstractions.Contracts;
 using Microsoft.Maui.Storage;
 using TalmeRix.Helpers;
-using TalmeRix.CloudServices;
 
 using System.ComponentModel;
 using System.Net.WebSockets;

@@ -1,14 +1,12 @@
 using CommunityToolkit.Maui.Views;
+using DeviceService;
+using TalmeRix.CloudServices;
+using TalmeRix.TableDataEntity.Specific;
 using DravaRen.Data;
 using DravaRen.Helpers;
-using TalmeRix.CloudServices;
-using TalmeRix.Controls.AIService.GPTService;
-using TalmeRix.DeviceService;
 using TalmeRix.Helpers;
-using TalmeRix.ViewModels;
 
 using Plugin.BLE.Abstractions.Contracts;
-using CommunityToolkit.Maui.Storage;
 using Newtonsoft.Json;
 using RGPopup.Maui.Extensions;
 using System.Diagnostics;
@@ -21,10 +19,8 @@ using System.Timers;
 using DateTime = System.DateTime;
 using File = System.IO.File;
 using ApplicationModel = Microsoft.Maui.ApplicationModel;
-using CommunityToolkit.Maui.Media;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
 using TalmeRix.Views;
-using TalmeRix.TableDataEntity.Specific;
 using System.Linq;
 using Microsoft.Maui.Media;
 using System.Net.Mail;

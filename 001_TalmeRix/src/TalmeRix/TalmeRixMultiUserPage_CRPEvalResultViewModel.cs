@@ -1,4 +1,3 @@
-using TalmeRix.ViewModels;
 using DravaRen.Data;
 using System;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using TalmeRix.ViewModels;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
