@@ -9,6 +9,41 @@ public partial class TalmeRixMultiUserPage : ContentPage
 	public TalmeRixMultiUserPage()
 	{
 		InitializeComponent();
+
+		// Wiring as in AXICPRPersonalMainPage: BLE manikins, serial manikins, network icon, commands.
+		DeviceService.BluetoothDeviceServiceManager.Instance.DeviceFound += Instance_DeviceFound;
+		DeviceService.BluetoothDeviceServiceManager.Instance.DeviceConnected += Instance_DeviceConnected;
+		DeviceService.BluetoothDeviceServiceManager.Instance.DeviceRead += Instance_DeviceRead;
+		DeviceService.MAUISerialServiceManager.Instance.DeviceRead += OnMessageReceived;
+		Connectivity.ConnectivityChanged += (sender, e) =>
+		{
+			InternetConnectionIocon = e.NetworkAccess == NetworkAccess.Internet ? "internet_connection.png" : "internet_connection_x.png";
+			OnPropertyChanged(nameof(InternetConnectionIocon));
+		};
+		InitPage();
+		cprEvalItemsView.ItemTemplate = new DataTemplate(() => (View)LoadDataTemplate());
+		evalUserItemsListView.ItemTemplate = new DataTemplate(LoadEvalUserDataTemplate);
+
+		timer = Dispatcher.CreateTimer();
+		updatetimer = Dispatcher.CreateTimer();
+		// 20 s without compressions ends the evaluation's recording and clears the cards.
+		timerTimElpased = Dispatcher.CreateTimer();
+		timerTimElpased.Interval = TimeSpan.FromSeconds(20);
+		timerTimElpased.Tick += async (s, e) =>
+		{
+			timerTimElpased.Stop();
+			if (cameraView.NumCamerasDetected > 0 && cameraView.Camera != null)
+			{
+				await cameraView.StopRecordingAsync();
+				_isvideorecorderenable = false;
+				recordStatus.Source = "stoprecord_64.png";
+			}
+			startEvalMessage.IsVisible = false;
+			foreach (var item in CPREvalltems)
+			{
+				item.InitView();
+			}
+		};
 	}
 
 	private static View LoadEvalUserDataTemplate()

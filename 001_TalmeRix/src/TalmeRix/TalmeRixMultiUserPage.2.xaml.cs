@@ -378,11 +378,10 @@ public partial class TalmeRixMultiUserPage : ContentPage
                                 {
                                     await this.CheckAndRequestStorageReadPermission();
                                     this._isplayed = false;
-                                    this.cameraView2.SelectedVideoQuality = CameraVideoQuality.LowQVGA;
 
                                     try
                                     {
-                                        await this.cameraView2.Camera.StartVideoRecording(Path.Combine(CurrentCPREnvData.CPRVideoRecordPath, "temp.mp4"));
+                                        await this.cameraView2.StartRecordingAsync(Path.Combine(FileSystem.CacheDirectory, "temp.mp4"));
 
                                         await Task.Delay(2000);
                                         // If starting the recording throws, this line is skipped
