@@ -834,7 +834,7 @@ public partial class AXICPRPersonalMainPage : ContentPage
                                     parseretult.Data = newitem;
                                     await Task.Run(async () =>
                                     {
-                                        await DeviceService.BluetoothDeviceServiceManager.Instance.RequestCommand(parseretult);
+                                        WeakReferenceMessenger.Default.Send(new DeviceMessage(parseretult));
                                     });
 
                                 }

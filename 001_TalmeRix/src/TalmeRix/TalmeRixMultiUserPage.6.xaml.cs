@@ -35,12 +35,9 @@ using Point = Microsoft.Maui.Graphics.Point;
 using Camera.MAUI;
 using Microsoft.Maui.Layouts;
 using Syncfusion.Maui.Charts;
-using TextAlignment = Microsoft.Maui.Graphics.TextAlignment;
 using VerticalAlignment = Microsoft.Maui.Graphics.VerticalAlignment;
 using Syncfusion.Maui.ListView;
-using Mode = DeviceService.Mode;
 using static TalmeRix.TalmeRixMultiUserPage;
-using UPath = MicroPlatform.Data.UPath;
 using Syncfusion.Pdf;
 using SkiaSharp;
 #if __MACOS__

@@ -36,7 +36,7 @@ public partial class TalmeRixMultiUserPage : ContentPage
     public string MicroQRCode { get; set; } = "https://www.curator-portal.example/default";
     public string InternetConnectionIocon { get; set; } = "internet_connection.png";
     public string BluetoothConnectionIocon { get; set; } = "disconnect_b_50.png";
-    public ICommand NavigateCommand { get; set; }
+    public Command NavigateCommand { get; set; }
     public ICommand MDXContentItemCommand { get; set; }
     public ObservableCollection<CPRData> CPRDataList { get; set; }
     public ObservableCollection<CPRData> CPRBCDataList { get; set; }

@@ -24,7 +24,6 @@ using TalmeRix.Views;
 using System.Linq;
 using Microsoft.Maui.Media;
 using System.Net.Mail;
-using TalmeRix.Services;
 namespace TalmeRix;
 
 public partial class TalmeRixMultiUserPage : ContentPage
