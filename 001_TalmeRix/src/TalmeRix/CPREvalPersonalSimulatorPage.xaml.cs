@@ -372,7 +372,7 @@ public partial class CPREvalPersonalSimulatorPage : ContentPage
     /// closest one. Missing timestamps count as the current time; parse errors are logged and give
     /// null.
     /// </summary>
-    private DataItem GetOffsetDataItem(DateTime start, TimeSpan span, DateTime? last)
+    private DataItem GetOffsetDataItem(DateTime start, TimeSpan span, DateTime? last = null)
     {
         try
         {
