@@ -16,7 +16,6 @@ using Microsoft.Maui.Storage;
 using Azure.Data.Tables;
 using Azure;
 using Azure.Storage.Blobs;
-using Azure.Communication.Email;
 using Newtonsoft.Json;
 using Plugin.BLE.Abstractions.Contracts;
 using CommunityToolkit.Maui.Converters;
@@ -32,7 +31,7 @@ using TalmeRix.Helpers;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
 
 namespace TalmeRix;
-    public partial class TalmeRixKioskModePage : ContentPage, INotifyPropertyChanged
+    public partial class TalmeRixKioskPublicModePage : ContentPage, INotifyPropertyChanged
     {
         /// <summary>
         /// Builds a new Command on every read of the property, so two reads give two distinct
@@ -792,10 +791,10 @@ namespace TalmeRix;
                                                         LocalStorageController.Instance.SaveAXICPRDataItem();
                                                     }
 
-                                                    foreach (var item in this.CPREvalltems)
+                                                    foreach (var olditem in this.CPREvalltems)
                                                     {
-                                                        await BluetoothDeviceServiceManager.Instance.Disconnect(item.Device);
-                                                        item.Dispose();
+                                                        await BluetoothDeviceServiceManager.Instance.Disconnect(olditem.Device);
+                                                        olditem.Dispose();
                                                     }
                                                     this.CPREvalltems.Clear();
 
@@ -993,7 +992,7 @@ namespace TalmeRix;
                             {
                                 // Uses MainPage navigation inside Dispatch, not Shell as
                                 // "ViewVideo" does. The push is not awaited.
-                                MainPage.Navigation.PushModalAsync(new NavigationPage(new CPREducationPage()),false);
+                                Application.Current.MainPage.Navigation.PushModalAsync(new NavigationPage(new CPREducationPage()),false);
                             });
                             
                         }
@@ -1239,4 +1238,9 @@ namespace TalmeRix;
                 // start.
                 System.Diagnostics.Trace.WriteLine(string.Format("NavigateCommand = {0}", param));
             });
+    
+        // The play/stop toggle follows the player's own state.
+        bool videoInPlay => this.mediaElement.CurrentState == CommunityToolkit.Maui.Core.Primitives.MediaElementState.Playing;
+        void MediaElement_MediaOpened(object sender, EventArgs e) => Trace.WriteLine("MediaOpened");
+        void MediaElement_MediaEnded(object sender, EventArgs e) => Trace.WriteLine("MediaEnded");
     }

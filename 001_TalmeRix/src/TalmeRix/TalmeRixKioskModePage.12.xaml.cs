@@ -1,4 +1,3 @@
-using TalmeRix.Controls;
 using TalmeRix.Helpers;
 using CommunityToolkit.Maui.Core.Platform;
 using DeviceService;
@@ -10,7 +9,7 @@ using System.Diagnostics;
 namespace TalmeRix;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
-public partial class TalmeRixKioskModePage : ContentPage
+public partial class TalmeRixKioskPublicModePage : ContentPage
 {
     private async void OnDevice_RawDataParser(object sender, DeviceService.DeviceEventArgs e)
     {

@@ -1,10 +1,7 @@
-using BTSerialServices;
 using CommunityToolkit.Maui.Views;
 using DravaRen;
 using DravaRen.Data;
-using DravaRen.Device;
 using DravaRen.Helpers;
-using DravaRen.Messager.WebPubSub;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
 using RGPopup.Maui.Extensions;
@@ -28,7 +25,7 @@ namespace TalmeRix
             /// compression and breathing events. It saves the record and raw stream locally, adds a
             /// summary to CPREvalResults, and then hands the summary to the cloud overload.
             /// </summary>
-            async Task UpdateOnCloud(string file, DateTime date) 
+            async Task BuildDataOnStorage(DateTime date, string file) 
             {
                 // Data is replaced on every call. Its Guid names both saved files and the local
                 // summary entry.
@@ -44,7 +41,7 @@ namespace TalmeRix
                 // the summary copies whatever Get returns for it.
                 switch (CurrentCPRCommKind)
                 {
-                    case CPRCommKind.BLE: Data.Properties.Set("DeviceID", Device?.Id.ToString()); break;
+                    case CPRCommKind.Bluetooth: Data.Properties.Set("DeviceID", Device?.Id.ToString()); break;
                     case CPRCommKind.BluetoothSerial: Data.Properties.Set("DeviceID", BTSDevice?.DeviceID); break;
                 }
 
@@ -413,7 +410,7 @@ namespace TalmeRix
                 using var stream = new MemoryStream(imageData);
                 {
                     using var bitmap = SKBitmap.Decode(stream);
-                    using var resized = bitmap.Resize(new SKImageInfo(width, height), SKFilterQuality.High);
+                    using var resized = bitmap.Resize(new SKImageInfo(width, height), new SKSamplingOptions(SKCubicResampler.Mitchell));
 
                     using (var image = SKImage.FromBitmap(resized))
                     using (var output = new MemoryStream())

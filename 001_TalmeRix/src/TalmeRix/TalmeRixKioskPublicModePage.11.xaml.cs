@@ -8,36 +8,24 @@ using System.Windows.Input;
 
 using Azure.Data.Tables;
 
-using TalmeRix.Kiosk.PublicMode;
-using TalmeRix.Models;
-using TalmeRix.Models.DataItem;
-using TalmeRix.Models.DataTools;
-using TalmeRix.PublicMode.Data;
 using TalmeRix.TableDataEntity;
 using TalmeRix.TableDataEntity.Specific;
-using TalmeRix.ViewModels;
 using TalmeRix.Views;
 
 using Camera.MAUI;
 
-using ChartAndGraphForMaui;
 
-using ChartAndGraphForMaui.Charts;
 
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Views;
 
-using Microsoft.CognitiveServices.Speech;
 using Microsoft.Maui.Accessibility;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Platform;
-using Microsoft.UI.Xaml;
-using Microsoft.Windows.ApplicationModel.Resources;
 
 using DravaRen.Data;
 using DravaRen.Helpers;
-using DravaRen.Service.PELTAVIAHub;
 
 using Newtonsoft.Json;
 
@@ -52,7 +40,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
     /// <summary>
     /// 答案面板视图模型
     /// </summary>
-    public class AnswerPanel : ObservableObject
+    public partial class AnswerPanel : ObservableObject
     {
         /// <summary>
         /// 答案2文本属性

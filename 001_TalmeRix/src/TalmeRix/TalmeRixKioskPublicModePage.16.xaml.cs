@@ -12,34 +12,20 @@ using DeviceService;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using CommunityToolkit.Maui.Core.Platform;
 using Microsoft.Maui.Media;
-using Windows.Media.SpeechSynthesis;
-using Windows.Media.Playback;
-using Windows.Media.Core;
-using Windows.Media.Audio;
 using Microsoft.Maui.Layouts;
-using Windows.ApplicationModel.Email;
-using DravaRen.API.ClovaSpeech;
 using static System.Net.Mime.MediaTypeNames;
-using DeviceService.BluetoothDevices;
 using Newtonsoft.Json;
 using System.Threading.Channels;
-using VelleRio.Extensions;
-using TalmeRix.Peripherals;
-using Windows.ApplicationModel.VoiceCommands;
 using Microsoft.Maui.Platform;
-using SharedConstantsCore.Parsers;
 using static Azure.Core.HttpHeader;
 using Azure;
 using Azure.Data.Tables;
 using Microsoft.Maui.ApplicationModel;
-using Windows.ApplicationModel.Calls;
 using TalmeRix.Views;
 using TalmeRix.AXIUI.AXIUIComponents;
 using Microsoft.Maui.Animations;
 using Microsoft.Maui.Storage;
 using VelleRio;
-using BIOS.Helpers;
-using Windows.Media.Effects;
 #if WINDOWS
 #endif
 #if ANDROID

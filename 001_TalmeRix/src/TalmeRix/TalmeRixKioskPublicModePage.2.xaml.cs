@@ -16,7 +16,6 @@ using DravaRen.Helpers;
 
 using Newtonsoft.Json.Linq;
 
-using VelleRio.CloudService.Azure.BlobServices;
 using VelleRio.CloudService.Azure.CloudServices;
 using VelleRio.CloudService.Azure.TableDataEntity;
 

@@ -1,15 +1,10 @@
-using TalmeRix.Data.PlatformDevices.PlatformData;
 using TalmeRix.Helpers;
 using TalmeRix.Services;
-using TalmeRix.Services.UpdateService;
-using TalmeRix.PopupViews;
-using PELTAVIAImageManageTool.Popups;
 using CommunityToolkit.Maui.Core;
 using DeviceService;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Controls;
 using TalmeRix.AXIUI.AXIUIComponents;
-using DravaRen.ContentFlow;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using Microsoft.Maui.ApplicationModel;
@@ -24,54 +19,26 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Runtime.ConstrainedExecution;
-using TensorFlowLiteTaskVision;
-using Syncfusion.Maui.Core.Carousel;
 using Syncfusion.Maui.ListView;
-using NodaTime.TimeZones;
-using NodaTime.Text;
-using NodaTime.Testing;
-using NodaTime.Annotations;
-using NodaTime.Xml;
 using System.Runtime.Intrinsics.Arm;
 using Exception = System.Exception;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
-using TalmeRix.Services.CloudService;
-using TalmeRix.App;
 using Microsoft.Maui.Hosting;
-using TalmeRix.Services.PELTAVIAPublicService;
 using NavigationPage = Microsoft.Maui.Controls.NavigationPage;
-using ICSharpCode.SharpZipLib.Core;
-using TalmeRix.Resources.Service.CloudService;
 using CommunityToolkit.Mvvm.ComponentModel;
-using VelleRio.CloudService.PeltaviaWASM;
 using TalmeRix.AXIUI;
-using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.Maui.ApplicationModel.Communication;
 using CommunityToolkit.Maui.Views;
-using Syncfusion.Maui.DataForm.Helper;
-using NodaTime;
-using DocumentFormat.OpenXml;
 using System.Threading.Tasks;
 using Microsoft.Maui.Dispatching;
-using ICSharpCode.SharpZipLib.Zip;
-using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents.TalmeRixPublicKiosk;
 using Syncfusion.Maui.Popup;
-using Camera.MAUI.ZXingHelper;
 using Syncfusion.Maui.DataForm;
-using PELTAVIAApp.AXIUI.AXIUIComponents;
-using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents.TalmeRixAdminKiosk;
-using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents.TalmeRix;
 using System.Security.Cryptography;
 
 namespace TalmeRix;
 
 public partial class TalmeRixKioskPublicModePage
 {
-    public class CPRData
-    {
-        public string Name { get; set; }
-        public string Value { get; set; }
-    }
     /// <summary>
     /// CanUpdate is refreshed and notified on both branches, so the update button follows the
     /// service's current state.
@@ -169,6 +136,7 @@ public partial class TalmeRixKioskPublicModePage
         OnPropertyChanged(nameof(CustomBrushes));
         CPRDataList.Clear();
     }
+    int _notreceivedtimelimit;
     /// <summary>
     /// Every read from a device restarts the no-data limit at 1000 * 5 = 5000.
     /// </summary>

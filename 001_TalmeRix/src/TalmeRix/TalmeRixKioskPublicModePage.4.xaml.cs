@@ -1,6 +1,4 @@
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Core.Extensions;
-using CommunityToolkit.Maui.Storage;
 using System;
 
 using System.Threading.Tasks;
@@ -13,16 +11,13 @@ using VelleRio.CloudService.Azure;
 using VelleRio.CloudService.Azure.CloudServices;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using System.Collections.Generic;
-using Azure.Communication.Email;
 using Azure;
-using Camera.MAUI.ZXing;
 using System.Diagnostics;
 using Syncfusion.Maui.Popup;
 using Syncfusion.Maui.Buttons;
 using DeviceService;
 
 using DravaRen.Data;
-using CommunityToolkit.Maui.Extensions;
 
 using System.Drawing;
 using System.Linq;
@@ -37,7 +32,6 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
     public ICommand CancelPopupAcceptCommand { get; set; }
     public ICommand CompletePopupAcceptCommand { get; set; }
     public ICommand RestartEvalPopupAcceptCommand { get; set; }
-    public ICommand NavigateCommand { get; set; }
     public ICommand MDXContentItemCommand { get; set; }
     public PELTAVIACuratorDataEntity CurrentPELTAVIACuratorDataEntity { get; set; }
     async void CancelEvalPopupAccept()

@@ -6,18 +6,13 @@ using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using DeviceService;
-using DravaRen.Controls;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using Microsoft.Maui.Graphics;
 using VelleRio.CloudService.Azure;
 using VelleRio.CloudService.Azure.CloudServices;
-using VelleRio.CloudService.Azure.Entity.BlobData;
 using VelleRio.CloudService.Azure.TableDataEntity;
-using VelleRio.CloudService.Azure.TabularData;
-using VelleRio.CloudService.Models;
 using Plugin.BLE.Abstractions.Contracts;
-using Syncfusion.Maui.Charts.Exporting;
 using Syncfusion.Maui.NavigationDrawer;
 namespace TalmeRix
 {
@@ -29,19 +24,6 @@ namespace TalmeRix
             CompletePopupAcceptCommand = new Command(CompleteEvalPopupAccept);
             RestartEvalPopupAcceptCommand = new Command(RestartEvalPopupAccept);
 
-            NavigateCommand = new Command<string>(
-    execute: async (string param) =>
-    {
-        switch (param)
-        {
-            case "VoiceRecoginition":
-                break;
-
-            default:
-                break;
-        }
-    },
-    canExecute: (arg) => { bool result = true; switch (arg) { case "VoiceRecoginition": break; default: break; } return result; });
             MDXContentItemCommand = new Command<object>(
             execute: async (object param) =>
             {
@@ -394,9 +376,8 @@ namespace TalmeRix
                                 var isok = await DeviceService.BluetoothDeviceServiceManager.Instance.ConnectKnown(
                     new Guid(selecteditem.ActiveDeviceUUID));
 
-                                // Only a null result from ConnectKnown falls back to a scan by the
-                                // panel's name. A false result skips the scan.
-                                if (isok is null)
+                                // A failed ConnectKnown falls back to a scan by the panel's name.
+                                if (!isok)
                                 {
                                     List<string> deviceNames = new List<string>()
             {
@@ -613,7 +594,6 @@ namespace TalmeRix
                     this.OnPropertyChanged("CPREvalItem");
                 });
             });
-            NavigateCommand.ChangeCanExecute();
         }
 
 

@@ -7,11 +7,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using Azure;
 using Newtonsoft.Json;
-using Microsoft.CognitiveServices.Speech;
-using Microsoft.CognitiveServices.Speech.Audio;
-using YoutubeExplode;
-using YoutubeExplode.Common;
-using YoutubeExplode.Videos.Streams;
 
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -28,7 +23,6 @@ using CommunityToolkit.Maui.Core.Primitives;
 using RGPopup.Maui.Pages;
 using RGPopup.Maui.Services;
 
-using TalmeRix.DeviceService;
 
 using VelleRio.CloudService.Azure.TableDataEntity;
 using TalmeRix.CloudServices;

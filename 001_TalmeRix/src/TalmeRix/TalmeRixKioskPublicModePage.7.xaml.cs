@@ -12,9 +12,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Graphics;
 using DravaRen.Data;
-using DravaRen.Devices;
-using DravaRen.Interface;
-using DravaRen.ViewModels;
 using Microsoft.Maui.Storage;
 using DravaRen.Helpers;
 
@@ -22,42 +19,6 @@ namespace TalmeRix;
 
 public partial class TalmeRixKioskPublicModePage : ContentPage
 {
-    IDispatcherTimer timerTimElpased;
-    bool _isplayed = false;
-    int _videoplayIndex = 0;
-    bool _statuscommandrequest = false;
-    bool _isvideorecorderenable = false;
-
-    List<string> _videolist;
-
-    public static TalmeRixKioskPublicModePage Instance { get; } = null;
-    public bool IsStandByMode { get; set; } = false;
-    public ObservableCollection<CPREvalPanel> CPREvalltems { get; set; } = new ObservableCollection<CPREvalPanel>();
-
-    public string MicroCodeLink { get; set; }
-
-    public ICommand NavigateCommand { get; set; }
-    public AnswerPanel CurrentAnswerPanel { get; set; } = null;
-
-    public string UserName { get; set; } = null;
-    public string Version { get; set; } = null;
-    public bool HasAREval { get; set; } = false;
-    public string TimestampString { get; set; } = null;
-    public string DurationString { get; set; } = null;
-
-    public int MaxCycleCount { get; set; } = 0;
-    public int MAXARRunCount { get; set; } = 0;
-    public int MAXCCRunCount { get; set; } = 0;
-
-    public int TotalCPRLevel { get; set; } = 0;
-    public int TotalCCLevel { get; set; } = 0;
-    public int TotalCCCLevel { get; set; } = 0;
-    public int TotalCCRLevel { get; set; } = 0;
-    public int TotalCCILevel { get; set; } = 0;
-    public int TotalCCPLevel { get; set; } = 0;
-    public int TotalARLevel { get; set; } = 0;
-    public int TotalHOTLevel { get; set; } = 0;
-    public int TotalCCFLevel { get; set; } = 0;
     /// <summary>
     /// Resets the result view to zero scores and green grades. It also fills the result list with
     /// the four compression kinds at level 0, so the chart keeps its rows before any evaluation

@@ -1,11 +1,7 @@
-using TalmeRix.AXIUI.PELTAVIAComponents;
 using TalmeRix.AXIUI.AXIUIComponents;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
-using TalmeRix.Components;
 using TalmeRix.Helpers;
-using TalmeRix.MDXAXICPRViews;
 using TalmeRix.TableDataEntity.Specific;
-using TalmeRix.TableDataEntity.Survey;
 using TalmeRix.Views;
 using CommunityToolkit.Maui.Views;
 using DeviceService;

@@ -8,7 +8,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Media;
 using DravaRen.Helpers;
-using DravaRen.Services;
 using Syncfusion.Drawing;
 using Syncfusion.Maui.ProgressBar;
 using Syncfusion.Pdf;
