@@ -155,6 +155,11 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
         /// 用于显示评估用户的年龄
         /// </summary>
         public int Age { get; set; }
+        // The device and visitor a DeviceMessage links to a panel (InitPage).
+        public string DeviceUUID { get; set; }
+        public string UserName { get; set; }
+        public string UserGuid { get; set; }
+        public string UserContact { get; set; }
         
         /// <summary>
         /// 描述信息

@@ -8,6 +8,7 @@ using TalmeRix.Helpers;
 using DravaRen.Helpers;
 using DravaRen.Data;
 using VelleRio.CloudService.Azure;
+using VelleRio.CloudService.Azure.CloudServices;
 using DeviceService;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using CommunityToolkit.Maui.Core.Platform;
@@ -162,7 +163,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                             await Task.Run(async () =>
                             {
                                 await Task.Delay(100);
-                                CloudServices.MicroPlatformPubSub.Instance.SendTo(
+                                MicroPlatformPubSub.Instance.SendTo(
                                     BluetoothDeviceServiceManager.Instance.CurrentMicroCode,
                                     JSONDataController.GetJSONStringFromData(parsedata));
                             });
@@ -198,7 +199,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
 
                         if (!string.IsNullOrEmpty(dataItem.Guid))
                         {
-                            var RomotereservertioDataInfolist = await CloudServices.PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByRowkeyAsync(dataItem.Guid);
+                            var RomotereservertioDataInfolist = await PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByRowkeyAsync(dataItem.Guid);
                             if (RomotereservertioDataInfolist != null)
                             {
                                 switch (RomotereservertioDataInfolist.ReservationStatus)

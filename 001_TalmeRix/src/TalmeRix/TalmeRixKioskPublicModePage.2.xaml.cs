@@ -294,6 +294,14 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
             BluetoothDeviceServiceManager.Instance.DeviceDisconnected += Instance_DeviceDisconnected;
             BluetoothDeviceServiceManager.Instance.DeviceConnectionLost += Instance_DeviceConnectionLost;
             BluetoothDeviceServiceManager.Instance.DeviceScanTimeout += Instance_DeviceScanTimeout;
+            // Parsed manikin readings go to the panels; the main-screen link, the update check and
+            // popup closes are joined as TalmeRixProPage joins them.
+            BluetoothDeviceServiceManager.Instance.DeviceRead += OnDevice_RawDataParser;
+            ServiceBLEManager.Instance.DeviceRead += ServiceBLEManager_DeviceRead;
+            ServiceBLEManager.Instance.DeviceConnected += ServiceBLEManager_DeviceConnected;
+            Services.UpdateServiceManager.Instance.CanUpdateArrived += Instance_CanUpdateArrived;
+            _ = Services.UpdateServiceManager.Instance.ExecuteAsync();
+            RGPopup.Maui.Services.PopupNavigation.Instance.Popped += Instance_Popped;
 
             MAUISerialServiceManager.Instance.DeviceRead += Instance_SerialDeviceRead;
             MAUISerialServiceManager.Instance.DeviceConnected += Instance_SerialDeviceConnected;

@@ -45,14 +45,14 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                 CPRDeviceCommand command = new CPRDeviceCommand() { Command = "CancelReservation" };
                 ParserResult rcdata = new ParserResult() { Result = "CPRDeviceCommand", Data = command };
                 await ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(rcdata));
-                CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(rcdata));
+                MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(rcdata));
 
             }
             else
             {
                 CPRDeviceCommand command = new CPRDeviceCommand() { Command = "CancelReservation" };
                 ParserResult rcdata = new ParserResult() { Result = "CPRDeviceCommand", Data = command };
-                CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(rcdata));
+                MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(rcdata));
             }
 
 
@@ -168,7 +168,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
     {
         if (!string.IsNullOrEmpty(editUserName.Text))
         {
-            var entity = await CloudServices.PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByReservationCodeAsync(editUserName.Text, CurrentPELTAVIACuratorDataEntity?.RowKey);
+            var entity = await PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByReservationCodeAsync(editUserName.Text, CurrentPELTAVIACuratorDataEntity?.RowKey);
             if (entity != null)
             {
                 editUserName.Unfocus();
@@ -258,34 +258,12 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                 reservationmessage.Properties.Set<string>("IsMasterMessage", $"True");
 
                                 ParserResult data = new ParserResult() { Result = "UserReservationRequest", Data = reservationmessage };
-                                CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(data));
+                                MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(data));
 
 
                                 InitReservationTimer(entity.ReservationStartDate, entity.ReservationEndDate);
 
-                                this.Dispatcher.Dispatch(async () =>
-                                {
-                                    _videoplayIndex = 0;
-                                    SetVideoIndex();
-
-                                    if (ServiceBLEManager.Instance.IsConnected)
-                                    {
-                                        CPRDeviceCommand command = new CPRDeviceCommand() { Command = "StartVideEducation" };
-                                        ParserResult rcdata = new ParserResult() { Result = "CPRDeviceCommand", Data = command };
-                                        await ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(rcdata));
-                                        SystemMessageHelper.ToastMessage($"메인화면에서 비디오가 플레이됩니다.", CommunityToolkit.Maui.Core.ToastDuration.Long);
-                                    }
-                                    else
-                                    {
-                                        string filename = _videolist[_videoplayIndex];
-                                        if (System.IO.File.Exists(System.IO.Path.Combine(FileSystem.CacheDirectory, filename)))
-                                        {
-                                            mediaElement.Source = CommunityToolkit.Maui.Views.MediaSource.FromFile(System.IO.Path.Combine(FileSystem.CacheDirectory, filename));
-                                            mediaElement.ShouldAutoPlay = true;
-                                            mediaElement.Play();
-                                        }
-                                    }
-                                });
+                                this.Dispatcher.Dispatch(InformationSync);
 
                             }
 
@@ -321,6 +299,33 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                 SystemMessageHelper.ToastMessage($"현재 위치의 부스에서 예약코드를 확인할수 없습니다.", ToastDuration.Long);
                 await TextToSpeech.Default.SpeakAsync($"현재 위치의 부스에서 예약코드를 확인할수 없습니다.");
                 await TextToSpeech.Default.SpeakAsync($"부스위치와 예약코드를 확인하세요");
+            }
+        }
+    }
+    /// <summary>
+    /// Starts the education video of a confirmed check-in: on the main screen when the service
+    /// link is up, otherwise here from the cache.
+    /// </summary>
+    async void InformationSync()
+    {
+        _videoplayIndex = 0;
+        SetVideoIndex();
+
+        if (ServiceBLEManager.Instance.IsConnected)
+        {
+            CPRDeviceCommand command = new CPRDeviceCommand() { Command = "StartVideEducation" };
+            ParserResult rcdata = new ParserResult() { Result = "CPRDeviceCommand", Data = command };
+            await ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(rcdata));
+            SystemMessageHelper.ToastMessage($"메인화면에서 비디오가 플레이됩니다.", CommunityToolkit.Maui.Core.ToastDuration.Long);
+        }
+        else
+        {
+            string filename = _videolist[_videoplayIndex];
+            if (System.IO.File.Exists(System.IO.Path.Combine(FileSystem.CacheDirectory, filename)))
+            {
+                mediaElement.Source = CommunityToolkit.Maui.Views.MediaSource.FromFile(System.IO.Path.Combine(FileSystem.CacheDirectory, filename));
+                mediaElement.ShouldAutoPlay = true;
+                mediaElement.Play();
             }
         }
     }

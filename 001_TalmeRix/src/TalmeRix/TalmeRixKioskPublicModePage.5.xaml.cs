@@ -572,18 +572,20 @@ namespace TalmeRix
                 });
             });
             // Links a registered evaluation user to the panel whose active device sent the
-            // message. Both lookups compare the device id as a string.
+            // message. Both lookups compare the device id as a string. Pub-sub messages arrive
+            // here too and go to OnPELTAVIASubscribeMessage.
             WeakReferenceMessenger.Default.Register<DeviceMessage>(this, (r, m) =>
             {
                 Dispatcher.Dispatch(async () =>
                 {
-                    if (EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(m.Device.Id.ToString())) != null)
+                    OnPELTAVIASubscribeMessage(this, new DeviceEventArgs { Param = m.Value });
+                    if (m.Value?.Data is Plugin.BLE.Abstractions.Contracts.IDevice device && EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(device.Id.ToString())) != null)
                     {
                         EvalUserViewModel userItem =
-                        EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(m.Device.Id.ToString()));
+                        EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(device.Id.ToString()));
                         // A user entry without a matching panel is ignored. The property change is
                         // raised in every case.
-                        var item = CPREvalltems.FirstOrDefault(x => x.ActiveDeviceUUID.Equals(m.Device.Id.ToString()));
+                        var item = CPREvalltems.FirstOrDefault(x => x.ActiveDeviceUUID.Equals(device.Id.ToString()));
                         if (item is not null)
                         {
                             item.EvalUserName = userItem.UserName;
@@ -691,7 +693,7 @@ namespace TalmeRix
 
                         // The pub/sub send is not awaited. The mode change goes ahead without
                         // waiting for delivery or for any failure.
-                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         // Even on a cancel, a BLE-connected session with finished video and at
                         // least one record goes to Complete mode. Without BLE, a cancel always
@@ -716,7 +718,7 @@ namespace TalmeRix
                             Result = "CPRDeviceCommand",
                             Data = command
                         };
-                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         await this.SetCheckCPROperationMode(CPROperationState.StandBy, true);
                     }
@@ -748,7 +750,7 @@ namespace TalmeRix
                         };
                         await DeviceService.ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(result));
 
-                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         if (CanCompleteEvalMode)
                         {
@@ -770,7 +772,7 @@ namespace TalmeRix
                             Result = "CPRDeviceCommand",
                             Data = command
                         };
-                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         if (CanCompleteEvalMode)
                         {

@@ -27,6 +27,7 @@ using RGPopup.Maui.Services;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using TalmeRix.CloudServices;
 using VelleRio.CloudService.Azure.CloudServices;
+using DeviceService;
 using System.Net;
 using System.Text.Json;
 
@@ -795,6 +796,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
     {
         Dispatcher.Dispatch(() =>
         {
+            CheckRegisteration();
         });
     }
 
