@@ -34,7 +34,7 @@ namespace TalmeRix {
                             this.ChatPELTAVIAViewPanelContent.Add((string)("DebugString :" + this._CPRDataParaser.DebugString), Colors.Red, true);
                             break;
                         case CPRState.AREventReady:
-                            this.CPREvalPanelContent?.UpdateModeChange(status: "ARReady", cycle: this._CPRDataParaser.CycleCount, this._CPRDataParaser.ARRunCount);
+                            this.CPREvalPanelContent?.UpdateModeChange(kind: "ARReady", cycle: this._CPRDataParaser.CycleCount, this._CPRDataParaser.ARRunCount);
                             this.ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, $"인공호흡을 {this._CPRDataParaser.MAXARRunCount}회를 진행에 주세요");
                             this.MDXItemCommand?.Execute(new CommandParamData() { Guid = this.Guid, CommandParam = "AREventReady", Data = this._CPRDataParaser.CurrentCPREvalListData.Last() });
                             await Microsoft.Maui.Media.TextToSpeech.Default.SpeakAsync($"인공호흡을 {this._CPRDataParaser.MAXARRunCount}회를 진행에 주세요").ConfigureAwait(false);
@@ -48,7 +48,7 @@ namespace TalmeRix {
                             {
                                 var ccData = this._CPRDataParaser.CurrentCPREvalListData.Last();
                                 if (ccData != null) {
-                                    this.CPREvalPanelContent?.UpdateModeChange(status: "CCReady", cycle: this._CPRDataParaser.CycleCount, this._CPRDataParaser.CCRunCount);
+                                    this.CPREvalPanelContent?.UpdateModeChange(kind: "CCReady", cycle: this._CPRDataParaser.CycleCount, this._CPRDataParaser.CCRunCount);
                                     if (this._CPRDataParaser.CycleCount <= this._CPRDataParaser.MaxCycleCount) {
                                         if (this._CPRDataParaser.MAXARRunCount > 0) //인공호흡포함
                             {
@@ -72,7 +72,7 @@ namespace TalmeRix {
                                     if (this._CPRDataParaser.CCRunCount == 1) {
                                         this._starttime = System.DateTime.UtcNow;
                                         this.MDXItemCommand?.Execute(new CommandParamData() { Guid = this.Guid, CommandParam = "CPREvalStart", Data = this._CPRDataParaser.CurrentCPREvalListData.Last() });
-                                        this.CPREvalPanelContent?.UpdateModeChange(status: "Start", cycle: this._CPRDataParaser.CycleCount, this._CPRDataParaser.CCRunCount);
+                                        this.CPREvalPanelContent?.UpdateModeChange(kind: "Start", cycle: this._CPRDataParaser.CycleCount, this._CPRDataParaser.CCRunCount);
                                     }
                                 }
                                 var lastccdata = this._CPRDataParaser.GetLastCCDataOnCycleAndRunCount(this._CPRDataParaser.CycleCount, this._CPRDataParaser.CCRunCount);
@@ -103,14 +103,14 @@ namespace TalmeRix {
                                         this.CurrentCurrentRunCount = cccount - 1;
                                         OnPropertyChanged("CurrentCycle");
                                         OnPropertyChanged("CurrentCurrentRunCount");
-                                        this.CPREvalPanelContent?.UpdateModeChange(status: "CCReady", cycle: this.CurrentCycle, this.CurrentCurrentRunCount);
+                                        this.CPREvalPanelContent?.UpdateModeChange(kind: "CCReady", cycle: this.CurrentCycle, this.CurrentCurrentRunCount);
                                     }
                                     else {
                                         this.CurrentCycle = cycle;
                                         this.CurrentCurrentRunCount = cccount - 1;
                                         OnPropertyChanged("CurrentCycle");
                                         OnPropertyChanged("CurrentCurrentRunCount");
-                                        this.CPREvalPanelContent?.UpdateModeChange(status: "CCReady", cycle: this.CurrentCycle, this.CurrentCurrentRunCount);
+                                        this.CPREvalPanelContent?.UpdateModeChange(kind: "CCReady", cycle: this.CurrentCycle, this.CurrentCurrentRunCount);
                                     }
                                     this.CPREvalPanelContent?.UpdateRealtimeData("CCR", cycle, cccount - 1, lastccdata);
                                     Microsoft.Maui.Controls.Application.Current.Dispatcher.Dispatch(() => {
@@ -176,7 +176,7 @@ namespace TalmeRix {
                                     else {
                                         this.ChatPELTAVIAViewPanelContent.Add((string)($"DebugString Ouput  AREventExH: Cycle {this._CPRDataParaser.CycleCount} 회 /{this._CPRDataParaser.ARRunCount}회"), Colors.Red, true);
                                     }
-                                    this.CPREvalPanelContent?.UpdateModeChange(status: "ARReady", cycle: this._CPRDataParaser.CycleCount, this._CPRDataParaser.ARRunCount);
+                                    this.CPREvalPanelContent?.UpdateModeChange(kind: "ARReady", cycle: this._CPRDataParaser.CycleCount, this._CPRDataParaser.ARRunCount);
                                     this.CPREvalTimelineChartContent.Add(this._CPRDataParaser.CurrentCPREvalListData, aritem);
                                 }
                             }
@@ -196,7 +196,7 @@ namespace TalmeRix {
                             else {
                                 sb.AppendLine($"총평가점수 {(int)System.Math.Ceiling(this._CPRDataParaser.TotalCPRLevel)} 압박점수는 {(System.Math.Ceiling(this._CPRDataParaser.TotalCCCLevel))}점, 이완점수는 {(System.Math.Ceiling(this._CPRDataParaser.TotalCCRLevel))}점, 빈도점수는 {(System.Math.Ceiling(this._CPRDataParaser.TotalCCILevel))}점, 자세점수는 {(System.Math.Ceiling(this._CPRDataParaser.TotalCCPLevel))}점 ");
                             }
-                            this.CPREvalPanelContent?.UpdateModeChange(status: "Complete", cycle: this._CPRDataParaser.CycleCount, this._CPRDataParaser.CCRunCount);
+                            this.CPREvalPanelContent?.UpdateModeChange(kind: "Complete", cycle: this._CPRDataParaser.CycleCount, this._CPRDataParaser.CCRunCount);
                             this.ChatPELTAVIAViewPanelContent.Add(sb.ToString(), Colors.Red, true);
                             this.CPREvalPanelContent?.CompleteCPRData(this._CPRDataParaser);
                             this.IsEvalCompleted = true;
