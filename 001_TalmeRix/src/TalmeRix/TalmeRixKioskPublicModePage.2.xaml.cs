@@ -406,6 +406,9 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
             });
         };
         sysTimerElpased.Start();
+        // Starting an evaluation stops these two; they exist so that it can.
+        timer = base.Dispatcher.CreateTimer();
+        updatetimer = base.Dispatcher.CreateTimer();
         Loaded += TalmeRixProPage_Loaded;
         cameraView.CamerasLoaded += CameraView_CamerasLoaded;
     }
