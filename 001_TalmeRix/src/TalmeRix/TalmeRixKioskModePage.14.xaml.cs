@@ -1,9 +1,8 @@
 using Microsoft.Maui.Controls;
-using AXIUI;
 
 namespace TalmeRix
 {
-    public partial class TalmeRixKioskModePage : ContentPage
+    public partial class TalmeRixKioskPublicModePage : ContentPage
     {
         private sealed partial class GalleryItem
         {

@@ -1,6 +1,5 @@
 namespace TalmeRix;
 
-using TalmeRix.AXIOSListeningEngine;
 using System.Runtime.InteropServices.JavaScript;
 
 #if WINDOWS
@@ -8,7 +7,7 @@ using TalmeRix.VTCExtensions;
 using TalmeRixUIKit;
 #endif 
 
-public partial class TalmeRixKioskModePage : ContentPage
+public partial class TalmeRixKioskPublicModePage : ContentPage
 {
     private sealed partial class KioskModeState
     {

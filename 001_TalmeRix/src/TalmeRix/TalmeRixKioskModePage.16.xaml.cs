@@ -2,6 +2,6 @@ namespace TalmeRix;
 
 using Microsoft.Maui.Controls;
 
-public partial class TalmeRixKioskModePage : ContentPage
+public partial class TalmeRixKioskPublicModePage : ContentPage
 {
 }

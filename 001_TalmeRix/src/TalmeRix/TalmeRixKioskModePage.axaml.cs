@@ -1,6 +1,6 @@
 namespace TalmeRix
 {
-    public partial class TalmeRixKioskModePage : global::Microsoft.Maui.Controls.ContentPage
+    public partial class TalmeRixKioskPublicModePage : global::Microsoft.Maui.Controls.ContentPage
     {
         private sealed partial class aha
         {
