@@ -23,7 +23,7 @@ namespace TalmeRix;
 /// This Page class implements the Main page of the CPR Curator.
 /// 큐레이터 메인 페이지
 /// </summary>
-public partial class TalmeRixQuavilorProPage : ContentPage
+public partial class TalmeRixProPage : ContentPage
 {
     /// <summary>
     /// Executes a navigation command of the page.
@@ -804,11 +804,11 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                 break;
 
             case "GoSelfTrainingMode":
-                Dispatcher.Dispatch(StartSelfTrainingMode);
+                Dispatcher.Dispatch(StartTrain);
                 break;
 
             case "RestartCPREval":
-                Dispatcher.Dispatch(RestartCPREvaluation);
+                Dispatcher.Dispatch(Restart);
                 break;
 
             case "CheckCPRDevice":
@@ -840,7 +840,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                 OnPropertyChanged("IsEnableCPREval");
                 timer.Stop();
                 updatetimer.Stop();
-                Dispatcher.Dispatch(StartCPREvaluation);
+                Dispatcher.Dispatch(StartEval);
                 break;
 
             case "ExitCPREval":
@@ -969,6 +969,30 @@ public partial class TalmeRixQuavilorProPage : ContentPage
             OnPropertyChanged("WebAppLinkUrl");
             OnPropertyChanged("MicroCodeLink");
             Helpers.AudioHelper.Instance.PlayAudio("snsqrlink.mp3");
+        }
+
+        // Shows the share upload's progress as a fraction of the file length.
+        void UpdateUploadProgress(long length, long uploaded)
+        {
+            Dispatcher.Dispatch(() =>
+            {
+                uploadprog.Progress = uploaded / (double)length;
+                uploadprogLabel.Text = $"심폐소생술 평가자료 보관중... {uploaded / (double)length * 100.0:F2}%";
+            });
+        }
+
+        // A stored device entry and a panel belong to the selected device by its name.
+        bool MatchesSelectedDevice(object item, BTDevice selected) => item switch
+        {
+            DataItem deviceItem => deviceItem.GetParameterValue("BTDeviceName") as string == selected.Name,
+            CPREvalPanel panel => panel.Device?.Name == selected.Name,
+            _ => false,
+        };
+
+        void ShowReconnectError(Exception ex)
+        {
+            SystemMessageHelper.ToastMessage($"{GetType().Name}= {ex.Message}{ex.InnerException?.Message}", ToastDuration.Long, 18);
+            Trace.WriteLine($"{GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}");
         }
     }
 }

@@ -2,14 +2,10 @@ using TalmeRix.AXIUI;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Layouts;
 using DeviceService;
-using DravaRen.UI.Controls.Popup;
 using DravaRen.Helpers;
 using Newtonsoft.Json;
-using SkiaSharp.Extended.UI.Controls;
 using Syncfusion.Maui.Buttons;
 using System.Diagnostics;
-using Syncfusion.Maui.Core.Carousel;
-using DravaRen.UI;
 using Syncfusion.Maui.TabView;
 using VelleRio.CloudService.Azure.CloudServices;
 using static System.Net.Mime.MediaTypeNames;
@@ -416,13 +412,12 @@ namespace TalmeRix
                       
 
                             // The null check is always true here because of the earlier break.
-                            // Only completed panels open the simulator, and a non-CPRSequenceData
-                            // Data throws on the cast.
+                            // Only completed panels open the simulator.
                             if (selectedItem != null)
                                 if (selectedItem.IsEvalCompleted)
                                 {
                                     // Eval 화면으로 이동
-                                    await Shell.Current.Navigation.PushModalAsync(new CPREvalSimulatorPage((CPRSequenceData)selectedItem.Data, selectedItem.CurrentAICPRDataItemEntity)
+                                    await Shell.Current.Navigation.PushModalAsync(new CPREvalSimulatorPage(selectedItem.Data, selectedItem.CurrentAICPRDataItemEntity)
                                     {
                                         WidthRequest = 781,
                                         HeightRequest = 1250,

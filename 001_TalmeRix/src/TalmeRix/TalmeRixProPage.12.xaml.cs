@@ -31,7 +31,7 @@ namespace TalmeRix
         {
             // All message handling runs through InnerDispatcher, so the lists and bound properties
             // are changed from that dispatcher.
-            InnerDispatcher.Dispatch(async () =>
+            Dispatcher.Dispatch(async () =>
             {
                 var parsedata = e as ParserResult;
                 // A null Result is logged as an empty line and then matches no case.
@@ -379,12 +379,12 @@ namespace TalmeRix
                                     // The click handler is called with null sender and args, so it
                                     // must not depend on them. Dispatching runs it on the UI
                                     // thread after this handler.
-                                    this.Dispatcher.Dispatch(() => { bttnGoSelfTrainingMode_Clicked(null, null); });
+                                    this.Dispatcher.Dispatch(() => { StartTrain(); });
                                     break;
 
                                 case "RestartCPREval":
 
-                                    this.Dispatcher.Dispatch(() => { ctlRestartEval_Clicked(null, null); });
+                                    this.Dispatcher.Dispatch(() => { Restart(); });
                                     break;
 
                                 case "VideoEducationComplete":

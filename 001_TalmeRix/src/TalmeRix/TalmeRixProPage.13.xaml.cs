@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Core.Extensions;
 using DeviceService;
 using DravaRen.Data;
 using DravaRen.Helpers;
@@ -342,13 +341,6 @@ public async Task UpdateCPREvalPanel(DataItem data)
         }
 
 public UserUseMode CurrentSettingMode { get; set; }
-/// <summary>
-/// Pairs a timeline chart view with its 1-based cycle number for the chart list.
-/// </summary>
-public class TimeChartPanel
-{
-    public Views.CPREvalTimelineChartViewPanel? Content { get; set; }
-    public int Cycle { get; set; }
-
-}
+// The settings mode the page keeps; nothing in the program names its values yet.
+public enum UserUseMode { }
 }

@@ -6,7 +6,6 @@ using System.IO;
 using System.IO.Ports;
 using System.Net.Http.Headers;
 using System.Text.Json;
-using YoutubeExplode;
 using RestSharp;
 using FileMode = System.IO.FileMode;
 using static Microsoft.Maui.ApplicationModel.Permissions;

@@ -1,7 +1,6 @@
 using Azure.Data.Tables;
-using TalmeRix.Data;
+using DeviceService;
 using TalmeRix.Helpers;
-using TalmeRix.Utils;
 using TalmeRix.Views;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Core.Primitives;
@@ -18,8 +17,6 @@ using RGPopup.Maui.Extensions;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Text;
-using TalmeRix.DeviceService;
-using PELTAVIAPlatformHelper;
 using banditoth.MAUI.DeviceId;
 using DravaRen.Helpers;
 using DravaRen.Data;
@@ -367,7 +364,7 @@ public partial class TalmeRixProPage : ContentPage
 
         if (userdata != null)
         {
-            foreach (var cprevalpanel in CPREvaltems)
+            foreach (var cprevalpanel in CPREvalltems)
             {
                 Trace.WriteLine($"{cprevalpanel.IsSelected} {userdata.EvalUserNameValue}");
                 if (cprevalpanel.IsSelected)

@@ -1,5 +1,4 @@
 using Camera.MAUI;
-using Camera.MAUI.ZXingHelper;
 using CommunityToolkit.Maui.Core;
 using DeviceService;
 using DravaRen;
@@ -20,17 +19,8 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
-using TalmeRix.CPRCoreService.Constants;
-using TalmeRix.Dialog;
-using TalmeRix.Enums;
-using TalmeRix.Helper;
-using TalmeRix.Interface;
-using TalmeRix.ListViewTypeConverter;
-using TalmeRix.Specific;
 using TalmeRix.TableDataEntity.Specific;
-using TalmeRix.ViewModels;
 using TalmeRix.Views;
-using SkiaSharp.Views.Maui.Controls;
 
 namespace TalmeRix;
 

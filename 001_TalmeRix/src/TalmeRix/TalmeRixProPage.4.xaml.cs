@@ -1,22 +1,8 @@
 using TalmeRix.AXIUI.AXIUIComponents;
-using TalmeRix.AXIUI.AXIUIComponents.Helpers;
-using TalmeRix.AXIUI.AXIUIComponents.MDX;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
-using TalmeRix.Controllers.Azure;
-using TalmeRix.DataClientService.Specific;
-using TalmeRix.Helpers.Converters;
-using TalmeRix.Helpers.ExtensionMethods;
-using TalmeRix.Helpers.MemoryServices;
-using TalmeRix.Models;
-using TalmeRix.Services.AIService.Azure.OpenAI;
-using TalmeRix.Services.FBService;
-using TalmeRix.Services.Payment.IAP;
-using TalmeRix.Services.PaymentService;
-using TalmeRix.Services.Video.Azure;
 using TalmeRix.TableDataEntity.Specific;
-using TalmeRix.TableViewPanel.Specific;
 using TalmeRix.Views;
-using TalmeRix.Views.Controls;
+using DeviceService;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using Plugin.BLE.Abstractions.Contracts;
@@ -28,7 +14,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using static TalmeRix.DeviceService;
 
 namespace TalmeRix;
 public partial class TalmeRixProPage
@@ -368,7 +353,7 @@ public partial class TalmeRixProPage
                                 // Awaited before the summary is built, because the summary reads
                                 // CurrentAICPRDataItemEntity and Data as they stand after this
                                 // call.
-                                await BuildDataOnStorage(date, file);
+                                await SaveStreamingData(file, date);
                                 var dataItem = new DataItem()
                                 {
                                     Name = "CPRDataP400",

@@ -1,22 +1,19 @@
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
-using TalmeRix.DeviceService;
 
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
+using DeviceService;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using System.ComponentModel;
 using static System.Net.Mime.MediaTypeNames;
 using System.Diagnostics;
 using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core.Essentials;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Graphics.Platform;
 using Microsoft.Maui.Controls.Shapes;
 using System.Windows;
-using TalmeRix.AXIAI.GPTModels;
 using TalmeRix.Helpers;
-using TalmeRix.RestModels;
 using Plugin.BLE.Abstractions.Contracts;
 using TalmeRix.AXIUI.AXIUIComponents;
 using TalmeRix.Helpers;
@@ -279,7 +276,7 @@ namespace TalmeRix
 
                     // The file is written before UpdateOnCloud starts, because the upload reads it
                     // back from AppDataDirectory under this same name.
-                    DataController.SaveDataItem(Path.Combine(FileSystem.AppDataDirectory,$"{Data.Guid}.CPR.JSON"), Data);
+                    DataController.SaveDataItem(System.IO.Path.Combine(FileSystem.AppDataDirectory,$"{Data.Guid}.CPR.JSON"), Data);
                     Helpers.AudioHelper.Instance.PlayAudio("completeeval.mp3");
                     // UpdateOnCloud is async void and is not awaited. The local save below runs
                     // without waiting for the upload, and upload failures never reach this method.

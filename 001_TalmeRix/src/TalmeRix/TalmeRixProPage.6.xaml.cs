@@ -76,10 +76,10 @@ namespace TalmeRix;
              if (!string.IsNullOrEmpty(MicroCode))
              {
                  //현재 접속 마이크로서비스에 대한 최근 연결된 curator 정보를 서버로부터 얻어온다.
-                 CurrentPELTAVIACuratorDataEntity = await CloudServices.PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorDataEntityByMicroCodeAsync(MicroCode);
+                 CurrentPELTAVIACuratorDataEntity = await VelleRio.CloudService.Azure.CloudServices.PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorDataEntityByMicroCodeAsync(MicroCode);
                  // Joins the group for this device's own code first, after its latest curator
                  // entry has been fetched.
-                 CloudServices.MicroPlatformPubSub.Instance.Connect(MicroCode);
+                 VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.Connect(MicroCode);
 
              }
  
@@ -89,7 +89,7 @@ namespace TalmeRix;
                      // The short wait keeps the second Connect from starting straight after the
                      // first one.
                      await Task.Delay(500);
-                     CloudServices.MicroPlatformPubSub.Instance.Connect(curator_sharemicrocode);
+                     VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.Connect(curator_sharemicrocode);
                      // Puts the shared code into the message box so it can be seen or edited.
                      editMessage.Text = curator_sharemicrocode; 
              }
@@ -439,7 +439,7 @@ namespace TalmeRix;
                  Data = end
              };
              // CurrentMicroCode may not have been set if no device connected during this load.
-             CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, DravaRen.Data.JSONDataController.GetJSONStringFromData(parserResult));
+             VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, DravaRen.Data.JSONDataController.GetJSONStringFromData(parserResult));
          }
         }
 

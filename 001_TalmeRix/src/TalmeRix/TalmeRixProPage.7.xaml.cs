@@ -1,7 +1,5 @@
 using VelleRio.CloudService.Azure.CloudServices;
 
-using TalmeRix.ViewModels;
-using TalmeRix.Popups;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Media;
 
@@ -30,7 +28,7 @@ public partial class TalmeRixProPage : ContentPage
                             {
                                 var data = (e.Param as DeviceService.ParserResult).Data as DeviceService.CPRRealTimeData;
 
-                                var s_collection = CPREvalltems.Where(s => (s.Device?.Id?.ToString() == (data?.DeviceID)));
+                                var s_collection = CPREvalltems.Where(s => (s.Device?.Id.ToString() == (data?.DeviceID)));
                                 // Only the first panel whose device Id matches is updated.
                                 // Readings for a device with no panel are dropped.
                                 if (s_collection != null && s_collection.Count() > 0)
@@ -56,7 +54,7 @@ public partial class TalmeRixProPage : ContentPage
                            
                             var data = (e.Param as DeviceService.ParserResult).Data as DeviceService.ChestCompressionEvData;
                             System.Diagnostics.Trace.WriteLine($"PointerValueCoount = {PointerValueCoount} {data?.DeviceID}");
-                            var s_collection = CPREvalltems.Where(s => (s.Device?.Id?.ToString() == (data?.DeviceID)));
+                            var s_collection = CPREvalltems.Where(s => (s.Device?.Id.ToString() == (data?.DeviceID)));
                             if (s_collection != null && s_collection.Count() > 0)
                             {
                                 var s = s_collection.First();
@@ -78,7 +76,7 @@ public partial class TalmeRixProPage : ContentPage
                    case "CRPEvalCompleteData":
                         {
                             var data = (e.Param as DeviceService.ParserResult).Data as DeviceService.CRPEvalCompleteData;
-                            var s_collection = CPREvalltems.Where(s => (s.Device?.Id?.ToString() == (data?.DeviceID)));
+                            var s_collection = CPREvalltems.Where(s => (s.Device?.Id.ToString() == (data?.DeviceID)));
                             if (s_collection != null && s_collection.Count() > 0)
                             {
                                 var s = s_collection.First();
@@ -112,7 +110,7 @@ public partial class TalmeRixProPage : ContentPage
                             {
                                 _statuscommandrequest = false;
 
-                                var s_collection = CPREvalltems.Where(s => (s.Device?.Id?.ToString() == (data?.DeviceID)));
+                                var s_collection = CPREvalltems.Where(s => (s.Device?.Id.ToString() == (data?.DeviceID)));
                                 if (s_collection != null && s_collection.Count() > 0)
                                 {
                                     // The page's evaluation result is reset before the panel's
@@ -230,7 +228,7 @@ public partial class TalmeRixProPage : ContentPage
                                                             // A failure to cancel the animation is ignored, so
                                                             // the label colours and visibility below still
                                                             // apply.
-                                                            lottieView.CancelAnimation();
+                                                            lottieView.CancelAnimations();
                                                         }
                                                         catch (Exception ex)
                                                         {

@@ -1,6 +1,5 @@
 using TalmeRix.TableDataEntity.Specific;
 using DravaRen.Data;
-using DravaRen.Data.Specific.CPREvaluation;
 using DravaRen.Helpers;
 using Plugin.BLE.Abstractions.Contracts;
 using System;

@@ -1,5 +1,4 @@
 using TalmeRix.Services;
-using DravaRen.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -10,27 +9,22 @@ using System.Diagnostics;
 using TalmeRix;
 using System.Diagnostics.Tracing;
 using System.Runtime.InteropServices;
-using Windows.Graphics.Imaging;
 using SkiaSharp;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Graphics;
-using PELTAVIAEducationProducts.Helpers;
-using PELTAVIAEducationProducts.Data;
 using VelleRio.CloudService.Azure;
 using DeviceService;
+using Camera.MAUI;
 using DravaRen.Helpers;
 using DravaRen.Data;
-using DravaRen.Logic;
 using Azure.Core;
-using TalmeRixService;
 using Newtonsoft.Json.Linq;
 using System.Text.Json.Serialization;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using VelleRio.CloudService.Azure.CloudServices;
 using Syncfusion.Maui.Popup;
 using CommunityToolkit.Maui.Core;
-using DravaRen.Authentication;
 using TalmeRix.Helpers;
 using Microsoft.Maui.Devices;
 using System.Text.Json;
@@ -191,7 +185,7 @@ namespace TalmeRix
                 this.Dispatcher.Dispatch(async () =>
                 {
                     SystemMessageHelper.ToastMessage(ex.Message + ex.InnerException?.Message + " " + ex.StackTrace, ToastDuration.Long);
-                    LogServiceHelper.Instance.Log(MicroCode, DravaRen.Common.PELTAVIAMessageType.Error.ToString(), this.GetType().FullName, ex.Message + ex.InnerException?.Message + " " + ex.StackTrace);
+                    LogServiceHelper.Instance.Log(MicroCode, "Error", this.GetType().FullName, ex.Message + ex.InnerException?.Message + " " + ex.StackTrace);
 
                 });
             }
@@ -888,12 +882,27 @@ namespace TalmeRix
 
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
+                    // Manikin packets go to the panel router.
+                    devicePage_OnReceivedCPREvalData(e);
                 });
             }
             catch (Exception)
             {
 
             }
+        }
+
+        /// <summary>
+        /// The panel of the lost device is removed (as the Quavilor page does).
+        /// </summary>
+        private void Instance_DeviceConnectionLost(object? sender, DeviceEventArgs e)
+        {
+            var device = e.Param as Plugin.BLE.Abstractions.Contracts.IDevice;
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                var poberemoveitem = CPREvalltems.FirstOrDefault(x => x.Device.Id == device.Id);
+                this.CPREvalltems.Remove(poberemoveitem);
+            });
         }
         #endregion
 

@@ -21,7 +21,7 @@ using YoutubeExplode.Videos.Streams;
 
 namespace TalmeRix;
 
-public partial class TalmeRixQuavilorProPage : ContentPage
+public partial class TalmeRixProPage : ContentPage
 {
     async void editRegCode_Focused(object sender, FocusEventArgs e)
     {

@@ -22,7 +22,7 @@ using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
 using System.Net.Http.Headers;
-public partial class TalmeRixQuavilorProPage : ContentPage
+public partial class TalmeRixProPage : ContentPage
     {
     DravaRen.Data.DataItem SelectedDataItem
         {
@@ -139,17 +139,17 @@ public partial class TalmeRixQuavilorProPage : ContentPage
         }
     public string MicroCode = "Undefined";
 
-    public TalmeRixQuavilorProPage()
+    public TalmeRixProPage()
         {
 
         }
-    public TalmeRixQuavilorProPage(Template.SingleEntryForm form)
+    public TalmeRixProPage(Template.SingleEntryForm form)
         {
         currentform = form;
         InitializeComponent();
         }
 
-    public TalmeRixQuavilorProPage(string twohunter)
+    public TalmeRixProPage(string twohunter)
         {
         this.Twohunter = twohunter;
         InitializeComponent();
@@ -159,7 +159,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
     private FileResult customFileResult;
     private async System.Threading.Tasks.Task<AzureFileUploadManager> UploadSopfAsync(FileResult fileResult)
         {
-        TalmeRixQuavilorProPage page = this;
+        TalmeRixProPage page = this;
         try
             {
             KeyService keyService = new KeyService();
@@ -232,7 +232,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                         }
                     }
                 // Subscribers to "CallForAction" receive a null BTDevice as the argument.
-                Microsoft.Maui.Controls.MessagingCenter.Send<TalmeRixQuavilorProPage, BTDevice>(page, "CallForAction", null);
+                Microsoft.Maui.Controls.MessagingCenter.Send<TalmeRixProPage, BTDevice>(page, "CallForAction", null);
                 await page.DisplayAlert("확인", "녹음파일 전송이 완료되었습니다.", "확인");
                 }
             }
@@ -275,7 +275,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
         if (currentform.HasFlag(Template.SingleEntryForm.MainForm2303))
             {
             // This reports true only when a device is currently connected.
-            Microsoft.Maui.Controls.MessagingCenter.Send<TalmeRixQuavilorProPage, bool>(this, "ChangedDeviceConnected", this.currentdevice != null);
+            Microsoft.Maui.Controls.MessagingCenter.Send<TalmeRixProPage, bool>(this, "ChangedDeviceConnected", this.currentdevice != null);
             }
         base.OnHandlerChanged();
         }

@@ -8,7 +8,7 @@ using static TalmeRix.CT.UIComponents.TalmeRixProduct_ListViewItem;
 
 namespace TalmeRix;
 
-public partial class TalmeRixQuavilorProPage : ContentPage
+public partial class TalmeRixProPage : ContentPage
 {
     private void CurrentUserEval_GenerateEvalPanel(DeviceMessage m)
     {

@@ -19,13 +19,13 @@ using Syncfusion.Maui.Popup;
 
 namespace TalmeRix;
 
-public partial class TalmeRixQuavilorProPage : ContentPage
+public partial class TalmeRixProPage : ContentPage
 {
     /// <summary>
     /// Page whose content comes entirely from its markup layout; the constructor adds no state,
     /// bindings or handlers of its own.
     /// </summary>
-    public TalmeRixQuavilorProPage()
+    public TalmeRixProPage()
 	{
 		// Builds the controls declared in the markup; named elements stay null until this call
 		// runs.

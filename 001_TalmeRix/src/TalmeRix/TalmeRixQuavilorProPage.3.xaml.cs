@@ -7,7 +7,7 @@ using System.Diagnostics;
 using System.Windows.Input;
 
 namespace TalmeRix;
-public partial class TalmeRixQuavilorProPage : ContentPage
+public partial class TalmeRixProPage : ContentPage
 {
     /// <summary>
     /// Runs on the UI thread because CPREvalltems is bound to the page. Panels are matched by
@@ -375,6 +375,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
     {
         MainThread.BeginInvokeOnMainThread(() =>
         {
+            OnCommand(e);
         });
     }
 

@@ -7,7 +7,7 @@ using VelleRio.CloudService.Azure.TableDataEntity;
 
 namespace TalmeRix;
 
-public partial class TalmeRixQuavilorProPage : ContentPage
+public partial class TalmeRixProPage : ContentPage
 {
     private async void CancelEvalPopupAccept()
     {

@@ -9,13 +9,9 @@ using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui;
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.Messaging;
-using WELNONOR.Platform.Helper;
 using VelleRio.CloudService.Azure;
 using System.Collections.Generic;
-using WELNONOR.Platform.Logger;
 using VelleRio.CloudService;
-using DravaRen.Logger;
-using FBL_601_P_STUDIO.BLE.Droid.Services;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.Exceptions;
 using Plugin.BLE.Abstractions.EventArgs;
@@ -26,51 +22,31 @@ using DeviceService;
 using System.IO.Ports;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using Microsoft.AspNetCore.SignalR.Client;
 using RGPopup.Maui.Services;
 using System.Windows.Input;
 using Microsoft.Maui.ApplicationModel.Communication;
 using CommunityToolkit.Maui.Alerts;
-using Plugin.BLE.Abstractions.Extensions;
 using Newtonsoft.Json.Linq;
 using Syncfusion.Maui.Charts;
 using Microsoft.Maui;
-using Syncfusion.ListView.XForms;
 using Syncfusion.Maui.DataForm;
-using CommunityToolkit.Maui.MediaElement;
 using Camera.MAUI;
-using Camera.MAUI.ZXing;
 using Syncfusion.Maui.ListView;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Graphics.Text;
 using Microsoft.Maui.Graphics.Platform;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Storage;
-using Cyleto.Messages;
-using PELTAVIAPlatform_TalmeRix.Msgs;
-using TalmeRix.Helpers.BLE;
-using PELTAVIAPlatform_TalmeRix.Maui.Platforms;
 using TalmeRix.AXIUI;
-using TalmeRixSharedProject;
 using TalmeRix.AXIUI.AXIUIComponents;
-using TalmeRix.Controls;
-using TalmeRix.Popups;
 using TalmeRix.Helpers;
-using TalmeRix.Helpers.Azure;
-using TalmeRixProject.DataEntity.AzureTable;
-using PELTAVIAPlatform_TalmeRix.Data;
-using PELTAVIAPlatform_TalmeRix;
-using PELTAVIAPlatform_TalmeRix.ViewModels;
 using VelleRio.CloudService.Azure.TableDataEntity;
-using VelleRio.CloudService.Azure.Interface;
-using VelleRio.CloudService.Azure.Service;
-using CommunityServices;
 using System.Linq.Expressions;
 using VelleRio.CloudService.Azure.CloudServices;
 
 namespace TalmeRix;
 
-public partial class TalmeRixQuavilorProPage : ContentPage
+public partial class TalmeRixProPage : ContentPage
 {
     async System.Threading.Tasks.Task CheckRegisteration()
     {
@@ -91,19 +67,19 @@ public partial class TalmeRixQuavilorProPage : ContentPage
             
                 if (string.Equals(editRegCode.Text, "00000000"))
                 {
-                    entity = await CloudServices.PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByReservationCodeAsync(editRegCode.Text);
+                    entity = await VelleRio.CloudService.Azure.CloudServices.PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByReservationCodeAsync(editRegCode.Text);
                     if(entity != null)
                     {
                         entity.ReservationStartDate = DateTime.SpecifyKind(DateTime.Now, DateTimeKind.Utc);
                         entity.ReservationEndDate = entity.ReservationStartDate.AddMinutes(30);
                         entity.ReservationStatus = "Reserved";
-                        await CloudServices.PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorReservationDataEntityAsync(entity);  
+                        await VelleRio.CloudService.Azure.CloudServices.PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorReservationDataEntityAsync(entity);  
                         await System.Threading.Tasks.Task.Delay(500);
                     }
                 }
                 else  if(IsNumberOnly(editRegCode.Text))
                 {
-                    entity = await CloudServices.PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByReservationCodeAsync(editRegCode.Text,CurrentPELTAVIACuratorDataEntity?.RowKey);
+                    entity = await VelleRio.CloudService.Azure.CloudServices.PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByReservationCodeAsync(editRegCode.Text,CurrentPELTAVIACuratorDataEntity?.RowKey);
                 }
                 else
                 {
@@ -112,7 +88,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                     {
                          id = editRegCode.Text;
                     }
-                  entity  = await CloudServices.PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByReservationIDAsync(id, CurrentPELTAVIACuratorDataEntity?.RowKey);
+                  entity  = await VelleRio.CloudService.Azure.CloudServices.PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByReservationIDAsync(id, CurrentPELTAVIACuratorDataEntity?.RowKey);
                 }
 
                 if (entity != null)
@@ -135,7 +111,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                 if (entity.ReservationStartDate.AddMinutes(-10) <= today && entity.ReservationEndDate >= today)
                                 {
                                     entity.NotifyState = "ReservedCheck";
-                                    await CloudServices.PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorReservationDataEntityAsync(entity);
+                                    await VelleRio.CloudService.Azure.CloudServices.PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorReservationDataEntityAsync(entity);
 
                                   if(entity.ReservationEndDate - today < TimeSpan.FromMinutes(18)) 
                                   {
@@ -242,7 +218,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                             item3.Properties.Set("RsvCode", editRegCode.Text);
                             item3.Properties.Set("IsMasterMessage", "True");
                             var arg = new ParserResult { Result = "UserReservationRequest", Data = item3 };
-                            CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(arg));
+                            VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(arg));
 
                             InitReservationTimer(entity.ReservationStartDate,entity.ReservationEndDate);
                             await System.Threading.Tasks.Task.Delay(100);
@@ -265,15 +241,11 @@ public partial class TalmeRixQuavilorProPage : ContentPage
 
                                     if (ServiceBLEManager.Instance.IsConnected)
                                     {
-                                        var issend = await ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(rcdata));
-                                        if (!issend)
-                                        {
-                                            CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(rcdata));
-                                        }
+                                        await ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(rcdata));
                                     }
                                     else
                                     {
-                                        CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(rcdata));
+                                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(rcdata));
                                     }
 
                                     SystemMessageHelper.ToastMessage("메인화면에서 비디오가 플레이됩니다.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
@@ -334,9 +306,9 @@ public partial class TalmeRixQuavilorProPage : ContentPage
 
     async Task ReconnectBLE()
     {
-        if (ServiceBLEManager.Instance.BluetoothAdapter == null || !ServiceBLEManager.Instance.BluetoothAdapter.IsOn)
+        if (!Plugin.BLE.CrossBluetoothLE.Current.IsOn)
         {
-            var result = await CheckBLEAvailable();
+            var result = await CheckBluetoothStatus();
             if (!result)
             {
                 Debug.WriteLine("CheckBLEAvailable = false");
@@ -368,8 +340,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                 return;
             }
 
-            var abscan = await ServiceBLEManager.Instance.BluetoothAdapter.StartScanningForDevicesAsync();
-            if (abscan)
+            await ServiceBLEManager.Instance.StartScanningForDevices();
             {
 
                 foreach (var adevice in ServiceBLEManager.Instance.BLEDeviceList)
@@ -420,6 +391,9 @@ public partial class TalmeRixQuavilorProPage : ContentPage
             {
                 case "VoiceRecoginition":
                     SystemMessageHelper.ToastMessage("VoiceRecoginition", CommunityToolkit.Maui.Core.ToastDuration.Short, 18);
+                    break;
+                default:
+                    await ExecuteNavigateCommand(param);
                     break;
             }
         }, (arg) => { return arg == "VoiceRecoginition" ? true : true;  });
@@ -561,99 +535,8 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                 }
                 else if (param is CommandParamData)
                 {
-                    var cmd = param as CommandParamData;
-                    MainThread.BeginInvokeOnMainThread(
-                    async () =>
-                    {
-                        switch (cmd.Command)
-                        {
-                            case "RobotArmDemoOperation":
-                                if (!await CheckBluetoothStatus())
-                                {
-                                    var data = LocalStorageController.Instance.GetAXICPRDataItem();
-
-                                    await RequestBluetoothAccess();
-
-                                    var prelastdevice = data.Properties.Get<string>("LastConnectedDevice");
-                                    if (!BluetoothDeviceServiceManager.Instance.IsOn())
-                                    {
-                                        await BluetoothDeviceServiceManager.Instance.TrySetStateAsync(true);
-
-                                        await Task.Delay(1000);
-
-
-                                        await Toast.Make("CPR 장치를  연결시도합니다.", CommunityToolkit.Maui.Core.ToastDuration.Short, 14).Show(new CancellationToken());
-                                        if (HasWSLink)
-                                        {
-                                            await InitCPRRobotArmDemoMode("EmbedBluetooth");
-                                        }
-                                        else
-                                        {
-                                            await BluetoothDeviceServiceManager.Instance.StartScanningAndConnect();
-                                        }
-
-                                    }
-                                    else
-                                    {
-                                       
-                                        await Toast.Make("CPR 장치를  연결시도합니다.", CommunityToolkit.Maui.Core.ToastDuration.Short, 14).Show(new CancellationToken());
-                                        if (HasWSLink)
-                                        {
-                                            await InitCPRRobotArmDemoMode("BluetoothWireless");
-
-                                        }
-                                        else
-                                        {
-                                            await InitCPRRobotArmDemoMode();
-
-                                        }
-                                    }
-                                }
-                                else
-                                {
-                                    var data = LocalStorageController.Instance.GetAXICPRDataItem();
-                                    var lastdevice = data.Properties.Get<string>("LastConnectedDevice");
-                                    if (!BluetoothDeviceServiceManager.Instance.IsOn())
-                                    {
-                                        await BluetoothDeviceServiceManager.Instance.TrySetStateAsync(true);
-
-                                        await Task.Delay(1000);
-
-                        
-                                        await Toast.Make("CPR 장치를  연결시도합니다.", CommunityToolkit.Maui.Core.ToastDuration.Short, 14).Show(new CancellationToken());
-                                        if (HasWSLink)
-                                        {
-                                            await InitCPRRobotArmDemoMode("EmbedBluetooth");
-
-                                        }
-                                        else
-                                        {
-                                            await BluetoothDeviceServiceManager.Instance.StartScanningAndConnect();
-
-                                        }
-
-                                    }
-                                    else
-                                    {
-                                   
-                                        await Toast.Make("CPR 장치를  연결시도합니다.", CommunityToolkit.Maui.Core.ToastDuration.Short, 14).Show(new CancellationToken());
-                                        if (HasWSLink)
-                                        {
-                                            await InitCPRRobotArmDemoMode("BluetoothWireless");
-
-                                        }
-                                        else
-                                        {
-                                            await InitCPRRobotArmDemoMode();
-
-                                        }
-                                    }
-                                }
-                                break;
-                            default:
-                                break;
-                        }
-                    });
+                    // The panels' buttons send their CommandParamData here; the page's panel relay handles them.
+                    OnCommand(param);
                 }
                 System.Diagnostics.Trace.WriteLine($"MDXContentItemCommand = {param}");
 
@@ -732,75 +615,8 @@ public partial class TalmeRixQuavilorProPage : ContentPage
         });
 
 
-        WeakReferenceMessenger.Default.Register<DeviceMessage>(this, (r, m) =>
-        {
-            Dispatcher.Dispatch(
-           async () =>
-           {
-               switch (m.Type)
-               {
-                   case MessageData_Type.Command:
-                       switch (m.Command)
-                       {
-                           case "DemoModeOperation":
-                               if (!await CheckBluetoothStatus())
-                               {
-                                   var data = LocalStorageController.Instance.GetAXICPRDataItem();
-
-                                   await RequestBluetoothAccess();
-
-                                   var prelastdevice = data.Properties.Get<string>("LastConnectedDevice");
-                                   if (!BluetoothDeviceServiceManager.Instance.IsOn())
-                                   {
-                                       await BluetoothDeviceServiceManager.Instance.TrySetStateAsync(true);
-
-                                       await Task.Delay(1000);
-
-
-                                       await Toast.Make("CPR 장치를  연결시도합니다.", CommunityToolkit.Maui.Core.ToastDuration.Short, 14).Show(new CancellationToken());
-
-                                       await BluetoothDeviceServiceManager.Instance.StartScanningAndConnect();
-
-                                   }
-                                   else
-                                   {
-                                    
-                                       await Toast.Make("CPR 장치를  연결시도합니다.", CommunityToolkit.Maui.Core.ToastDuration.Short, 14).Show(new CancellationToken());
-
-                                       await InitCPRRobotArmDemoMode();
-                                   }
-                               }
-                               else
-                               {
-                                   var data = LocalStorageController.Instance.GetAXICPRDataItem();
-                                   var lastdevice = data.Properties.Get<string>("LastConnectedDevice");
-                                   if (!BluetoothDeviceServiceManager.Instance.IsOn())
-                                   {
-                                       await BluetoothDeviceServiceManager.Instance.TrySetStateAsync(true);
-
-                                       await Task.Delay(1000);
-
-                                     
-                                       await Toast.Make("CPR 장치를  연결시도합니다.", CommunityToolkit.Maui.Core.ToastDuration.Short, 14).Show(new CancellationToken());
-
-                                       await BluetoothDeviceServiceManager.Instance.StartScanningAndConnect();
-
-                                   }
-                                   else
-                                   {
-                                 
-                                       await Toast.Make("CPR 장치를  연결시도합니다.", CommunityToolkit.Maui.Core.ToastDuration.Short, 14).Show(new CancellationToken());
-
-                                       await InitCPRRobotArmDemoMode();
-                                   }
-                               }
-                               break;
-
-                       }
-                       break;
-               }
-           });
-        });
+        // Cloud (pub/sub) messages arrive as device messages; the page's message handler takes them.
+        WeakReferenceMessenger.Default.Register<DeviceMessage>(this, (r, m) => OnWSReceived(this, m.Value));
 
         ((Command)NavigateCommand).ChangeCanExecute();
         

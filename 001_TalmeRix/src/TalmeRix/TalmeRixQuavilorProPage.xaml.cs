@@ -1,8 +1,7 @@
 using Microsoft.Maui.Dispatching;
 using DeviceService;
-using VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub;
+using VelleRio.CloudService.Azure.CloudServices;
 using DravaRen.Data;
-using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Core.Primitives;
 using static CommunityToolkit.Maui.Core.Primitives.MediaElementState;
 using System.Net.Http.Json;
@@ -15,24 +14,18 @@ using static System.Net.Mime.MediaTypeNames;
 using Azure;
 using TalmeRix.Helpers;
 using DravaRen.Helpers;
-using TalmeRix.API;
-using TalmeRix.Models;
 using System.Net.Http;
 using System;
-using Microsoft.UI.Xaml.Data;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 using Camera.MAUI;
-using Camera.MAUI.ZXingHelper;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using static Microsoft.Maui.ApplicationModel.Permissions.Speech;
-using CommunityToolkit.Maui.Primitives;
 using TalmeRix.Views;
 using Microsoft.Maui.Controls.Shapes;
-using AXIUI.AXIUIComponents;
 
 namespace TalmeRix;
 
-public partial class TalmeRixQuavilorProPage : ContentPage
+public partial class TalmeRixProPage : ContentPage
 {
     private int _elapsedtimecount;
     private int _evalcount;
@@ -71,7 +64,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
 
     private const string microdocumentblobcontainer = "microdocumentcontainer";
     private const string smartkioskcontentsresources = "smartkioskcontentsresources";
-    public static TalmeRixQuavilorProPage Instance => instanceHolder.Value;
+    public static TalmeRixProPage Instance => instanceHolder.Value;
 
     public void SetParam()
     {
