@@ -67,7 +67,7 @@ public partial class TalmeRixProPage : ContentPage
         {
             await ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(result));
         }
-        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
             .SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
         // Without the BLE link a cancel always goes to StandBy.
         bool complete = CanCompleteEvalMode && (!canceleveal || ServiceBLEManager.Instance.IsConnected);
