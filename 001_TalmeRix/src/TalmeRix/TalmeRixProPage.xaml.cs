@@ -192,6 +192,9 @@ namespace TalmeRix
 
             // The timers are created outside the try block, so they exist even if page
             // initialisation threw.
+            // The evaluation commands stop these two as well; nothing here starts them.
+            timer = this.Dispatcher.CreateTimer();
+            updatetimer = this.Dispatcher.CreateTimer();
             timerTimElpased = this.Dispatcher.CreateTimer();
             timerTimElpased.Interval = TimeSpan.FromSeconds(30);
             timerTimElpased.IsRepeating = false;
