@@ -1,4 +1,7 @@
 using CommunityToolkit.Maui.Views;
+using DravaRen.Data;
+using DravaRen.Helpers;
+using TalmeRix.CloudServices;
 using TalmeRix.Headless;
 
 namespace TalmeRix.Tests;
@@ -7,6 +10,44 @@ namespace TalmeRix.Tests;
 // certificate popup and the other versions' screens, built and driven on the headless host.
 public class ScreensTests
 {
+    static void WaitFor(Func<bool> done, bool onUiThread = true)
+    {
+        Func<bool> check = onUiThread ? () => HeadlessHost.Run(done) : done;
+        for (int i = 0; i < 100 && !check(); i++) Thread.Sleep(100);
+        Assert.True(check());
+    }
+
+    // J23: the parameters are kept in AppData/{MachineID}.PARAM.JSON: made from the defaults and
+    // uploaded on first appearing, and loaded back (with an edited value) on the next. Save asks
+    // "현재설정으로 저장할까요?" first, and the headless host has no dialog to answer it.
+    [Fact]
+    public void J23_Parameters_FileMadeAndUploaded_EditedValueLoadedBack()
+    {
+        HeadlessHost.Start();
+        string machineId = Guid.NewGuid().ToString("N").ToUpper();
+        LocalStorageController.Instance.GetCommonDataItem().Properties.Set("MachineID", machineId);
+        string path = Path.Combine(FileSystem.AppDataDirectory, $"{machineId}.PARAM.JSON");
+        CPREvalParamtersManager Show()
+        {
+            var page = HeadlessHost.Run(() => new CPREvalParamtersManager());
+            HeadlessHost.Await(() => HeadlessHost.Window.Page.Navigation.PushModalAsync(page));
+            return page;
+        }
+
+        CPREvalParamtersManager manager = Show();
+        WaitFor(() => File.Exists(path));
+        Assert.Equal(machineId, DataController.LoadDataObject<CPREvalParamters>(path).Guid);
+        WaitFor(() => AICPRCloudServiceManagerV2.Instance.IsBolbExistsAsync($"{machineId}.PARAM.JSON", "axicprdatacontainer").Result, onUiThread: false);
+        HeadlessHost.Run(() => manager.NavigateCommand.Execute("ExitPage"));
+
+        CPREvalParamters edited = DataController.LoadDataObject<CPREvalParamters>(path);
+        edited.CCWeigh = 55;
+        DataController.SaveDataObject(path, edited);
+        CPREvalParamtersManager again = Show();
+        WaitFor(() => again.CurrentCPREvalParamters.CCWeigh == 55);
+        HeadlessHost.Run(() => again.NavigateCommand.Execute("ExitPage"));
+    }
+
     // J24: each popup's main button closes it, and ShowPopupAsync returns the result it closed with.
     [Fact]
     public void J24_Popups_MainButtonClosesWithResult()
