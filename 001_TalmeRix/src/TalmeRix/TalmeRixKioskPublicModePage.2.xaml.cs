@@ -16,7 +16,6 @@ using DravaRen.Helpers;
 
 using Newtonsoft.Json.Linq;
 
-using VelleRio.CloudService.Azure.BlobServices;
 using VelleRio.CloudService.Azure.CloudServices;
 using VelleRio.CloudService.Azure.TableDataEntity;
 
@@ -295,6 +294,14 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
             BluetoothDeviceServiceManager.Instance.DeviceDisconnected += Instance_DeviceDisconnected;
             BluetoothDeviceServiceManager.Instance.DeviceConnectionLost += Instance_DeviceConnectionLost;
             BluetoothDeviceServiceManager.Instance.DeviceScanTimeout += Instance_DeviceScanTimeout;
+            // Parsed manikin readings go to the panels; the main-screen link, the update check and
+            // popup closes are joined as TalmeRixProPage joins them.
+            BluetoothDeviceServiceManager.Instance.DeviceRead += OnDevice_RawDataParser;
+            ServiceBLEManager.Instance.DeviceRead += ServiceBLEManager_DeviceRead;
+            ServiceBLEManager.Instance.DeviceConnected += ServiceBLEManager_DeviceConnected;
+            Services.UpdateServiceManager.Instance.CanUpdateArrived += Instance_CanUpdateArrived;
+            _ = Services.UpdateServiceManager.Instance.ExecuteAsync();
+            RGPopup.Maui.Services.PopupNavigation.Instance.Popped += Instance_Popped;
 
             MAUISerialServiceManager.Instance.DeviceRead += Instance_SerialDeviceRead;
             MAUISerialServiceManager.Instance.DeviceConnected += Instance_SerialDeviceConnected;
@@ -399,6 +406,9 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
             });
         };
         sysTimerElpased.Start();
+        // Starting an evaluation stops these two; they exist so that it can.
+        timer = base.Dispatcher.CreateTimer();
+        updatetimer = base.Dispatcher.CreateTimer();
         Loaded += TalmeRixProPage_Loaded;
         cameraView.CamerasLoaded += CameraView_CamerasLoaded;
     }
