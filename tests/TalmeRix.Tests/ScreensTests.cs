@@ -17,6 +17,51 @@ public class ScreensTests
         Assert.True(check());
     }
 
+    // J21: the board lists a stored result (its entry under "CPREvalResults") and opens the replay
+    // page with it, which loads the record the entry names and shows its totals.
+    [Fact]
+    public void J21_Board_ListsStoredResult_ReplayLoadsIt()
+    {
+        HeadlessHost.Start();
+        string guid = Guid.NewGuid().ToString("N").ToUpper();
+        DataItem Item(string name, params (string Key, string Value)[] properties)
+        {
+            var item = new DataItem { Name = name, Guid = guid, Properties = new Properties(), Items = new List<DataItem>() };
+            foreach (var (key, value) in properties) item.Properties.Set(key, value);
+            return item;
+        }
+        var start = DateTime.UtcNow.AddMinutes(-1);
+        (string, string)[] header = [("EvalUserName", "Public"), ("Timeestamp", start.ToString("O")), ("LastTimeestamp", start.AddSeconds(40).ToString("O")),
+            ("MaxCycleCount", "2"), ("MAXARRunCount", "2"), ("MAXCCRunCount", "30"), ("TotalCPRLevel", "55.6"), ("TotalCCLevel", "100"),
+            ("TotalARLevel", "46.7"), ("TotalHOTLevel", "20"), ("TotalCCFLevel", "92.9")];
+        DataController.SaveDataItem(Path.Combine(FileSystem.AppDataDirectory, guid + ".CPR.JSON"), Item("CPRDataP400", header));
+        DataItem entry = Item("LocalCPREvalP400Result", [.. header, ("DataKind", "CRPEvalCompleteData"), ("FileName", guid + ".CPR.JSON"), ("DeviceName", "EvvaZo-01")]);
+        DataItem root = LocalStorageController.Instance.GetAXICPRDataItem();
+        if (root.GetDataItemByName("CPREvalResults") == null) root.Items.Add(new DataItem { Name = "CPREvalResults", Guid = "R", Properties = new Properties(), Items = new List<DataItem>() });
+        root.GetDataItemByName("CPREvalResults").Items.Insert(0, entry);
+
+        // The board is opened from a mode page, which the app shows inside a Shell.
+        Page before = HeadlessHost.Run(() => HeadlessHost.Window.Page);
+        var shell = HeadlessHost.Run(() => new Shell { Items = { new ContentPage() } });
+        HeadlessHost.Run(() => HeadlessHost.Window.Page = shell);
+        try
+        {
+            var board = HeadlessHost.Run(() => AXICPREvalResultBoardPage.Instance);
+            HeadlessHost.Await(() => shell.Navigation.PushModalAsync(board));
+            WaitFor(() => board.CPRResultList.Any(r => r.Guid == guid && r.TotalCPRLevel == "56"));
+
+            HeadlessHost.Run(() => board.MDXContentItemCommand.Execute(new CommandParamData { Guid = guid, CommandParam = "Select" }));
+            WaitFor(() => shell.Navigation.ModalStack.LastOrDefault() is CPREvalSimulatorPage);
+            var replay = (CPREvalSimulatorPage)HeadlessHost.Run(() => shell.Navigation.ModalStack.Last());
+            WaitFor(() => replay.UserName == "평가생");
+            Assert.Equal(("56", "93", "2", "00:40"), HeadlessHost.Run(() => (replay.TotalCPRLevel, replay.TotalCCFLevel, replay.MaxCycleCount, replay.DurationString)));
+        }
+        finally
+        {
+            HeadlessHost.Run(() => HeadlessHost.Window.Page = before);
+        }
+    }
+
     // J23: the parameters are kept in AppData/{MachineID}.PARAM.JSON: made from the defaults and
     // uploaded on first appearing, and loaded back (with an edited value) on the next. Save asks
     // "현재설정으로 저장할까요?" first, and the headless host has no dialog to answer it.

@@ -380,7 +380,7 @@ public partial class CPREvalSimulatorPage : ContentPage, INotifyPropertyChanged 
     /// through time if Items is in ascending timestamp order. A record without a timestamp is
     /// treated as DateTime.Now. A parse error is logged and yields null, as does a null Data.
     /// </summary>
-    private DataItem GetOffsetDataItem(DateTime start, TimeSpan span, DateTime? last)
+    private DataItem GetOffsetDataItem(DateTime start, TimeSpan span, DateTime? last = null)
     {
         try
         {
@@ -447,6 +447,7 @@ public partial class CPREvalSimulatorPage : ContentPage, INotifyPropertyChanged 
         timerTimElpased.Tick += async (s, e) =>
         {
         };
+        timerTimElpased.Tick += OncheckTime;
     }
     
 
