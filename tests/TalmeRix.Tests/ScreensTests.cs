@@ -123,7 +123,7 @@ public class ScreensTests
         [
             () => new CPRExperienceModePage(), () => new MyPage(), () => new SelviRixPortalPage(), () => new WebViewPage(),
             () => new LanguageSelectPage(), () => new CPRCofCManager(), () => new CPRResultFullAanalyticPage(),
-            () => new CPRResultFullAanalyticViewModel(),
+            () => new CPRResultFullAanalyticViewModel(), () => new AXICPREvalResultMainBoardPage(),
         ];
         foreach (Func<VisualElement> create in screens)
         {
