@@ -16,7 +16,6 @@ using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Syncfusion.Pdf;
-using CommunityToolkit.Maui.ImageSources;
 using static TalmeRix.CPRCofCPublicManagerPopup.ImageResizer;
 using Microsoft.Maui;
 
@@ -597,7 +596,7 @@ public partial class CPRCofCPublicManagerPopup : Popup, IDisposable
                 using (var skBitmap = SkiaSharp.SKBitmap.Decode(ms))
                 {
                     // 새로운 크기로 비트맵 조정
-                    using (var resizedBitmap = skBitmap.Resize(new SkiaSharp.SKImageInfo(width, height), SkiaSharp.SKFilterQuality.High))
+                    using (var resizedBitmap = skBitmap.Resize(new SkiaSharp.SKImageInfo(width, height), new SkiaSharp.SKSamplingOptions(SkiaSharp.SKCubicResampler.Mitchell)))
                     {
                         // 조정된 비트맵을 SKImage로 변환
                         using (var image = SkiaSharp.SKImage.FromBitmap(resizedBitmap))

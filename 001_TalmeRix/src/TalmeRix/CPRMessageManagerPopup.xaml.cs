@@ -34,8 +34,8 @@ public partial class CPRCofCManagerPopup : Popup, IDisposable
             GC.Collect();
         }
         IDispatcherTimer _reservationTimer;
-    TalmeRixKioskModePage.CPREvalPanel _panel;
-        public CPRCofCManagerPopup(TalmeRixKioskModePage.CPREvalPanel panel)
+    TalmeRixKioskPublicModePage.CPREvalPanel _panel;
+        public CPRCofCManagerPopup(TalmeRixKioskPublicModePage.CPREvalPanel panel)
         {
            
             InitializeComponent();
@@ -523,7 +523,7 @@ public partial class CPRCofCManagerPopup : Popup, IDisposable
             {
                 using (var input = new MemoryStream(imageData))
                 using (var bitmap = SKBitmap.Decode(input))
-                using (var resized = bitmap.Resize(new SKImageInfo(width, height), SKFilterQuality.High))
+                using (var resized = bitmap.Resize(new SKImageInfo(width, height), new SKSamplingOptions(SKCubicResampler.Mitchell)))
                 using (var image = SKImage.FromBitmap(resized))
                 using (var output = new MemoryStream())
                 {
