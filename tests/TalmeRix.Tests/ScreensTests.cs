@@ -55,6 +55,12 @@ public class ScreensTests
             var replay = (CPREvalSimulatorPage)HeadlessHost.Run(() => shell.Navigation.ModalStack.Last());
             WaitFor(() => replay.UserName == "평가생");
             Assert.Equal(("56", "93", "2", "00:40"), HeadlessHost.Run(() => (replay.TotalCPRLevel, replay.TotalCCFLevel, replay.MaxCycleCount, replay.DurationString)));
+
+            // The replay buttons reach the page's handler: start shows the stop button, stop the start one.
+            HeadlessHost.Run(() => replay.NavigateCommand.Execute("StartSimulator"));
+            Assert.True(HeadlessHost.Run(() => replay.FindByName<View>("StopCPRPlay").IsVisible && !replay.FindByName<View>("RunCPRPlay").IsVisible));
+            HeadlessHost.Run(() => replay.NavigateCommand.Execute("StopSimulator"));
+            Assert.True(HeadlessHost.Run(() => replay.FindByName<View>("RunCPRPlay").IsVisible));
         }
         finally
         {
