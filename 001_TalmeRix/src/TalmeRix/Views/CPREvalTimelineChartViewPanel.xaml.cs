@@ -68,39 +68,37 @@ public partial class CPREvalTimelineChartViewPanel : ContentView
 
     public void Update(List<CPRSequenceData> list)
     {
-        items = new List<CPRSequenceData>();
+        items = list;
         CPREvalueData.Clear();
         CPRSessionInfo.Clear();
         foreach (var item in list)
-            Add(items, item);
+            Chart(item);
+        Calac();
         ResetChart();
     }
 
     /// <summary>
-    /// Charts one new event; list is the page's whole sequence so far (the event is already in it).
+    /// Charts one new event; list is the page's whole sequence so far.
     /// </summary>
     public void Add(List<CPRSequenceData> list, CPRSequenceData data)
     {
         if (data == null)
             return;
-        if (!ReferenceEquals(list, items))
-            items = list;
-        if (!items.Contains(data))
-            items.Add(data);
-        DateTime date = data.Data switch
-        {
-            CRPEvalCCEventData cc => cc.Date,
-            CRPEvalAREventData ar => ar.Date,
-            _ => DateTime.Now
-        };
+        items = list;
+        Chart(data);
+        Calac();
+        ResetChart();
+    }
+
+    void Chart(CPRSequenceData data)
+    {
+        DateTime date = EventDate(data);
         if (data.Data is CRPEvalCCEventData ccdata)
             CPREvalueData.Add(new CPREvalValue { EvalDate = date, EvalValue = ccdata.CompressDept / 100.0 });
         if (CPRSessionInfo.Count < 2)
             CPRSessionInfo.Add(new CPRSession { StartDate = date });
         else
             CPRSessionInfo[1] = new CPRSession { StartDate = date };
-        Calac();
-        ResetChart();
     }
 
     /// <summary>
@@ -108,7 +106,7 @@ public partial class CPREvalTimelineChartViewPanel : ContentView
     /// </summary>
     public void Add(int cycle, int cccount, int runcount, int maxarruncount)
     {
-        CPREvalueData.Add(new CPREvalValue { EvalDate = DateTime.Now, EvalValue = Math.Min(1.0, runcount / 30.0) });
+        CPREvalueData.Add(new CPREvalValue { EvalDate = DateTime.UtcNow, EvalValue = Math.Min(1.0, runcount / 30.0) });
         ResetChart();
     }
 
@@ -117,12 +115,20 @@ public partial class CPREvalTimelineChartViewPanel : ContentView
         var cc = items.Where(x => x.Data is CRPEvalCCEventData).ToList();
         int cycles = items.Count == 0 ? 0 : items.Max(x => x.CycleCount);
         CalacOverhalfCount = cycles > 0 && cc.Count * 2 >= cycles * 30;
-        double whole = CPRSessionInfo.Count < 2 ? 0 : (CPRSessionInfo[1].StartDate - CPRSessionInfo[0].StartDate).TotalSeconds;
+        var dates = items.Select(EventDate).ToList();
+        double whole = dates.Count < 2 ? 0 : (dates.Max() - dates.Min()).TotalSeconds;
         double inruns = cc.GroupBy(x => x.CycleCount)
-            .Select(g => g.Select(x => ((CRPEvalCCEventData)x.Data).Date).ToList())
+            .Select(g => g.Select(EventDate).ToList())
             .Sum(d => (d.Max() - d.Min()).TotalSeconds);
         CalacIsOverCCF = whole > 0 && inruns / whole >= 0.6;
     }
+
+    static DateTime EventDate(CPRSequenceData data) => data.Data switch
+    {
+        CRPEvalCCEventData cc => cc.Date,
+        CRPEvalAREventData ar => ar.Date,
+        _ => DateTime.UtcNow
+    };
 
     void ResetChart()
     {
