@@ -108,6 +108,7 @@ public class ViewsTests
             chat.Add("AddStartEvalMsg", null, "가습압박을 30회를 진행에 주세요");
             chat.Add("AddEvalData", "CCEventCompression", 2, 17, new CRPEvalCCEventData(), null, null, true);
             chat.Add("AddEvalData", "ChestCompressionEvData", new ChestCompressionEvData { CPRRunCount = 12, CPREvResult = 90 }, null, null);
+            chat.Add("EvalData", "pi1.svg", true);
         });
         var shown = HeadlessHost.Run(() => chat.TalkDataItemViewList.Select(item =>
         {
@@ -125,6 +126,7 @@ public class ViewsTests
         Assert.Contains("17", shown[2].texts);
         Assert.Same(chat.Resources["cprRunTextTemplate"], shown[3].template);
         Assert.Contains("90", shown[3].texts);
+        Assert.Same(chat.Resources["genericContentTemplate"], shown[4].template);
 
         HeadlessHost.Run(chat.Clear);
         Assert.Empty(chat.TalkDataItemViewList);

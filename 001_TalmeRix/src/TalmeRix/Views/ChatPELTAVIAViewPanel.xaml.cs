@@ -51,11 +51,12 @@ public partial class ChatPELTAVIAViewPanel : ContentView
     }
 
     /// <summary>
-    /// An instruction image (pi1.svg ...) sent by the coach.
+    /// An instruction image (pi1.svg ...) sent by the coach: an object item, drawn by the content
+    /// template that shows Content as an image.
     /// </summary>
     public void Add(string kind, string image, bool isPeer)
     {
-        Append(new ChatPELTAVIAViewItem(kind, null, null, null, isPeer) { Icon = image, UserTImage = image });
+        Append(new ChatPELTAVIAViewItem("AddEvalObjData", kind, null, null, isPeer) { Content = image });
     }
 
     /// <summary>
