@@ -6,18 +6,13 @@ using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using DeviceService;
-using DravaRen.Controls;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using Microsoft.Maui.Graphics;
 using VelleRio.CloudService.Azure;
 using VelleRio.CloudService.Azure.CloudServices;
-using VelleRio.CloudService.Azure.Entity.BlobData;
 using VelleRio.CloudService.Azure.TableDataEntity;
-using VelleRio.CloudService.Azure.TabularData;
-using VelleRio.CloudService.Models;
 using Plugin.BLE.Abstractions.Contracts;
-using Syncfusion.Maui.Charts.Exporting;
 using Syncfusion.Maui.NavigationDrawer;
 namespace TalmeRix
 {
@@ -29,19 +24,6 @@ namespace TalmeRix
             CompletePopupAcceptCommand = new Command(CompleteEvalPopupAccept);
             RestartEvalPopupAcceptCommand = new Command(RestartEvalPopupAccept);
 
-            NavigateCommand = new Command<string>(
-    execute: async (string param) =>
-    {
-        switch (param)
-        {
-            case "VoiceRecoginition":
-                break;
-
-            default:
-                break;
-        }
-    },
-    canExecute: (arg) => { bool result = true; switch (arg) { case "VoiceRecoginition": break; default: break; } return result; });
             MDXContentItemCommand = new Command<object>(
             execute: async (object param) =>
             {
@@ -394,9 +376,8 @@ namespace TalmeRix
                                 var isok = await DeviceService.BluetoothDeviceServiceManager.Instance.ConnectKnown(
                     new Guid(selecteditem.ActiveDeviceUUID));
 
-                                // Only a null result from ConnectKnown falls back to a scan by the
-                                // panel's name. A false result skips the scan.
-                                if (isok is null)
+                                // A failed ConnectKnown falls back to a scan by the panel's name.
+                                if (!isok)
                                 {
                                     List<string> deviceNames = new List<string>()
             {
@@ -591,18 +572,20 @@ namespace TalmeRix
                 });
             });
             // Links a registered evaluation user to the panel whose active device sent the
-            // message. Both lookups compare the device id as a string.
+            // message. Both lookups compare the device id as a string. Pub-sub messages arrive
+            // here too and go to OnPELTAVIASubscribeMessage.
             WeakReferenceMessenger.Default.Register<DeviceMessage>(this, (r, m) =>
             {
                 Dispatcher.Dispatch(async () =>
                 {
-                    if (EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(m.Device.Id.ToString())) != null)
+                    OnPELTAVIASubscribeMessage(this, new DeviceEventArgs { Param = m.Value });
+                    if (m.Value?.Data is Plugin.BLE.Abstractions.Contracts.IDevice device && EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(device.Id.ToString())) != null)
                     {
                         EvalUserViewModel userItem =
-                        EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(m.Device.Id.ToString()));
+                        EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(device.Id.ToString()));
                         // A user entry without a matching panel is ignored. The property change is
                         // raised in every case.
-                        var item = CPREvalltems.FirstOrDefault(x => x.ActiveDeviceUUID.Equals(m.Device.Id.ToString()));
+                        var item = CPREvalltems.FirstOrDefault(x => x.ActiveDeviceUUID.Equals(device.Id.ToString()));
                         if (item is not null)
                         {
                             item.EvalUserName = userItem.UserName;
@@ -613,7 +596,6 @@ namespace TalmeRix
                     this.OnPropertyChanged("CPREvalItem");
                 });
             });
-            NavigateCommand.ChangeCanExecute();
         }
 
 
@@ -711,7 +693,7 @@ namespace TalmeRix
 
                         // The pub/sub send is not awaited. The mode change goes ahead without
                         // waiting for delivery or for any failure.
-                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         // Even on a cancel, a BLE-connected session with finished video and at
                         // least one record goes to Complete mode. Without BLE, a cancel always
@@ -736,7 +718,7 @@ namespace TalmeRix
                             Result = "CPRDeviceCommand",
                             Data = command
                         };
-                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         await this.SetCheckCPROperationMode(CPROperationState.StandBy, true);
                     }
@@ -768,7 +750,7 @@ namespace TalmeRix
                         };
                         await DeviceService.ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(result));
 
-                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         if (CanCompleteEvalMode)
                         {
@@ -790,7 +772,7 @@ namespace TalmeRix
                             Result = "CPRDeviceCommand",
                             Data = command
                         };
-                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         if (CanCompleteEvalMode)
                         {

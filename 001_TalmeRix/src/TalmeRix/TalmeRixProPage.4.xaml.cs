@@ -1,22 +1,8 @@
 using TalmeRix.AXIUI.AXIUIComponents;
-using TalmeRix.AXIUI.AXIUIComponents.Helpers;
-using TalmeRix.AXIUI.AXIUIComponents.MDX;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
-using TalmeRix.Controllers.Azure;
-using TalmeRix.DataClientService.Specific;
-using TalmeRix.Helpers.Converters;
-using TalmeRix.Helpers.ExtensionMethods;
-using TalmeRix.Helpers.MemoryServices;
-using TalmeRix.Models;
-using TalmeRix.Services.AIService.Azure.OpenAI;
-using TalmeRix.Services.FBService;
-using TalmeRix.Services.Payment.IAP;
-using TalmeRix.Services.PaymentService;
-using TalmeRix.Services.Video.Azure;
 using TalmeRix.TableDataEntity.Specific;
-using TalmeRix.TableViewPanel.Specific;
 using TalmeRix.Views;
-using TalmeRix.Views.Controls;
+using DeviceService;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using Plugin.BLE.Abstractions.Contracts;
@@ -28,7 +14,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using static TalmeRix.DeviceService;
 
 namespace TalmeRix;
 public partial class TalmeRixProPage
@@ -81,7 +66,7 @@ public partial class TalmeRixProPage
                             if (_CPRDataParaser.MAXARRunCount > 0)
                             {
                                 CPREvalPanelContent?.UpdateModeChange("ARReady", _CPRDataParaser.CycleCount, _CPRDataParaser.ARRunCount);
-                                ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, content: $"인공호흡을 {_CPRDataParaser.MAXARRunCount}회를 진행에 주세요");
+                                ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, text: $"인공호흡을 {_CPRDataParaser.MAXARRunCount}회를 진행에 주세요");
                                 if (RealTimeDataEvent != null)
                                 {
                                     // Last() throws on an empty list, so the parser's eval list
@@ -98,7 +83,7 @@ public partial class TalmeRixProPage
                         }
                     case CPRState.CCTrainingEventReady:
                         {
-                            ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, content: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
+                            ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, text: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
                             if (RealTimeDataEvent != null)
                             {
                                 RealTimeDataEvent.Invoke(this, new CommandParamData() { Guid = Guid, CommandParam = "CCEventReady", Data = _CPRDataParaser.CurrentCPREvalListData.Last() });
@@ -122,7 +107,7 @@ public partial class TalmeRixProPage
                                     // cycle.
                                     if (_CPRDataParaser.MAXARRunCount > 0)
                                     {
-                                        ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, content: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
+                                        ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, text: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
                                         if (RealTimeDataEvent != null)
                                         {
                                             RealTimeDataEvent.Invoke(this, new CommandParamData() { Guid = Guid, CommandParam = "CCEventReady", Data = _CPRDataParaser.CurrentCPREvalListData.Last() });
@@ -131,7 +116,7 @@ public partial class TalmeRixProPage
                                     }
                                     else
                                     {
-                                        ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, content: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
+                                        ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, text: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
                                         if (RealTimeDataEvent != null)
                                         {
                                             RealTimeDataEvent.Invoke(this, new CommandParamData() { Guid = Guid, CommandParam = "CCEventReady", Data = _CPRDataParaser.CurrentCPREvalListData.Last() });
@@ -368,7 +353,7 @@ public partial class TalmeRixProPage
                                 // Awaited before the summary is built, because the summary reads
                                 // CurrentAICPRDataItemEntity and Data as they stand after this
                                 // call.
-                                await BuildDataOnStorage(date, file);
+                                await SaveStreamingData(file, date);
                                 var dataItem = new DataItem()
                                 {
                                     Name = "CPRDataP400",
