@@ -129,12 +129,17 @@ public class ScreensTests
         [
             () => new CPRExperienceModePage(), () => new MyPage(), () => new SelviRixPortalPage(), () => new WebViewPage(),
             () => new LanguageSelectPage(), () => new CPRCofCManager(), () => new CPRResultFullAanalyticPage(),
-            () => new CPRResultFullAanalyticViewModel(), () => new AXICPREvalResultMainBoardPage(),
+            () => new CPRResultFullAanalyticViewModel(), () => new AXICPREvalResultMainBoardPage(), () => new ChatPage(),
         ];
         foreach (Func<VisualElement> create in screens)
         {
             VisualElement screen = HeadlessHost.Run(create);
             Assert.NotNull(HeadlessHost.Run(() => screen is ContentPage page ? page.Content : ((ContentView)screen).Content));
         }
+
+        // The text dialog takes a written line into its list.
+        var chat = HeadlessHost.Run(() => new ChatPage());
+        HeadlessHost.Run(() => { var entry = chat.FindByName<Entry>("writeText"); entry.Text = "안녕하세요"; entry.SendCompleted(); });
+        Assert.Equal(["안녕하세요"], HeadlessHost.Run(() => chat.ChatItems.ToList()));
     }
 }
