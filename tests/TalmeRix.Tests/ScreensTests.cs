@@ -3,6 +3,7 @@ using DravaRen.Data;
 using DravaRen.Helpers;
 using TalmeRix.CloudServices;
 using TalmeRix.Headless;
+using TalmeRix.TableDataEntity.Specific;
 
 namespace TalmeRix.Tests;
 
@@ -35,7 +36,12 @@ public class ScreensTests
             ("MaxCycleCount", "2"), ("MAXARRunCount", "2"), ("MAXCCRunCount", "30"), ("TotalCPRLevel", "55.6"), ("TotalCCLevel", "100"),
             ("TotalARLevel", "46.7"), ("TotalHOTLevel", "20"), ("TotalCCFLevel", "92.9")];
         DataController.SaveDataItem(Path.Combine(FileSystem.AppDataDirectory, guid + ".CPR.JSON"), Item("CPRDataP400", header));
-        DataItem entry = Item("LocalCPREvalP400Result", [.. header, ("DataKind", "CRPEvalCompleteData"), ("FileName", guid + ".CPR.JSON"), ("DeviceName", "EvvaZo-01")]);
+        // Its cloud record and the evaluation video, which sharing uploads.
+        var record = new AICPRDataItemEntity(Guid.NewGuid().ToString("N").ToUpper(), guid) { BlobGuid = guid + ".CPR.JSON", MicroCodeLink = "K7Q2" };
+        Assert.True(AICPRCloudServiceManagerV2.Instance.SaveAICPRDataItemEntityAsync(record).Result);
+        File.WriteAllBytes(Path.Combine(FileSystem.CacheDirectory, guid + ".mp4"), new byte[2048]);
+        DataItem entry = Item("LocalCPREvalP400Result", [.. header, ("DataKind", "CRPEvalCompleteData"), ("FileName", guid + ".CPR.JSON"), ("DeviceName", "EvvaZo-01"),
+            ("RowKey", record.RowKey), ("EvalVideoFile", guid + ".mp4")]);
         DataItem root = LocalStorageController.Instance.GetAXICPRDataItem();
         if (root.GetDataItemByName("CPREvalResults") == null) root.Items.Add(new DataItem { Name = "CPREvalResults", Guid = "R", Properties = new Properties(), Items = new List<DataItem>() });
         root.GetDataItemByName("CPREvalResults").Items.Insert(0, entry);
@@ -61,6 +67,12 @@ public class ScreensTests
             Assert.True(HeadlessHost.Run(() => replay.FindByName<View>("StopCPRPlay").IsVisible && !replay.FindByName<View>("RunCPRPlay").IsVisible));
             HeadlessHost.Run(() => replay.NavigateCommand.Execute("StopSimulator"));
             Assert.True(HeadlessHost.Run(() => replay.FindByName<View>("RunCPRPlay").IsVisible));
+
+            // Share uploads the video and shows the link of the result's record.
+            HeadlessHost.Run(() => replay.NavigateCommand.Execute("ShareData"));
+            WaitFor(() => replay.FindByName<View>("shareContentView").IsVisible);
+            Assert.Equal(($"http://www.cprshare.example/ishareadv?guid={guid}&rowkey={record.RowKey}", "K7Q2"), HeadlessHost.Run(() => (replay.ShareUrl, replay.MicroCodeLink)));
+            Assert.True(AICPRCloudServiceManagerV2.Instance.IsBolbExistsAsync(guid + ".mp4", "axicprdatacontainer").Result);
         }
         finally
         {
