@@ -7,8 +7,9 @@ using TalmeRix.TableDataEntity.Specific;
 
 namespace TalmeRix.Tests;
 
-// J21, J23, J24, J25, J30: the results board and replay page, the parameter editor, the popups, the
-// certificate popup and the other versions' screens, built and driven on the headless host.
+// J21, J23, J24, J30: the results board and replay page, the parameter editor, the popups and the
+// other versions' screens, built and driven on the headless host. (J25's certificate popups take the
+// kiosk page's panel and stay out of the build with it.)
 public class ScreensTests
 {
     static void WaitFor(Func<bool> done, bool onUiThread = true)
