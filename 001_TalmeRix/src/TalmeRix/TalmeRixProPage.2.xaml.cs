@@ -277,6 +277,8 @@ public partial class TalmeRixProPage : ContentPage
                             await PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorDataEntityAsync(entity);
                         }
                     }
+                    // The header shows the licence icon.
+                    OnPropertyChanged(nameof(LicIocon));
                     BluetoothDeviceServiceManager.Instance.CurrentMicroCode = MicroCode;
                     SaveConfigData();
                     DravaRen.Helpers.LocalStorageController.Instance.SaveCommonDataItem();
