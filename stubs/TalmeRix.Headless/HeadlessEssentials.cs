@@ -36,6 +36,37 @@ public static class HeadlessEssentials
             prefix: new HarmonyMethod(typeof(HeadlessEssentials), nameof(IsMainThreadPrefix)));
         harmony.Patch(AccessTools.Method(typeof(MainThread), "PlatformBeginInvokeOnMainThread"),
             prefix: new HarmonyMethod(typeof(HeadlessEssentials), nameof(BeginInvokePrefix)));
+
+        // A page's alerts wait for a platform window that never comes here: the host shows them on the
+        // console and answers them as HeadlessHost.AlertAnswer says (by default the cancel button).
+        harmony.Patch(AccessTools.Method(typeof(Page), nameof(Page.DisplayAlertAsync), [typeof(string), typeof(string), typeof(string), typeof(string), typeof(FlowDirection)]),
+            prefix: new HarmonyMethod(typeof(HeadlessEssentials), nameof(AlertPrefix)));
+        harmony.Patch(AccessTools.Method(typeof(Page), nameof(Page.DisplayActionSheetAsync), [typeof(string), typeof(string), typeof(string), typeof(FlowDirection), typeof(string[])]),
+            prefix: new HarmonyMethod(typeof(HeadlessEssentials), nameof(ActionSheetPrefix)));
+        harmony.Patch(AccessTools.Method(typeof(Page), nameof(Page.DisplayPromptAsync)),
+            prefix: new HarmonyMethod(typeof(HeadlessEssentials), nameof(PromptPrefix)));
+    }
+
+    private static bool AlertPrefix(string title, string message, string accept, string cancel, ref Task<bool> __result)
+    {
+        bool answer = accept != null && HeadlessHost.AlertAnswer;
+        Console.WriteLine($"[alert] {title}: {message} -> {(answer ? accept : cancel)}");
+        __result = Task.FromResult(answer);
+        return false;
+    }
+
+    private static bool ActionSheetPrefix(string title, string cancel, string destruction, string[] buttons, ref Task<string> __result)
+    {
+        Console.WriteLine($"[action sheet] {title}: {string.Join(", ", buttons ?? [])} -> {cancel}");
+        __result = Task.FromResult(cancel);
+        return false;
+    }
+
+    private static bool PromptPrefix(string title, string message, ref Task<string> __result)
+    {
+        Console.WriteLine($"[prompt] {title}: {message} -> {HeadlessHost.PromptAnswer ?? "(cancel)"}");
+        __result = Task.FromResult(HeadlessHost.PromptAnswer);
+        return false;
     }
 
     private static void Set(Type type, string method, object value)

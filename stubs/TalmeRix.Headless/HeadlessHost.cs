@@ -19,6 +19,12 @@ public static class HeadlessHost
 
     public static event Action<Page>? PageShown;
 
+    /// <summary>How the person at the booth answers an alert with two buttons: true presses accept.</summary>
+    public static bool AlertAnswer { get; set; }
+
+    /// <summary>What the person types into a prompt; null cancels it.</summary>
+    public static string? PromptAnswer { get; set; }
+
     /// <summary>Starts the app once per process; later calls return at once.</summary>
     public static void Start(string? dataDirectory = null)
     {
