@@ -10,6 +10,95 @@ namespace TalmeRix.Tests;
 // versions' screens, built on the headless host and driven through their own handlers.
 public class MultiPersonalTests
 {
+    static (SimulatedPeripheral manikin, SimulatedCharacteristic write, SimulatedCharacteristic notify) Manikin(string name)
+    {
+        var manikin = new SimulatedPeripheral(name);
+        var service = manikin.AddService(new Guid("0000fff0-0000-1000-8000-00805f9b34fb"));
+        var write = service.AddCharacteristic(new Guid("0000fff1-0000-1000-8000-00805f9b34fb"), canWrite: true, canUpdate: false);
+        var notify = service.AddCharacteristic(new Guid("0000fff2-0000-1000-8000-00805f9b34fb"), canWrite: false, canUpdate: true);
+        ((BleAdapter)CrossBluetoothLE.Current.Adapter).AddPeripheral(manikin);
+        return (manikin, write, notify);
+    }
+
+    // One compression (CPRComplete frame): run count 1, no error flags, interval 300, result 80.
+    static byte[] Compression()
+    {
+        byte[] frame = { 0xFE, 0x08, EvvaZoCommand.CPRComplete, 0x01, 0x00, 0x01, 0x2C, 0x50, 0x00 };
+        for (int i = 0; i < frame.Length - 1; i++) frame[^1] ^= frame[i];
+        return frame;
+    }
+
+    static async Task Connect(params SimulatedPeripheral[] manikins)
+    {
+        var manager = BluetoothDeviceServiceManager.Instance;
+        ((BleAdapter)CrossBluetoothLE.Current.Adapter).ScanTimeout = 300;
+        await manager.TrySetStateAsync(true);
+        manager.ConnectDeviceName = manikins.Select(m => m.Name).ToList();
+        await manager.StartScanningAndConnect();
+    }
+
+    static async Task Disconnect(params SimulatedPeripheral[] manikins)
+    {
+        await BluetoothDeviceServiceManager.Instance.DisconnectAll();
+        foreach (var m in manikins) ((BleAdapter)CrossBluetoothLE.Current.Adapter).RemovePeripheral(m);
+    }
+
+    [Fact]
+    public async Task J28_MultiUser_EachManikinGetsACardAndItsReadingReachesThatCard()
+    {
+        HeadlessHost.Start();
+        var page = HeadlessHost.Run(() => new TalmeRixMultiUserPage());
+        var a = Manikin("FBL601_H(MULTIA)");
+        var b = Manikin("FBL601_H(MULTIB)");
+        try
+        {
+            await Connect(a.manikin, b.manikin);
+            await Task.Delay(300);
+            var cards = HeadlessHost.Run(() => page.CPREvalltems.ToList());
+            Assert.Equal(new[] { a.manikin.Name, b.manikin.Name }.Order(), cards.Select(c => c.Name).Order());
+
+            HeadlessHost.Run(() => page.MDXContentItemCommand.Execute("RestartCPREval"));
+            await Task.Delay(2000);
+            b.notify.Notify(Compression());
+            await Task.Delay(300);
+
+            var cardB = cards.Single(c => c.Name == b.manikin.Name);
+            Assert.Equal(b.manikin.Id.ToString(), cardB.Data?.Properties.Get("DeviceID") as string);
+            Assert.Null(cards.Single(c => c.Name == a.manikin.Name).Data);
+        }
+        finally
+        {
+            await Disconnect(a.manikin, b.manikin);
+        }
+    }
+
+    [Fact]
+    public async Task J29_Personal_TrainingModeIsSentAndAReadingFillsTheCard()
+    {
+        HeadlessHost.Start();
+        var page = HeadlessHost.Run(() => new AXICPRPersonalMainPage());
+        var m = Manikin("FBL601_H(PERS01)");
+        try
+        {
+            await Connect(m.manikin);
+            await Task.Delay(300);
+            var card = HeadlessHost.Run(() => Assert.Single(page.CPREvalltems));
+
+            m.notify.Notify(Compression());
+            await Task.Delay(300);
+            Assert.Equal(m.manikin.Id.ToString(), card.Data?.Properties.Get("DeviceID") as string);
+
+            lock (m.write.Written) m.write.Written.Clear();
+            HeadlessHost.Run(() => page.NavigateCommand.Execute("GoSelfTrainingMode"));
+            await Task.Delay(1500);
+            Assert.Contains(m.write.Written, w => BitConverter.ToString(w).StartsWith("FE-05-11-D0"));
+        }
+        finally
+        {
+            await Disconnect(m.manikin);
+        }
+    }
+
     [Fact]
     public async Task J29_PersonalSimulator_ReplaysTheStoredSession()
     {
