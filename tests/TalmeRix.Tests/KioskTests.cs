@@ -1,0 +1,43 @@
+using Syncfusion.Maui.TabView;
+using TalmeRix.Headless;
+
+namespace TalmeRix.Tests;
+
+// J27 the kiosk page (TalmeRixKioskPublicModePage, built from both kiosk versions): its XAML loads on the
+// headless host and its own tab switch and NavigateCommand drive the closing quiz.
+public class KioskTests
+{
+    static (TalmeRixKioskPublicModePage page, TalmeRixKioskPublicModePage.AnswerPanel answers) OpenQuiz()
+    {
+        HeadlessHost.Start();
+        var page = HeadlessHost.Run(() => new TalmeRixKioskPublicModePage());
+        HeadlessHost.Run(() => page.FindByName<SfTabView>("kindMethodTab").SelectedIndex = 3);
+        return (page, HeadlessHost.Run(() => page.CurrentAnswerPanel));
+    }
+
+    [Fact]
+    public void J27_Kiosk_QuizTab_AnswerFillsTheSelectedBlank()
+    {
+        var (page, answers) = OpenQuiz();
+        Assert.Equal(-1, answers.SelectedItem);
+
+        HeadlessHost.Run(() => page.NavigateCommand.Execute("Answer2TextRequest"));
+        Assert.Equal((1, Colors.Red), (answers.SelectedItem, answers.Answer2TextRequestBK));
+
+        HeadlessHost.Run(() => page.NavigateCommand.Execute("Answer1"));
+        Assert.Equal("119에 신고", answers.Answer2Text);
+    }
+
+    // The answer buttons are cross-wired to the blanks: "Answer1" fills only the second blank.
+    [Fact]
+    public void J27_Kiosk_QuizAnswerForAnotherBlank_FillsNothing()
+    {
+        var (page, answers) = OpenQuiz();
+
+        HeadlessHost.Run(() => page.NavigateCommand.Execute("Answer1TextRequest"));
+        HeadlessHost.Run(() => page.NavigateCommand.Execute("Answer1"));
+
+        Assert.True(string.IsNullOrEmpty(answers.Answer1Text));
+        Assert.True(string.IsNullOrEmpty(answers.Answer2Text));
+    }
+}
