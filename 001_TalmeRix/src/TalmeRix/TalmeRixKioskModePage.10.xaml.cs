@@ -1012,10 +1012,10 @@ namespace TalmeRix;
                                 UpdateServiceManager.Instance.UpdateApk();   
                             }
                         break;
-                    case "VideoPlayStop":
-                    // "PrintEvalCerificaitonPaper" shares the play or stop handling of
-                    // "VideoPlayStop".
                     case "PrintEvalCerificaitonPaper":
+                        printcommand();
+                        break;
+                    case "VideoPlayStop":
                             Dispatcher.Dispatch(() =>
                             {
                                 if (videoInPlay)
