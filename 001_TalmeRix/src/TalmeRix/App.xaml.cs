@@ -24,6 +24,7 @@ public partial class App : Application
             ContentPage? page = m.Command switch
             {
                 // One line per mode as its page comes in: "SelectPublicMode" => new TalmeRixMainPage(),
+                "SelectDeviceTestMode" => new TestModeCuratorPage(),
                 _ => null,
             };
             if (page != null)
