@@ -56,7 +56,7 @@ public class TestModeTests
     }
 
     [Fact]
-    public Task J20_TestConsole_ModeButtonsSendCommandsAndReadingsReachChart() => OnConnectedPage(async (page, write, notify) =>
+    public Task J20_TestConsole_ModeButtonsSendCommandsReadingsReachChartAndLog() => OnConnectedPage(async (page, write, notify) =>
     {
         // Pages left open by other tests greet the manikin too: let that settle first.
         for (int i = 0, n = -1; i < 8 && n != write.Written.Count; i++)
