@@ -25,6 +25,7 @@ public partial class App : Application
             {
                 // One line per mode as its page comes in: "SelectPublicMode" => new TalmeRixMainPage(),
                 "SelectProfessionalMode" => new TalmeRixProPage(),
+                "SelectDeviceTestMode" => new TestModeCuratorPage(),
                 _ => null,
             };
             if (page != null)
