@@ -1,15 +1,15 @@
-using System.Diagnostics;
+using System.Reflection;
 using CommunityToolkit.Maui.Views;
 using TalmeRix.Headless;
 
 namespace TalmeRix.Tests;
 
 // J1 Start: the headless host starts the app through MauiProgram.CreateMauiApp(); App shows EmptyPage
-// with the mode selector over it, and the mode chosen there reaches App.
+// with the mode selector over it, and each mode chosen there opens its page.
 public class StartTests
 {
     [Fact]
-    public void J1_Start_ShowsEmptyPage()
+    public void J1_Start_ShowsEmptyPage_AndEachModeOpensItsPage()
     {
         HeadlessHost.Start();
 
@@ -20,14 +20,21 @@ public class StartTests
 
         CuratorModeSelectorPopup popup = HeadlessHost.Run(() => Popup.OpenPopups.OfType<CuratorModeSelectorPopup>().Single());
         Assert.Same(HeadlessHost.Window.Page, popup.Parent);
+        string token = (string)typeof(App).GetField("_modeToken", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(HeadlessHost.App)!;
 
-        StringWriter trace = new();
-        TextWriterTraceListener listener = new(trace);
-        Trace.Listeners.Add(listener);
-        HeadlessHost.Run(() => popup.NavigateCommand.Execute("SelectDeviceTestMode"));
-        Trace.Listeners.Remove(listener);
+        foreach ((string mode, Type page) in new[]
+        {
+            ("SelectDeviceTestMode", typeof(TestModeCuratorPage)),
+            ("SelectProfessionalMode", typeof(TalmeRixProPage)),
+        })
+        {
+            popup ??= HeadlessHost.Run(() => new CuratorModeSelectorPopup(token));
+            HeadlessHost.Run(() => popup.NavigateCommand.Execute(mode));
 
-        Assert.DoesNotContain(popup, HeadlessHost.Run(() => Popup.OpenPopups.ToList()));
-        Assert.Contains("App = SelectDeviceTestMode", trace.ToString());
+            Assert.IsType(page, HeadlessHost.Run(() => ((Shell)HeadlessHost.Window.Page!).CurrentPage));
+            Assert.IsType(page, HeadlessHost.ShownPages[^1]);
+            Assert.DoesNotContain(popup, HeadlessHost.Run(() => Popup.OpenPopups.ToList()));
+            popup = null;
+        }
     }
 }
