@@ -159,6 +159,11 @@ public partial class CPRTrainingPanelComponentView : ContentView
       ErrorKind = "자세이상",
       ErrorCount = 0.0
     });
+    this.CPRErrorDataList.Add(new CPRTrainingPanelComponentView.CPRErrorData()
+    {
+      ErrorKind = "속도부족",
+      ErrorCount = 0.0
+    });
     this.CustomBrushes = new List<Brush>();
     this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Green));
     this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Red));
@@ -224,6 +229,11 @@ public partial class CPRTrainingPanelComponentView : ContentView
       ErrorKind = "자세이상",
       ErrorCount = 0.0
     });
+    this.CPRErrorDataList.Add(new CPRTrainingPanelComponentView.CPRErrorData()
+    {
+      ErrorKind = "속도부족",
+      ErrorCount = 0.0
+    });
     this.CustomBrushes = new List<Brush>();
     this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Green));
     this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Red));
@@ -283,6 +293,11 @@ public partial class CPRTrainingPanelComponentView : ContentView
     this.CPRErrorDataList.Add(new CPRTrainingPanelComponentView.CPRErrorData()
     {
       ErrorKind = "자세이상",
+      ErrorCount = 0.0
+    });
+    this.CPRErrorDataList.Add(new CPRTrainingPanelComponentView.CPRErrorData()
+    {
+      ErrorKind = "속도부족",
       ErrorCount = 0.0
     });
     this.CustomBrushes = new List<Brush>();
@@ -920,7 +935,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
     this.OnPropertyChanged("MessageColor");
     this.OnPropertyChanged("Message");
     // Indexes 0–5 require the list to hold six entries. InitCPREval, ARReady, CCReady, Complete
-    // and the 30-count reset each build all six.
+    // and the 30-count reset each build all six, and so do the constructors.
     this.CPRErrorDataList[0] = new CPRTrainingPanelComponentView.CPRErrorData()
     {
       ErrorKind = "정상",
