@@ -8,8 +8,7 @@ using TalmeRix.TableDataEntity.Specific;
 namespace TalmeRix.Tests;
 
 // J21, J23, J24, J30: the results board and replay page, the parameter editor, the popups and the
-// other versions' screens, built and driven on the headless host. (J25's certificate popups take the
-// kiosk page's panel and stay out of the build with it.)
+// other versions' screens, built and driven on the headless host. (J25: CertificateTests.)
 public class ScreensTests
 {
     static void WaitFor(Func<bool> done, bool onUiThread = true)
@@ -82,8 +81,8 @@ public class ScreensTests
     }
 
     // J23: the parameters are kept in AppData/{MachineID}.PARAM.JSON: made from the defaults and
-    // uploaded on first appearing, and loaded back (with an edited value) on the next. Save asks
-    // "현재설정으로 저장할까요?" first, and the headless host has no dialog to answer it.
+    // uploaded on first appearing; an edited value saved (after "예" to its question) is loaded back
+    // on the next appearing.
     [Fact]
     public void J23_Parameters_FileMadeAndUploaded_EditedValueLoadedBack()
     {
@@ -104,9 +103,19 @@ public class ScreensTests
         WaitFor(() => AICPRCloudServiceManagerV2.Instance.IsBolbExistsAsync($"{machineId}.PARAM.JSON", "axicprdatacontainer").Result, onUiThread: false);
         HeadlessHost.Run(() => manager.NavigateCommand.Execute("ExitPage"));
 
-        CPREvalParamters edited = DataController.LoadDataObject<CPREvalParamters>(path);
-        edited.CCWeigh = 55;
-        DataController.SaveDataObject(path, edited);
+        manager = Show();
+        HeadlessHost.Run(() => manager.CurrentCPREvalParamters.CCWeigh = 55);
+        HeadlessHost.AlertAnswer = true;
+        try
+        {
+            HeadlessHost.Run(() => manager.NavigateCommand.Execute("Save"));
+            WaitFor(() => DataController.LoadDataObject<CPREvalParamters>(path).CCWeigh == 55, onUiThread: false);
+        }
+        finally
+        {
+            HeadlessHost.AlertAnswer = false;
+        }
+        HeadlessHost.Run(() => manager.NavigateCommand.Execute("ExitPage"));
         CPREvalParamtersManager again = Show();
         WaitFor(() => again.CurrentCPREvalParamters.CCWeigh == 55);
         HeadlessHost.Run(() => again.NavigateCommand.Execute("ExitPage"));
