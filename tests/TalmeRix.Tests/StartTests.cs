@@ -26,6 +26,7 @@ public class StartTests
         {
             ("SelectDeviceTestMode", typeof(TestModeCuratorPage)),
             ("SelectProfessionalMode", typeof(TalmeRixProPage)),
+            ("SelectPublicMode", typeof(TalmeRixMainPage)),
         })
         {
             popup ??= HeadlessHost.Run(() => new CuratorModeSelectorPopup(token));

@@ -17,13 +17,13 @@ public partial class App : Application
         InitializeComponent();
 
         // Each mode opens its page in place of EmptyPage, inside a Shell as the pages expect
-        // (Shell.Current); a mode whose page is not in the app keeps EmptyPage.
+        // (Shell.Current); any other command keeps EmptyPage.
         WeakReferenceMessenger.Default.Register<MessageData, string>(this, _modeToken, (r, m) =>
         {
             Trace.WriteLine($"{GetType().Name} = {m.Command}");
             ContentPage? page = m.Command switch
             {
-                // One line per mode as its page comes in: "SelectPublicMode" => new TalmeRixMainPage(),
+                // The page each mode opens.
                 "SelectPublicMode" => new TalmeRixMainPage(),
                 "SelectProfessionalMode" => new TalmeRixProPage(),
                 "SelectDeviceTestMode" => new TestModeCuratorPage(),
