@@ -157,7 +157,7 @@ public class DeviceTests
     public async Task J5_ConnectKnown_DeviceNotInRangeFails()
     {
         await BluetoothDeviceServiceManager.Instance.TrySetStateAsync(true);
-        Assert.False(await BluetoothDeviceServiceManager.Instance.ConnectKnown(Guid.NewGuid()));
+        Assert.Null(await BluetoothDeviceServiceManager.Instance.ConnectKnown(Guid.NewGuid()));
     }
 
     // A pseudo-terminal has no modem lines: setting DTR on it fails (ENOTTY), where the relay's

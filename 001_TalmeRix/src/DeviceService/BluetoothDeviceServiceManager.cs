@@ -130,16 +130,20 @@ namespace DeviceService
             return found;
         }
 
-        public async Task<bool> ConnectKnown(Guid id)
+        /// <summary>
+        /// Connects the known device with that Id; the device, or null when it can't be reached.
+        /// </summary>
+        public async Task<IDevice> ConnectKnown(Guid id)
         {
             try
             {
-                return await ConnectKnown(await Adapter.ConnectToKnownDeviceAsync(id));
+                var device = await Adapter.ConnectToKnownDeviceAsync(id);
+                return await ConnectKnown(device) ? device : null;
             }
             catch (Exception ex)
             {
                 Trace.WriteLine($"ConnectKnown {id} = {ex.Message}");
-                return false;
+                return null;
             }
         }
 
@@ -213,6 +217,17 @@ namespace DeviceService
         /// null. The four device commands go through BluetoothDevice.RequestCommand; any other name
         /// (SendDummy, SetP400Param, InqueryControl) is built by EvvaZoCommand and written as is.
         /// </summary>
+        /// <summary>
+        /// Sends a message (a ParserResult, e.g. the reply to "ReqeustCPRDeviceList") to the apps of
+        /// this booth's micro-platform group, as the pages send theirs.
+        /// </summary>
+        public Task RequestCommand(ParserResult result)
+        {
+            return VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.SendTo(CurrentMicroCode, DravaRen.Data.JSONDataController.GetJSONStringFromData(result));
+        }
+
+        public Task RequestCRPDeviceInfo(ParserResult result) => RequestCommand(result);
+
         public async Task RequestCommand(string command, string option = null, string deviceId = null)
         {
             List<BluetoothDevice> devices;

@@ -78,19 +78,6 @@ namespace DeviceService
             await Adapter.StopScanningForDevicesAsync();
         }
 
-        public async Task<bool> ConnectKnown(Guid id)
-        {
-            try
-            {
-                return await ConnectToDevice(await Adapter.ConnectToKnownDeviceAsync(id));
-            }
-            catch (Exception ex)
-            {
-                Trace.WriteLine($"ConnectKnown {id} = {ex.Message}");
-                return false;
-            }
-        }
-
         /// <summary>
         /// Connects, takes the first writable characteristic for SendData and subscribes to the
         /// first notifying one.
@@ -127,12 +114,13 @@ namespace DeviceService
         }
 
         /// <summary>
-        /// Sends one JSON text (a ParserResult) to the booth; nothing is sent while unconnected.
+        /// Sends one JSON text (a ParserResult) to the booth; false when it was not sent (unconnected).
         /// </summary>
-        public async Task SendData(string json)
+        public async Task<bool> SendData(string json)
         {
-            if (!IsConnected || _writeCharacteristic == null) return;
+            if (!IsConnected || _writeCharacteristic == null) return false;
             await _writeCharacteristic.WriteAsync(Encoding.Default.GetBytes(json));
+            return true;
         }
 
         private void Lost(IDevice device, EventHandler<DeviceEventArgs> handler, string command)

@@ -834,7 +834,7 @@ public partial class AXICPRPersonalMainPage : ContentPage
                                     parseretult.Data = newitem;
                                     await Task.Run(async () =>
                                     {
-                                        WeakReferenceMessenger.Default.Send(new DeviceMessage(parseretult));
+                                        await DeviceService.BluetoothDeviceServiceManager.Instance.RequestCommand(parseretult);
                                     });
 
                                 }

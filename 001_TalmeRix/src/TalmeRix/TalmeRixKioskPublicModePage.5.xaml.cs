@@ -376,8 +376,9 @@ namespace TalmeRix
                                 var isok = await DeviceService.BluetoothDeviceServiceManager.Instance.ConnectKnown(
                     new Guid(selecteditem.ActiveDeviceUUID));
 
-                                // A failed ConnectKnown falls back to a scan by the panel's name.
-                                if (!isok)
+                                // Only a null result from ConnectKnown falls back to a scan by the
+                                // panel's name. A false result skips the scan.
+                                if (isok is null)
                                 {
                                     List<string> deviceNames = new List<string>()
             {

@@ -566,11 +566,11 @@ namespace TalmeRix
 
                                 parsedata.Result = "DataItem";
                                 parsedata.Data = dataItem;
-                                // The reply goes to this console's micro-code group, as the sibling pages
-                                // send it, from the thread pool so it does not block the UI dispatcher.
+                                // The reply is sent from the thread pool so the Bluetooth write
+                                // does not block the UI dispatcher.
                                 await Task.Run(async () =>
                                 {
-                                    VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JsonDataController.GetJSONStringFromData(parsedata));
+                                    await BluetoothDeviceServiceManager.Instance.RequestCRPDeviceInfo(parsedata);
 
                                 });
                             }

@@ -342,7 +342,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             return Task.CompletedTask;
         }
 
-        public async void SendTo(string group, string data)
+        public async Task SendTo(string group, string data)
         {
             try
             {
