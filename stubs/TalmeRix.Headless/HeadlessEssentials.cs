@@ -1,7 +1,8 @@
 // Stand-in for the MAUI Essentials platform parts that a phone gives the app. On plain net10.0 they
 // throw NotImplementedInReferenceAssemblyException until a platform sets them; their setters are
 // internal, so the host sets them by reflection. MainThread has no setter: its two platform members
-// are patched to this host's UI thread.
+// are patched to this host's UI thread. Permissions have no setter either: a check or a request answers
+// Granted, as on a phone whose user granted them.
 using System.Collections.Concurrent;
 using System.Reflection;
 using System.Text.Json;
@@ -36,6 +37,14 @@ public static class HeadlessEssentials
             prefix: new HarmonyMethod(typeof(HeadlessEssentials), nameof(IsMainThreadPrefix)));
         harmony.Patch(AccessTools.Method(typeof(MainThread), "PlatformBeginInvokeOnMainThread"),
             prefix: new HarmonyMethod(typeof(HeadlessEssentials), nameof(BeginInvokePrefix)));
+
+        Type permission = typeof(Permissions.BasePlatformPermission);
+        harmony.Patch(AccessTools.Method(permission, nameof(Permissions.BasePlatformPermission.CheckStatusAsync)),
+            prefix: new HarmonyMethod(typeof(HeadlessEssentials), nameof(GrantedPrefix)));
+        harmony.Patch(AccessTools.Method(permission, nameof(Permissions.BasePlatformPermission.RequestAsync)),
+            prefix: new HarmonyMethod(typeof(HeadlessEssentials), nameof(GrantedPrefix)));
+        harmony.Patch(AccessTools.Method(permission, nameof(Permissions.BasePlatformPermission.ShouldShowRationale)),
+            prefix: new HarmonyMethod(typeof(HeadlessEssentials), nameof(NoRationalePrefix)));
 
         // A page's alerts wait for a platform window that never comes here: the host shows them on the
         // console and answers them as HeadlessHost.AlertAnswer says (by default the cancel button).
@@ -77,6 +86,18 @@ public static class HeadlessEssentials
     private static bool IsMainThreadPrefix(ref bool __result)
     {
         __result = !Dispatcher!.IsDispatchRequired;
+        return false;
+    }
+
+    private static bool GrantedPrefix(ref Task<PermissionStatus> __result)
+    {
+        __result = Task.FromResult(PermissionStatus.Granted);
+        return false;
+    }
+
+    private static bool NoRationalePrefix(ref bool __result)
+    {
+        __result = false;
         return false;
     }
 
