@@ -98,6 +98,9 @@ public partial class CuratorModeSelectorPopup : Popup
 public class DeviceMessage : ValueChangedMessage<DeviceService.ParserResult>
 {
     public DeviceMessage(DeviceService.ParserResult value) : base(value) { }
+    // The manikin the reading came from (the kiosk links its visitor to that device's panel);
+    // no sender here knows one, so it stays null.
+    public IDevice Device { get; set; }
 }
 
 public class SystemeMessage : ValueChangedMessage<string>

@@ -36,9 +36,10 @@ namespace TalmeRix;
         /// <summary>
         /// Builds a new Command on every read of the property, so two reads give two distinct
         /// objects. One string parameter selects the action. The handler is async void in effect,
-        /// so an exception after the first await is not returned to the caller.
+        /// so an exception after the first await is not returned to the caller. NavigateCommand
+        /// (InitPage) hands it every parameter it does not handle itself.
         /// </summary>
-        public ICommand NavigateCommand => 
+        public ICommand NavigateCommandHandler => 
             new Command<string>(async (param) => 
             {
 

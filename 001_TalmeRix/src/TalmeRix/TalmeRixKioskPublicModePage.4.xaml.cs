@@ -32,6 +32,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
     public ICommand CancelPopupAcceptCommand { get; set; }
     public ICommand CompletePopupAcceptCommand { get; set; }
     public ICommand RestartEvalPopupAcceptCommand { get; set; }
+    public Command<string> NavigateCommand { get; set; }
     public ICommand MDXContentItemCommand { get; set; }
     public PELTAVIACuratorDataEntity CurrentPELTAVIACuratorDataEntity { get; set; }
     async void CancelEvalPopupAccept()

@@ -24,6 +24,20 @@ namespace TalmeRix
             CompletePopupAcceptCommand = new Command(CompleteEvalPopupAccept);
             RestartEvalPopupAcceptCommand = new Command(RestartEvalPopupAccept);
 
+            NavigateCommand = new Command<string>(
+    execute: async (string param) =>
+    {
+        switch (param)
+        {
+            case "VoiceRecoginition":
+                break;
+
+            default:
+                NavigateCommandHandler.Execute(param);
+                break;
+        }
+    },
+    canExecute: (arg) => { bool result = true; switch (arg) { case "VoiceRecoginition": break; default: break; } return result; });
             MDXContentItemCommand = new Command<object>(
             execute: async (object param) =>
             {
@@ -580,13 +594,13 @@ namespace TalmeRix
                 Dispatcher.Dispatch(async () =>
                 {
                     OnPELTAVIASubscribeMessage(this, new DeviceEventArgs { Param = m.Value });
-                    if (m.Value?.Data is Plugin.BLE.Abstractions.Contracts.IDevice device && EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(device.Id.ToString())) != null)
+                    if (EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(m.Device.Id.ToString())) != null)
                     {
                         EvalUserViewModel userItem =
-                        EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(device.Id.ToString()));
+                        EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(m.Device.Id.ToString()));
                         // A user entry without a matching panel is ignored. The property change is
                         // raised in every case.
-                        var item = CPREvalltems.FirstOrDefault(x => x.ActiveDeviceUUID.Equals(device.Id.ToString()));
+                        var item = CPREvalltems.FirstOrDefault(x => x.ActiveDeviceUUID.Equals(m.Device.Id.ToString()));
                         if (item is not null)
                         {
                             item.EvalUserName = userItem.UserName;
@@ -597,6 +611,7 @@ namespace TalmeRix
                     this.OnPropertyChanged("CPREvalItem");
                 });
             });
+            NavigateCommand.ChangeCanExecute();
         }
 
 
@@ -694,7 +709,7 @@ namespace TalmeRix
 
                         // The pub/sub send is not awaited. The mode change goes ahead without
                         // waiting for delivery or for any failure.
-                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         // Even on a cancel, a BLE-connected session with finished video and at
                         // least one record goes to Complete mode. Without BLE, a cancel always
@@ -719,7 +734,7 @@ namespace TalmeRix
                             Result = "CPRDeviceCommand",
                             Data = command
                         };
-                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         await this.SetCheckCPROperationMode(CPROperationState.StandBy, true);
                     }
@@ -751,7 +766,7 @@ namespace TalmeRix
                         };
                         await DeviceService.ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(result));
 
-                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         if (CanCompleteEvalMode)
                         {
@@ -773,7 +788,7 @@ namespace TalmeRix
                             Result = "CPRDeviceCommand",
                             Data = command
                         };
-                        VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
+                        _ = VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance
                         .SendTo(DeviceService.BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(result));
                         if (CanCompleteEvalMode)
                         {
