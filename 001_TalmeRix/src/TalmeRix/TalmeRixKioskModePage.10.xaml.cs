@@ -1013,10 +1013,10 @@ namespace TalmeRix;
                                 UpdateServiceManager.Instance.UpdateApk();   
                             }
                         break;
-                    case "PrintEvalCerificaitonPaper":
-                        printcommand();
-                        break;
                     case "VideoPlayStop":
+                    // "PrintEvalCerificaitonPaper" shares the play or stop handling of
+                    // "VideoPlayStop".
+                    case "PrintEvalCerificaitonPaper":
                             Dispatcher.Dispatch(() =>
                             {
                                 if (videoInPlay)

@@ -264,7 +264,29 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
 
                                 InitReservationTimer(entity.ReservationStartDate, entity.ReservationEndDate);
 
-                                this.Dispatcher.Dispatch(InformationSync);
+                                this.Dispatcher.Dispatch(async () =>
+                                {
+                                    _videoplayIndex = 0;
+                                    SetVideoIndex();
+
+                                    if (ServiceBLEManager.Instance.IsConnected)
+                                    {
+                                        CPRDeviceCommand command = new CPRDeviceCommand() { Command = "StartVideEducation" };
+                                        ParserResult rcdata = new ParserResult() { Result = "CPRDeviceCommand", Data = command };
+                                        await ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(rcdata));
+                                        SystemMessageHelper.ToastMessage($"메인화면에서 비디오가 플레이됩니다.", CommunityToolkit.Maui.Core.ToastDuration.Long);
+                                    }
+                                    else
+                                    {
+                                        string filename = _videolist[_videoplayIndex];
+                                        if (System.IO.File.Exists(System.IO.Path.Combine(FileSystem.CacheDirectory, filename)))
+                                        {
+                                            mediaElement.Source = CommunityToolkit.Maui.Views.MediaSource.FromFile(System.IO.Path.Combine(FileSystem.CacheDirectory, filename));
+                                            mediaElement.ShouldAutoPlay = true;
+                                            mediaElement.Play();
+                                        }
+                                    }
+                                });
 
                             }
 
@@ -304,8 +326,9 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
         }
     }
     /// <summary>
-    /// Starts the education video of a confirmed check-in: on the main screen when the service
-    /// link is up, otherwise here from the cache.
+    /// Starts the education video of a confirmed check-in (OnPELTAVIASubscribeMessage), as
+    /// CheckRegisteration does: on the main screen when the service link is up, otherwise here
+    /// from the cache.
     /// </summary>
     async void InformationSync()
     {
