@@ -1,3 +1,5 @@
+using CommunityToolkit.Maui.Core.Primitives;
+using CommunityToolkit.Maui.Views;
 using Syncfusion.Maui.TabView;
 using TalmeRix.Headless;
 
@@ -39,5 +41,20 @@ public class KioskTests
 
         Assert.True(string.IsNullOrEmpty(answers.Answer1Text));
         Assert.True(string.IsNullOrEmpty(answers.Answer2Text));
+    }
+
+    // The video buttons play the file of the index they set (AED 0, CC 1, AR 2).
+    [Fact]
+    public void J27_Kiosk_CCAndARVideoCommandsPlayTheirFiles()
+    {
+        HeadlessHost.Start();
+        var page = HeadlessHost.Run(() => new TalmeRixKioskPublicModePage());
+        var media = HeadlessHost.Run(() => page.FindByName<MediaElement>("mediaElement"));
+        foreach (var (command, file) in new[] { ("OpenCCVideo", "cprcontents_cc.mp4"), ("OpenARVideo", "cprcontents_ar.mp4") })
+        {
+            File.WriteAllBytes(Path.Combine(FileSystem.CacheDirectory, file), new byte[16]);
+            HeadlessHost.Run(() => page.NavigateCommand.Execute(command));
+            Assert.Equal((file, MediaElementState.Playing), HeadlessHost.Run(() => (Path.GetFileName(media.Source?.Path), media.CurrentState)));
+        }
     }
 }

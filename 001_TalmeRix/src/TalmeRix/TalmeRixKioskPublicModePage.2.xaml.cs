@@ -257,8 +257,11 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
 
     private bool _isvideorecorderenable = true;
     private DateTime _currentEvalVideoRecordDate = DateTime.UtcNow;
+    // OpenAEDVideo, OpenCCVideo and OpenARVideo play entries 0, 1 and 2.
     private List<string> _videolist = new List<string>() {
+        "cprcontents_aed.mp4",
         "cprcontents_cc.mp4",
+        "cprcontents_ar.mp4",
     };
     #region SencData
     public string MicroQRCode { get; set; } = $"https://www.qr-portal.example/default";

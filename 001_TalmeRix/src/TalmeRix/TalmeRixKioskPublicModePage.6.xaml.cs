@@ -466,12 +466,14 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                     }
                     else
                     {
-                        if (entity != null)
+                        // The registry's key is checked as below: it is kept only when its
+                        // licence is found.
+                        if (string.IsNullOrEmpty(checkentity.CuratorLicenseKey) == false)
                         {
-                            var checklinsece = await ElleRelCloudServiceManagerV2.Instance.GetMicroPlatformLicenseKeyDataEntity(entity.CuratorLicenseKey);
+                            var checklinsece = await ElleRelCloudServiceManagerV2.Instance.GetMicroPlatformLicenseKeyDataEntity(checkentity.CuratorLicenseKey);
                             if (checklinsece != null)
                             {
-                                if (checklinsece.PartitionKey == entity.CuratorLicenseKey)
+                                if (checklinsece.PartitionKey == checkentity.CuratorLicenseKey)
                                 {
                                     LicIocon = "license.png";
                                 }
@@ -481,14 +483,18 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                 LicIocon = "license_x.png";
                             }
                         }
+                        else
+                        {
+                            LicIocon = "license_x.png";
+                        }
                         currentDataItems.Properties.Set<string>("MachineID", checkentity.RowKey);
                         currentDataItems.Properties.Set<string>("Name", checkentity.CuratorName);
                         currentDataItems.Properties.Set<string>("Description", checkentity.CuratorDescription);
                         currentDataItems.Properties.Set<string>("KioskAdminID", checkentity.CuratorAdminID);
                         currentDataItems.Properties.Set<string>("KioskMode", checkentity.CuratorOperationMode);
                         currentDataItems.Properties.Set<string>("Ukey", checkentity.MicroCode);
-                        currentDataItems.Properties.Set<string>("LicenseKey", checkentity.CuratorLicenseKey);
-                        currentDataItems.Properties.Set<string>("LicenseKeyStatus", checkentity.CuratorLicenseStatus);
+                        currentDataItems.Properties.Set<string>("LicenseKey", LicIocon == "license.png" ? checkentity.CuratorLicenseKey : string.Empty);
+                        currentDataItems.Properties.Set<string>("LicenseKeyStatus", LicIocon == "license.png" ? checkentity.CuratorLicenseStatus : string.Empty);
                         // Saved before the display values are read back from the stored item.
                         DravaRen.Helpers.LocalStorageController.Instance.SaveCommonDataItem();
 
