@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using TalmeRix.CloudServices;
 using System.Security.Cryptography;
 using System.Linq;
 using Azure;
@@ -22,6 +21,7 @@ using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Platform;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
+using TalmeRix.CloudServices;
 using Microsoft.Maui.Controls.Xaml;
 
 

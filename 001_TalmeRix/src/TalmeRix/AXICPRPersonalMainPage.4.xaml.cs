@@ -758,30 +758,6 @@ public partial class AXICPRPersonalMainPage : ContentPage
 
         });
     }
-
-    /// <summary>
-    /// The radio button's Content text selects the branch, so these strings must match the XAML
-    /// exactly. The common mode deletes all local storage items and saves the empty set before
-    /// navigating.
-    /// </summary>
-    private async void deviceGroup_CheckedChanged(object sender, Syncfusion.Maui.Buttons.CheckedChangedEventArgs e)
-    {
-        if (sender != null)
-        {
-            switch ((sender as SfRadioButton)?.Content as string)
-            {
-                case "COMMON CURATOR":
-                    await LocalStorageController.Instance.LocalStorageData.DeleteItemsAsync();
-                    await LocalStorageController.Instance.LocalStorageData.SaveItemsAsync();
-                    DataItem coomonrootdata = LocalStorageController.Instance.GetCommonDataItem();
-                    coomonrootdata.Name = "CysaLix.Net";
-                    System.Diagnostics.Trace.WriteLine(string.Format("{0}, {1}", coomonrootdata.Guid, coomonrootdata.Name));
-                    break;
-                case "PROFESSIONAL CURATOR":
-                    break;
-            }
-        }
-    }
 }
 
 #pragma warning restore CS1591

@@ -1,8 +1,8 @@
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
-using DeviceService;
 using TalmeRix.CloudServices;
-using TalmeRix.TableDataEntity.Specific;
+using DeviceService;
 using TalmeRix.Helpers;
+using TalmeRix.TableDataEntity.Specific;
 using CommunityToolkit.Maui.Layouts;
 using DravaRen.Data;
 using DravaRen.Helpers;

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using TalmeRix.CloudServices;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Plugin.BLE.Abstractions.Contracts;
@@ -8,6 +7,7 @@ using Syncfusion.Maui.DataForm;
 using Microsoft.Maui.Graphics;
 using TalmeRix;
 using TalmeRix.AXIUI.AXIUIComponents;
+using TalmeRix.CloudServices;
 using TalmeRix.Views;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;

@@ -1,5 +1,5 @@
-using CommunityToolkit.Maui;
 using DeviceService;
+using CommunityToolkit.Maui;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
 using DravaRen.Helpers;

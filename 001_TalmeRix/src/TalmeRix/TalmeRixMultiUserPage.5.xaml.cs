@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Core;
-using TalmeRix.CloudServices;
 using DeviceService;
 using Microsoft.Maui.Networking;
 using DravaRen.Helpers;
@@ -15,6 +14,7 @@ using Plugin.BLE.Abstractions.EventArgs;
 using Plugin.BLE.Abstractions.Contracts;
 using Microsoft.Maui.Storage;
 using TalmeRix.Helpers;
+using TalmeRix.CloudServices;
 
 using System.ComponentModel;
 using System.Net.WebSockets;

@@ -22,6 +22,7 @@ using System.Timers;
 using Timer = System.Timers.Timer;
 using Syncfusion.Maui.ProgressBar;
 using DravaRen.Helpers;
+using VelleRio.CloudService;
 using Microsoft.Maui.Dispatching;
 using Azure.Core;
 using String = System.String;
@@ -233,6 +234,8 @@ namespace TalmeRix
             }
         }
 
+        private int _currentPatientSortOrderType = 1;
+
          protected override bool OnBackButtonPressed()
         {
             if (busyindicator.IsVisible)
@@ -240,6 +243,5 @@ namespace TalmeRix
             else
                 return base.OnBackButtonPressed();
         }
-
     }
 }

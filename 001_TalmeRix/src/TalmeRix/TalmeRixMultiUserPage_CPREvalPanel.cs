@@ -1,9 +1,8 @@
 using CommunityToolkit.Maui.Views;
-using DeviceService;
-using TalmeRix.CloudServices;
-using TalmeRix.TableDataEntity.Specific;
 using DravaRen.Data;
 using DravaRen.Helpers;
+using TalmeRix.CloudServices;
+using DeviceService;
 using TalmeRix.Helpers;
 
 using Plugin.BLE.Abstractions.Contracts;
@@ -21,9 +20,11 @@ using File = System.IO.File;
 using ApplicationModel = Microsoft.Maui.ApplicationModel;
 using TalmeRix.AXIUI.AXIUIComponents.SpecificComponents;
 using TalmeRix.Views;
+using TalmeRix.TableDataEntity.Specific;
 using System.Linq;
 using Microsoft.Maui.Media;
 using System.Net.Mail;
+using TalmeRix.Services;
 namespace TalmeRix;
 
 public partial class TalmeRixMultiUserPage : ContentPage
