@@ -1,3 +1,5 @@
+using Azure.Messaging.WebPubSub;
+using Azure.Messaging.WebPubSub.Clients;
 using DeviceService;
 using DravaRen.Data;
 using Microsoft.Maui.Controls;
@@ -97,6 +99,58 @@ public class MultiPersonalTests
         {
             await Disconnect(m.manikin);
         }
+    }
+
+    // A remote viewer in the page's group asks for the device list: the page answers through
+    // BluetoothDeviceServiceManager.RequestCommand(parseretult) with its cards' manikins.
+    [Fact]
+    public async Task J29_Personal_ARemoteViewerAsksForTheDeviceListAndGetsTheManikins()
+    {
+        HeadlessHost.Start();
+        var page = HeadlessHost.Run(() => new AXICPRPersonalMainPage());
+        var m = Manikin("FBL601_H(PERS02)");
+        var viewer = new WebPubSubClient(new WebPubSubServiceClient("Endpoint=https://pubsub.example;AccessKey=<ACCESS_KEY>;Version=1.0;", "chatcpr").GetClientAccessUri());
+        var reply = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        viewer.GroupMessageReceived += e => { if (e.Message.Data.ToString().Contains("DeciceItem")) reply.TrySetResult(e.Message.Data.ToString()); return Task.CompletedTask; };
+        try
+        {
+            await Connect(m.manikin);
+            HeadlessHost.Await(() => HeadlessHost.Window.Navigation.PushModalAsync(page));
+            for (int i = 0; i < 100 && (page.MicroCode == null || BluetoothDeviceServiceManager.Instance.CurrentMicroCode != page.MicroCode); i++) await Task.Delay(100);
+            await viewer.StartAsync();
+            await viewer.JoinGroupAsync(page.MicroCode);
+            var ask = new DataItem { Name = "Command", Guid = Guid.NewGuid().ToString().ToUpper(), Properties = new Properties(), Items = new List<DataItem>() };
+            ask.Properties.Set("CommandParam", "ReqeustCPRDeviceList");
+            await viewer.SendToGroupAsync(page.MicroCode, BinaryData.FromString(JSONDataController.GetJSONStringFromData(new ParserResult { Result = "DataItem", Data = ask })), WebPubSubDataType.Json);
+
+            Assert.Contains(m.manikin.Name, await reply.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+        finally
+        {
+            HeadlessHost.Await(() => HeadlessHost.Window.Navigation.PopModalAsync());
+            await Disconnect(m.manikin);
+        }
+    }
+
+    // A manikin gone out of range, tapped in the device list: the page shows its connection error.
+    [Fact]
+    public async Task J29_Personal_AManikinOutOfRangeTappedInTheListShowsTheConnectionError()
+    {
+        HeadlessHost.Start();
+        var page = HeadlessHost.Run(() => new AXICPRPersonalMainPage());
+        var m = Manikin("FBL601_H(PERS03)");
+        await Connect(m.manikin);
+        await Task.Delay(300);
+        await Disconnect(m.manikin);
+
+        HeadlessHost.Run(() =>
+        {
+            var entry = ((Layout)((ScrollView)((Syncfusion.Maui.ListView.SfListView)page.FindByName("btDeviceItemsListView")).Content).Content).Children.OfType<View>().Single();
+            typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+                .Invoke(entry.GestureRecognizers.OfType<TapGestureRecognizer>().Single(), [entry, null]);
+        });
+        await Task.Delay(500);
+        Assert.True(HeadlessHost.Run(() => ((View)page.FindByName("connectDeviceGrid")).IsVisible));
     }
 
     [Fact]
