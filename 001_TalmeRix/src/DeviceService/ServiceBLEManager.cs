@@ -133,5 +133,23 @@ namespace DeviceService
             IsConnected = false;
             handler?.Invoke(this, new DeviceEventArgs { DeviceId = device.Id.ToString(), DeviceName = device.Name, Command = command, Param = device });
         }
+
+        /// <summary>
+        /// The radio the booth link scans with (the console's ReconnectBLE uses it): whether it is
+        /// on, and a scan into BLEDeviceList that tells whether it ran.
+        /// </summary>
+        public ServiceBLEAdapter BluetoothAdapter { get; } = new ServiceBLEAdapter();
+
+        public class ServiceBLEAdapter
+        {
+            public bool IsOn => CrossBluetoothLE.Current.IsOn;
+
+            public async Task<bool> StartScanningForDevicesAsync()
+            {
+                if (!IsOn) return false;
+                await Instance.StartScanningForDevices();
+                return true;
+            }
+        }
     }
 }

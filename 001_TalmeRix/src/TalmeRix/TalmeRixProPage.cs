@@ -39,8 +39,19 @@ public partial class TalmeRixProPage : ContentPage
     public bool HasCPREvalUser { get; set; }
     public CPREvalParamters CurrentCPREvalParamters { get; set; }
 
+    // Empty as in the sibling pages: its one caller (LoadContents) saves the common data item,
+    // where the page keeps its settings, right after it.
     void SaveConfigData()
     {
+    }
+
+    // ReconnectBLE's check when the radio is off: Bluetooth may be used (asked for if not) and is
+    // switched on.
+    async Task<bool> CheckBLEAvailable()
+    {
+        if (!await CheckBluetoothStatus() && !await RequestBluetoothAccess()) return false;
+        await BluetoothDeviceServiceManager.Instance.TrySetStateAsync(true);
+        return BluetoothDeviceServiceManager.Instance.IsOn();
     }
 
     // A finished P400 run or a cancel brings back the play/stop button (as the Quavilor relay does).

@@ -241,7 +241,11 @@ public partial class TalmeRixProPage : ContentPage
 
                                     if (ServiceBLEManager.Instance.IsConnected)
                                     {
-                                        await ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(rcdata));
+                                        var issend = await ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(rcdata));
+                                        if (!issend)
+                                        {
+                                            VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(rcdata));
+                                        }
                                     }
                                     else
                                     {
@@ -306,9 +310,9 @@ public partial class TalmeRixProPage : ContentPage
 
     async Task ReconnectBLE()
     {
-        if (!Plugin.BLE.CrossBluetoothLE.Current.IsOn)
+        if (ServiceBLEManager.Instance.BluetoothAdapter == null || !ServiceBLEManager.Instance.BluetoothAdapter.IsOn)
         {
-            var result = await CheckBluetoothStatus();
+            var result = await CheckBLEAvailable();
             if (!result)
             {
                 Debug.WriteLine("CheckBLEAvailable = false");
@@ -340,7 +344,8 @@ public partial class TalmeRixProPage : ContentPage
                 return;
             }
 
-            await ServiceBLEManager.Instance.StartScanningForDevices();
+            var abscan = await ServiceBLEManager.Instance.BluetoothAdapter.StartScanningForDevicesAsync();
+            if (abscan)
             {
 
                 foreach (var adevice in ServiceBLEManager.Instance.BLEDeviceList)
