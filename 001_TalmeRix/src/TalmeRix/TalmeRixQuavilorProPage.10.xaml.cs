@@ -19,7 +19,7 @@ using System.Threading.Tasks;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
     public class BTDevice
     {

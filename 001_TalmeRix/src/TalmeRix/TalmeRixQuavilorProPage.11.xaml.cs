@@ -48,7 +48,7 @@ using WinRT;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
 
     private async void TimerTimElpased_Elapsed(object? sender, ElapsedEventArgs e)

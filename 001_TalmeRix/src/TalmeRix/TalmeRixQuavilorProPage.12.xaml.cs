@@ -21,7 +21,7 @@ using YoutubeExplode.Videos.Streams;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
     async void editRegCode_Focused(object sender, FocusEventArgs e)
     {

@@ -28,7 +28,7 @@ using static Microsoft.Maui.ApplicationModel.Permissions;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
     /// <summary>
     /// Handles every manikin event for this page; the async void handler means exceptions must be

@@ -22,7 +22,7 @@ using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
 using System.Net.Http.Headers;
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
     {
     DravaRen.Data.DataItem SelectedDataItem
         {
@@ -139,17 +139,17 @@ public partial class TalmeRixProPage : ContentPage
         }
     public string MicroCode = "Undefined";
 
-    public TalmeRixProPage()
+    public TalmeRixQuavilorProPage()
         {
 
         }
-    public TalmeRixProPage(Template.SingleEntryForm form)
+    public TalmeRixQuavilorProPage(Template.SingleEntryForm form)
         {
         currentform = form;
         InitializeComponent();
         }
 
-    public TalmeRixProPage(string twohunter)
+    public TalmeRixQuavilorProPage(string twohunter)
         {
         this.Twohunter = twohunter;
         InitializeComponent();
@@ -159,7 +159,7 @@ public partial class TalmeRixProPage : ContentPage
     private FileResult customFileResult;
     private async System.Threading.Tasks.Task<AzureFileUploadManager> UploadSopfAsync(FileResult fileResult)
         {
-        TalmeRixProPage page = this;
+        TalmeRixQuavilorProPage page = this;
         try
             {
             KeyService keyService = new KeyService();
@@ -232,7 +232,7 @@ public partial class TalmeRixProPage : ContentPage
                         }
                     }
                 // Subscribers to "CallForAction" receive a null BTDevice as the argument.
-                Microsoft.Maui.Controls.MessagingCenter.Send<TalmeRixProPage, BTDevice>(page, "CallForAction", null);
+                Microsoft.Maui.Controls.MessagingCenter.Send<TalmeRixQuavilorProPage, BTDevice>(page, "CallForAction", null);
                 await page.DisplayAlert("확인", "녹음파일 전송이 완료되었습니다.", "확인");
                 }
             }
@@ -275,7 +275,7 @@ public partial class TalmeRixProPage : ContentPage
         if (currentform.HasFlag(Template.SingleEntryForm.MainForm2303))
             {
             // This reports true only when a device is currently connected.
-            Microsoft.Maui.Controls.MessagingCenter.Send<TalmeRixProPage, bool>(this, "ChangedDeviceConnected", this.currentdevice != null);
+            Microsoft.Maui.Controls.MessagingCenter.Send<TalmeRixQuavilorProPage, bool>(this, "ChangedDeviceConnected", this.currentdevice != null);
             }
         base.OnHandlerChanged();
         }

@@ -37,7 +37,7 @@ using static Syncfusion.Maui.TabView.Internals.Utility;
 using static DravaRen.Data.JSONDataController;
 
 namespace TalmeRix;
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
     public async void OnControllCommanded(object param)
     {

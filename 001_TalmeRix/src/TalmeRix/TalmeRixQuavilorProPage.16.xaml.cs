@@ -8,7 +8,7 @@ using static TalmeRix.CT.UIComponents.TalmeRixProduct_ListViewItem;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
     private void CurrentUserEval_GenerateEvalPanel(DeviceMessage m)
     {

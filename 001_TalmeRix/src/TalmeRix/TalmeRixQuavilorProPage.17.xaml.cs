@@ -18,7 +18,7 @@ using static AXIUI.Primitives.AXIUILayoutView;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {   
     /// <summary>
     /// Handles every parsed message from the manikin devices and the cloud channel, dispatching on

@@ -12,7 +12,7 @@ using CommunityToolkit.Maui.Core;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : Microsoft.Maui.Controls.ContentPage
+public partial class TalmeRixQuavilorProPage : Microsoft.Maui.Controls.ContentPage
 {
     private async Task OnDeviceConnected()
     {

@@ -19,13 +19,13 @@ using Syncfusion.Maui.Popup;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
     /// <summary>
     /// Page whose content comes entirely from its markup layout; the constructor adds no state,
     /// bindings or handlers of its own.
     /// </summary>
-    public TalmeRixProPage()
+    public TalmeRixQuavilorProPage()
 	{
 		// Builds the controls declared in the markup; named elements stay null until this call
 		// runs.

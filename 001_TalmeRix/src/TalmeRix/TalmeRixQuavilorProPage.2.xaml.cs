@@ -27,7 +27,7 @@ using System.Net.Http.Json;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage,INotifyPropertyChanged
+public partial class TalmeRixQuavilorProPage : ContentPage,INotifyPropertyChanged
 {
     bool _statuscommandrequest = true;
 
@@ -108,7 +108,7 @@ public partial class TalmeRixProPage : ContentPage,INotifyPropertyChanged
     /// settings, and then creates the two timers. The timers are built after the try/catch, so they
     /// exist even when setup inside the try fails.
     /// </summary>
-    public TalmeRixProPage()
+    public TalmeRixQuavilorProPage()
 	{
         try
         {

@@ -7,7 +7,7 @@ using VelleRio.CloudService.Azure.TableDataEntity;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
     private async void CancelEvalPopupAccept()
     {

@@ -23,7 +23,7 @@ using VelleRio.CloudService.Azure.TableDataEntity;
 using TalmeRix.Views;
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
     /// <summary>
     /// Checks without prompting. Any exception counts as not granted.

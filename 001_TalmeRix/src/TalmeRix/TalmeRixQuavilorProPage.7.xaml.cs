@@ -48,9 +48,9 @@ using TalmeRix.Platforms.Windows.Services;
 #endif
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
-    private static readonly Lazy<TalmeRixProPage> instanceHolder =new Lazy<TalmeRixProPage>(() =>{return new TalmeRixProPage();});
+    private static readonly Lazy<TalmeRixQuavilorProPage> instanceHolder =new Lazy<TalmeRixQuavilorProPage>(() =>{return new TalmeRixQuavilorProPage();});
     
     static string WorkSpace { get; } = Path.Join(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "contents");
     static string WorkSpaceLC { get; } = Path.Join(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "listcontents");

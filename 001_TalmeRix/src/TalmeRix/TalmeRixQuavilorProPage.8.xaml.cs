@@ -30,7 +30,7 @@ using YoutubeExplode.Common;
 
 namespace TalmeRix;
 
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
    
     public partial class CPREvalPanel : INotifyPropertyChanged, IDisposable

@@ -25,7 +25,7 @@ using Microsoft.Maui.Platform;
 #elif WINDOWS
 #endif
 namespace TalmeRix;
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
     public partial class CPREvalPanel : INotifyPropertyChanged, IDisposable
     {

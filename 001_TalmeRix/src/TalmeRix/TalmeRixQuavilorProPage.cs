@@ -19,7 +19,7 @@ using DravaRen.Helpers;
 using Windows.Media.AppBroadcasting;
 using DravaRen.Platforms;
 using DravaRen.Apps;
-using static TalmeRix.TalmeRixProPage;
+using static TalmeRix.TalmeRixQuavilorProPage;
 using Microsoft.Maui.Storage;
 using System.IO;
 using Microsoft.Maui.ApplicationModel;
@@ -32,7 +32,7 @@ namespace TalmeRix;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 [WinRT.GeneratedBindableCustomProperty]
-public partial class TalmeRixProPage : ContentPage
+public partial class TalmeRixQuavilorProPage : ContentPage
 {
     public partial class CPREvalPanel : INotifyPropertyChanged , IDisposable
     {
