@@ -341,6 +341,14 @@ namespace TalmeRix
                             }
                             break;
                         }
+                    case "StartEval":
+                        {
+                            // The panel's StartEval button starts that panel's manikin only.
+                            var selectedItem = GetSelectedCPREvalPanel(commandParam.Guid);
+                            if (selectedItem != null)
+                                StartEval(selectedItem);
+                            break;
+                        }
                     case "Reconnect":
                         {
                             var selectedItem = GetSelectedCPREvalPanel(commandParam.Guid);
@@ -438,11 +446,11 @@ namespace TalmeRix
                         }
                     case "ViewCPRResultPanel":
                         {
-                            // Only the first panel's result is shown because of the break. With no
-                            // panels, nothing happens.
-                            foreach (var item in CPREvalltems)
+                            // The result of the panel whose Result button was pressed is shown.
+                            foreach (var item in CPREvalltems.Where(s => s.Guid == commandParam.Guid))
                             {
                                 await UpdateCPREvalResult(item.Data);
+                                selectevalresult();
                                 break;
                             }
 

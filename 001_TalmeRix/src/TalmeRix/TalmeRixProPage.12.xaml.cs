@@ -29,8 +29,8 @@ namespace TalmeRix
     {
         async void OnWSReceived(object sender, object e)
         {
-            // All message handling runs through InnerDispatcher, so the lists and bound properties
-            // are changed from that dispatcher.
+            // All message handling runs through the page's Dispatcher, so the lists and bound
+            // properties are changed from that dispatcher.
             Dispatcher.Dispatch(async () =>
             {
                 var parsedata = e as ParserResult;
@@ -376,9 +376,7 @@ namespace TalmeRix
 
                                 case "GoSelfTrainingMode":
 
-                                    // The click handler is called with null sender and args, so it
-                                    // must not depend on them. Dispatching runs it on the UI
-                                    // thread after this handler.
+                                    // Dispatching runs it on the UI thread after this handler.
                                     this.Dispatcher.Dispatch(() => { StartTrain(); });
                                     break;
 

@@ -176,21 +176,19 @@ public partial class TalmeRixProPage : ContentPage
                         }
                         else
                         {
-                            if (entity != null)
-                            {
-                                var licentity = await ElleRelCloudServiceManagerV2.Instance.GetMicroPlatformLicenseKeyDataEntity(entity.CuratorLicenseKey);
+                            // The registry's key and status are kept only when the key has a licence row (as below).
+                            var licentity = string.IsNullOrEmpty(checkentity.CuratorLicenseKey) ? null : await ElleRelCloudServiceManagerV2.Instance.GetMicroPlatformLicenseKeyDataEntity(checkentity.CuratorLicenseKey);
 
-                                if (licentity != null)
+                            if (licentity != null)
+                            {
+                                if (licentity.PartitionKey == checkentity.CuratorLicenseKey)
                                 {
-                                    if (licentity.PartitionKey == entity.CuratorLicenseKey)
-                                    {
-                                        LicIocon = "license.png";
-                                    }
+                                    LicIocon = "license.png";
                                 }
-                                else
-                                {
-                                    LicIocon = "license_x.png";
-                                }
+                            }
+                            else
+                            {
+                                LicIocon = "license_x.png";
                             }
 
                             currentDataItems.Properties.Set("MachineID", checkentity.RowKey);
@@ -200,8 +198,8 @@ public partial class TalmeRixProPage : ContentPage
                             currentDataItems.Properties.Set("KioskAdminID", checkentity.CuratorAdminID);
                             currentDataItems.Properties.Set("KioskMode", checkentity.CuratorOperationMode);
                             currentDataItems.Properties.Set("Ukey", checkentity.MicroCode);
-                            currentDataItems.Properties.Set("LicenseKey", checkentity.CuratorLicenseKey);
-                            currentDataItems.Properties.Set("LicenseKeyStatus", checkentity.CuratorLicenseStatus);
+                            currentDataItems.Properties.Set("LicenseKey", licentity != null ? checkentity.CuratorLicenseKey : string.Empty);
+                            currentDataItems.Properties.Set("LicenseKeyStatus", licentity != null ? checkentity.CuratorLicenseStatus : string.Empty);
                             DravaRen.Helpers.LocalStorageController.Instance.SaveCommonDataItem();
                             DeviceName = currentDataItems.Properties.Get("Name") as string;
                             DeviceDescription = currentDataItems.Properties.Get("Description") as string;
@@ -574,16 +572,17 @@ public partial class TalmeRixProPage : ContentPage
     public bool IsCPREvalVideoPlayer { get; set; }
     private async Task UpdateCPREvalResult(DravaRen.Data.DataItem data)
     {
-        string uid = data.Properties.Get("CPREvalUID") as string;
+        string uid = data.Properties.Get("RowKey") as string;
         CPREvalHistoryDataEntity cprEvalHistoryDataEntity = null;
         Trace.WriteLine(uid);
         cprEvalHistoryDataEntity = await CloudStorageServiceHelper.Instance.LoadCPREvalHistoryCloud(uid);
 
-        TotalScoreLabel.Text = data.Properties.Get("TotalScore") as string;
-        DepthTotalLabel.Text = data.Properties.Get("TotalDepthScore") as string;
-        RelaxTotalLabel.Text = data.Properties.Get("TotalRelaxScore") as string;
-        SpeedTotalLabel.Text = data.Properties.Get("TotalSpeedScore") as string;
-        PostureTotalLabel.Text = data.Properties.Get("TotalPostureScore") as string;
+        // The scores as the panel's SaveStreamingData writes them (compression, relaxation, rate, posture).
+        TotalScoreLabel.Text = data.Properties.Get("TotalCPRLevel") as string;
+        DepthTotalLabel.Text = data.Properties.Get("TotalCCCLevel") as string;
+        RelaxTotalLabel.Text = data.Properties.Get("TotalCCRLevel") as string;
+        SpeedTotalLabel.Text = data.Properties.Get("TotalCCILevel") as string;
+        PostureTotalLabel.Text = data.Properties.Get("TotalCCPLevel") as string;
         cprevalMediaElement.Stop();
 
         if (cprEvalHistoryDataEntity is not null)

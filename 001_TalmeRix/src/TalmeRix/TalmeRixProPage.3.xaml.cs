@@ -518,12 +518,17 @@ public partial class TalmeRixProPage : ContentPage
 		await SetCheckCPROperationMode(CPROperationState.SelfTranining, true);
 	}
 
+	private void StartEval() => StartEval(null);
+
 	/// <summary>
 	/// Unlike StartTrain, this sends the mode command and sets the operation state first. Only
-	/// after that does it reset the panels and reconfigure the manikins.
+	/// after that does it reset the panels and reconfigure the manikins: every panel, or only the
+	/// given one (its own StartEval button) and its manikin.
 	/// </summary>
-	private async void StartEval()
+	private async void StartEval(CPREvalPanel panel)
 	{
+		var panels = panel != null ? new List<CPREvalPanel> { panel } : CPREvalltems.ToList();
+		string deviceId = panel?.Device?.Id.ToString();
 		if (IsReservationEvalMode)
 		{
 			if (CanEvalOrTraining)
@@ -568,15 +573,15 @@ public partial class TalmeRixProPage : ContentPage
 			return;
 		}
 		busyindicator.IsVisible = true;
-		foreach (CPREvalPanel cPREvalltem in CPREvalltems)
+		foreach (CPREvalPanel cPREvalltem in panels)
 		{
 			cPREvalltem.InitView();
 		}
 		if (BluetoothDeviceServiceManager.Instance.IsConnected)
 		{
-			await BluetoothDeviceServiceManager.Instance.RequestCommand("SendDummy");
+			await BluetoothDeviceServiceManager.Instance.RequestCommand("SendDummy", null, deviceId);
 			await Task.Delay(500);
-			foreach (CPREvalPanel cPREvalltem2 in CPREvalltems)
+			foreach (CPREvalPanel cPREvalltem2 in panels)
 			{
 				// The control mode is chosen per manikin version. P400 gets "Realtime" and L330
 				// gets "Eval". Any other version receives no command. For the two listed versions,
@@ -593,7 +598,7 @@ public partial class TalmeRixProPage : ContentPage
 			}
 			await Task.Delay(500);
 			_statuscommandrequest = true;
-			await BluetoothDeviceServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status");
+			await BluetoothDeviceServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", deviceId);
 		}
 		// The busy indicator stays visible for an extra second after the commands finish.
 		await Task.Delay(1000);
