@@ -1,4 +1,5 @@
 using DeviceService;
+using DravaRen.Data;
 using DravaRen.Helpers;
 using Plugin.BLE;
 using RGPopup.Maui.Services;
@@ -9,12 +10,14 @@ using VelleRio.CloudService.Azure.TableDataEntity;
 namespace TalmeRix.Tests;
 
 // J19: the operator console TalmeRixProPage, built on the headless host and driven through its own
-// handlers, with a simulated manikin on the Bluetooth stand-in.
+// handlers and controls, with simulated manikins on the Bluetooth stand-in.
 public class ProPageTests
 {
+    static BleAdapter Adapter => (BleAdapter)CrossBluetoothLE.Current.Adapter;
+
     static T Until<T>(Func<T> probe)
     {
-        for (int i = 0; i < 100; i++)
+        for (int i = 0; i < 200; i++)
         {
             T value = HeadlessHost.Run(probe);
             if (value is not null && !value.Equals(false)) return value;
@@ -31,41 +34,99 @@ public class ProPageTests
         lock (write.Written) write.Written.Clear();
     }
 
-    // Connects a simulated manikin while the page listens, runs the test, then disconnects it.
-    static async Task WithManikin(string name, Func<TalmeRixProPage, SimulatedCharacteristic, Task> test)
+    static byte[] Frame(params byte[] body)
     {
-        HeadlessHost.Start();
-        TalmeRixProPage page = HeadlessHost.Run(() => new TalmeRixProPage());
+        byte[] frame = [0xFE, (byte)(body.Length + 2), .. body, 0];
+        for (int i = 0; i < frame.Length - 1; i++) frame[^1] ^= frame[i];
+        return frame;
+    }
+
+    // A manikin in range: its write (fff1) and notify (fff2) characteristics.
+    static (SimulatedPeripheral Device, SimulatedCharacteristic Write, SimulatedCharacteristic Notify) Manikin(string name)
+    {
         var manikin = new SimulatedPeripheral(name);
         var service = manikin.AddService(new Guid("0000fff0-0000-1000-8000-00805f9b34fb"));
         var write = service.AddCharacteristic(new Guid("0000fff1-0000-1000-8000-00805f9b34fb"), canWrite: true, canUpdate: false);
-        service.AddCharacteristic(new Guid("0000fff2-0000-1000-8000-00805f9b34fb"), canWrite: false, canUpdate: true);
-        var adapter = (BleAdapter)CrossBluetoothLE.Current.Adapter;
-        adapter.AddPeripheral(manikin);
-        adapter.ScanTimeout = 300;
-        var manager = BluetoothDeviceServiceManager.Instance;
+        var notify = service.AddCharacteristic(new Guid("0000fff2-0000-1000-8000-00805f9b34fb"), canWrite: false, canUpdate: true);
+        Adapter.AddPeripheral(manikin);
+        Adapter.ScanTimeout = 300;
+        return (manikin, write, notify);
+    }
+
+    static async Task Cleanup(params SimulatedPeripheral[] manikins)
+    {
+        await BluetoothDeviceServiceManager.Instance.DisconnectAll();
+        foreach (var manikin in manikins) Adapter.RemovePeripheral(manikin);
+    }
+
+    static TalmeRixProPage NewPage()
+    {
+        HeadlessHost.Start();
+        return HeadlessHost.Run(() => new TalmeRixProPage());
+    }
+
+    // The operator presses 찾기 in the drawer, picks the manikin in the list it fills and presses 선택연결.
+    static void ScanAndSelect(TalmeRixProPage page, string name)
+    {
+        HeadlessHost.Run(() => page.NavigateCommand.Execute("ScanRequest"));
+        var listed = Until(() => page.BTDeviceltems.FirstOrDefault(d => d.Name == name));
+        HeadlessHost.Run(() =>
+        {
+            page.FindByName<Syncfusion.Maui.ListView.SfListView>("btDeviceItemsListView").SelectedItem = listed;
+            page.NavigateCommand.Execute("ConnectSelected");
+        });
+    }
+
+    // Connects a manikin through the console's own controls, runs the test, then takes it away.
+    static async Task WithManikin(string name, Func<TalmeRixProPage, SimulatedCharacteristic, SimulatedCharacteristic, Task> test)
+    {
+        var (manikin, write, notify) = Manikin(name);
         try
         {
-            await manager.TrySetStateAsync(true);
-            manager.ConnectDeviceName = new List<string> { manikin.Name };
-            await manager.StartScanningAndConnect();
-            await test(page, write);
+            var page = NewPage();
+            ScanAndSelect(page, name);
+            Until(() => page.CPREvalltems.SingleOrDefault(p => p.Name == name && p.Device == manikin));
+            await test(page, write, notify);
         }
         finally
         {
-            await manager.DisconnectAll();
-            adapter.RemovePeripheral(manikin);
+            await Cleanup(manikin);
         }
     }
 
-    // The connected manikin gets a panel; selecting it marks it, and "RestartCPREval" sends the
-    // manikin its control command.
-    [Fact]
-    public Task J19_ManikinPanel_SelectedAndRestarted_CommandReachesTheManikin() => WithManikin("FBL601_H(PRO01)", async (page, write) =>
+    // The console opened as the app opens it (its Loaded handler runs); it reconnects the stored manikins.
+    static TalmeRixProPage Restart() => HeadlessHost.Run(() =>
     {
-        var panel = Until(() => page.CPREvalltems.SingleOrDefault());
-        Assert.Equal("FBL601_H(PRO01)", panel.Name);
+        var page = new TalmeRixProPage();
+        HeadlessHost.Window.Page = new Shell { Items = { page } };
+        return page;
+    });
 
+    // A trainee checks in with a reservation code of this booth (azurite), skips the videos in test mode.
+    static async Task CheckIn(TalmeRixProPage page, string name = "홍길동")
+    {
+        string code = Random.Shared.Next(10000000, 99999999).ToString();
+        string booth = HeadlessHost.Run(() => page.CurrentPELTAVIACuratorDataEntity?.RowKey) ?? Guid.NewGuid().ToString().ToUpper();
+        var reservation = new PELTAVIACuratorReservationDataEntity(Guid.NewGuid().ToString().ToUpper(), booth)
+        {
+            Name = name, ReservationCode = code, ReservationStatus = "Reserved",
+            ReservationStartDate = DateTime.UtcNow, ReservationEndDate = DateTime.UtcNow.AddMinutes(30),
+        };
+        Assert.True(await PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorReservationDataEntityAsync(reservation));
+        HeadlessHost.Run(() =>
+        {
+            page.FindByName<Entry>("editRegCode").Text = code;
+            page.NavigateCommand.Execute("CheckRegisteration");
+        });
+        Until(() => page.UserName == name);
+    }
+
+    // Picked from the drawer's list the manikin gets a panel; selecting it marks it, and "RestartCPREval"
+    // sends the manikin its control command. After a restart the console reconnects it by itself.
+    [Fact]
+    public Task J19_ManikinConnectedFromTheList_CommandReachesIt_ReconnectedAfterRestart() => WithManikin("FBL601_H(PRO01)", async (page, write, _) =>
+    {
+        var panel = HeadlessHost.Run(() => page.CPREvalltems.Single());
         HeadlessHost.Run(() => page.MDXContentItemCommand.Execute(panel.CurrentCommandParamData));
         Until(() => panel.IsSelected);
 
@@ -73,13 +134,117 @@ public class ProPageTests
         HeadlessHost.Run(() => page.NavigateCommand.Execute("RestartCPREval"));
         Until(() => write.Written.Count > 0);
         Assert.Equal("FE-05-11-D2-01-39", BitConverter.ToString(write.Written[0]));
+
+        await BluetoothDeviceServiceManager.Instance.DisconnectAll();
+        var again = Restart();
+        Until(() => again.CPREvalltems.Any(p => p.Name == "FBL601_H(PRO01)" && p.Device?.State == Plugin.BLE.Abstractions.DeviceState.Connected));
+    });
+
+    // Picked from the list but gone out of range before 선택연결: the console shows its connection error.
+    [Fact]
+    public async Task J19_ListedManikinOutOfRange_ShowsConnectionError()
+    {
+        var (manikin, _, _) = Manikin("FBL601_H(PRO04)");
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(TextWriter.Synchronized(output));
+        try
+        {
+            var page = NewPage();
+            HeadlessHost.Run(() => page.NavigateCommand.Execute("ScanRequest"));
+            var listed = Until(() => page.BTDeviceltems.FirstOrDefault(d => d.Name == manikin.Name));
+            Adapter.RemovePeripheral(manikin);
+            HeadlessHost.Run(() =>
+            {
+                page.FindByName<Syncfusion.Maui.ListView.SfListView>("btDeviceItemsListView").SelectedItem = listed;
+                page.NavigateCommand.Execute("ConnectSelected");
+            });
+            Until(() => output.ToString().Contains("[alert] 블루트스 연결오류: FBL601_H(PRO04)을 연결할수 없습니다."));
+        }
+        finally
+        {
+            Console.SetOut(console);
+            await Cleanup(manikin);
+        }
+    }
+
+    // Two stored manikins come back as two panels; one panel's StartEval puts only its manikin
+    // (a P400, by its status) into real-time evaluation: nothing goes to the other.
+    [Fact]
+    public async Task J19_PanelStartEval_StartsOnlyThatPanelsManikin()
+    {
+        var a = Manikin("FBL601_H(PRO05)");
+        var b = Manikin("FBL601_H(PRO06)");
+        try
+        {
+            HeadlessHost.Start();
+            await BluetoothDeviceServiceManager.Instance.TrySetStateAsync(true);
+            HeadlessHost.Run(() =>
+            {
+                var stored = LocalStorageController.Instance.GetAXICPRDataItem().GetDataItemByName("BluetoothDeviceList");
+                stored?.Items.Clear();
+                foreach (var m in new[] { a.Device, b.Device })
+                {
+                    var item = new DataItem { Name = "BluetoothDevice", Guid = Guid.NewGuid().ToString(), Properties = new Properties(), Items = new() };
+                    item.Properties.Set("LastConnectedDevice", m.Id.ToString());
+                    item.Properties.Set("LastConnectedDeviceName", m.Name);
+                    stored?.Items.Add(item);
+                }
+                LocalStorageController.Instance.SaveAXICPRDataItem();
+            });
+            var page = Restart();
+            var panel = Until(() => page.CPREvalltems.Count(p => p.Device != null) == 2 ? page.CPREvalltems.Single(p => p.Device == b.Device) : null);
+            // Each panel greets its manikin, ending with a status inquiry; B answers it (a P400).
+            Until(() => new[] { a, b }.All(m => m.Write.Written.ToList().Any(f => f.Length > 2 && f[2] == 0x12)));
+            await CheckIn(page);
+            HeadlessHost.Run(() =>
+            {
+                page.FindByName<Syncfusion.Maui.Buttons.SfCheckBox>("testmodeCheckBox").IsChecked = true;
+                page.NavigateCommand.Execute("SkipVideoEducation");
+            });
+            b.Notify.Notify(Frame(EvvaZoCommand.CPRStatus, 0x02, 0x00, 0x00, 0x20));
+            Until(() => panel.Version == "P400" && page.CanEvalOrTraining);
+            Settle(a.Write);
+            Settle(b.Write);
+
+            HeadlessHost.Run(() => page.MDXContentItemCommand.Execute(panel.CurrentCommandParamDataStartEval));
+            Until(() => b.Write.Written.Count == 3);
+            Assert.Equal("FF FE-05-11-52-01-B9 FE-05-12-01-00-E8", string.Join(" ", b.Write.Written.Select(f => BitConverter.ToString(f))));
+            Thread.Sleep(1000);
+            Assert.Empty(a.Write.Written);
+        }
+        finally
+        {
+            await Cleanup(a.Device, b.Device);
+        }
+    }
+
+    // A P400 in real-time evaluation (1 cycle of 2 compressions): after the readings its Result
+    // button shows the panel's scores as SaveStreamingData wrote them.
+    [Fact]
+    public Task J19_ResultButton_ShowsTheScoreOfTheReadings() => WithManikin("FBL601_H(PRO07)", async (page, write, notify) =>
+    {
+        var panel = HeadlessHost.Run(() => page.CPREvalltems.Single());
+        HeadlessHost.Run(() => (page.CurrentCPREnvData.CycleCount, page.CurrentCPREnvData.CCCount, page.CurrentCPREnvData.ARCount) = (1, 2, 0));
+        notify.Notify(Frame(EvvaZoCommand.CPRStatus, 0x0A, 0x00, 0x00, 0x20));
+        Until(() => panel.Version == "P400" && panel.CurrentCPRDataParaser.IsEvaluationMode);
+        byte t = 0;
+        foreach (int depth in new[] { 110, 220, 330, 440, 550, 450, 350, 250, 150, 50, 0 }.Concat(new[] { 110, 220, 330, 440, 550, 450, 350, 250, 150, 50, 0 }).Concat(new int[5]))
+        {
+            notify.Notify(Frame(EvvaZoCommand.CPRRealTimeCPRData, (byte)(0x80 | depth / 16), (byte)(depth % 16 * 16), 0, t += 5));
+            Thread.Sleep(30);
+        }
+        Until(() => panel.IsEvalCompleted && panel.Data?.Properties.Get("TotalCPRLevel") != null);
+
+        HeadlessHost.Run(() => page.MDXContentItemCommand.Execute(panel.CurrentCommandParamDataViewCPRResult));
+        Until(() => page.IsCPREvalResultShow);
+        Assert.Equal("100", HeadlessHost.Run(() => page.FindByName<Label>("TotalScoreLabel").Text));
     });
 
     // Self-training needs a checked-in trainee: without a reservation nothing is sent to the manikin.
     [Fact]
-    public Task J19_SelfTraining_WithoutReservation_SendsNothing() => WithManikin("FBL601_H(PRO02)", async (page, write) =>
+    public Task J19_SelfTraining_WithoutReservation_SendsNothing() => WithManikin("FBL601_H(PRO02)", async (page, write, _) =>
     {
-        Until(() => page.CPREvalltems.SingleOrDefault());
         Settle(write);
 
         HeadlessHost.Run(() => page.NavigateCommand.Execute("GoSelfTrainingMode"));
@@ -93,25 +258,11 @@ public class ProPageTests
     [Fact]
     public async Task J19_CheckIn_ReservationCodeRegistersTheTrainee()
     {
-        HeadlessHost.Start();
-        string code = Random.Shared.Next(10000000, 99999999).ToString();
-        var reservation = new PELTAVIACuratorReservationDataEntity(Guid.NewGuid().ToString().ToUpper(), Guid.NewGuid().ToString().ToUpper())
-        {
-            Name = "홍길동", ReservationCode = code, ReservationStatus = "Reserved",
-            ReservationStartDate = DateTime.UtcNow, ReservationEndDate = DateTime.UtcNow.AddMinutes(30),
-        };
-        Assert.True(await PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorReservationDataEntityAsync(reservation));
-        TalmeRixProPage page = HeadlessHost.Run(() => new TalmeRixProPage());
+        var page = NewPage();
+        await CheckIn(page);
 
-        HeadlessHost.Run(() =>
-        {
-            page.FindByName<Entry>("editRegCode").Text = code;
-            page.NavigateCommand.Execute("CheckRegisteration");
-        });
-
-        Assert.Equal("홍길동", Until(() => page.UserName));
         Assert.True(HeadlessHost.Run(() => page.IsReservationEvalMode));
-        var stored = await PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByRowkeyAsync(reservation.RowKey);
+        var stored = await PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByRowkeyAsync(page.CurrentPELTAVIACuratorReservationDataEntity.RowKey);
         Assert.Equal("ReservedCheck", stored.NotifyState);
     }
 
@@ -129,7 +280,7 @@ public class ProPageTests
         });
         var booth = new PELTAVIACuratorDataEntity(machineid, "AndroidSMARTKiosk") { MicroCode = "12345678", CuratorLicenseKey = Guid.NewGuid().ToString("N") };
         Assert.True(await PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorDataEntityAsync(booth));
-        TalmeRixProPage page = HeadlessHost.Run(() => new TalmeRixProPage());
+        TalmeRixProPage page = NewPage();
 
         HeadlessHost.Await(async () =>
         {
