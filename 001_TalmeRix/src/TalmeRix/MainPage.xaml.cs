@@ -426,12 +426,30 @@ public partial class TalmeRixMainPage : ContentPage
             {
                 return;
             }
-            if (_popup != null)
+            // The evaluation prompt is the popup the page keeps in _popup (popups are not pages
+            // of the navigation stack).
+            var currentPage = _popup;
+            if (currentPage is CPREvalMessagePopup)
             {
                 return;
             }
+            
+            if (restult.Result == "CurrentCPREnvData")
+            {
+                var evalConOltem = restult.Data as CPREnvData;
+                CurrentCPREnvData = evalConOltem;
+                this.OnPropertyChanged("CurrentCPREnvData");
+            }
+            else   if (restult.Result == "CPRDeviceCommand")
+            {
+                var evalConOltem = restult.Data as CPRDeviceCommand;
+                
+                if(evalConOltem.Command == "RestrtCPREval")
+                {
 
-            if (restult.Result == "CPREvalStart")
+                }
+            }
+            else if (restult.Result == "CPREvalStart")
             {
                 // Start of evaluation puts the page into self-training mode and returns it to tab
                 // 0.
@@ -443,23 +461,51 @@ public partial class TalmeRixMainPage : ContentPage
 
                     kindMethodTab.SelectedIndex = 0;
                 }    
+
+           
             }
-            else
+
+            else if (restult.Result == "CCReady")
             {
-                if (restult.Result == "CPRComplete")
+                // A CC ready message resets the display and shows tab 0. An AR ready message does
+                // the same on tab 1.
+                await TextToSpeech.Default.SpeakAsync("좋습니다. 시작하겠습니다.");
+                InitCPREval();
+                if (kindMethodTab.SelectedIndex != 0)
                 {
-                    // The evaluation flag is cleared on completion whatever the operation state, so
-                    // the practice timer can prompt again.
-                    _isEvalStarted = false;
+                    kindMethodTab.SelectedIndex = 0;
                 }
-                // The console sends CPR events over this link in their short form; the page's
-                // message handler takes them in the full form, as they come through the cloud.
-                if (restult.Data is CPRSequenceDataTR tr)
-                {
-                    restult.Data = new CPRSequenceData(tr);
-                }
-                _Instance_CRPDataIncomingMessageProtocal(this, restult);
             }
+            else if (restult.Result == "ARReady")
+            {
+                await TextToSpeech.Default.SpeakAsync("좋습니다. 시작하겠습니다.");
+                InitCPREval();
+                if (kindMethodTab.SelectedIndex != 1)
+                {
+                    kindMethodTab.SelectedIndex = 1;
+                }
+            }
+            else if (restult.Result == "CPRComplete")
+            {
+                // The evaluation flag is cleared on completion whatever the operation state, so
+                // the practice timer can prompt again.
+                _isEvalStarted = false;
+                var contentsItem = restult.Data as DravaRen.Data.DataItem;
+            }
+            else if (restult.Result == "InitModeChanged")
+            {
+                var evalConOltem = restult.Data as CPREnvData;
+            }
+
+            // The branches of the first commit that name what exists nowhere are kept in
+            // MainPage.other.cs. Every message also goes on to the page's message handler, which
+            // takes the console's commands and events; the console sends the CPR events over this
+            // link in their short form, the handler takes them in the full form.
+            if (restult.Data is CPRSequenceDataTR tr)
+            {
+                restult.Data = new CPRSequenceData(tr);
+            }
+            _Instance_CRPDataIncomingMessageProtocal(this, restult);
         });
     }
 
@@ -763,15 +809,4 @@ public partial class TalmeRixMainPage : ContentPage
 
     public string Password { get; set; } = null;
 
-    private async void EnterAdminPopupAccept()
-    {
-        // Only an exact, case-sensitive match opens the admin drawer. The entry is cleared only on
-        // success.
-        if (string.Equals(Password, "ADMIN_PASSWORD_PLACEHOLDER"))
-        {
-            navigationDrawer.IsOpen = true;
-            Password = null;
-            OnPropertyChanged("Password");
-        }
-    }
 }

@@ -2,6 +2,8 @@ namespace TalmeRix;
 
 #region Class TalmeRixMainPage
 
+[Microsoft.Maui.Controls.Xaml.XamlFilePath("TalmeRixMainPage.xaml")]
+[WinRT.WinRTExposedType(typeof(WinRT.TalmeRixVtableClasses.TalmeRix_AXIUI_AXIUIComponents_TextBlockComponentViewWinRTTypeDetails))]
 public partial class TalmeRixMainPage : Microsoft.Maui.Controls.ContentPage
 {
     #region PrivateClasses

@@ -873,13 +873,13 @@ namespace TalmeRix
 
             BindingContext = this;
 
-            // Messages are received only when sent with this page's type name as the token. Each
-            // handler is marshalled to the main thread because it changes bound collections and
-            // visibility.
             // Messages from the console through the cloud channel (MicroPlatformPubSub hands them on in-process)
             // go to the page's message handler, as those over the booth's Bluetooth link do.
             WeakReferenceMessenger.Default.Register<DeviceMessage>(this, (r, m) => Dispatcher.Dispatch(() => _Instance_CRPDataIncomingMessageProtocal(this, m.Value)));
 
+            // Messages are received only when sent with this page's type name as the token. Each
+            // handler is marshalled to the main thread because it changes bound collections and
+            // visibility.
             WeakReferenceMessenger.Default.Register<MessageData, string>(this, GetType().Name, (r, m) =>
             {
                 MainThread.BeginInvokeOnMainThread(async () =>
@@ -989,7 +989,7 @@ namespace TalmeRix
         /// The QR text may be JSON carrying a MicroCode value or the bare code itself. Nothing
         /// happens when no peer curator is linked.
         /// </summary>
-        async void EnterAdminPopupAcceptByQRCode()
+        async void EnterAdminPopupAccept()
         {
             string qrstring = Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("QRCode").Result;
             string microcode = "";

@@ -8,6 +8,7 @@ using DeviceService;
 using DravaRen.Data;
 using DravaRen.Helpers;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Media;
 using Newtonsoft.Json;
@@ -28,6 +29,7 @@ using System.Windows.Input;
 using static TalmeRix.TestModeCuratorPage;
 using static DravaRen.Data.DataController;
 using ListView = Microsoft.Maui.Controls.ListView;
+using Path = System.IO.Path;
 
 namespace TalmeRix;
 
@@ -154,6 +156,17 @@ public partial class TestModeCuratorPage : ContentPage
 
         public double Height { get; set; }
         public double PHeight { get; set; }
+    }
+
+    // The raw event kinds under the names the event log uses; their values are those of
+    // DeviceService.CRPEvalEventDataKindEnum, which the manikin sends.
+    enum CRPEvalEventDataKind
+    {
+        PressStart = (int)CRPEvalEventDataKindEnum.ChestCompressionStart,
+        PressCompress = (int)CRPEvalEventDataKindEnum.ChestCompressionNthComplete,
+        AIIntervalCompress = (int)CRPEvalEventDataKindEnum.ResuscitationStart,
+        AIRun = (int)CRPEvalEventDataKindEnum.ResuscitationNthInHComplete,
+        AIInjaleComplete = (int)CRPEvalEventDataKindEnum.ResuscitationNthExHComplete,
     }
 
     public class BTDevice : INotifyPropertyChanged
@@ -308,33 +321,33 @@ public partial class TestModeCuratorPage : ContentPage
                         CRPEvalEventData data = obj as CRPEvalEventData;
                         switch (data.CRPEvalEventDataKind)
                         {
-                            case (int)CRPEvalEventDataKindEnum.ChestCompressionStart:
+                            case (int)CRPEvalEventDataKind.PressStart:
                                 {
                                     // Raw event fields are scaled for display. Data1 is multiplied
                                     // by 100 to give ms, so a raw 12 shows as 1200ms.
                                     ChatPELTAVIAViewPanelContent.Add("AddTestData", null, $"시작 : D{data.CRPEvalEventDataKind}, 횟수: {data.CRPEvalEventDataIndex} 압박시작시간: {data.CRPEvalEventData1 * 100}ms, HOT:{data.CRPEvalEventData1 * 100}ms ");
                                 }
                                 break;
-                            case (int)CRPEvalEventDataKindEnum.ChestCompressionNthComplete:
+                            case (int)CRPEvalEventDataKind.PressCompress:
                                 {
                                     // Depth and relax height are shown raw in mm. The interval is
                                     // multiplied by 10, so a raw 55 shows as 550ms.
                                     ChatPELTAVIAViewPanelContent.Add("AddTestData", null, $"가슴압박 : D{data.CRPEvalEventDataKind}, 횟수: {data.CRPEvalEventDataIndex} 압박깊이: {data.CRPEvalEventData1}mm, 이완높이:{data.CRPEvalEventData2}mm 압박간견:{data.CRPEvalEventData3 * 10}ms ");
                                 }
                                 break;
-                            case (int)CRPEvalEventDataKindEnum.ResuscitationStart:
+                            case (int)CRPEvalEventDataKind.AIIntervalCompress:
                                 {
                                     ChatPELTAVIAViewPanelContent.Add("AddTestData", null, $"인공호흡시작/간격 : D{data.CRPEvalEventDataKind}, 횟수: {data.CRPEvalEventDataIndex} 인공호흡시작: {data.CRPEvalEventData1 * 100}ms, 인공호흡사이:{data.CRPEvalEventData2 * 100}ms ");
                                 }
                                 break;
-                            case (int)CRPEvalEventDataKindEnum.ResuscitationNthInHComplete:
+                            case (int)CRPEvalEventDataKind.AIRun:
                                 {
                                     // Volume is multiplied by 10 to give ml, inhale by 10 ms and
                                     // breath by 100 ms. A raw volume of 50 shows as 500ml.
                                     ChatPELTAVIAViewPanelContent.Add("AddTestData", null, $"인공호흡 : D{data.CRPEvalEventDataKind}, 횟수: {data.CRPEvalEventDataIndex} 인공호흡량: {data.CRPEvalEventData1 * 10}ml, 흡기:{data.CRPEvalEventData2 * 10}ms, 호흡:{data.CRPEvalEventData3 * 100}ms ");
                                 }
                                 break;
-                            case (int)CRPEvalEventDataKindEnum.ResuscitationNthExHComplete:
+                            case (int)CRPEvalEventDataKind.AIInjaleComplete:
                                 {
                                     ChatPELTAVIAViewPanelContent.Add("AddTestData", null, $"인공호흡 : D{data.CRPEvalEventDataKind}, 횟수: {data.CRPEvalEventDataIndex} 호기: {data.CRPEvalEventData1 * 10}ms");
                                 }

@@ -111,6 +111,8 @@ public partial class TestModeCuratorPage : ContentPage
                 );
 
         };
+        Loaded += TalmeRixProPage_Loaded;
+        // The page's Loaded handler (TestModeCuratorPage.9) reconnects the stored manikins.
         Loaded += ContentPage_Loaded;
     }
 
