@@ -1,5 +1,6 @@
 using DeviceService;
 using DravaRen.Data;
+using DravaRen.Helpers;
 using Syncfusion.Maui.Core;
 using TalmeRix.Headless;
 using VelleRio.CloudService.Azure.CloudServices;
@@ -76,5 +77,29 @@ public class MainPageTests
         var page = await CheckIn(DateTime.UtcNow.AddMinutes(-20), DateTime.UtcNow.AddMinutes(10));
 
         Assert.Equal((null, false), HeadlessHost.Run(() => (page.UserName, page.HasReservationTimer)));
+    }
+
+    // Issue 14: a booth found again in the registry by its device id (its stored MachineID unknown there) keeps
+    // the registry's licence key only when the key has a licence row.
+    [Fact]
+    public async Task J18_Licence_BoothFoundAgainByDeviceId_KeyWithoutLicenceRowShowsNoLicenceAndIsNotKept()
+    {
+        var page = NewBooth();
+        var common = HeadlessHost.Run(() => LocalStorageController.Instance.GetCommonDataItem());
+        HeadlessHost.Run(() => common.Properties.Set("MachineID", Guid.NewGuid().ToString().ToUpper()));
+        // The registry answers in key order: this key (falling with time) comes first among the rows of this device id.
+        var booth = new PELTAVIACuratorDataEntity($"0000000{DateTime.MaxValue.Ticks - DateTime.UtcNow.Ticks:D19}", "AndroidSMARTKiosk")
+        {
+            CuratorPlatform = "Android", CuratorDeviceUID = HeadlessHost.Run(() => new banditoth.MAUI.DeviceId.DeviceIdProvider().GetDeviceId()),
+            MicroCode = Random.Shared.Next(10000000, 99999999).ToString(), CuratorLicenseKey = Guid.NewGuid().ToString("N"), CuratorLicenseStatus = "Active"
+        };
+        Assert.True(await PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorDataEntityAsync(booth));
+
+        HeadlessHost.Await(() => HeadlessHost.Window.Page.Navigation.PushModalAsync(page));
+        for (int i = 0; i < 300 && HeadlessHost.Run(() => common.Properties.Get("MachineID") as string) != booth.RowKey; i++)
+            await Task.Delay(100);
+
+        Assert.Equal((booth.RowKey, "license_x.png", ""), HeadlessHost.Run(() =>
+            (common.Properties.Get("MachineID") as string, page.LicIocon, common.Properties.Get("LicenseKey") as string)));
     }
 }

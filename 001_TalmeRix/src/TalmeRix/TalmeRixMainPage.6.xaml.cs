@@ -130,25 +130,22 @@ public partial class TalmeRixMainPage : ContentPage
                     }
                     else
                     {
-                        // In this branch entity is null, because it was reached from the entity ==
-                        // null test, so the licence check here never runs.
-                        if (entity != null)
+                        // The registry's licence key is checked as for a booth found by its MachineID
+                        // below: without a licence row the booth shows license_x.png and keeps no key.
+                        var elickey = await ElleRelCloudServiceManagerV2.Instance.GetMicroPlatformLicenseKeyDataEntity(checkentity.CuratorLicenseKey);
+                        if (elickey != null)
                         {
-                            var elickey = await ElleRelCloudServiceManagerV2.Instance.GetMicroPlatformLicenseKeyDataEntity(entity.CuratorLicenseKey);
-                            if (elickey != null)
+                            // The licence counts as valid only when the returned key's
+                            // PartitionKey equals the stored key. A record with a different
+                            // key leaves the icon unchanged rather than marking it invalid.
+                            if(elickey.PartitionKey == checkentity.CuratorLicenseKey)
                             {
-                                // The licence counts as valid only when the returned key's
-                                // PartitionKey equals the stored key. A record with a different
-                                // key leaves the icon unchanged rather than marking it invalid.
-                                if(elickey.PartitionKey == entity.CuratorLicenseKey)
-                                {
-                                    LicIocon = "license.png";
-                                }
+                                LicIocon = "license.png";
                             }
-                            else
-                            {
-                                LicIocon = "license_x.png";
-                            }
+                        }
+                        else
+                        {
+                            LicIocon = "license_x.png";
                         }
 
                         _currentDataItems.Properties.Set<string>("MachineID", checkentity.RowKey);
@@ -157,8 +154,8 @@ public partial class TalmeRixMainPage : ContentPage
                         _currentDataItems.Properties.Set<string>("KioskAdminID", checkentity.CuratorAdminID);
                         _currentDataItems.Properties.Set<string>("KioskMode", checkentity.CuratorOperationMode);
                         _currentDataItems.Properties.Set<string>("Ukey", checkentity.MicroCode);
-                        _currentDataItems.Properties.Set<string>("LicenseKey", checkentity.CuratorLicenseKey);
-                        _currentDataItems.Properties.Set<string>("LicenseKeyStatus", checkentity.CuratorLicenseStatus);
+                        _currentDataItems.Properties.Set<string>("LicenseKey", elickey != null ? checkentity.CuratorLicenseKey : string.Empty);
+                        _currentDataItems.Properties.Set<string>("LicenseKeyStatus", elickey != null ? checkentity.CuratorLicenseStatus : string.Empty);
                         LocalStorageController.Instance.SaveCommonDataItem();
 
                         DeviceName = (_currentDataItems.Properties.Get("Name") as string);

@@ -259,9 +259,11 @@ public partial class TestModeCuratorPage : ContentPage
                     }
                     else
                     {
+                        // Without a licence row for its key the booth keeps no key (as below).
+                        MicroPlatformLicenseKeyDataEntity licinfo = null;
                         if (entity != null)
                         {
-                            MicroPlatformLicenseKeyDataEntity licinfo = await ElleRelCloudServiceManagerV2.Instance.GetMicroPlatformLicenseKeyDataEntity(entity.CuratorLicenseKey);
+                            licinfo = await ElleRelCloudServiceManagerV2.Instance.GetMicroPlatformLicenseKeyDataEntity(entity.CuratorLicenseKey);
 
                             if (licinfo != null)
                             {
@@ -289,9 +291,9 @@ public partial class TestModeCuratorPage : ContentPage
                         
                         _currentDataItems.Properties.Set<string>("KioskMode", checkentity.CuratorOperationMode);
                         _currentDataItems.Properties.Set<string>("Ukey", checkentity.MicroCode);
-                        _currentDataItems.Properties.Set<string>("LicenseKey", checkentity.CuratorLicenseKey);
+                        _currentDataItems.Properties.Set<string>("LicenseKey", licinfo != null ? checkentity.CuratorLicenseKey : string.Empty);
 
-                        _currentDataItems.Properties.Set<string>("LicenseKeyStatus", checkentity.CuratorLicenseStatus);
+                        _currentDataItems.Properties.Set<string>("LicenseKeyStatus", licinfo != null ? checkentity.CuratorLicenseStatus : string.Empty);
 
 
                         LocalStorageController.Instance.SaveCommonDataItem();
