@@ -1,13 +1,17 @@
+using CommunityToolkit.Mvvm.Messaging;
 using DeviceService;
+using DravaRen.Data;
 using Plugin.BLE;
 using TalmeRix.Headless;
 using TalmeRix.Views;
+using VelleRio.CloudService.Azure.CloudServices;
 
 namespace TalmeRix.Tests;
 
-// J20 Device test console: a simulated manikin connected through the page's own "FindDevice", the
-// real-time / training / evaluation buttons send their command sequences, notifications reach the
-// raw event log and the depth/breath chart.
+// J20 Device test console: 찾기 ("ScanRequest") lists a simulated manikin, which is connected through the page's
+// own "FindDevice" (the list, SelectionMode="None" in the first commit, gives a person no way to connect it);
+// the real-time / training / evaluation buttons send their command sequences, notifications reach the raw
+// event log and the depth/breath chart.
 public class TestModeTests
 {
     static byte[] Frame(params byte[] body)
@@ -27,7 +31,7 @@ public class TestModeTests
         for (int i = 0; i < 100 && !HeadlessHost.Run(done); i++) await Task.Delay(100);
     }
 
-    // Opens the page and lets it find and connect a manikin under one of the two names it looks for;
+    // Opens the page, lists a manikin under one of the two names it looks for and connects it;
     // the test body gets the page, the manikin's write and notify characteristics.
     static async Task OnConnectedPage(Func<TestModeCuratorPage, SimulatedCharacteristic, SimulatedCharacteristic, Task> test)
     {
@@ -42,8 +46,12 @@ public class TestModeTests
         try
         {
             var page = HeadlessHost.Run(() => new TestModeCuratorPage());
-            HeadlessHost.Run(() => page.NavigateCommand.Execute("FindDevice"));
+            HeadlessHost.Run(() => page.NavigateCommand.Execute("ScanRequest"));
             await Until(() => page.BTDeviceltems.Any(d => d.Name == manikin.Name));
+            Assert.Equal([manikin.Name], page.BTDeviceltems.Select(d => d.Name));
+            Assert.False(BluetoothDeviceServiceManager.Instance.IsConnected);
+            HeadlessHost.Run(() => page.NavigateCommand.Execute("FindDevice"));
+            await Until(() => BluetoothDeviceServiceManager.Instance.IsConnected);
             Assert.True(BluetoothDeviceServiceManager.Instance.IsConnected);
             await test(page, write, notify);
         }
@@ -104,4 +112,27 @@ public class TestModeTests
         await Until(() => page.CPRDataList.Count == 0);
         Assert.Empty(page.CPRBCDataList);
     });
+
+    // A device-list request over the micro-platform group is answered in that group (RequestCRPDeviceInfo).
+    [Fact]
+    public async Task J20_DeviceListRequest_AnsweredInTheGroup()
+    {
+        HeadlessHost.Start();
+        HeadlessHost.Run(() => new TestModeCuratorPage());
+        string group = Guid.NewGuid().ToString("N");
+        var replies = new List<DataItem>();
+        WeakReferenceMessenger.Default.Register<List<DataItem>, DeviceMessage>(replies, (r, m) =>
+        {
+            if (m.Value.Data is DataItem d && d.Properties.Get("CommandParam") as string == "CPRDeviceList") lock (r) r.Add(d);
+        });
+        BluetoothDeviceServiceManager.Instance.CurrentMicroCode = group; // as the page's LoadContents sets it
+        MicroPlatformPubSub.Instance.Connect(group);
+        var request = new DataItem { Name = "Command", Properties = new Properties(), Items = [] };
+        request.Properties.Set("CommandParam", "ReqeustCPRDeviceList");
+
+        await MicroPlatformPubSub.Instance.SendTo(group, JSONDataController.GetJSONStringFromData(new ParserResult { Result = "DataItem", Data = request }));
+        await Until(() => replies.Count > 0);
+
+        Assert.NotEmpty(replies);
+    }
 }
