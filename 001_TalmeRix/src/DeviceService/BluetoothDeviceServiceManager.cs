@@ -92,7 +92,7 @@ namespace DeviceService
         }
 
         /// <summary>
-        /// Scans and returns the devices whose name is in names (not connected yet).
+        /// Scans and returns the devices whose name is in names (not connected yet); null when none is found.
         /// </summary>
         public Task<List<IDevice>> ConnectWithScan(List<string> names)
         {
@@ -100,7 +100,7 @@ namespace DeviceService
         }
 
         /// <summary>
-        /// Scans and returns the devices whose Id text is in addresses (not connected yet).
+        /// Scans and returns the devices whose Id text is in addresses (not connected yet); null when none is found.
         /// </summary>
         public Task<List<IDevice>> ConnectWithDeviceAddr(List<string> addresses)
         {
@@ -127,7 +127,7 @@ namespace DeviceService
             {
                 Adapter.DeviceDiscovered -= onFound;
             }
-            return found;
+            return found.Count > 0 ? found : null;
         }
 
         /// <summary>

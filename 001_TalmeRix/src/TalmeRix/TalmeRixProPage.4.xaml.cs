@@ -66,7 +66,7 @@ public partial class TalmeRixProPage
                             if (_CPRDataParaser.MAXARRunCount > 0)
                             {
                                 CPREvalPanelContent?.UpdateModeChange("ARReady", _CPRDataParaser.CycleCount, _CPRDataParaser.ARRunCount);
-                                ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, text: $"인공호흡을 {_CPRDataParaser.MAXARRunCount}회를 진행에 주세요");
+                                ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, content: $"인공호흡을 {_CPRDataParaser.MAXARRunCount}회를 진행에 주세요");
                                 if (RealTimeDataEvent != null)
                                 {
                                     // Last() throws on an empty list, so the parser's eval list
@@ -83,7 +83,7 @@ public partial class TalmeRixProPage
                         }
                     case CPRState.CCTrainingEventReady:
                         {
-                            ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, text: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
+                            ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, content: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
                             if (RealTimeDataEvent != null)
                             {
                                 RealTimeDataEvent.Invoke(this, new CommandParamData() { Guid = Guid, CommandParam = "CCEventReady", Data = _CPRDataParaser.CurrentCPREvalListData.Last() });
@@ -107,7 +107,7 @@ public partial class TalmeRixProPage
                                     // cycle.
                                     if (_CPRDataParaser.MAXARRunCount > 0)
                                     {
-                                        ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, text: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
+                                        ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, content: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
                                         if (RealTimeDataEvent != null)
                                         {
                                             RealTimeDataEvent.Invoke(this, new CommandParamData() { Guid = Guid, CommandParam = "CCEventReady", Data = _CPRDataParaser.CurrentCPREvalListData.Last() });
@@ -116,7 +116,7 @@ public partial class TalmeRixProPage
                                     }
                                     else
                                     {
-                                        ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, text: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
+                                        ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, content: $"가습압박을 {_CPRDataParaser.MAXCCRunCount}회를 진행에 주세요");
                                         if (RealTimeDataEvent != null)
                                         {
                                             RealTimeDataEvent.Invoke(this, new CommandParamData() { Guid = Guid, CommandParam = "CCEventReady", Data = _CPRDataParaser.CurrentCPREvalListData.Last() });

@@ -185,7 +185,7 @@ namespace TalmeRix
                 this.Dispatcher.Dispatch(async () =>
                 {
                     SystemMessageHelper.ToastMessage(ex.Message + ex.InnerException?.Message + " " + ex.StackTrace, ToastDuration.Long);
-                    LogServiceHelper.Instance.Log(MicroCode, "Error", this.GetType().FullName, ex.Message + ex.InnerException?.Message + " " + ex.StackTrace);
+                    LogServiceHelper.Instance.Log(MicroCode, DravaRen.Common.PELTAVIAMessageType.Error.ToString(), this.GetType().FullName, ex.Message + ex.InnerException?.Message + " " + ex.StackTrace);
 
                 });
             }

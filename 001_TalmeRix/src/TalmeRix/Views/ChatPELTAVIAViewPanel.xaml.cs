@@ -42,9 +42,9 @@ public partial class ChatPELTAVIAViewPanel : ContentView
     /// <summary>
     /// "AddStartEval" opens a session with its date and time; other kinds show text.
     /// </summary>
-    public void Add(string kind, string subKind = null, string text = null, DataItem data = null, ICommand command = null, bool isPeer = false)
+    public void Add(string kind, string subKind = null, string content = null, DataItem data = null, ICommand command = null, bool isPeer = false)
     {
-        var item = new ChatPELTAVIAViewItem(kind, subKind, data, command, isPeer) { ChatMessageText = text };
+        var item = new ChatPELTAVIAViewItem(kind, subKind, data, command, isPeer) { ChatMessageText = content };
         if (kind == "AddStartEval")
             item.EventTimeStamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         Append(item);
