@@ -51,18 +51,12 @@ public class ViewsTests
         Assert.Equal(16, chart.CPREvalueData.Count);
         Assert.Equal(0.55, chart.CPREvalueData[0].EvalValue);
         Assert.Equal((t0, t0.AddSeconds(15)), (chart.CPREvalMinTime, chart.CPREvalMaxTime));
-        Assert.True(chart.CalacOverhalfCount && chart.CalacIsOverCCF);
 
-        int pages = 0;
-        chart.PlusButtonSelected += (_, _) => pages++;
         HeadlessHost.Run(() => chart.NavigateCommand.Execute("ZoomIn"));
         Assert.Equal(7.5, (chart.CPREvalMaxTime - chart.CPREvalMinTime).TotalSeconds);
-        HeadlessHost.Run(() => chart.NavigateCommand.Execute("PanRight"));
-        Assert.Equal(1, pages);
 
         HeadlessHost.Run(() => chart.Update(session.Take(4).ToList()));
         Assert.Equal(4, chart.CPREvalueData.Count);
-        Assert.False(chart.CalacOverhalfCount);
     }
 
     // Taps a view the way a finger does: through its TapGestureRecognizer.

@@ -67,14 +67,6 @@ namespace DeviceService
 
     public class CPRDeviceStatus
     {
-        /// <summary>
-        /// Mode is 1 when the manikin is in evaluation mode.
-        /// </summary>
-        public enum eCPRMode
-        {
-            CPREval = 1,
-        }
-
         public string DeviceID { get; set; }
         public string DeviceName { get; set; }
         public int Mode { get; set; }

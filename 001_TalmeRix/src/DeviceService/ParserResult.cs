@@ -8,10 +8,5 @@ namespace DeviceService
     {
         public string Result { get; set; }
         public object Data { get; set; }
-
-        public static ParserResult ParserRequestCommand(string result, object data)
-        {
-            return new ParserResult() { Result = result, Data = data };
-        }
     }
 }

@@ -35,24 +35,6 @@ public partial class CPREvalTimelineChartViewPanel : ContentView
     public DateTime StartDate { get; set; } = DateTime.Now;
     public ICommand NavigateCommand { get; }
 
-    /// <summary>
-    /// Raised by the forward/backward buttons; the pages page through the cycles with them.
-    /// </summary>
-    public event EventHandler PlusButtonSelected;
-    public event EventHandler MinusButtonSelected;
-
-    /// <summary>
-    /// At least half of the compressions of the cycles seen (30 per cycle) were made.
-    /// </summary>
-    public bool CalacOverhalfCount { get; private set; }
-
-    /// <summary>
-    /// The compression fraction (time spent in compression runs / whole time) reaches 60 %.
-    /// </summary>
-    public bool CalacIsOverCCF { get; private set; }
-
-    List<CPRSequenceData> items = new();
-
     public CPREvalTimelineChartViewPanel()
     {
         // The named chart and its zoom and tooltip behaviors exist only after InitializeComponent.
@@ -68,12 +50,10 @@ public partial class CPREvalTimelineChartViewPanel : ContentView
 
     public void Update(List<CPRSequenceData> list)
     {
-        items = list;
         CPREvalueData.Clear();
         CPRSessionInfo.Clear();
         foreach (var item in list)
             Chart(item);
-        Calac();
         ResetChart();
     }
 
@@ -84,9 +64,7 @@ public partial class CPREvalTimelineChartViewPanel : ContentView
     {
         if (data == null)
             return;
-        items = list;
         Chart(data);
-        Calac();
         ResetChart();
     }
 
@@ -99,28 +77,6 @@ public partial class CPREvalTimelineChartViewPanel : ContentView
             CPRSessionInfo.Add(new CPRSession { StartDate = date });
         else
             CPRSessionInfo[1] = new CPRSession { StartDate = date };
-    }
-
-    /// <summary>
-    /// Charts a compression known only by its counts (runcount of the 30 of a cycle).
-    /// </summary>
-    public void Add(int cycle, int cccount, int runcount, int maxarruncount)
-    {
-        CPREvalueData.Add(new CPREvalValue { EvalDate = DateTime.UtcNow, EvalValue = Math.Min(1.0, runcount / 30.0) });
-        ResetChart();
-    }
-
-    void Calac()
-    {
-        var cc = items.Where(x => x.Data is CRPEvalCCEventData).ToList();
-        int cycles = items.Count == 0 ? 0 : items.Max(x => x.CycleCount);
-        CalacOverhalfCount = cycles > 0 && cc.Count * 2 >= cycles * 30;
-        var dates = items.Select(EventDate).ToList();
-        double whole = dates.Count < 2 ? 0 : (dates.Max() - dates.Min()).TotalSeconds;
-        double inruns = cc.GroupBy(x => x.CycleCount)
-            .Select(g => g.Select(EventDate).ToList())
-            .Sum(d => (d.Max() - d.Min()).TotalSeconds);
-        CalacIsOverCCF = whole > 0 && inruns / whole >= 0.6;
     }
 
     static DateTime EventDate(CPRSequenceData data) => data.Data switch
@@ -165,12 +121,10 @@ public partial class CPREvalTimelineChartViewPanel : ContentView
             case "PanLeft":
                 CPREvalMinTime -= window / 4;
                 CPREvalMaxTime -= window / 4;
-                MinusButtonSelected?.Invoke(this, EventArgs.Empty);
                 break;
             case "PanRight":
                 CPREvalMinTime += window / 4;
                 CPREvalMaxTime += window / 4;
-                PlusButtonSelected?.Invoke(this, EventArgs.Empty);
                 break;
             case "IncreaseHour": StartDate = StartDate.AddHours(1); break;
             case "DecreaseHour": StartDate = StartDate.AddHours(-1); break;
