@@ -1,6 +1,6 @@
 // Stand-in for the phone that hosts the app (the host's part, no more): it installs a UI-thread loop with
-// timers and the MAUI Essentials platform parts, builds the app with MauiProgram.CreateMauiApp(), creates
-// the App's window as a platform would, and prints each page the window shows.
+// timers and the MAUI Essentials platform parts, starts the outside servers' stand-ins, builds the app with
+// MauiProgram.CreateMauiApp(), creates the App's window as a platform would, and prints each page it shows.
 using Microsoft.Maui.Dispatching;
 
 namespace TalmeRix.Headless;
@@ -40,6 +40,7 @@ public static class HeadlessHost
             DispatcherProvider.SetCurrent(Dispatcher);
             HeadlessEssentials.Install(Dispatcher, dataDirectory);
             HeadlessDevices.Register();
+            HeadlessServers.Start();
 
             Run(() =>
             {

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Azure.Data.Tables;
 using Azure.Messaging.WebPubSub;
@@ -134,42 +132,36 @@ public class CloudTests
         }
     }
 
+    // J16: the messaging service and the mail server (the host's stand-ins) get the message and the result
+    // e-mail; with no service there, false.
     [Fact]
-    public async Task J16_SendSMS_ReachesTheServiceAndReportsItsJsonAnswer()
+    public async Task J16_SendSMS_And_Email_ReachTheirServers_NoServiceAnswersFalse()
     {
-        int port;
-        using (var probe = new TcpListener(IPAddress.Loopback, 0)) { probe.Start(); port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop(); }
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        Environment.SetEnvironmentVariable("TALMERIX_SMS_HOST", $"http://127.0.0.1:{port}");
+        HeadlessHost.Start();
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(output));
         try
         {
-            var queries = new List<string>();
-            async Task Answer(string body)
-            {
-                var context = await listener.GetContextAsync();
-                queries.Add(context.Request.Url.PathAndQuery);
-                var bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.ContentType = "application/json";
-                await context.Response.OutputStream.WriteAsync(bytes);
-                context.Response.Close();
-            }
-
-            var answered = Answer("{\"result\":\"sent\"}");
             Assert.True(await SMSToolKit.SendSMS("TX_1800", "알림", "결과", "01000000000", "홍길동", "https://share.example/ishare?guid=1"));
-            await answered;
-            // An answer that is not JSON counts as not sent.
-            answered = Answer("sent");
-            Assert.False(await SMSToolKit.SendSMS("TX_1798", "취소", "예약 취소", "01000000000", "홍길동", null));
-            await answered;
-
-            Assert.StartsWith("/api/KakaoMsgAPI?code=TX_1800", queries[0]);
-            Assert.Contains("ph=01000000000", queries[0]);
+            Assert.Contains("[sms] TX_1800 to 01000000000 (홍길동): 알림: 결과 https://share.example/ishare?guid=1", output.ToString());
+            Assert.True(await AXIAPIController.EmailToCPRUser("DoNotReply@cprbooth.example", "hong@company.example", "심폐소생술(CPR)평가알림", "<p>결과</p>"));
+            for (int i = 0; i < 50 && !output.ToString().Contains("[mail] to hong@company.example: 심폐소생술(CPR)평가알림"); i++) await Task.Delay(100);
+            Assert.Contains("[mail] to hong@company.example: 심폐소생술(CPR)평가알림", output.ToString());
         }
         finally
         {
-            Environment.SetEnvironmentVariable("TALMERIX_SMS_HOST", null);
+            Console.SetOut(console);
+        }
+        string host = Environment.GetEnvironmentVariable("TALMERIX_SMS_HOST");
+        Environment.SetEnvironmentVariable("TALMERIX_SMS_HOST", "http://127.0.0.1:9");
+        try
+        {
+            Assert.False(await SMSToolKit.SendSMS("TX_1798", "취소", "예약 취소", "01000000000", "홍길동", null));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TALMERIX_SMS_HOST", host);
         }
     }
 

@@ -5,8 +5,8 @@ namespace DravaRen.Helpers
 {
     /// <summary>
     /// Spoken announcements and e-mail to the trainee. Speech goes through the platform's
-    /// text-to-speech; e-mail through the SMTP server that TALMERIX_SMTP names (default: this
-    /// machine).
+    /// text-to-speech; e-mail through the SMTP server that TALMERIX_SMTP names as host or host:port
+    /// (default: 127.0.0.1:2525, this machine).
     /// </summary>
     public class AXIAPIController
     {
@@ -31,7 +31,8 @@ namespace DravaRen.Helpers
         {
             try
             {
-                using var client = new SmtpClient(Environment.GetEnvironmentVariable("TALMERIX_SMTP") ?? "localhost");
+                string[] server = (Environment.GetEnvironmentVariable("TALMERIX_SMTP") ?? "127.0.0.1:2525").Split(':');
+                using var client = new SmtpClient(server[0], server.Length > 1 ? int.Parse(server[1]) : 25);
                 await client.SendMailAsync(new MailMessage(from, to, subject, htmlbody) { IsBodyHtml = true });
                 return true;
             }
