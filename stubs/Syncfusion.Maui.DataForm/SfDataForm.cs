@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion.Maui.DataForm.SfDataForm and its items and layout settings (Syncfusion.Maui.DataForm):
 // builds an editor per declared item (groups of numeric and check box items), or per public property of
-// DataObject when AutoGenerateItems is on, showing the object's values; Commit writes the edited values back.
+// DataObject when AutoGenerateItems is on, showing the object's values; an editor that loses focus writes its
+// value back (the default commit mode), Commit writes all of them.
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Reflection;
@@ -75,14 +76,16 @@ public class SfDataForm : ContentView
 
     public void Commit()
     {
-        foreach (var (property, editor) in editors)
-        {
-            if (editor is CheckBox box) { property.SetValue(DataObject, box.IsChecked); continue; }
-            var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-            var text = ((Entry)editor).Text;
-            try { property.SetValue(DataObject, string.IsNullOrEmpty(text) && type != typeof(string) ? null : Convert.ChangeType(text, type, CultureInfo.InvariantCulture)); }
-            catch (Exception e) when (e is FormatException or OverflowException or InvalidCastException or ArgumentException) { }
-        }
+        foreach (var (property, editor) in editors) Commit(property, editor);
+    }
+
+    void Commit(PropertyInfo property, View editor)
+    {
+        if (editor is CheckBox box) { property.SetValue(DataObject, box.IsChecked); return; }
+        var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+        var text = ((Entry)editor).Text;
+        try { property.SetValue(DataObject, string.IsNullOrEmpty(text) && type != typeof(string) ? null : Convert.ChangeType(text, type, CultureInfo.InvariantCulture)); }
+        catch (Exception e) when (e is FormatException or OverflowException or InvalidCastException or ArgumentException) { }
     }
 
     void Build()
@@ -121,6 +124,8 @@ public class SfDataForm : ContentView
                 ? new CheckBox { IsChecked = value is true }
                 : new Entry { Text = Convert.ToString(value, CultureInfo.InvariantCulture), Keyboard = property.PropertyType == typeof(string) ? Keyboard.Default : Keyboard.Numeric };
             editors[property] = editor;
+            // The control's default commit mode (LostFocus): an edit is written back when its editor loses focus.
+            editor.Unfocused += (s, e) => Commit(property, editor);
             var cell = new Grid();
             if (top) { cell.RowDefinitions.Add(new RowDefinition(GridLength.Auto)); cell.RowDefinitions.Add(new RowDefinition(GridLength.Auto)); }
             else { cell.ColumnDefinitions.Add(new ColumnDefinition(DefaultLayoutSettings?.LabelWidth ?? GridLength.Star)); cell.ColumnDefinitions.Add(new ColumnDefinition(DefaultLayoutSettings?.EditorWidth ?? GridLength.Star)); }

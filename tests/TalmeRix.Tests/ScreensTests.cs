@@ -81,35 +81,45 @@ public class ScreensTests
     }
 
     // J23: the parameters are kept in AppData/{MachineID}.PARAM.JSON: made from the defaults and
-    // uploaded on first appearing; an edited value saved (after "예" to its question) is loaded back
-    // on the next appearing.
+    // uploaded on first appearing; a value typed into the editor is taken when the editor loses focus,
+    // and once saved (after "예" to its question) the file, the blob and the reopened editor hold it.
     [Fact]
-    public void J23_Parameters_FileMadeAndUploaded_EditedValueLoadedBack()
+    public void J23_Parameters_FileMadeAndUploaded_TypedValueSavedAndShownAgain()
     {
         HeadlessHost.Start();
-        string machineId = Guid.NewGuid().ToString("N").ToUpper();
+        string machineId = Guid.NewGuid().ToString("N").ToUpper(), blob = $"{machineId}.PARAM.JSON";
         LocalStorageController.Instance.GetCommonDataItem().Properties.Set("MachineID", machineId);
-        string path = Path.Combine(FileSystem.AppDataDirectory, $"{machineId}.PARAM.JSON");
+        string path = Path.Combine(FileSystem.AppDataDirectory, blob);
         CPREvalParamtersManager Show()
         {
             var page = HeadlessHost.Run(() => new CPREvalParamtersManager());
             HeadlessHost.Await(() => HeadlessHost.Window.Page.Navigation.PushModalAsync(page));
+            WaitFor(() => page.CurrentCPREvalParamters.Guid == machineId);
             return page;
         }
+        Entry Editor(Page page) => (Entry)((Grid)page.FindByName<View>("dataForm").GetVisualTreeDescendants().OfType<Label>()
+            .Single(l => l.Text == "NormalCCDepthMin").Parent).Children[1];
 
         CPREvalParamtersManager manager = Show();
-        WaitFor(() => File.Exists(path));
-        Assert.Equal(machineId, DataController.LoadDataObject<CPREvalParamters>(path).Guid);
-        WaitFor(() => AICPRCloudServiceManagerV2.Instance.IsBolbExistsAsync($"{machineId}.PARAM.JSON", "axicprdatacontainer").Result, onUiThread: false);
+        WaitFor(() => AICPRCloudServiceManagerV2.Instance.IsBolbExistsAsync(blob, "axicprdatacontainer").Result, onUiThread: false);
         HeadlessHost.Run(() => manager.NavigateCommand.Execute("ExitPage"));
 
         manager = Show();
-        HeadlessHost.Run(() => manager.CurrentCPREvalParamters.CCWeigh = 55);
+        HeadlessHost.Run(() =>
+        {
+            Entry editor = Editor(manager);
+            Assert.Equal("50", editor.Text);
+            ((IView)editor).IsFocused = true;
+            editor.Text = "53";
+            ((IView)editor).IsFocused = false;
+        });
         HeadlessHost.AlertAnswer = true;
         try
         {
             HeadlessHost.Run(() => manager.NavigateCommand.Execute("Save"));
-            WaitFor(() => DataController.LoadDataObject<CPREvalParamters>(path).CCWeigh == 55, onUiThread: false);
+            WaitFor(() => DataController.LoadDataObject<CPREvalParamters>(path).NormalCCDepthMin == 53, onUiThread: false);
+            WaitFor(() => AICPRCloudServiceManagerV2.Instance.DownloadToStringFromContainerAsync(blob, "axicprdatacontainer").Result is string json
+                && Newtonsoft.Json.JsonConvert.DeserializeObject<CPREvalParamters>(json).NormalCCDepthMin == 53, onUiThread: false);
         }
         finally
         {
@@ -117,7 +127,7 @@ public class ScreensTests
         }
         HeadlessHost.Run(() => manager.NavigateCommand.Execute("ExitPage"));
         CPREvalParamtersManager again = Show();
-        WaitFor(() => again.CurrentCPREvalParamters.CCWeigh == 55);
+        Assert.Equal("53", HeadlessHost.Run(() => Editor(again).Text));
         HeadlessHost.Run(() => again.NavigateCommand.Execute("ExitPage"));
     }
 
