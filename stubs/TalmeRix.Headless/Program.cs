@@ -1,6 +1,7 @@
+// Stand-in for the phone's launch of the app: the README's start command runs it; it starts the app on this
+// machine and runs until stopped.
 using TalmeRix.Headless;
 
-// The start command of the README: starts the app on this machine and runs until stopped.
 HeadlessHost.Start();
 Console.WriteLine("[host] TalmeRix is running; press Ctrl+C to stop.");
 using ManualResetEventSlim stop = new();
