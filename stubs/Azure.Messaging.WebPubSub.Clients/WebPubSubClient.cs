@@ -8,9 +8,7 @@ namespace Azure.Messaging.WebPubSub.Clients
 {
     public enum WebPubSubDataType
     {
-        Json,
-        Text,
-        Binary
+        Json
     }
 
     public class WebPubSubClientOptions
@@ -70,7 +68,7 @@ namespace Azure.Messaging.WebPubSub.Clients
             if (_groups.TryGetValue(group, out var members))
             {
                 foreach (var member in members.Keys)
-                    member.Deliver(new WebPubSubGroupMessageEventArgs(new GroupDataMessage(group, dataType, content)));
+                    member.Deliver(new WebPubSubGroupMessageEventArgs(new GroupDataMessage(dataType, content)));
             }
             return Task.CompletedTask;
         }
@@ -117,13 +115,11 @@ namespace Azure.Messaging.WebPubSub.Clients
 
     public class GroupDataMessage
     {
-        public GroupDataMessage(string group, WebPubSubDataType dataType, BinaryData data)
+        public GroupDataMessage(WebPubSubDataType dataType, BinaryData data)
         {
-            Group = group;
             DataType = dataType;
             Data = data;
         }
-        public string Group { get; }
         public WebPubSubDataType DataType { get; }
         public BinaryData Data { get; }
     }

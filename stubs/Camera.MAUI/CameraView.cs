@@ -23,7 +23,6 @@ namespace Camera.MAUI
 
     public class MicrophoneInfo
     {
-        public string Name { get; init; } = string.Empty;
     }
 
     public class CameraView : View
@@ -36,7 +35,7 @@ namespace Camera.MAUI
         public CameraView()
         {
             Cameras.Add(new CameraInfo { Name = "Front Camera", AvailableResolutions = { new Size(640, 480), new Size(480, 480) } });
-            Microphones.Add(new MicrophoneInfo { Name = "Microphone" });
+            Microphones.Add(new MicrophoneInfo());
             Dispatcher?.Dispatch(() => CamerasLoaded?.Invoke(this, EventArgs.Empty));
         }
 

@@ -12,11 +12,7 @@ namespace CommunityToolkit.Maui.Core
 
     public interface IToast
     {
-        string Text { get; }
-        ToastDuration Duration { get; }
-        double TextSize { get; }
         Task Show(CancellationToken token = default);
-        Task Dismiss(CancellationToken token = default);
     }
 }
 
@@ -24,21 +20,17 @@ namespace CommunityToolkit.Maui.Alerts
 {
     public class Toast : IToast
     {
-        public string Text { get; private init; } = string.Empty;
-        public ToastDuration Duration { get; private init; }
-        public double TextSize { get; private init; }
+        string text = string.Empty;
 
         public static IToast Make(string message, ToastDuration duration = ToastDuration.Short, double textSize = 14)
         {
-            return new Toast { Text = message, Duration = duration, TextSize = textSize };
+            return new Toast { text = message };
         }
 
         public Task Show(CancellationToken token = default)
         {
-            Console.WriteLine($"[toast] {Text}");
+            Console.WriteLine($"[toast] {text}");
             return Task.CompletedTask;
         }
-
-        public Task Dismiss(CancellationToken token = default) => Task.CompletedTask;
     }
 }

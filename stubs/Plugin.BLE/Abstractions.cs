@@ -4,12 +4,6 @@ using Plugin.BLE.Abstractions.Contracts;
 
 namespace Plugin.BLE.Abstractions
 {
-    public enum BluetoothState
-    {
-        Off,
-        On,
-    }
-
     public enum DeviceState
     {
         Disconnected,

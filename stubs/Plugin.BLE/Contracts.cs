@@ -7,7 +7,6 @@ namespace Plugin.BLE.Abstractions.Contracts
 {
     public interface IBluetoothLE
     {
-        BluetoothState State { get; }
         bool IsOn { get; }
         IAdapter Adapter { get; }
         Task<bool> TrySetStateAsync(bool on);
@@ -15,10 +14,7 @@ namespace Plugin.BLE.Abstractions.Contracts
 
     public interface IAdapter
     {
-        int ScanTimeout { get; set; }
-        IReadOnlyList<IDevice> ConnectedDevices { get; }
         event EventHandler<DeviceEventArgs> DeviceDiscovered;
-        event EventHandler<DeviceEventArgs> DeviceConnected;
         event EventHandler<DeviceEventArgs> DeviceDisconnected;
         event EventHandler<DeviceErrorEventArgs> DeviceConnectionLost;
         event EventHandler ScanTimeoutElapsed;
@@ -42,7 +38,6 @@ namespace Plugin.BLE.Abstractions.Contracts
     {
         Guid Id { get; }
         string Name { get; }
-        IDevice Device { get; }
         Task<IReadOnlyList<ICharacteristic>> GetCharacteristicsAsync();
     }
 
@@ -55,7 +50,6 @@ namespace Plugin.BLE.Abstractions.Contracts
         bool CanRead { get; }
         bool CanWrite { get; }
         bool CanUpdate { get; }
-        IService Service { get; }
         event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
         Task StartUpdatesAsync(CancellationToken cancellationToken = default);
         Task<int> WriteAsync(byte[] data, CancellationToken cancellationToken = default);

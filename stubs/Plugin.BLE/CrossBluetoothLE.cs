@@ -15,8 +15,7 @@ namespace Plugin.BLE
 
     public class BluetoothLE : IBluetoothLE
     {
-        public BluetoothState State { get; private set; } = BluetoothState.Off;
-        public bool IsOn => State == BluetoothState.On;
+        public bool IsOn { get; private set; }
         public IAdapter Adapter { get; }
 
         public BluetoothLE()
@@ -26,7 +25,7 @@ namespace Plugin.BLE
 
         public Task<bool> TrySetStateAsync(bool on)
         {
-            State = on ? BluetoothState.On : BluetoothState.Off;
+            IsOn = on;
             return Task.FromResult(true);
         }
     }
@@ -44,9 +43,7 @@ namespace Plugin.BLE
         }
 
         public int ScanTimeout { get; set; } = 10000;
-        public IReadOnlyList<IDevice> ConnectedDevices { get { lock (_inRange) return _connected.ToList(); } }
         public event EventHandler<DeviceEventArgs> DeviceDiscovered;
-        public event EventHandler<DeviceEventArgs> DeviceConnected;
         public event EventHandler<DeviceEventArgs> DeviceDisconnected;
         public event EventHandler<DeviceErrorEventArgs> DeviceConnectionLost;
         public event EventHandler ScanTimeoutElapsed;
@@ -127,7 +124,6 @@ namespace Plugin.BLE
                 _connected.Add(peripheral);
             }
             peripheral.SetState(DeviceState.Connected);
-            DeviceConnected?.Invoke(this, new DeviceEventArgs { Device = peripheral });
             return Task.CompletedTask;
         }
 

@@ -58,7 +58,7 @@ namespace Plugin.BLE
 
         public Guid Id { get; }
         public string Name { get; }
-        public IDevice Device { get; }
+        internal IDevice Device { get; }
 
         public SimulatedCharacteristic AddCharacteristic(Guid id, bool canWrite, bool canUpdate, string name = null)
         {
@@ -75,9 +75,12 @@ namespace Plugin.BLE
 
     public class SimulatedCharacteristic : ICharacteristic
     {
-        internal SimulatedCharacteristic(IService service, Guid id, bool canWrite, bool canUpdate, string name)
+        readonly SimulatedService _service;
+        bool _updating;
+
+        internal SimulatedCharacteristic(SimulatedService service, Guid id, bool canWrite, bool canUpdate, string name)
         {
-            Service = service;
+            _service = service;
             Id = id;
             CanWrite = canWrite;
             CanUpdate = canUpdate;
@@ -91,8 +94,6 @@ namespace Plugin.BLE
         public bool CanRead => false;
         public bool CanWrite { get; }
         public bool CanUpdate { get; }
-        public IService Service { get; }
-        public bool IsUpdating { get; private set; }
 
         /// <summary>Every value the central wrote, in order.</summary>
         public List<byte[]> Written { get; } = new();
@@ -105,13 +106,13 @@ namespace Plugin.BLE
         public Task StartUpdatesAsync(CancellationToken cancellationToken = default)
         {
             if (!CanUpdate) throw new InvalidOperationException("characteristic does not notify");
-            IsUpdating = true;
+            _updating = true;
             return Task.CompletedTask;
         }
 
         public Task<int> WriteAsync(byte[] data, CancellationToken cancellationToken = default)
         {
-            if (!CanWrite || Service.Device.State != DeviceState.Connected)
+            if (!CanWrite || _service.Device.State != DeviceState.Connected)
             {
                 throw new InvalidOperationException("characteristic not writable");
             }
@@ -124,7 +125,7 @@ namespace Plugin.BLE
         public void Notify(byte[] value)
         {
             Value = value.ToArray();
-            if (IsUpdating && Service.Device.State == DeviceState.Connected)
+            if (_updating && _service.Device.State == DeviceState.Connected)
             {
                 ValueUpdated?.Invoke(this, new CharacteristicUpdatedEventArgs(this));
             }

@@ -1,6 +1,6 @@
 // Stand-in for RGPopup.Maui (the package is not served here): popup pages shown over the app and the
 // navigation that shows and closes them. The headless host has no screen: the shown popup pages are kept
-// in PopupNavigation.Instance.PopupStack (and their showing written to the console).
+// in a stack (and their showing written to the console).
 using RGPopup.Maui.Events;
 using RGPopup.Maui.Pages;
 using RGPopup.Maui.Services;
@@ -34,13 +34,13 @@ namespace RGPopup.Maui.Services
     {
         public static PopupNavigation Instance { get; } = new();
 
-        public List<PopupPage> PopupStack { get; } = new();
+        readonly List<PopupPage> _stack = new();
 
         public event EventHandler<PopupNavigationEventArgs>? Popped;
 
         public Task PushAsync(PopupPage page)
         {
-            PopupStack.Add(page);
+            _stack.Add(page);
             Console.WriteLine($"[popup] shown: {page.GetType().Name}");
             page.SendAppearing();
             return Task.CompletedTask;
@@ -49,10 +49,10 @@ namespace RGPopup.Maui.Services
         /// <summary>Closes the popup page shown last.</summary>
         public Task PopAsync()
         {
-            if (PopupStack.Count > 0)
+            if (_stack.Count > 0)
             {
-                PopupPage page = PopupStack[^1];
-                PopupStack.RemoveAt(PopupStack.Count - 1);
+                PopupPage page = _stack[^1];
+                _stack.RemoveAt(_stack.Count - 1);
                 Console.WriteLine($"[popup] closed: {page.GetType().Name}");
                 page.SendDisappearing();
                 Popped?.Invoke(this, new PopupNavigationEventArgs());

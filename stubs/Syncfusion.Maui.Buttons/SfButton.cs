@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion.Maui.Buttons.SfButton (Syncfusion.Maui.Buttons): a bordered button with text and an
-// optional icon; a tap raises Clicked and runs Command with CommandParameter.
+// optional icon; a tap runs Command with CommandParameter.
 using Syncfusion.Maui.Core;
 
 namespace Syncfusion.Maui.Buttons;
@@ -27,8 +27,6 @@ public class SfButton : ButtonBase
     public CornerRadius CornerRadius { get => (CornerRadius)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
     public Brush Stroke { get => (Brush)GetValue(StrokeProperty); set => SetValue(StrokeProperty, value); }
     public double StrokeThickness { get => (double)GetValue(StrokeThicknessProperty); set => SetValue(StrokeThicknessProperty, value); }
-
-    public event EventHandler<EventArgs> Clicked;
 
     readonly Microsoft.Maui.Controls.Shapes.RoundRectangle shape = new();
     readonly Image icon = new();
@@ -79,7 +77,6 @@ public class SfButton : ButtonBase
     void OnTapped()
     {
         if (!IsEnabled) return;
-        Clicked?.Invoke(this, EventArgs.Empty);
         if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
     }
 }

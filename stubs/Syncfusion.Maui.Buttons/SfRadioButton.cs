@@ -1,11 +1,10 @@
 // Stand-in for Syncfusion.Maui.Buttons.SfRadioButton, SfRadioGroup, CheckedChangedEventArgs and
 // StateChangedEventArgs (the args of SfCheckBox.StateChanged) (Syncfusion.Maui.Buttons): radio buttons in a group, one checked at a time; the group
-// raises CheckedChanged with the newly checked button as sender and as NewValue.
+// raises CheckedChanged with the newly checked button as sender.
 namespace Syncfusion.Maui.Buttons;
 
 public class CheckedChangedEventArgs : EventArgs
 {
-    public SfRadioButton NewValue { get; init; }
 }
 
 public class StateChangedEventArgs : EventArgs
@@ -33,7 +32,7 @@ public class SfRadioGroup : StackLayout
         button.GroupName = group;
         button.CheckedChanged += (s, e) =>
         {
-            if (e.Value) CheckedChanged?.Invoke(button, new CheckedChangedEventArgs { NewValue = button });
+            if (e.Value) CheckedChanged?.Invoke(button, new CheckedChangedEventArgs());
         };
     }
 }

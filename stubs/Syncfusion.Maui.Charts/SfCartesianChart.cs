@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 
 namespace Syncfusion.Maui.Charts;
 
-public enum ZoomMode { X, Y, XY }
+public enum ZoomMode { X, XY }
 
 public class ChartZoomPanBehavior : BindableObject
 {

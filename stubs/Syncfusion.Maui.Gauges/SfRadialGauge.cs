@@ -6,8 +6,8 @@ using System.Collections.ObjectModel;
 namespace Syncfusion.Maui.Gauges;
 
 public enum GaugeLabelsPosition { Inside, Outside }
-public enum CornerStyle { BothFlat, BothCurve, StartCurve, EndCurve }
-public enum AnnotationDirection { Angle, AxisValue }
+public enum CornerStyle { BothFlat, BothCurve }
+public enum AnnotationDirection { Angle }
 
 public class RadialLineStyle : BindableObject
 {

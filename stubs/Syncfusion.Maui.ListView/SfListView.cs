@@ -11,7 +11,7 @@ public enum ItemSelectionMode { None, Single, Multiple }
 public enum TouchGesture { Tap }
 public enum AutoFitMode { None, Height, DynamicHeight }
 public enum CachingStrategy { RecycleTemplate, CreateNewTemplate }
-public enum ItemsSourceChangeCachingStrategy { RecycleItems, ClearItems }
+public enum ItemsSourceChangeCachingStrategy { RecycleItems }
 public enum LoadMoreOption { None }
 
 public class ItemTappedEventArgs : EventArgs
@@ -25,7 +25,6 @@ public class ItemLongPressEventArgs : EventArgs
 
 public class ItemSelectionChangedEventArgs : EventArgs
 {
-    public IList<object> AddedItems { get; init; }
 }
 
 public class GridLayout : BindableObject
@@ -137,7 +136,7 @@ public class SfListView : ContentView
         if (SelectionMode == ItemSelectionMode.None || Equals(SelectedItem, item)) return;
         SelectedItem = item;
         Paint();
-        SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs { AddedItems = new List<object> { item } });
+        SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs());
     }
 
     void Paint()
