@@ -159,7 +159,7 @@ public class DeviceTests
         await BluetoothDeviceServiceManager.Instance.TrySetStateAsync(true);
         Assert.Null(await BluetoothDeviceServiceManager.Instance.ConnectKnown(Guid.NewGuid()));
         // A scan that finds none of the names answers null: the pages then show their reconnect view.
-        CrossBluetoothLE.Current.Adapter.ScanTimeout = 300;
+        ((BleAdapter)CrossBluetoothLE.Current.Adapter).ScanTimeout = 300;
         Assert.Null(await BluetoothDeviceServiceManager.Instance.ConnectWithScan(new List<string> { "FBL601_H(NONE)" }));
     }
 
