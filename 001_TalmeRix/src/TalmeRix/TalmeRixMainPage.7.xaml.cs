@@ -306,7 +306,7 @@ public partial class TalmeRixMainPage : ContentPage
 					break;
 				}
 
-			case "UserReservationRequest":
+			case nameof(DeviceService.UserReservationRequest):
 				{
 					data = received.Data as DravaRen.Data.DataItem;
 
