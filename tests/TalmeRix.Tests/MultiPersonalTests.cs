@@ -146,8 +146,7 @@ public class MultiPersonalTests
         HeadlessHost.Run(() =>
         {
             var entry = ((Layout)((ScrollView)((Syncfusion.Maui.ListView.SfListView)page.FindByName("btDeviceItemsListView")).Content).Content).Children.OfType<View>().Single();
-            typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
-                .Invoke(entry.GestureRecognizers.OfType<TapGestureRecognizer>().Single(), [entry, null]);
+            Finger.Tap(entry);
         });
         await Task.Delay(500);
         Assert.True(HeadlessHost.Run(() => ((View)page.FindByName("connectDeviceGrid")).IsVisible));

@@ -59,14 +59,6 @@ public class ViewsTests
         Assert.Equal(4, chart.CPREvalueData.Count);
     }
 
-    // Taps a view the way a finger does: through its TapGestureRecognizer.
-    static void Tap(View view)
-    {
-        var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().Single();
-        typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
-            .Invoke(tap, [view, null]);
-    }
-
     [Fact]
     public void J22_EducationPage_ChapterTapSeeksVideo()
     {
@@ -76,8 +68,7 @@ public class ViewsTests
         var video = page.FindByName<CommunityToolkit.Maui.Views.MediaElement>("mediaElement");
         var list = page.FindByName<Syncfusion.Maui.ListView.SfListView>("ItemsListView");
 
-        HeadlessHost.Run(() => Tap(list.GetVisualTreeDescendants().OfType<View>()
-            .First(v => v.GestureRecognizers.Count > 0 && v.BindingContext == page.MenuInfos[3])));
+        HeadlessHost.Run(() => Finger.TapItem(list, page.MenuInfos[3]));
         HeadlessHost.Run(() => { });
         Assert.Equal(TimeSpan.FromSeconds(420), video.Position);
 
