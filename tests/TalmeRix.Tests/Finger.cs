@@ -14,4 +14,8 @@ static class Finger
     // Taps the entry that shows item in a list.
     public static void TapItem(Syncfusion.Maui.ListView.SfListView list, object item) =>
         Tap(list.GetVisualTreeDescendants().OfType<View>().First(v => v.GestureRecognizers.Count > 0 && v.BindingContext == item));
+
+    // Presses the button with that text inside view.
+    public static void Press(View view, string text) =>
+        view.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == text).SendClicked();
 }

@@ -41,6 +41,29 @@ public class ProPageTests
         return frame;
     }
 
+    // A depth reading (tenths of a millimetre) at the manikin's timer tick t.
+    static byte[] Reading(int depth, byte t) => Frame(EvvaZoCommand.CPRRealTimeCPRData, (byte)(0x80 | depth / 16), (byte)(depth % 16 * 16), 0, t);
+
+    // The trainee's strokes: two full compressions, then the manikin at rest.
+    static void TwoCompressions(SimulatedCharacteristic notify)
+    {
+        byte t = 0;
+        int[] stroke = [110, 220, 330, 440, 550, 450, 350, 250, 150, 50, 0];
+        foreach (int depth in stroke.Concat(stroke).Concat(new int[5]))
+        {
+            notify.Notify(Reading(depth, t += 5));
+            Thread.Sleep(30);
+        }
+    }
+
+    // The operator types the evaluation's size into the drawer (cycles, compressions; no breaths) and saves it.
+    static void SetEvaluationSize(TalmeRixProPage page, int cycles, int compressions) => HeadlessHost.Run(() =>
+    {
+        var entries = ((Layout)page.FindByName<Syncfusion.Maui.NavigationDrawer.SfNavigationDrawer>("navigationDrawer").DrawerContentView).Children.OfType<Entry>().ToList();
+        (entries[0].Text, entries[1].Text, entries[2].Text) = (cycles.ToString(), compressions.ToString(), "0");
+        page.NavigateCommand.Execute("SaveCPREnvData");
+    });
+
     // A manikin in range: its write (fff1) and notify (fff2) characteristics.
     static (SimulatedPeripheral Device, SimulatedCharacteristic Write, SimulatedCharacteristic Notify) Manikin(string name)
     {
@@ -65,25 +88,26 @@ public class ProPageTests
         return HeadlessHost.Run(() => new TalmeRixProPage());
     }
 
-    // The operator presses 찾기 in the drawer, picks the manikin in the list it fills and presses 선택연결.
+    // The operator presses 찾기 in the drawer, taps the manikin in the list it fills and presses 선택연결.
     static void ScanAndSelect(TalmeRixProPage page, string name)
     {
         HeadlessHost.Run(() => page.NavigateCommand.Execute("ScanRequest"));
-        var listed = Until(() => page.BTDeviceltems.FirstOrDefault(d => d.Name == name));
-        HeadlessHost.Run(() =>
-        {
-            page.FindByName<Syncfusion.Maui.ListView.SfListView>("btDeviceItemsListView").SelectedItem = listed;
-            page.NavigateCommand.Execute("ConnectSelected");
-        });
+        Pick(page, Until(() => page.BTDeviceltems.FirstOrDefault(d => d.Name == name)));
     }
 
+    static void Pick(TalmeRixProPage page, object listed) => HeadlessHost.Run(() =>
+    {
+        Finger.TapItem(page.FindByName<Syncfusion.Maui.ListView.SfListView>("btDeviceItemsListView"), listed);
+        page.NavigateCommand.Execute("ConnectSelected");
+    });
+
     // Connects a manikin through the console's own controls, runs the test, then takes it away.
-    static async Task WithManikin(string name, Func<TalmeRixProPage, SimulatedCharacteristic, SimulatedCharacteristic, Task> test)
+    static async Task WithManikin(string name, Func<TalmeRixProPage, SimulatedCharacteristic, SimulatedCharacteristic, Task> test, Func<TalmeRixProPage> open = null)
     {
         var (manikin, write, notify) = Manikin(name);
         try
         {
-            var page = NewPage();
+            var page = (open ?? NewPage)();
             ScanAndSelect(page, name);
             Until(() => page.CPREvalltems.SingleOrDefault(p => p.Name == name && p.Device == manikin));
             await test(page, write, notify);
@@ -109,7 +133,7 @@ public class ProPageTests
         string booth = HeadlessHost.Run(() => page.CurrentPELTAVIACuratorDataEntity?.RowKey) ?? Guid.NewGuid().ToString().ToUpper();
         var reservation = new PELTAVIACuratorReservationDataEntity(Guid.NewGuid().ToString().ToUpper(), booth)
         {
-            Name = name, ReservationCode = code, ReservationStatus = "Reserved",
+            Name = name, Number = "01012345678", ReservationCode = code, ReservationStatus = "Reserved",
             ReservationStartDate = DateTime.UtcNow, ReservationEndDate = DateTime.UtcNow.AddMinutes(30),
         };
         Assert.True(await PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorReservationDataEntityAsync(reservation));
@@ -154,11 +178,7 @@ public class ProPageTests
             HeadlessHost.Run(() => page.NavigateCommand.Execute("ScanRequest"));
             var listed = Until(() => page.BTDeviceltems.FirstOrDefault(d => d.Name == manikin.Name));
             Adapter.RemovePeripheral(manikin);
-            HeadlessHost.Run(() =>
-            {
-                page.FindByName<Syncfusion.Maui.ListView.SfListView>("btDeviceItemsListView").SelectedItem = listed;
-                page.NavigateCommand.Execute("ConnectSelected");
-            });
+            Pick(page, listed);
             Until(() => output.ToString().Contains("[alert] 블루트스 연결오류: FBL601_H(PRO04)을 연결할수 없습니다."));
         }
         finally
@@ -168,41 +188,33 @@ public class ProPageTests
         }
     }
 
-    // Two stored manikins come back as two panels; one panel's StartEval puts only its manikin
-    // (a P400, by its status) into real-time evaluation: nothing goes to the other.
+    // FindDevice (beside 찾기) connects the two manikins the console names, one panel each; a reading reaches
+    // only its manikin's panel, and one panel's StartEval puts only its manikin (a P400, by its status) into
+    // real-time evaluation: nothing goes to the other.
     [Fact]
-    public async Task J19_PanelStartEval_StartsOnlyThatPanelsManikin()
+    public async Task J19_FindDevice_ConnectsTheNamedManikins_EachPanelOnItsOwn()
     {
-        var a = Manikin("FBL601_H(PRO05)");
-        var b = Manikin("FBL601_H(PRO06)");
+        var a = Manikin("FBL601_H(D2A265)");
+        var b = Manikin("FBL601_H(22541B)");
         try
         {
-            HeadlessHost.Start();
-            await BluetoothDeviceServiceManager.Instance.TrySetStateAsync(true);
-            HeadlessHost.Run(() =>
-            {
-                var stored = LocalStorageController.Instance.GetAXICPRDataItem().GetDataItemByName("BluetoothDeviceList");
-                stored?.Items.Clear();
-                foreach (var m in new[] { a.Device, b.Device })
-                {
-                    var item = new DataItem { Name = "BluetoothDevice", Guid = Guid.NewGuid().ToString(), Properties = new Properties(), Items = new() };
-                    item.Properties.Set("LastConnectedDevice", m.Id.ToString());
-                    item.Properties.Set("LastConnectedDeviceName", m.Name);
-                    stored?.Items.Add(item);
-                }
-                LocalStorageController.Instance.SaveAXICPRDataItem();
-            });
-            var page = Restart();
-            var panel = Until(() => page.CPREvalltems.Count(p => p.Device != null) == 2 ? page.CPREvalltems.Single(p => p.Device == b.Device) : null);
-            // Each panel greets its manikin, ending with a status inquiry; B answers it (a P400).
+            var page = NewPage();
+            HeadlessHost.Run(() => Finger.Press(page.FindByName<Syncfusion.Maui.NavigationDrawer.SfNavigationDrawer>("navigationDrawer").DrawerContentView, "FindDevice"));
+            var panelA = Until(() => page.CPREvalltems.SingleOrDefault(p => p.Device == a.Device));
+            var panel = Until(() => page.CPREvalltems.SingleOrDefault(p => p.Device == b.Device));
+            // Each panel greets its manikin, ending with a status inquiry.
             Until(() => new[] { a, b }.All(m => m.Write.Written.ToList().Any(f => f.Length > 2 && f[2] == 0x12)));
+            a.Notify.Notify(Reading(330, 5));
+            Until(() => panelA.CPREvalPanelContent.PointerLevelPercentValue == 33);
+            Assert.Equal(0, HeadlessHost.Run(() => panel.CPREvalPanelContent.PointerLevelPercentValue));
+
             await CheckIn(page);
             HeadlessHost.Run(() =>
             {
                 page.FindByName<Syncfusion.Maui.Buttons.SfCheckBox>("testmodeCheckBox").IsChecked = true;
                 page.NavigateCommand.Execute("SkipVideoEducation");
             });
-            b.Notify.Notify(Frame(EvvaZoCommand.CPRStatus, 0x02, 0x00, 0x00, 0x20));
+            b.Notify.Notify(Frame(EvvaZoCommand.CPRStatus, 0x02, 0x00, 0x00, 0x20)); // B answers its inquiry: a P400
             Until(() => panel.Version == "P400" && page.CanEvalOrTraining);
             Settle(a.Write);
             Settle(b.Write);
@@ -225,21 +237,56 @@ public class ProPageTests
     public Task J19_ResultButton_ShowsTheScoreOfTheReadings() => WithManikin("FBL601_H(PRO07)", async (page, write, notify) =>
     {
         var panel = HeadlessHost.Run(() => page.CPREvalltems.Single());
-        HeadlessHost.Run(() => (page.CurrentCPREnvData.CycleCount, page.CurrentCPREnvData.CCCount, page.CurrentCPREnvData.ARCount) = (1, 2, 0));
+        SetEvaluationSize(page, 1, 2);
         notify.Notify(Frame(EvvaZoCommand.CPRStatus, 0x0A, 0x00, 0x00, 0x20));
         Until(() => panel.Version == "P400" && panel.CurrentCPRDataParaser.IsEvaluationMode);
-        byte t = 0;
-        foreach (int depth in new[] { 110, 220, 330, 440, 550, 450, 350, 250, 150, 50, 0 }.Concat(new[] { 110, 220, 330, 440, 550, 450, 350, 250, 150, 50, 0 }).Concat(new int[5]))
-        {
-            notify.Notify(Frame(EvvaZoCommand.CPRRealTimeCPRData, (byte)(0x80 | depth / 16), (byte)(depth % 16 * 16), 0, t += 5));
-            Thread.Sleep(30);
-        }
+        TwoCompressions(notify);
         Until(() => panel.IsEvalCompleted && panel.Data?.Properties.Get("TotalCPRLevel") != null);
 
         HeadlessHost.Run(() => page.MDXContentItemCommand.Execute(panel.CurrentCommandParamDataViewCPRResult));
         Until(() => page.IsCPREvalResultShow);
         Assert.Equal("100", HeadlessHost.Run(() => page.FindByName<Label>("TotalScoreLabel").Text));
     });
+
+    // A checked-in trainee passes the evaluation on a manikin picked from the list: the complete popup opens,
+    // and accepting it completes the reservation and texts the trainee the result.
+    [Fact]
+    public Task J19_PassedEvaluation_CompletesTheReservationAndTextsTheResult() => WithManikin("FBL601_H(PRO08)", async (page, write, notify) =>
+    {
+        var panel = HeadlessHost.Run(() => page.CPREvalltems.Single(p => p.Device != null));
+        Until(() => page.CurrentPELTAVIACuratorDataEntity);
+        await CheckIn(page);
+        string reservation = HeadlessHost.Run(() => page.CurrentPELTAVIACuratorReservationDataEntity.RowKey);
+        SetEvaluationSize(page, 1, 2);
+        HeadlessHost.Run(() =>
+        {
+            page.FindByName<Syncfusion.Maui.Buttons.SfCheckBox>("testmodeCheckBox").IsChecked = true;
+            page.NavigateCommand.Execute("SkipVideoEducation");
+        });
+        notify.Notify(Frame(EvvaZoCommand.CPRStatus, 0x02, 0x00, 0x00, 0x20));
+        Until(() => panel.Version == "P400" && page.CanEvalOrTraining);
+        HeadlessHost.Run(() => page.MDXContentItemCommand.Execute(panel.CurrentCommandParamDataStartEval));
+        notify.Notify(Frame(EvvaZoCommand.CPRStatus, 0x0A, 0x00, 0x00, 0x20));
+        Until(() => panel.CurrentCPRDataParaser.IsEvaluationMode);
+        TwoCompressions(notify);
+        var popup = Until(() => page.FindByName<Syncfusion.Maui.Popup.SfPopup>("completeReservationpopup") is { IsOpen: true } open ? open : null);
+
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(TextWriter.Synchronized(output));
+        try
+        {
+            HeadlessHost.Run(() => popup.AcceptCommand.Execute(null));
+            Until(() => output.ToString().Contains("[toast] 평가를 완료하였습니다."));
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Contains("[sms] TX_1800 to 01012345678 (홍길동)", output.ToString());
+        var stored = await PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByRowkeyAsync(reservation);
+        Assert.Equal("Complete", stored.ReservationStatus);
+    }, () => { HeadlessHost.Start(); return Restart(); });
 
     // Self-training needs a checked-in trainee: without a reservation nothing is sent to the manikin.
     [Fact]

@@ -706,6 +706,7 @@ public partial class TalmeRixProPage : ContentPage
                                         CurrentLongPressedCommandParamData = new CommandParamData() { Guid = panelGuid, CommandParam = "LongPressed" },
                                         CurrentCommandParamDataViewCPRResult = new CommandParamData() { Guid = panelGuid, CommandParam = "ViewCPRResultPanel" }
                                     };
+                                    cprevalPanel.RealTimeDataEvent += Cprevalpanel_RealTimeDataEvent;
 
                                     // The panel is added before the connection attempt, so it
                                     // shows "connecting" even if the attempt then fails.
