@@ -2,6 +2,8 @@ using CommunityToolkit.Maui.Core.Primitives;
 using CommunityToolkit.Maui.Views;
 using Syncfusion.Maui.TabView;
 using TalmeRix.Headless;
+using VelleRio.CloudService.Azure.CloudServices;
+using VelleRio.CloudService.Azure.TableDataEntity;
 
 namespace TalmeRix.Tests;
 
@@ -15,6 +17,12 @@ public class KioskTests
         var page = HeadlessHost.Run(() => new TalmeRixKioskPublicModePage());
         HeadlessHost.Run(() => page.FindByName<SfTabView>("kindMethodTab").SelectedIndex = 3);
         return (page, HeadlessHost.Run(() => page.CurrentAnswerPanel));
+    }
+
+    static void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 200 && !HeadlessHost.Run(done); i++) Thread.Sleep(50);
+        Assert.True(HeadlessHost.Run(done));
     }
 
     [Fact]
@@ -56,5 +64,38 @@ public class KioskTests
             HeadlessHost.Run(() => page.NavigateCommand.Execute(command));
             Assert.Equal((file, MediaElementState.Playing), HeadlessHost.Run(() => (Path.GetFileName(media.Source?.Path), media.CurrentState)));
         }
+    }
+
+    // A trainee checks in with a reservation code (azurite) typed into the entry; then the console wakes
+    // the booth over the page's group. The page acts on it and nothing throws on the UI thread.
+    [Fact]
+    public async Task J27_Kiosk_AfterACheckIn_AConsoleMessageIsActedOnWithoutThrowing()
+    {
+        HeadlessHost.Start();
+        var page = HeadlessHost.Run(() => new TalmeRixKioskPublicModePage());
+        string group = Guid.NewGuid().ToString("N"), code = Random.Shared.Next(10000000, 99999999).ToString();
+        MicroPlatformPubSub.Instance.Connect(group); // as the page's Loaded does with its MicroCode
+        var reservation = new PELTAVIACuratorReservationDataEntity(Guid.NewGuid().ToString().ToUpper(), Guid.NewGuid().ToString().ToUpper())
+        {
+            Name = "홍길동", ReservationCode = code, ReservationStatus = "Reserved",
+            ReservationStartDate = DateTime.UtcNow, ReservationEndDate = DateTime.UtcNow.AddMinutes(30),
+        };
+        Assert.True(await PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorReservationDataEntityAsync(reservation));
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(output));
+        try
+        {
+            HeadlessHost.Run(() => { var entry = page.FindByName<Entry>("editUserName"); entry.Text = code; entry.SendCompleted(); });
+            Until(() => page.CurrentCPROperationState == CPROperationState.VideoEducation);
+
+            await MicroPlatformPubSub.Instance.SendTo(group, "{\"Result\":\"CPRDeviceCommand\",\"Data\":{\"Command\":\"WakeUp\"}}");
+            Until(() => page.CurrentCPROperationState == CPROperationState.ReservationRegisteration);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.DoesNotContain("[host] unhandled", output.ToString());
     }
 }

@@ -594,13 +594,13 @@ namespace TalmeRix
                 Dispatcher.Dispatch(async () =>
                 {
                     OnPELTAVIASubscribeMessage(this, new DeviceEventArgs { Param = m.Value });
-                    if (EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(m.Device.Id.ToString())) != null)
+                    if (EvalUserltems.FirstOrDefault(x => x.DeviceUUID?.Equals(m.Device?.Id.ToString()) == true) != null)
                     {
                         EvalUserViewModel userItem =
-                        EvalUserltems.FirstOrDefault(x => x.DeviceUUID.Equals(m.Device.Id.ToString()));
+                        EvalUserltems.FirstOrDefault(x => x.DeviceUUID?.Equals(m.Device?.Id.ToString()) == true);
                         // A user entry without a matching panel is ignored. The property change is
                         // raised in every case.
-                        var item = CPREvalltems.FirstOrDefault(x => x.ActiveDeviceUUID.Equals(m.Device.Id.ToString()));
+                        var item = CPREvalltems.FirstOrDefault(x => x.ActiveDeviceUUID?.Equals(m.Device?.Id.ToString()) == true);
                         if (item is not null)
                         {
                             item.EvalUserName = userItem.UserName;
