@@ -152,12 +152,14 @@ public class MultiPersonalTests
         Assert.True(HeadlessHost.Run(() => ((View)page.FindByName("connectDeviceGrid")).IsVisible));
     }
 
+    // A replay of three readings, left running past its end: it stops at the last reading and shows
+    // the counts of all three; nothing throws on the UI thread.
     [Fact]
     public async Task J29_PersonalSimulator_ReplaysTheStoredSession()
     {
         HeadlessHost.Start();
         var session = new DataItem { Name = "CPRData", Guid = Guid.NewGuid().ToString().ToUpper(), Properties = new Properties(), Items = new List<DataItem>() };
-        for (int i = 1; i <= 20; i++)
+        for (int i = 1; i <= 3; i++)
         {
             var reading = new DataItem { Name = "CPRDataEvent", Guid = Guid.NewGuid().ToString(), Properties = new Properties(), Items = new List<DataItem>() };
             reading.Properties.Set("CPRRunCount", $"{i}");
@@ -174,13 +176,22 @@ public class MultiPersonalTests
         var page = HeadlessHost.Run(() => new CPREvalPersonalSimulatorPage(summary, new TalmeRix.TableDataEntity.Specific.AICPRDataItemEntity()));
         HeadlessHost.Await(() => HeadlessHost.Window.Navigation.PushModalAsync(page));
         await Task.Delay(1000);
-        HeadlessHost.Run(() => page.NavigateCommand.Execute("StartSimulator"));
-        await Task.Delay(700);
-        HeadlessHost.Run(() => page.NavigateCommand.Execute("StopSimulator"));
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(output));
+        try
+        {
+            HeadlessHost.Run(() => page.NavigateCommand.Execute("StartSimulator"));
+            await Task.Delay(1500);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
         var (shown, postureErrors) = HeadlessHost.Run(() => (page.PointerValue, page.CPRErrorDataList.Single(e => e.ErrorKind == "자세이상").ErrorCount));
         HeadlessHost.Await(() => HeadlessHost.Window.Navigation.PopModalAsync());
 
-        Assert.InRange(shown, 1, 20);
-        Assert.Equal(shown, (int)postureErrors);
+        Assert.Equal((3, 3), (shown, (int)postureErrors));
+        Assert.DoesNotContain("[host] unhandled", output.ToString());
     }
 }

@@ -151,8 +151,9 @@ public partial class CPREvalPersonalSimulatorPage : ContentPage
 
 
                         // One stored reading per tick, in list order, as in the parameterless
-                        // constructor.
-                        item = Data.Items[count];
+                        // constructor; the replay stops at the last one.
+                        item = Data.Items.ElementAtOrDefault(count);
+                        if (count >= Data.Items.Count - 1) timerTimElpased.Stop();
                         if (item != null)
                         {
 
