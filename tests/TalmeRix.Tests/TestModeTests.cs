@@ -8,10 +8,9 @@ using VelleRio.CloudService.Azure.CloudServices;
 
 namespace TalmeRix.Tests;
 
-// J20 Device test console: 찾기 ("ScanRequest") lists a simulated manikin, which is connected through the page's
-// own "FindDevice" (the list, SelectionMode="None" in the first commit, gives a person no way to connect it);
-// the real-time / training / evaluation buttons send their command sequences, notifications reach the raw
-// event log and the depth/breath chart.
+// J20 Device test console: 찾기 ("ScanRequest") lists a simulated manikin, a tap on it in the list and 선택연결
+// ("ConnectSelected") connect it; the real-time / training / evaluation buttons send their command sequences,
+// notifications reach the raw event log and the depth/breath chart.
 public class TestModeTests
 {
     static byte[] Frame(params byte[] body)
@@ -50,7 +49,11 @@ public class TestModeTests
             await Until(() => page.BTDeviceltems.Any(d => d.Name == manikin.Name));
             Assert.Equal([manikin.Name], page.BTDeviceltems.Select(d => d.Name));
             Assert.False(BluetoothDeviceServiceManager.Instance.IsConnected);
-            HeadlessHost.Run(() => page.NavigateCommand.Execute("FindDevice"));
+            HeadlessHost.Run(() =>
+            {
+                Finger.TapItem(page.FindByName<Syncfusion.Maui.ListView.SfListView>("btDeviceItemsListView"), page.BTDeviceltems.Single());
+                page.NavigateCommand.Execute("ConnectSelected");
+            });
             await Until(() => BluetoothDeviceServiceManager.Instance.IsConnected);
             Assert.True(BluetoothDeviceServiceManager.Instance.IsConnected);
             await test(page, write, notify);
