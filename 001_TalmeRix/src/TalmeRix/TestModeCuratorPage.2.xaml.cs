@@ -293,11 +293,11 @@ public partial class TestModeCuratorPage : ContentPage
                     _CPRDataParaser = new CPRDataParaser();
                     CPRDataList.Clear();
                     CPRBCDataList.Clear();
-                    chatPELTAVIAViewPanel.Add("AddTestData", null, $"{cprDeciveliusmData.DeviceName} => 현재상태: {cprDeciveliusmData.Mode}  실시간:{cprDeciveliusmData.IsRealtimeMode} 버전:{cprDeciveliusmData.Version}", null, null, true);
+                    chatPELTAVIAViewPanel.Add("AddTestData", null, $"{cprDeciveliusmData?.DeviceName} => 현재상태: {cprDeciveliusmData?.Mode}  실시간:{cprDeciveliusmData?.IsRealtimeMode} 버전:{cprDeciveliusmData?.Version}", null, null, true);
 
                     // The same status is also written to the trace output, with the extra mode
                     // flags that the feed line leaves out.
-                    System.Diagnostics.Trace.WriteLine($"CPRDeviceStatus: Mode={cprDeciveliusmData.Mode} Version = {cprDeciveliusmData.Version} = {cprDeciveliusmData.CPRCount} IsRealtimeMode = {cprDeciveliusmData.IsRealtimeMode} IsCPREvalMode =  {cprDeciveliusmData.IsCPREvalMode} IsCPREvalCompleteMode =  {cprDeciveliusmData.IsCPREvalCompleteMode}");
+                    System.Diagnostics.Trace.WriteLine($"CPRDeviceStatus: Mode={cprDeciveliusmData?.Mode} Version = {cprDeciveliusmData?.Version} = {cprDeciveliusmData?.CPRCount} IsRealtimeMode = {cprDeciveliusmData?.IsRealtimeMode} IsCPREvalMode =  {cprDeciveliusmData?.IsCPREvalMode} IsCPREvalCompleteMode =  {cprDeciveliusmData?.IsCPREvalCompleteMode}");
                     break;
             }
         });
