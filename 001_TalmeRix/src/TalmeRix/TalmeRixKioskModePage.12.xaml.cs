@@ -130,7 +130,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                 v.First().UdapteStatus(data);
                                 // Only versions 32 and 17 change the recording state. Any other
                                 // version just resets the item.
-                                switch (data.Version)
+                                switch (data?.Version)
                                 {
                                     case 32:
                                         // Version 32 starts an evaluation on Mode 1 with realtime
@@ -226,7 +226,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                     await this.editUserName.HideKeyboardAsync();
                                 }
                             });
-                            Trace.WriteLine($"CPRDeviceStatus: Mode={data.Mode} Version = {data.Version} = {data.CPRCount} IsRealtimeMode = {data.IsRealtimeMode} IsCPREvalMode =  {data.IsCPREvalMode} IsCPREvalCompleteMode =  {data.IsCPREvalCompleteMode}");
+                            Trace.WriteLine($"CPRDeviceStatus: Mode={data?.Mode} Version = {data?.Version} = {data?.CPRCount} IsRealtimeMode = {data?.IsRealtimeMode} IsCPREvalMode =  {data?.IsCPREvalMode} IsCPREvalCompleteMode =  {data?.IsCPREvalCompleteMode}");
                         }
                     }
                     catch (Exception ex)

@@ -196,7 +196,7 @@ namespace TalmeRix
                                 });
                             }
 
-                            Trace.WriteLine($"CPRDeviceStatus: Mode={data.Mode} Version = {data.Version} = {data.CPRCount} IsRealtimeMode = {data.IsRealtimeMode} IsCPREvalMode =  {data.IsCPREvalMode} IsCPREvalCompleteMode =  {data.IsCPREvalCompleteMode}");
+                            Trace.WriteLine($"CPRDeviceStatus: Mode={data?.Mode} Version = {data?.Version} = {data?.CPRCount} IsRealtimeMode = {data?.IsRealtimeMode} IsCPREvalMode =  {data?.IsCPREvalMode} IsCPREvalCompleteMode =  {data?.IsCPREvalCompleteMode}");
                         }
                         break;
                 }

@@ -132,7 +132,7 @@ public partial class TalmeRixProPage : ContentPage
                                     s.UdapteStatus(data);
                                     // Only versions "17" and "32" go on to relay or start
                                     // recording. Any other version only gets the panel reset.
-                                    switch (data.Version.ToString())
+                                    switch (data?.Version.ToString())
                                     {
                                         case "17":
                                             Task.Run(() =>
@@ -281,7 +281,7 @@ public partial class TalmeRixProPage : ContentPage
                                 });
 
 
-                                System.Diagnostics.Trace.WriteLine($"CPRDeviceStatus: Mode={data.Mode} Version = {data.Version} = {data.CPRCount} IsRealtimeMode = {data.IsRealtimeMode} IsCPREvalMode =  {data.IsCPREvalMode} IsCPREvalCompleteMode =  {data.IsCPREvalCompleteMode}");
+                                System.Diagnostics.Trace.WriteLine($"CPRDeviceStatus: Mode={data?.Mode} Version = {data?.Version} = {data?.CPRCount} IsRealtimeMode = {data?.IsRealtimeMode} IsCPREvalMode =  {data?.IsCPREvalMode} IsCPREvalCompleteMode =  {data?.IsCPREvalCompleteMode}");
                             }
                         }
                         catch (Exception ex)
