@@ -8,10 +8,9 @@ using VelleRio.CloudService.Azure.CloudServices;
 
 namespace TalmeRix.Tests;
 
-// J20 Device test console: 찾기 ("ScanRequest") lists a simulated manikin, which is connected through the page's
-// own "FindDevice" (the list, SelectionMode="None" in the first commit, gives a person no way to connect it);
-// the real-time / training / evaluation buttons send their command sequences, notifications reach the raw
-// event log and the depth/breath chart.
+// J20 Device test console: 찾기 ("ScanRequest") lists a simulated manikin, a tap on it in the list and 선택연결
+// ("ConnectSelected") connect it; the real-time / training / evaluation buttons send their command sequences,
+// notifications reach the raw event log and the depth/breath chart.
 public class TestModeTests
 {
     static byte[] Frame(params byte[] body)
@@ -50,7 +49,11 @@ public class TestModeTests
             await Until(() => page.BTDeviceltems.Any(d => d.Name == manikin.Name));
             Assert.Equal([manikin.Name], page.BTDeviceltems.Select(d => d.Name));
             Assert.False(BluetoothDeviceServiceManager.Instance.IsConnected);
-            HeadlessHost.Run(() => page.NavigateCommand.Execute("FindDevice"));
+            HeadlessHost.Run(() =>
+            {
+                Finger.TapItem(page.FindByName<Syncfusion.Maui.ListView.SfListView>("btDeviceItemsListView"), page.BTDeviceltems.Single());
+                page.NavigateCommand.Execute("ConnectSelected");
+            });
             await Until(() => BluetoothDeviceServiceManager.Instance.IsConnected);
             Assert.True(BluetoothDeviceServiceManager.Instance.IsConnected);
             await test(page, write, notify);
@@ -111,6 +114,32 @@ public class TestModeTests
         notify.Notify(Status);
         await Until(() => page.CPRDataList.Count == 0);
         Assert.Empty(page.CPRBCDataList);
+    });
+
+    // The manikin acknowledges 실시간모드's settings (frame 0x2C, a CPRDeviceStatus with no Data): nothing throws
+    // on the UI thread and the next status still reaches the log.
+    [Fact]
+    public Task J20_SettingAckAfterRealtimeMode_PageGoesOnAndNextStatusReachesLog() => OnConnectedPage(async (page, write, notify) =>
+    {
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(TextWriter.Synchronized(output));
+        try
+        {
+            var busy = HeadlessHost.Run(() => page.FindByName<VisualElement>("busyindicator"));
+            HeadlessHost.Run(() => page.NavigateCommand.Execute("RealtimeCPREval"));
+            await Until(() => !busy.IsVisible);
+            notify.Notify(Frame(EvvaZoCommand.CPRSetAck));
+            notify.Notify(Status);
+            var log = HeadlessHost.Run(() => page.FindByName<ChatPELTAVIAViewPanel>("chatPELTAVIAViewPanel").TalkDataItemViewList);
+            await Until(() => log.Any(l => l.ChatMessageText == "FBL601_H(D2A265) => 현재상태: 0  실시간:True 버전:32"));
+            Assert.Contains("FBL601_H(D2A265) => 현재상태: 0  실시간:True 버전:32", log.Select(l => l.ChatMessageText));
+            Assert.DoesNotContain("unhandled on the UI thread", output.ToString());
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
     });
 
     // A device-list request over the micro-platform group is answered in that group (RequestCRPDeviceInfo).
