@@ -21,10 +21,7 @@ public class CertificateTests
         string documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), rowkey = Guid.NewGuid().ToString().ToUpper(), guid = Guid.NewGuid().ToString().ToUpper();
         string pdf = Path.Combine(documents, "CPRData.pdf");
         File.Delete(pdf);
-        var console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(output));
-        try
+        using (var output = new Printed())
         {
             var panel = HeadlessHost.Run(() => new TalmeRixKioskPublicModePage.CPREvalPanel { EvalUserName = "홍길동", CurrentAICPRDataItemEntity = new AICPRDataItemEntity(rowkey, guid), Data = new DataItem { Guid = guid } });
             panel.CurrentCPRDataParaser.TotalCPRLevel = 87.46;
@@ -52,11 +49,6 @@ public class CertificateTests
             }
             string text = string.Concat(Regex.Matches(Encoding.Latin1.GetString(bytes), ">>\nstream\n").Select(m => Inflate(m.Index + m.Length)));
             Assert.All("홍길동", c => Assert.Contains($"><{(int)c:X4}>", text));
-        }
-        finally
-        {
-            Console.SetOut(console);
-            Console.Write(output);
         }
     }
 }

@@ -138,20 +138,13 @@ public class CloudTests
     public async Task J16_SendSMS_And_Email_ReachTheirServers_NoServiceAnswersFalse()
     {
         HeadlessHost.Start();
-        var console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(output));
-        try
+        using (var output = new Printed())
         {
             Assert.True(await SMSToolKit.SendSMS("TX_1800", "알림", "결과", "01000000000", "홍길동", "https://share.example/ishare?guid=1"));
             Assert.Contains("[sms] TX_1800 to 01000000000 (홍길동): 알림: 결과 https://share.example/ishare?guid=1", output.ToString());
             Assert.True(await AXIAPIController.EmailToCPRUser("DoNotReply@cprbooth.example", "hong@company.example", "심폐소생술(CPR)평가알림", "<p>결과</p>"));
             for (int i = 0; i < 50 && !output.ToString().Contains("[mail] to hong@company.example: 심폐소생술(CPR)평가알림"); i++) await Task.Delay(100);
             Assert.Contains("[mail] to hong@company.example: 심폐소생술(CPR)평가알림", output.ToString());
-        }
-        finally
-        {
-            Console.SetOut(console);
         }
         string host = Environment.GetEnvironmentVariable("TALMERIX_SMS_HOST");
         Environment.SetEnvironmentVariable("TALMERIX_SMS_HOST", "http://127.0.0.1:9");

@@ -11,18 +11,9 @@ public class HelperTests
     public void J17_ToastMessage_ReachesTheToolkitToast()
     {
         HeadlessHost.Start();
-        var output = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(output);
-        try
-        {
-            SystemMessageHelper.ToastMessage("예약 정보를 확인했습니다.", ToastDuration.Long, 18);
-            HeadlessHost.Run(() => { });
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        using var output = new Printed();
+        SystemMessageHelper.ToastMessage("예약 정보를 확인했습니다.", ToastDuration.Long, 18);
+        HeadlessHost.Run(() => { });
 
         Assert.Contains("[toast] 예약 정보를 확인했습니다.", output.ToString());
     }

@@ -81,21 +81,12 @@ public class KioskTests
             ReservationStartDate = DateTime.UtcNow, ReservationEndDate = DateTime.UtcNow.AddMinutes(30),
         };
         Assert.True(await PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorReservationDataEntityAsync(reservation));
-        var console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(output));
-        try
-        {
-            HeadlessHost.Run(() => { var entry = page.FindByName<Entry>("editUserName"); entry.Text = code; entry.SendCompleted(); });
-            Until(() => page.CurrentCPROperationState == CPROperationState.VideoEducation);
+        using var output = new Printed();
+        HeadlessHost.Run(() => { var entry = page.FindByName<Entry>("editUserName"); entry.Text = code; entry.SendCompleted(); });
+        Until(() => page.CurrentCPROperationState == CPROperationState.VideoEducation);
 
-            await MicroPlatformPubSub.Instance.SendTo(group, "{\"Result\":\"CPRDeviceCommand\",\"Data\":{\"Command\":\"WakeUp\"}}");
-            Until(() => page.CurrentCPROperationState == CPROperationState.ReservationRegisteration);
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        await MicroPlatformPubSub.Instance.SendTo(group, "{\"Result\":\"CPRDeviceCommand\",\"Data\":{\"Command\":\"WakeUp\"}}");
+        Until(() => page.CurrentCPROperationState == CPROperationState.ReservationRegisteration);
         Assert.DoesNotContain("[host] unhandled", output.ToString());
     }
 }

@@ -176,18 +176,9 @@ public class MultiPersonalTests
         var page = HeadlessHost.Run(() => new CPREvalPersonalSimulatorPage(summary, new TalmeRix.TableDataEntity.Specific.AICPRDataItemEntity()));
         HeadlessHost.Await(() => HeadlessHost.Window.Navigation.PushModalAsync(page));
         await Task.Delay(1000);
-        var console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(output));
-        try
-        {
-            HeadlessHost.Run(() => page.NavigateCommand.Execute("StartSimulator"));
-            await Task.Delay(1500);
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        using var output = new Printed();
+        HeadlessHost.Run(() => page.NavigateCommand.Execute("StartSimulator"));
+        await Task.Delay(1500);
         var (shown, postureErrors) = HeadlessHost.Run(() => (page.PointerValue, page.CPRErrorDataList.Single(e => e.ErrorKind == "자세이상").ErrorCount));
         HeadlessHost.Await(() => HeadlessHost.Window.Navigation.PopModalAsync());
 

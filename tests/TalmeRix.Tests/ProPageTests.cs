@@ -169,9 +169,7 @@ public class ProPageTests
     public async Task J19_ListedManikinOutOfRange_ShowsConnectionError()
     {
         var (manikin, _, _) = Manikin("FBL601_H(PRO04)");
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(TextWriter.Synchronized(output));
+        using var output = new Printed();
         try
         {
             var page = NewPage();
@@ -183,7 +181,6 @@ public class ProPageTests
         }
         finally
         {
-            Console.SetOut(console);
             await Cleanup(manikin);
         }
     }
@@ -271,18 +268,9 @@ public class ProPageTests
         TwoCompressions(notify);
         var popup = Until(() => page.FindByName<Syncfusion.Maui.Popup.SfPopup>("completeReservationpopup") is { IsOpen: true } open ? open : null);
 
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(TextWriter.Synchronized(output));
-        try
-        {
-            HeadlessHost.Run(() => popup.AcceptCommand.Execute(null));
-            Until(() => output.ToString().Contains("[toast] 평가를 완료하였습니다."));
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        using var output = new Printed();
+        HeadlessHost.Run(() => popup.AcceptCommand.Execute(null));
+        Until(() => output.ToString().Contains("[toast] 평가를 완료하였습니다."));
         Assert.Contains("[sms] TX_1800 to 01012345678 (홍길동)", output.ToString());
         var stored = await PELTAVIACuratorServiceManagerV2.Instance.GetPELTAVIACuratorReservationDataEntityByRowkeyAsync(reservation);
         Assert.Equal("Complete", stored.ReservationStatus);

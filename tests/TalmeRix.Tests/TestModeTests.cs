@@ -121,25 +121,16 @@ public class TestModeTests
     [Fact]
     public Task J20_SettingAckAfterRealtimeMode_PageGoesOnAndNextStatusReachesLog() => OnConnectedPage(async (page, write, notify) =>
     {
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(TextWriter.Synchronized(output));
-        try
-        {
-            var busy = HeadlessHost.Run(() => page.FindByName<VisualElement>("busyindicator"));
-            HeadlessHost.Run(() => page.NavigateCommand.Execute("RealtimeCPREval"));
-            await Until(() => !busy.IsVisible);
-            notify.Notify(Frame(EvvaZoCommand.CPRSetAck));
-            notify.Notify(Status);
-            var log = HeadlessHost.Run(() => page.FindByName<ChatPELTAVIAViewPanel>("chatPELTAVIAViewPanel").TalkDataItemViewList);
-            await Until(() => log.Any(l => l.ChatMessageText == "FBL601_H(D2A265) => 현재상태: 0  실시간:True 버전:32"));
-            Assert.Contains("FBL601_H(D2A265) => 현재상태: 0  실시간:True 버전:32", log.Select(l => l.ChatMessageText));
-            Assert.DoesNotContain("unhandled on the UI thread", output.ToString());
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        using var output = new Printed();
+        var busy = HeadlessHost.Run(() => page.FindByName<VisualElement>("busyindicator"));
+        HeadlessHost.Run(() => page.NavigateCommand.Execute("RealtimeCPREval"));
+        await Until(() => !busy.IsVisible);
+        notify.Notify(Frame(EvvaZoCommand.CPRSetAck));
+        notify.Notify(Status);
+        var log = HeadlessHost.Run(() => page.FindByName<ChatPELTAVIAViewPanel>("chatPELTAVIAViewPanel").TalkDataItemViewList);
+        await Until(() => log.Any(l => l.ChatMessageText == "FBL601_H(D2A265) => 현재상태: 0  실시간:True 버전:32"));
+        Assert.Contains("FBL601_H(D2A265) => 현재상태: 0  실시간:True 버전:32", log.Select(l => l.ChatMessageText));
+        Assert.DoesNotContain("unhandled on the UI thread", output.ToString());
     });
 
     // A device-list request over the micro-platform group is answered in that group (RequestCRPDeviceInfo).

@@ -152,7 +152,7 @@ public partial class CPREvalPersonalSimulatorPage : ContentPage
 
                         // One stored reading per tick, in list order, as in the parameterless
                         // constructor; the replay stops at the last one.
-                        item = Data.Items.ElementAtOrDefault(count);
+                        item = Data.Items[count];
                         if (count >= Data.Items.Count - 1) timerTimElpased.Stop();
                         if (item != null)
                         {
