@@ -72,10 +72,17 @@ public class KioskTests
     public async Task J27_Kiosk_AfterACheckIn_AConsoleMessageIsActedOnWithoutThrowing()
     {
         HeadlessHost.Start();
-        var page = HeadlessHost.Run(() => new TalmeRixKioskPublicModePage());
-        string group = Guid.NewGuid().ToString("N"), code = Random.Shared.Next(10000000, 99999999).ToString();
-        MicroPlatformPubSub.Instance.Connect(group); // as the page's Loaded does with its MicroCode
-        var reservation = new PELTAVIACuratorReservationDataEntity(Guid.NewGuid().ToString().ToUpper(), Guid.NewGuid().ToString().ToUpper())
+        var page = HeadlessHost.Run(() =>
+        {
+            var shown = new TalmeRixKioskPublicModePage();
+            HeadlessHost.Window.Page = new Shell { Items = { shown } };
+            return shown;
+        });
+        // Loaded joins the booth's group (its micro code), then gives the join link.
+        Until(() => page.AddUSerUrl.EndsWith("?microcode=" + page.MicroCode));
+        string code = Random.Shared.Next(10000000, 99999999).ToString();
+        string booth = HeadlessHost.Run(() => page.CurrentPELTAVIACuratorDataEntity?.RowKey) ?? Guid.NewGuid().ToString().ToUpper();
+        var reservation = new PELTAVIACuratorReservationDataEntity(Guid.NewGuid().ToString().ToUpper(), booth)
         {
             Name = "홍길동", ReservationCode = code, ReservationStatus = "Reserved",
             ReservationStartDate = DateTime.UtcNow, ReservationEndDate = DateTime.UtcNow.AddMinutes(30),
@@ -85,7 +92,7 @@ public class KioskTests
         HeadlessHost.Run(() => { var entry = page.FindByName<Entry>("editUserName"); entry.Text = code; entry.SendCompleted(); });
         Until(() => page.CurrentCPROperationState == CPROperationState.VideoEducation);
 
-        await MicroPlatformPubSub.Instance.SendTo(group, "{\"Result\":\"CPRDeviceCommand\",\"Data\":{\"Command\":\"WakeUp\"}}");
+        await MicroPlatformPubSub.Instance.SendTo(page.MicroCode, "{\"Result\":\"CPRDeviceCommand\",\"Data\":{\"Command\":\"WakeUp\"}}");
         Until(() => page.CurrentCPROperationState == CPROperationState.ReservationRegisteration);
         Assert.DoesNotContain("[host] unhandled", output.ToString());
     }
