@@ -121,15 +121,15 @@ namespace DravaRen.Helpers
 
         /// <summary>
         /// Reads the cached byte length stored as "Data.{key}.ContentLength". Null means nothing is
-        /// cached, which tells the caller to ask blob storage. The text goes through int.Parse, so
-        /// the same int range applies.
+        /// cached, which tells the caller to ask blob storage. The text goes through long.Parse, so
+        /// it must be in long range.
         /// </summary>
         private long? GetContentLength(DataItem data, string key)
         {
             var length = data.Properties.Get($"Data.{key}.ContentLength") as string;
             if (!string.IsNullOrEmpty(length))
             {
-                var size = int.Parse(length);
+                var size = long.Parse(length);
                 return (long)size;
             }
             return null;
