@@ -30,7 +30,7 @@ namespace DravaRen.Helpers
             // Null or empty text gives null instead of being parsed.
             if (!string.IsNullOrEmpty(jsonstr))
             {
-                Trace.WriteLine($"jsonstr = {jsonstr}");
+                Trace.WriteLine($"jsonstr length = {jsonstr.Length}");
                 DataItem data = JSONDataController.LoadDataFromJSON(jsonstr);
                 return data;
             }
