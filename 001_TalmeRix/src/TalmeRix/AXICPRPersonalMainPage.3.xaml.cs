@@ -70,7 +70,7 @@ public partial class AXICPRPersonalMainPage : ContentPage
                     this.busyindicator.IsRunning = true;
                     var alist = LocalStorageController.Instance.GetAXICPRDataItem().GetDataItemByName("BluetoothDeviceList");
                     List<string> conecteddevices = new List<string>();
-                    foreach (var item in alist.Items)
+                    foreach (var item in alist?.Items ?? Enumerable.Empty<DataItem>())
                     {
 
                         var lf = item.Properties.Get("LastConnectedDevice");
@@ -301,6 +301,9 @@ public partial class AXICPRPersonalMainPage : ContentPage
                     }
                     catch (Exception e)
                     {
+                        DeviceService.BluetoothDeviceServiceManager.Instance.IsAutoConnect = true;
+                        this.busyindicator.IsRunning = false;
+                        this.busyindicator.IsVisible = false;
                         SystemMessageHelper.ToastMessage($"{this.GetType().Name}= {e.Message}{e.InnerException?.Message} {e.StackTrace}", ToastDuration.Long, 18);
                         System.Diagnostics.Trace.WriteLine($"{this.GetType().Name}= {e.Message}{e.InnerException?.Message} {e.StackTrace}");
                         await RequestBluetoothAccess();
