@@ -271,8 +271,15 @@ namespace TalmeRix
                 this.CPREvalPanelContent?.UpdateCompleteData(data);
 
 
-                // Data and Device must already be set: both are read here, before the Data check
-                // further down.
+                // Device must already be set. Data is started here when no run-count-1 event
+                // created it, so the result is still recorded.
+                if (Data == null)
+                {
+                    Data = new DataItem { Name = "CPRData" };
+                    Data.Guid = System.Guid.NewGuid().ToString().ToUpper();
+                    Data.Properties = new Properties();
+                    Data.Items = new List<DataItem>();
+                }
                 Data.Properties.Set("DeviceID", Device.Id.ToString());
                 Data.Properties.Set("DeviceName", Device.Name);
                 // This overwrites the start time written with the first event, so Timeestamp and
@@ -600,13 +607,14 @@ namespace TalmeRix
 
                     // With no stored time the current local time is used, so such records show
                     // when they were loaded rather than when they were made.
-                    if (data?.Properties.Get("TimeStamp") == null)
+                    var storedTime = data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp");
+                    if (storedTime == null)
                     {
                         this.Date = DateTime.Now;
                     }
                     else
                     {
-                        this.Date = DateTime.Parse(data?.Properties.Get("TimeStamp") as string);
+                        this.Date = DateTime.Parse(storedTime as string);
                     }
 
                     // Formats Date for display; Date is kept alongside it for sorting and

@@ -214,8 +214,8 @@ public partial class TalmeRixKioskModePage : ContentPage
                 // A missing TimeStamp falls back to the local current time. A value that is
                 // present but not a string reaches DateTime.Parse as null, which throws, leaving
                 // Date at its default and TimeStamp null.
-                Date = data?.Properties.Get("TimeStamp") != null ?
-                    DateTime.Parse(data?.Properties.Get("TimeStamp") as string) : System.DateTime.Now;
+                Date = (data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) != null ?
+                    DateTime.Parse((data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) as string) : System.DateTime.Now;
                 // This has to come after Date is set, because the text is built from it.
                 TimeStamp = Date.EasyFormat(DateTimeKind.Utc);               
             }

@@ -280,7 +280,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                 // present but unparseable one throws, which leaves Date at DateTime.MinValue and
                 // TimeStamp null. DateTime.Parse follows the current culture, so the same text can
                 // parse differently on machines with other regional settings.
-                Date = data?.Properties.Get("TimeStamp") == null ? DateTime.Now : DateTime.Parse(data?.Properties.Get("TimeStamp") as string);
+                Date = (data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) == null ? DateTime.Now : DateTime.Parse((data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) as string);
                 // This line runs only when every parse above succeeded. Date is passed with
                 // DateTimeKind.Utc whichever branch above produced it.
                 TimeStamp = DateTimeFormat.EasyFormat(Date, DateTimeKind.Utc);

@@ -385,7 +385,7 @@ namespace TalmeRix
                     // A missing TimeStamp falls back to the current local time. A present value is
                     // parsed with the current culture, so it must match that culture's format. If
                     // the parse throws, TimeStamp stays null.
-                    Date = data?.Properties.Get("TimeStamp") != null ? DateTime.Parse(data?.Properties.Get("TimeStamp") as string) : DateTime.Now;
+                    Date = (data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) != null ? DateTime.Parse((data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) as string) : DateTime.Now;
                     // Reached only after every parse above has succeeded.
                     TimeStamp = DravaRen.Helpers.DateTimeFormat.EasyFormat(Date, DateTimeKind.Utc);
                 }

@@ -58,7 +58,9 @@ public partial class TalmeRixMultiUserPage : ContentPage
 
 
             // These keys go into the saved result file; the same values are copied into the index
-            // entry further down, so a new key must be added in both places.
+            // entry further down, so a new key must be added in both places. A record is started
+            // here when no run count of 1 has started one.
+            Data ??= new DataItem() { Name = "CPRData", Guid = System.Guid.NewGuid().ToString().ToUpper(), Properties = new Properties(), Items = new List<DataItem>() };
             Data.Properties.Set("DeviceID", Device.Id.ToString());
             Data.Properties.Set("DeviceName", Device.Name);
             // "O" is the ISO 8601 round-trip format, which keeps the UTC marker so the value

@@ -74,8 +74,8 @@ public partial class TalmeRixMultiUserPage : ContentPage
                 this.CPRPostureSucessCount = int.Parse(data?.Properties.Get("CPRPostureSucessCount") as string);
 
 
-                // If "TimeStamp" is missing, the current local time is used as the date.
-                this.Date = data?.Properties.Get("TimeStamp") != null ? DateTime.Parse(data?.Properties.Get("TimeStamp") as string) : DateTime.Now;
+                // If neither "Timeestamp" nor "TimeStamp" is stored, the current local time is used as the date.
+                this.Date = (data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) != null ? DateTime.Parse((data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) as string) : DateTime.Now;
 
                 this.TimeStamp = DravaRen.Helpers.DateTimeFormat.EasyFormat(this.Date, DateTimeKind.Utc);
 

@@ -360,7 +360,7 @@ public partial class TalmeRixProPage : ContentPage
                 CPRPostureSucessCount = int.Parse(data?.Properties.Get("CPRPostureSucessCount") as string);
                 // A missing TimeStamp falls back to local now. Either value is then formatted as
                 // UTC.
-                Date = data?.Properties.Get("TimeStamp") != null? DateTime.Parse(data?.Properties.Get("TimeStamp") as string):DateTime.Now;
+                Date = (data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) != null? DateTime.Parse((data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) as string):DateTime.Now;
                 TimeStamp = DateTimeFormat.EasyFormat(Date, DateTimeKind.Utc);
             }
             catch

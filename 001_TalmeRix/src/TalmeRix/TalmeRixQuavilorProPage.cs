@@ -402,7 +402,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                 CPRPostureSucessCount = int.Parse(data?.Properties.Get("CPRPostureSucessCount") as string);
                 // With no TimeStamp property, the local current time is used. TimeStamp is then
                 // always formatted as UTC.
-                Date = data?.Properties.Get("TimeStamp") != null ? DateTime.Parse(data?.Properties.Get("TimeStamp") as string) : DateTime.Now;
+                Date = (data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) != null ? DateTime.Parse((data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) as string) : DateTime.Now;
                 TimeStamp = DateTimeFormat.EasyFormat(Date,DateTimeKind.Utc);
             }
             catch

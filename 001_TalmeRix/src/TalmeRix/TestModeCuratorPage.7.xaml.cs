@@ -30,7 +30,7 @@ public partial class TestModeCuratorPage : ContentPage
                 CPRPostureSucessCount= int.Parse(data?.Properties.Get("CPRPostureSucessCount") as string);
                 // A record without TimeStamp gets the current time, but if parsing stops earlier,
                 // Date stays DateTime.MinValue.
-                Date = (data?.Properties.Get("TimeStamp") != null ? DateTime.Parse(data?.Properties.Get("TimeStamp") as string) : DateTime.Now);
+                Date = ((data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) != null ? DateTime.Parse((data?.Properties.Get("Timeestamp") ?? data?.Properties.Get("TimeStamp")) as string) : DateTime.Now);
                 TimeStamp = DateTimeFormat.EasyFormat(Date, DateTimeKind.Utc);
             }
             catch { }
