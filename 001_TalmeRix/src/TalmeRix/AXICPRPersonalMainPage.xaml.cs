@@ -182,7 +182,7 @@ namespace TalmeRix
 #if ANDROID
             if (cameraView.NumCamerasDetected > 0)
             {
-                cameraView.Camera = (cameraView.Cameras.First(s => s.Name == "string:0,front"));
+                cameraView.Camera = (cameraView.Cameras.FirstOrDefault(s => s.Name == "string:0,front") ?? cameraView.Cameras.First());
 
             }
             
@@ -456,9 +456,9 @@ namespace TalmeRix
 
                                                 var camslutions = cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200);
 
-                                                Trace.WriteLine($"first x={camslutions.First().Width}, y ={camslutions.First().Height}");
+                                                Trace.WriteLine($"first x={camslutions.FirstOrDefault().Width}, y ={camslutions.FirstOrDefault().Height}");
 
-                                                await cameraView.StartRecordingAsync(filePath, new Microsoft.Maui.Graphics.Size(camslutions.First().Width, camslutions.First().Height));
+                                                await cameraView.StartRecordingAsync(filePath, new Microsoft.Maui.Graphics.Size(camslutions.FirstOrDefault().Width, camslutions.FirstOrDefault().Height));
                                             }
 
                                         }
