@@ -519,7 +519,7 @@ namespace TalmeRix.AXIUI {
                 VerticalOptions = LayoutOptions.Fill,
                 Aspect = Aspect.AspectFill
             };
-            new Border
+            Border rootborder = new Border
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill,
@@ -527,7 +527,10 @@ namespace TalmeRix.AXIUI {
             };
 
             AXIUIGrid lyr = new AXIUIGrid();
-            lyr.Children.Add(rootimg);
+            AXIUIGrid bkgrid = new AXIUIGrid();
+            bkgrid.Children.Add(rootborder);
+            lyr.Children.Add(bkgrid);
+            uig.Children.Add(lyr);
 
             int.Parse(_data.Properties.Get("BasePixelSize") as string);
             // WidthBlockCount and HeightBlockCount publish the design grid size for other code.
