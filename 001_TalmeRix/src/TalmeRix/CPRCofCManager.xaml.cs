@@ -77,9 +77,9 @@ public partial class CPRCofCManager : CommunityToolkit.Maui.Views.Popup
                     break;
             }
          
-            // param.GetType() throws if the command runs with a null parameter, after the switch
+            // A null parameter is traced with an empty type name, after the switch
             // has already done nothing.
-            System.Diagnostics.Trace.WriteLine($"MDXContentItemCommand = {param.GetType()}");
+            System.Diagnostics.Trace.WriteLine($"MDXContentItemCommand = {param?.GetType()}");
        
         }, (arg) =>
         {
