@@ -407,11 +407,11 @@ namespace TalmeRix
         public static double GetCompressionRelaxationLevel(double level, double mm)
         {
             // Scales the depth score by how far the chest failed to return. Under 5 mm keeps the
-            // full level. From 6 to 24 mm the factor is 1 - (0.95 - (24 - mm) * 0.05): 6 mm keeps
+            // full level. From 5 to 24 mm the factor is 1 - (0.95 - (24 - mm) * 0.05): 6 mm keeps
             // 0.95 of the level, 10 mm keeps 0.75, and 24 mm keeps 0.05.
             if (mm < 5)
                 return level;
-            else if (mm >= 6 && mm <= 24)
+            else if (mm >= 5 && mm <= 24)
                 return (level * (1.0f - (0.95 - ((24 - mm) * 0.05))));
             return 0d;
         }
@@ -451,12 +451,12 @@ namespace TalmeRix
         /// <returns></returns>
         public static double GetCompressionDepthLevel(double cm)
         {
-            // Depth in cm. From 3 to 4.9 cm the score rises linearly, e.g. 4.0 cm gives 0.95 - 0.9
+            // Depth in cm. From 3 to under 5 cm the score rises linearly, e.g. 4.0 cm gives 0.95 - 0.9
             // * 0.5 = 0.5. From 5 to 6.5 cm it is full marks. Above 6.5 cm it decays, e.g. 6.8 cm
             // gives 0.9 - 0.03 = 0.87. Over 7 cm scores 0.
             if (cm < 3)
                 return 0d;
-            else if (cm >= 3 && cm <= 4.9)
+            else if (cm >= 3 && cm < 5)
                 return 0.95 - (4.9 - cm) * 0.5;
             else if (cm >= 5 && cm <= 6.5)
                 return 1.0d;
