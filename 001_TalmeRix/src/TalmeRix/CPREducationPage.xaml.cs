@@ -156,6 +156,8 @@ public partial class CPREducationPage : ContentPage
             // be touched there. The indicator may stop before this queued work finishes.
             Dispatcher.Dispatch(async () =>
             {
+                try
+                {
                 string vf = Path.Combine(FileSystem.AppDataDirectory, _videofile);
                 await LoadStreamAsync(stream, vf);
                 Trace.WriteLine("streamInfo.Url = " + streamInfo.Url);
@@ -167,6 +169,11 @@ public partial class CPREducationPage : ContentPage
                     mediaElement.Play();
                 }
                 (NavigateCommand as Command).ChangeCanExecute();
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("streamInfo.Url = " + ex.Message);
+                }
             });
         }
         }
