@@ -318,8 +318,6 @@ public partial class CPRResultFullAanalyticPage : ContentPage
 
             // 리스트에 추가 할때마다 뷰가 갱신됨
 
-            this.CPRDeptLevel = this.CPRSpeedLevel = this.CPRRelaxLevel = this.CPRPostureLevel = 100;
-
             CPResultDataList.Add(new CPRResultData { Kind = "깊이", Level = this.CPRDeptLevel });
             CPResultDataList.Add(new CPRResultData { Kind = "속도", Level = this.CPRSpeedLevel });
             CPResultDataList.Add(new CPRResultData { Kind = "이완", Level = this.CPRRelaxLevel });
