@@ -131,6 +131,8 @@ public partial class CPRTrainingResultViewModelTemplate : ContentView
 			// Failures are only traced; the card still renders with whatever was set.
 			Trace.WriteLine($"{this.GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}");
 		}
+		InitializeComponent();
+		this.BindingContext = this;
 	}
 
 	public ObservableCollection<CPRResultData> CPResultDataList { get; set; }
