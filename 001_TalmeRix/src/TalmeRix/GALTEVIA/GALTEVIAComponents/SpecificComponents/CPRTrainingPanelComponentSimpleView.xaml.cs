@@ -426,7 +426,7 @@ public partial class CPRTrainingPanelComponentSimpleView : ContentView
 				{
                     IsInverted = true;
                     BandColor = Colors.OrangeRed;
-                    PointerValueMax = 0; PointerValueMin = 0;
+                    PointerValueMax = 0; PointerValueMin = 700;
                     MarkValueMax = 600; MarkValueMin = 500;
                     OnPropertyChanged("IsInverted");
                     OnPropertyChanged("BandColor");
@@ -698,7 +698,7 @@ public partial class CPRTrainingPanelComponentSimpleView : ContentView
         {
             IsInverted = true;
             BandColor = Colors.OrangeRed;
-            PointerValueMax = 0; PointerValueMin = 0;
+            PointerValueMax = 0; PointerValueMin = 700;
             MarkValueMax = 600; MarkValueMin = 500;
             OnPropertyChanged("IsInverted");
             OnPropertyChanged("BandColor");

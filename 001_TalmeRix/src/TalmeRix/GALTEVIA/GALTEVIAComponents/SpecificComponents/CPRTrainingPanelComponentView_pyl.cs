@@ -640,7 +640,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
           this.IsInverted = true;
           this.BandColor = Colors.OrangeRed;
           this.PointerValueMax = 0;
-          this.PointerValueMin = 0;
+          this.PointerValueMin = 70;
           this.MarkValueMax = 60;
           this.MarkValueMin = 50;
           this.OnPropertyChanged("IsInverted");
@@ -1009,7 +1009,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
       this.IsInverted = true;
       this.BandColor = Colors.OrangeRed;
       this.PointerValueMax = 0;
-      this.PointerValueMin = 0;
+      this.PointerValueMin = 70;
       this.MarkValueMax = 60;
       this.MarkValueMin = 50;
       this.OnPropertyChanged("IsInverted");
