@@ -13,5 +13,6 @@ public partial class CPRResultFullAanalyticPage : ContentPage
     /// </summary>
     public CPRResultFullAanalyticPage()
     {
+        InitializeComponent();
     }
 }
