@@ -222,8 +222,8 @@ namespace TalmeRix;
                                 if (!string.IsNullOrEmpty(evalVideoFile) && File.Exists(Path.Combine(FileSystem.CacheDirectory, evalVideoFile)))
                                 {
                                     // Upload is skipped when the blob already exists, so sharing
-                                    // twice does not send the file again. The result of the upload
-                                    // is not checked here, unlike in "LinkToSNS".
+                                    // twice does not send the file again. A failed upload shows an
+                                    // alert and no link, as in "LinkToSNS".
                                     bool isExists = await AICPRCloudServiceManagerV2.Instance.IsBolbExistsAsync(evalVideoFile, axicprdatacontainer);
                                     if (!isExists)
                                     {
@@ -231,12 +231,17 @@ namespace TalmeRix;
                                         // The length is only traced. The progress callback ignores
                                         // the byte count it receives.
                                         long length = new System.IO.FileInfo(path).Length;
-                                        await AICPRCloudServiceManagerV2.Instance.UploadFileToContainerAsync(path, evalVideoFile, axicprdatacontainer, new Progress<long>(bytes =>
+                                        bool isUploaded = await AICPRCloudServiceManagerV2.Instance.UploadFileToContainerAsync(path, evalVideoFile, axicprdatacontainer, new Progress<long>(bytes =>
                                         {
                                             // 업로드 진행 상황을 보고하는 콜백 처리
                                             Trace.WriteLine($"length ={length}");
                                         }));
                                         Trace.WriteLine($"length ={length}");
+                                        if (!isUploaded)
+                                        {
+                                            await this.DisplayAlert("전송오류", "영상전송중 오류가 발생했습니다. 인터넷 연결을 확인하세요", "확인");
+                                            break;
+                                        }
 
                                     }
 
@@ -575,7 +580,7 @@ namespace TalmeRix;
                                             {
                                                 string path = System.IO.Path.Combine(FileSystem.CacheDirectory, evalVideoFile);
                                                 long length = new System.IO.FileInfo(path).Length;
-                                                // Unlike "ShareData", the upload result is checked
+                                                // As in "ShareData", the upload result is checked
                                                 // here. The link is shown only on success, and an
                                                 // error alert is shown on failure.
                                                 bool isUploaded = await AICPRCloudServiceManagerV2.Instance.UploadFileToContainerAsync(path, evalVideoFile, axicprdatacontainer, new Progress<long>(bytes =>
@@ -707,10 +712,10 @@ namespace TalmeRix;
                                 this.busyindicator.IsVisible = true;
                                 try
                                 {
-                                    // DisconnectAll drops every device, not only the selected one.
-                                    // Only the selected device's name is removed from storage and
-                                    // from the lists.
-                                    BluetoothDeviceServiceManager.Instance.DisconnectAll();
+                                    // Only the selected device is disconnected. Its name is removed
+                                    // from storage and from the lists.
+                                    if (selected.Device != null)
+                                        await BluetoothDeviceServiceManager.Instance.Disconnect(selected.Device);
                                     var mapData = LocalStorageController.Instance.GetAXICPRDataItem();
                                     var deviceListData = mapData.GetDataItemByName("BluetoothDeviceList");
                                     if (deviceListData != null)
@@ -859,8 +864,8 @@ namespace TalmeRix;
 
                                     {
                                         // Auto-connect is off during the scan so found devices are
-                                        // only listed, not connected. It is turned back on only
-                                        // after the scan finishes; an exception leaves it off.
+                                        // only listed, not connected. It is turned back on after
+                                        // the scan finishes or fails.
                                         BluetoothDeviceServiceManager.Instance.IsAutoConnect = false;
                                         // A fresh list replaces earlier results before each scan.
                                         BluetoothDeviceServiceManager.Instance.FoundBTDevice = new List<IDevice>();
@@ -915,6 +920,8 @@ namespace TalmeRix;
                         }
                         catch (Exception err)
                         {
+                            BluetoothDeviceServiceManager.Instance.IsAutoConnect = true;
+                            this.busyindicator.IsVisible = false;
                             // The same error goes both to a toast and to the trace. Access is then
                             // requested again on any failure, including ones not caused by
                             // permissions.
@@ -1132,9 +1139,9 @@ namespace TalmeRix;
                             var deviceListData = mapData.GetDataItemByName("BluetoothDeviceList");
                             List<string> deviceNames = new List<string>();
                             
-                            // Throws if the stored device list is missing, because it is not
-                            // null-checked here as it is in the disconnect cases. The busy
-                            // indicator would then stay visible.
+                            // A missing stored device list leaves no names to reconnect, as in
+                            // the disconnect cases.
+                            if (deviceListData != null)
                             foreach (var item in deviceListData.Items)
                             {
                                 var addr = item.Properties.Get("LastConnectedDevice");
