@@ -150,6 +150,12 @@ public partial class TalmeRixKioskModePage : ContentPage
         catch (Exception ex)
         {
             Trace.WriteLine($"connect_DeviceAsync= {ex.Message}");
+            App.Current.Dispatcher.Dispatch(() =>
+            {
+                status_notification.Text = $"CONNECTION FAILED: {ex.Message}";
+                status_notification.TextColor = Colors.Red;
+                scanning_btn.IsEnabled = true;
+            });
         }
 
     }
