@@ -147,6 +147,12 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                                 // and the record date.
                                                 _currentEvalVideoFileName = Guid.NewGuid().ToString().ToUpper() + ".mp4";
                                                 var filePath = Path.Combine(FileSystem.CacheDirectory, _currentEvalVideoFileName);
+                                                if (this.cameraView.NumCamerasDetected > 0 && this.cameraView.Camera != null)
+                                                {
+                                                    var resolutions = this.cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200);
+                                                    var size = resolutions.Any() ? new Microsoft.Maui.Graphics.Size(resolutions.First().Width, resolutions.First().Height) : default(Microsoft.Maui.Graphics.Size);
+                                                    await this.cameraView.StartRecordingAsync(filePath, size);
+                                                }
                                                 timerTimElpased.Stop();
                                                 timerTimElpased.Interval = TimeSpan.FromSeconds(30);
                                                 timerTimElpased.Start();
@@ -190,12 +196,12 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                                             Trace.WriteLine($"x={s.Width}, y ={s.Height}");
                                                         }
                                                         // This takes the first square resolution narrower
-                                                        // than 1200. If there is none, First throws and the
-                                                        // timer, flags and icon below are never set, because
-                                                        // this lambda has no catch.
+                                                        // than 1200. If there is none, the default size is
+                                                        // passed and the camera picks its own resolution.
                                                         var resolutions = this.cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200);
-                                                        Trace.WriteLine($"first x={resolutions.First().Width}, y ={resolutions.First().Height}");
-                                                        await this.cameraView.StartRecordingAsync(filePath, new Microsoft.Maui.Graphics.Size(resolutions.First().Width, resolutions.First().Height));
+                                                        var size = resolutions.Any() ? new Microsoft.Maui.Graphics.Size(resolutions.First().Width, resolutions.First().Height) : default(Microsoft.Maui.Graphics.Size);
+                                                        Trace.WriteLine($"first x={size.Width}, y ={size.Height}");
+                                                        await this.cameraView.StartRecordingAsync(filePath, size);
 
                                                     }
                                                 }
