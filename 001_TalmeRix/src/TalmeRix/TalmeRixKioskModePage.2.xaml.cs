@@ -126,7 +126,7 @@ public partial class TalmeRixKioskModePage : ContentPage
                         catch (Exception) { }
 
                     SystemMessageHelper.ToastMessage("평가를 완료하였습니다.", ToastDuration.Long, 18);
-                    await TextToSpeech.Default.SpeakAsync($"최고점수 {(Math.Ceiling(foundmax.TotalCPRLevel))}점으로  평가를 완료합니다.").ConfigureAwait(false);
+                    await TextToSpeech.Default.SpeakAsync($"최고점수 {(Math.Ceiling(foundmax.TotalCPRLevel))}점으로  평가를 완료합니다.");
                     // The reservation is completed before the booth returns to StandBy.
                     await CompleteReservationEval(false);
                     await SetCheckCPROperationMode(CPROperationState.StandBy, true);
@@ -252,7 +252,7 @@ public partial class TalmeRixKioskModePage : ContentPage
                                     item.EvalUserKey = curatorReservationDataEntity.ReservationCode;
                                     item.EvalUserID = curatorReservationDataEntity.ID;
                                     item.Update();
-                                    await TextToSpeech.Default.SpeakAsync(item.EvalUserName + "님을  등록하였습니다. ").ConfigureAwait(false);
+                                    await TextToSpeech.Default.SpeakAsync(item.EvalUserName + "님을  등록하였습니다. ");
                                     break;
                                 }
                             }
@@ -268,7 +268,7 @@ public partial class TalmeRixKioskModePage : ContentPage
                                     item.EvalUserKey = curatorReservationDataEntity.ReservationCode;
                                     item.EvalUserID = curatorReservationDataEntity.ID;
                                     item.Update();
-                                    await TextToSpeech.Default.SpeakAsync(item.EvalUserName + "님을 등록하였습니다. ").ConfigureAwait(false);
+                                    await TextToSpeech.Default.SpeakAsync(item.EvalUserName + "님을 등록하였습니다. ");
                                     break;
                                 }
                             }
@@ -283,7 +283,7 @@ public partial class TalmeRixKioskModePage : ContentPage
                             UserName = string.IsNullOrEmpty(curatorReservationDataEntity.Name) ? "평가참여자" : curatorReservationDataEntity.Name;
                             // Start and end are converted to local time, and the month and day
                             // names follow the current culture.
-                            EvalUserInfo = $"{curatorReservationDataEntity.ReservationStartDate.ToLocalTime().Date.ToString("MMMM dddd, yyyy")}에 {curatorReservationDataEntity.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {curatorReservationDataEntity.ReservationEndDate.ToLocalTime().ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
+                            EvalUserInfo = $"{curatorReservationDataEntity.ReservationStartDate.ToLocalTime().Date.ToString("MMMM d, dddd, yyyy")}에 {curatorReservationDataEntity.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {curatorReservationDataEntity.ReservationEndDate.ToLocalTime().ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
                             this.OnPropertyChanged(nameof(EvalUserInfo));
                             this.OnPropertyChanged(nameof(UserName));
                             // The flag is cleared so the new participant goes through video
