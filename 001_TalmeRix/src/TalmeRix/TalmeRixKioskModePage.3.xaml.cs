@@ -510,6 +510,10 @@ public partial class TalmeRixKioskModePage : ContentPage, INotifyPropertyChanged
 
                     currentDataItems.Properties.Set<string>("Name", entity.CuratorName);
                     currentDataItems.Properties.Set<string>("Description", entity.CuratorDescription);
+                    currentDataItems.Properties.Set<string>("Ukey", entity.MicroCode);
+                    DeviceName = entity.CuratorName;
+                    DeviceDescription = entity.CuratorDescription;
+                    MicroCode = entity.MicroCode;
 
                     OnPropertyChanged("MicroCode");
                     OnPropertyChanged("AdminID");
