@@ -303,6 +303,15 @@ public partial class TalmeRixKioskModePage : ContentPage
                 {
                     TotalCCILevelColor = Microsoft.Maui.Graphics.Colors.Orange;
                 }
+
+                if (TotalCCFLevel > this.CurrentCPREnvData.EvalPracticeLevel)
+                {
+                    TotalCCFLevelColor = Microsoft.Maui.Graphics.Colors.Green;
+                }
+                else
+                {
+                    TotalCCFLevelColor = Microsoft.Maui.Graphics.Colors.Orange;
+                }
                     
                 // All notifications are raised together after every value is set, so bindings
                 // never show a half-updated result.
@@ -479,9 +488,11 @@ public partial class TalmeRixKioskModePage : ContentPage
                     
                     // The work runs inside a dispatched async lambda, so this handler returns
                     // before it finishes. Exceptions thrown inside the lambda are not caught by
-                    // the try above.
+                    // the try above, so the lambda handles them itself.
                     Dispatcher.Dispatch(async () =>
                     {
+                        try
+                        {
                         busyindicator.IsVisible = true; 
 
                         // 타이머 종료
@@ -551,6 +562,12 @@ public partial class TalmeRixKioskModePage : ContentPage
                         // device commands have been awaited.
                         busyindicator.IsVisible = false;
                         ResetSysTimer();
+                        }
+                        catch (Exception dispatchException)
+                        {
+                            busyindicator.IsVisible = false;
+                            await Application.Current.MainPage.DisplayAlert("Alert", $"{this.GetType().Name}= {dispatchException.Message}{dispatchException.InnerException?.Message} {dispatchException.StackTrace}", "OK");
+                        }
                     });
                     
                     break;
