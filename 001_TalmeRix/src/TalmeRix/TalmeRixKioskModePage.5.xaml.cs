@@ -440,7 +440,7 @@ namespace TalmeRix
 
                 this.CPREvalPanelContent.Device = this.Device;
 
-                if (this.Device != null)
+                if (this.BTSDevice != null)
                 {
                     this.IsDeviceDisconnected = false;
                 }
@@ -675,7 +675,7 @@ namespace TalmeRix
                             locationConditionLevelCompare = locationConditionLevelCompare + CPRDataParaser.GetCompressionLocationLevel(ccitem.IsCompressPostureStatus == true ? 3 : 0);
 
                             if (comp2 == 1) start1Time = ccitem.EventTimestamp;
-                            if (comp2 == this._CPRDataParaser.MAXCCRunCount) end30Time = ccitem.EventTimestamp;
+                            end30Time = ccitem.EventTimestamp;
                         }
                     }
 
