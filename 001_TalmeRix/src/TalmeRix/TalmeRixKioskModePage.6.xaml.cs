@@ -318,7 +318,7 @@ public partial class TalmeRixKioskModePage : ContentPage
 								await AXIAPIController.SynthesisToSpeakerFromCSAsync($"압박점수는 {Math.Ceiling(_CPRDataParaser.TotalCCCLevel)}점, 이완점수는 {Math.Ceiling(_CPRDataParaser.TotalCCRLevel)}점, 빈도점수는 {Math.Ceiling(_CPRDataParaser.TotalCCILevel)}점, 자세점수는 {Math.Ceiling(_CPRDataParaser.TotalCCPLevel)}점입니다.");
 							}
 						}
-						catch (Exception ex) { }
+						catch (Exception ex) { ChatPELTAVIAViewPanelContent.Add("Error: " + ex.Message, Colors.Red); }
 						break;
 				}
 
