@@ -235,7 +235,7 @@ public partial class TalmeRixKioskModePage : ContentPage
                         {
                             BlobGuid = (this.Data.Guid + ".CPR.JSON"),
                             RegiserationDate = DateTime.UtcNow,
-                            DataKind = "CPREvalP400CompleteData",
+                            DataKind = "CRPEvalCompleteData",
                             JsonData = DravaRen.Helpers.JsonDataController.GetJSONStringFromData(data),
                             DeviceID = this.Name,
                             MicroCode = this.MicroCode,
