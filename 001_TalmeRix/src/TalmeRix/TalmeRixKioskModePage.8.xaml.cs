@@ -205,6 +205,7 @@ public partial class TalmeRixKioskModePage : ContentPage
                     break;
             }
             Data.Properties.Set("DeviceName", Name);
+            Data.Properties.Set("Version", "P");
             // Start of the assessment in round-trip "O" format. LastTimeestamp records the save
             // time in UTC. The summary reads these keys back with the same spelling, so the names
             // must match exactly.
@@ -402,7 +403,7 @@ public partial class TalmeRixKioskModePage : ContentPage
                 DataController.SaveDataItem(System.IO.Path.Combine(FileSystem.AppDataDirectory, Data.Guid + ".CPR.JSON"), Data);
                 DataController.SaveDataObject(System.IO.Path.Combine(FileSystem.AppDataDirectory, Data.Guid + ".CPROD.JSON"), _CPRDataParaser.CurrentStreamingData);
 
-                CPREvalP400CompleteData c = new CPREvalP400CompleteData { DeviceID = Device?.Id.ToString(), DeviceName = Device?.Name, TotalCPRLevel = _CPRDataParaser.TotalCPRLevel, TotalCCLevel = _CPRDataParaser.TotalCCLevel, TotalCCCLevel = _CPRDataParaser.TotalCCCLevel, TotalCCPLevel = _CPRDataParaser.TotalCCPLevel, TotalCCILevel = _CPRDataParaser.TotalCCILevel, TotalCCRLevel = _CPRDataParaser.TotalCCRLevel, TotalARLevel = _CPRDataParaser.TotalARLevel, TotalHOTLevel = _CPRDataParaser.TotalHOTLevel, TotalCCFLevel = _CPRDataParaser.TotalCCFLevel };
+                CPREvalP400CompleteData c = new CPREvalP400CompleteData { DeviceID = Device?.Id.ToString() ?? BTSDevice?.DeviceID, DeviceName = Device?.Name ?? Name, TotalCPRLevel = _CPRDataParaser.TotalCPRLevel, TotalCCLevel = _CPRDataParaser.TotalCCLevel, TotalCCCLevel = _CPRDataParaser.TotalCCCLevel, TotalCCPLevel = _CPRDataParaser.TotalCCPLevel, TotalCCILevel = _CPRDataParaser.TotalCCILevel, TotalCCRLevel = _CPRDataParaser.TotalCCRLevel, TotalARLevel = _CPRDataParaser.TotalARLevel, TotalHOTLevel = _CPRDataParaser.TotalHOTLevel, TotalCCFLevel = _CPRDataParaser.TotalCCFLevel };
                 // The upload is awaited before the storage save below, so the new list entry is
                 // persisted only after UpdateOnCloud returns.
                 await UpdateOnCloud(c, Data.Guid);

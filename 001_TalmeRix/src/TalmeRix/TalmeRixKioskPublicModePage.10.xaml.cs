@@ -46,6 +46,7 @@ namespace TalmeRix
                 }
 
                 Data.Properties.Set("DeviceName", Name);
+                Data.Properties.Set("Version", "P");
                 // These key names, including "Timeestamp", are read back by name when the summary
                 // is built below. Renaming one means renaming its reader too.
                 Data.Properties.Set("Timeestamp", _starttime.ToString("O"));
@@ -243,12 +244,10 @@ namespace TalmeRix
 
                     DataController.SaveDataItem(Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, Data.Guid + ".CPR.JSON"), Data);
                     DataController.SaveDataObject(Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, Data.Guid + ".CPROD.JSON"), _CPRDataParaser.CurrentStreamingData);
-                    // Device fields come from Device whatever CurrentCPRCommKind is, unlike the
-                    // DeviceID property set above.
                     CPREvalP400CompleteData odeata = new CPREvalP400CompleteData()
                     {
-                        DeviceID = Device?.Id.ToString(),
-                        DeviceName = Device?.Name,
+                        DeviceID = Device?.Id.ToString() ?? BTSDevice?.DeviceID,
+                        DeviceName = Device?.Name ?? Name,
                         TotalCPRLevel = _CPRDataParaser.TotalCPRLevel,
                         TotalCCLevel = _CPRDataParaser.TotalCCLevel,
                         TotalCCCLevel = _CPRDataParaser.TotalCCCLevel,
