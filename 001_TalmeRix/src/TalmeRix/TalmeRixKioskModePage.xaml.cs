@@ -659,8 +659,8 @@ namespace TalmeRix
                                 item.OnPropertyChanged(nameof(item.IntervalOver2sCount));
                             }
                             // The same CPR data is also copied to the first serial panel whose
-                            // device UUID differs from the sender's.
-                            item = CPREvalltems.Where((s) => s.BTSDevice != null && s.BTSDevice.DeviceUUID != device.DeviceUUID).FirstOrDefault();
+                            // device UUID matches the sender's.
+                            item = CPREvalltems.Where((s) => s.BTSDevice != null && s.BTSDevice.DeviceUUID == device.DeviceUUID).FirstOrDefault();
                             if (item != null)
                             {
                                 item.CurrentCPRComfirmEvalData = parsedeventdata.CurrentCPRComfirmEvalData;
