@@ -61,12 +61,17 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
 
             var openResult = await TalmeRixBluetoothAdapter.openConnection(result);
 
-            // A failed open is retried once only, and the code carries on to send commands
-            // whatever the second attempt returns.
+            // A failed open is retried once only, and the code stops before sending commands
+            // if the second attempt also fails.
             if (!openResult)
             {
                 openResult = await TalmeRixBluetoothAdapter.openConnection(result);
 
+            }
+            if (!openResult)
+            {
+                Trace.WriteLine($"{GetType().Name}= openConnection failed");
+                return;
             }
 
             var sendResult = await TalmeRixBluetoothAdapter.sendCharacteristics(result);
