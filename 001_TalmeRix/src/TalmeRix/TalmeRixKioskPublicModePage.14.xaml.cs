@@ -140,6 +140,12 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                                                    await Task.Delay(200);
                                                                    this._currentEvalVideoFileName = Guid.NewGuid().ToString().ToUpper() + ".mp4";
                                                                    var filePath = Path.Combine(FileSystem.CacheDirectory, this._currentEvalVideoFileName);
+                                                                   if (this.cameraView.NumCamerasDetected > 0 && this.cameraView.Camera != null)
+                                                                   {
+                                                                       var resolutions = this.cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200);
+                                                                       var size = resolutions.Any() ? new Microsoft.Maui.Graphics.Size(resolutions.First().Width, resolutions.First().Height) : default(Microsoft.Maui.Graphics.Size);
+                                                                       await this.cameraView.StartRecordingAsync(filePath, size);
+                                                                   }
 
 
                                                                    this.timerTimElpased.Stop();
@@ -186,8 +192,9 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                                 }
                                                 var resolutions = this.cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200);
 
-                                                Trace.WriteLine($"first x={resolutions.First().Width}, y ={resolutions.First().Height}");
-                                                await this.cameraView.StartRecordingAsync(filePath, new Microsoft.Maui.Graphics.Size(resolutions.First().Width, resolutions.First().Height));
+                                                var size = resolutions.Any() ? new Microsoft.Maui.Graphics.Size(resolutions.First().Width, resolutions.First().Height) : default(Microsoft.Maui.Graphics.Size);
+                                                Trace.WriteLine($"first x={size.Width}, y ={size.Height}");
+                                                await this.cameraView.StartRecordingAsync(filePath, size);
                                             }
                                             this.timerTimElpased.Stop();
                                             this.timerTimElpased.Interval = TimeSpan.FromSeconds(30);
