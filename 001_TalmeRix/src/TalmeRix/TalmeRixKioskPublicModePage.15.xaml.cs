@@ -132,9 +132,9 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
             {
                 case "ConnectionLost":
 
-                    if(AXIUIService.MainPage is not null)
+                    if(AXIUIService.MainPage is NavigationPage nav && nav.CurrentPage is PELTAVIAContentPage cp)
                     {
-                        ((PELTAVIAContentPage)AXIUIService.MainPage).PELTAVIAMessageServices.ChangeConnectionStatus(((NavigationPage)AXIUIService.MainPage).CurrentPage.GetType().Name, "연결이 해제되었습니다.");
+                        cp.PELTAVIAMessageServices.ChangeConnectionStatus(nav.CurrentPage.GetType().Name, "연결이 해제되었습니다.");
                     }
 
                     WriteReservationInfo();
@@ -179,13 +179,12 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
         try
         {
 #pragma warning disable CS8604 // Possible null reference argument.
-            var found = CPREvalltems.Where(s => s.Device.Id.ToString() == devoc.Id.ToString());
+            var found = CPREvalltems.Where(s => s.Device?.Id.ToString() == devoc.Id.ToString()).FirstOrDefault();
             if (found is not null)
             {
-                found.First().DisconnecStates("ConnectionLost");
+                found.DisconnecStates("ConnectionLost");
+                ConnectionCall(found);
             }
-
-            ConnectionCall(found.First());
 #pragma warning restore CS8604 // Possible null reference argument.
         }
         catch (Exception ex)
@@ -266,10 +265,13 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
         {
             if (devoc.ConnectionId.ToString() != ConnectedDevice.ConnectionId.ToString())
             {
-                var found = CPREvalltems.Where(s => s.Device.Id.ToString() == devoc.Id.ToString());
-                found.First().DisconnecStates("ConnectionLost");
-                await AXIAPIController.SynthesisToSpeakerAsync("00000000-0000-0000-0000-000000000000", "마네킹과 통신이 끊어졌습니다. ");
-                ConnectionCall(found.First());
+                var found = CPREvalltems.Where(s => s.Device?.Id.ToString() == devoc.Id.ToString()).FirstOrDefault();
+                if (found is not null)
+                {
+                    found.DisconnecStates("ConnectionLost");
+                    await AXIAPIController.SynthesisToSpeakerAsync("00000000-0000-0000-0000-000000000000", "마네킹과 통신이 끊어졌습니다. ");
+                    ConnectionCall(found);
+                }
             }
         }
 
@@ -316,7 +318,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
 
 
                                    double utcb = System.TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalHours;
-                                   using EvalUserViewModel h = new EvalUserViewModel
+                                   EvalUserViewModel h = new EvalUserViewModel
                                    {
                                        BluetoothAddress = data.BluetoothAddress,
                                        LastEvaluationDate = data.LastEvaluationDate,
@@ -331,7 +333,9 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                        ReservationStartTime =
                                            TimeZoneInfo.ConvertTimeFromUtc(data.ReservationStartTime,
                                            TimeZoneInfo.Local),
-                                       ReservationEndTime = data.ReservationEndTime,
+                                       ReservationEndTime =
+                                           TimeZoneInfo.ConvertTimeFromUtc(data.ReservationEndTime,
+                                           TimeZoneInfo.Local),
                                        StationReservationJsonBody = data.StationReservationJsonBody,
                                        Kind = data.Kind,
                                        Guid = $"{TimeZoneInfo.ConvertTimeFromUtc(data.ReservationStartTime, TimeZoneInfo.Local).ToLongTimeString()}_{data.StationName}",
@@ -352,8 +356,8 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                    search.Timestamp = data.Timestamp;
                                    search.VersionDate = data.VersionDate;
                                    search.BluetoothAddress = data.BluetoothAddress;
-                                   search.ReservationStartTime = data.ReservationStartTime;
-                                   search.ReservationEndTime = data.ReservationEndTime;
+                                   search.ReservationStartTime = TimeZoneInfo.ConvertTimeFromUtc(data.ReservationStartTime, TimeZoneInfo.Local);
+                                   search.ReservationEndTime = TimeZoneInfo.ConvertTimeFromUtc(data.ReservationEndTime, TimeZoneInfo.Local);
                                    search.StationReservationJsonBody = data.StationReservationJsonBody;
                                    search.LastEvaluationDate = data.LastEvaluationDate;
                                    search.StationName = data.StationName;
@@ -401,7 +405,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                     {
                         DataItemGuid.Add(item.Guid);
 
-                        using EvalUserViewModel h = new EvalUserViewModel
+                        EvalUserViewModel h = new EvalUserViewModel
                         {
                             BluetoothAddress = (string)item.Properties.Get("LastConnectedDeviceName"),
                             Name = (string)item.Properties.Get("LastConnectedDeviceName"),
