@@ -228,7 +228,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                                     pnl.EvalUserKey = RomotereservertioDataInfolist.ReservationCode;
                                                     pnl.EvalUserID = RomotereservertioDataInfolist.ID;
                                                     pnl.Update();
-                                                    await Microsoft.Maui.Media.TextToSpeech.Default.SpeakAsync(pnl.EvalUserName + "님을  등록하였습니다. ").ConfigureAwait(false);
+                                                    await Microsoft.Maui.Media.TextToSpeech.Default.SpeakAsync(pnl.EvalUserName + "님을  등록하였습니다. ");
                                                 }
                                             }
                                             else
@@ -248,7 +248,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                                     pnl.EvalUserKey = RomotereservertioDataInfolist.ReservationCode;
                                                     pnl.EvalUserID = RomotereservertioDataInfolist.ID;
                                                     pnl.Update();
-                                                    await Microsoft.Maui.Media.TextToSpeech.Default.SpeakAsync(pnl.EvalUserName + "님을 등록하였습니다. ").ConfigureAwait(false);
+                                                    await Microsoft.Maui.Media.TextToSpeech.Default.SpeakAsync(pnl.EvalUserName + "님을 등록하였습니다. ");
                                                 }
                                             }
 
@@ -265,7 +265,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
 
                                             UserName = string.IsNullOrEmpty(RomotereservertioDataInfolist.Name) ? "평가참여자" : RomotereservertioDataInfolist.Name;
 
-                                            EvalUserInfo = $"{RomotereservertioDataInfolist.ReservationStartDate.ToLocalTime().Date.ToString("MMMM dddd, yyyy")}에 {RomotereservertioDataInfolist.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {RomotereservertioDataInfolist.ReservationEndDate.ToLocalTime().ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
+                                            EvalUserInfo = $"{RomotereservertioDataInfolist.ReservationStartDate.ToLocalTime().Date.ToString("MMMM d, dddd, yyyy")}에 {RomotereservertioDataInfolist.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {RomotereservertioDataInfolist.ReservationEndDate.ToLocalTime().ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
                                             _videoEducationModeComplete = false;
 
                                             OnPropertyChanged("EvalUserInfo");
