@@ -247,7 +247,7 @@ public partial class TalmeRixKioskPublicModePage
                     var newdata = new DataItem() { Name = "BluetoothDevice", Guid = Guid.NewGuid().ToString().ToUpper(), Properties = new(), Items = new() };
                     newdata.Properties.Set("LastConnectedDevice", device?.Id.ToString());
                     newdata.Properties.Set("LastConnectedDeviceName", device?.Name);
-                    await TextToSpeech.Default.SpeakAsync($"마네킹과 통신이 연결되었습니다. ").ConfigureAwait(false);
+                    await TextToSpeech.Default.SpeakAsync($"마네킹과 통신이 연결되었습니다. ");
                     devicedata.Items.Add(newdata);
                     DravaRen.Helpers.LocalStorageController.Instance.SaveAXICPRDataItem();
                 }
