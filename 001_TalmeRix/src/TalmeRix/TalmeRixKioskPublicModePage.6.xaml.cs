@@ -564,6 +564,10 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                     currentDataItems.Properties.Set<string>("Name", entity.CuratorName);
                     currentDataItems.Properties.Set<string>("Description", entity.CuratorDescription);
 
+                    DeviceName = entity.CuratorName;
+                    DeviceDescription = entity.CuratorDescription;
+                    MicroCode = entity.MicroCode;
+
                     OnPropertyChanged("MicroCode");
                     OnPropertyChanged("AdminID");
 
