@@ -167,6 +167,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                 }
                 else
                 {
+                    HasAREval = false;
                     IsCCOnlyMode = true;
                 }
 
@@ -268,6 +269,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                 {
                     TotalCCILevelColor = Colors.Orange;
                 }
+                TotalCCFLevelColor = TotalCCFLevel > CurrentCPREnvData.EvalPracticeLevel ? Colors.Green : Colors.Orange;
 
 
                 // The values are plain auto-properties, so bindings see nothing until these
@@ -427,10 +429,11 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                     break;
                 case 2:
                     // The work is queued on the dispatcher, so this handler returns before the
-                    // devices are set up. Exceptions thrown inside the lambda are not reached by
-                    // this method's catch.
+                    // devices are set up. The lambda catches its own exceptions and hides the busy indicator.
                     this.Dispatcher.Dispatch(async () =>
                     {
+                        try
+                        {
                         busyindicator.IsVisible = true;
 
                         this.StopEvalTimer();
@@ -501,6 +504,12 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                         }
                         busyindicator.IsVisible = false;
                         ResetSysTimer();
+                        }
+                        catch (Exception ex)
+                        {
+                            busyindicator.IsVisible = false;
+                            await Application.Current.MainPage.DisplayAlert("Alert", $"{this.GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}", "OK");
+                        }
                     });
 
                     break;
