@@ -454,7 +454,7 @@ namespace TalmeRix
             {
                 BTSDevice = device;
                 CPREvalPanelContent.Device = Device;
-                if (Device != null)
+                if (BTSDevice != null)
                 {
                     IsDeviceDisconnected = false;
                 }
