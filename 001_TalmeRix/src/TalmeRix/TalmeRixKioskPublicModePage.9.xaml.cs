@@ -36,6 +36,8 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
 
             this.CPREvalPanelContent?.UpdateCompleteData(data);
 
+            if (this.Data != null)
+            {
             Data.Properties.Set<string>("DeviceID", Device.Id.ToString());
             Data.Properties.Set<string>("DeviceName", Device.Name);
             // The "O" round-trip format keeps the UTC kind and full precision, so the value parses
@@ -76,6 +78,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
             Data.Properties.Set<string>("CPRPostureLevel", data.CPRPostureLevel.ToString());
 
             Data.Properties.Set<string>("CPRPostureSucessCount", data.CPRPostureSucessCount.ToString());
+            }
 
 
 
@@ -83,7 +86,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
             // be matched.
             string rowkey = System.Guid.NewGuid().ToString().ToUpper();
 
-            Data.Properties.Set<string>("RowKey", rowkey);
+            Data?.Properties.Set<string>("RowKey", rowkey);
 
             var rootp = LocalStorageController.Instance.GetAXICPRDataItem();
 
@@ -238,7 +241,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
 
                         RegiserationDate = DateTime.UtcNow,
 
-                        DataKind = "CPREvalP400CompleteData",
+                        DataKind = "CRPEvalCompleteData",
 
                         JsonData = JsonDataController.GetJSONStringFromData<CRPEvalCompleteData>(data),
 
