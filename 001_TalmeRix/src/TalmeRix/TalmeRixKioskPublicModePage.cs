@@ -233,13 +233,17 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
                                     // compute a fraction. For example, 5,000,000 bytes sent of
                                     // 20,000,000 shows 25.00% and a progress of 0.25.
                                     long fileSize = new FileInfo(filePath).Length;
-                                    // The result of the upload is stored, but in this case the
-                                    // link is built even when the upload fails.
+                                    // The result of the upload is stored, and no link is built
+                                    // when the upload fails.
                                     returnLink = await AICPRCloudServiceManagerV2.Instance.UploadFileToContainerAsync(filePath, evalVideofile, axicprdatacontainer,new Progress<long>(progress => {
                                         uploadprogLabel.Text = $"1/2 심폐소생술 평가자료 임시 보관중... {(progress / (double)fileSize) * 100.0:F2}%";
                                         uploadprog.Progress = (progress / (double)fileSize);
                                     }),default(CancellationToken));
                                     Trace.WriteLine($"length ={fileSize}");
+                                    if (!returnLink) {
+                                        await DisplayAlert("전송오류", "영상전송중 오류가 발생했습니다. 인터넷 연결을 확인하세요", "확인");
+                                        break;
+                                    }
                                 }
                                 // The share page is chosen by the data name. CPRData and any
                                 // unknown name both use the basic ishare page.
