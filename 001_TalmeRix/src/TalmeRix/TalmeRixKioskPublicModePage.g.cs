@@ -228,7 +228,8 @@ namespace TalmeRix {
                                     await DravaRen.Helpers.AXIAPIController.SynthesisToSpeakerFromCSAsync($"압박점수는 {(System.Math.Ceiling(this._CPRDataParaser.TotalCCCLevel))}점, 이완점수는 {(System.Math.Ceiling(this._CPRDataParaser.TotalCCRLevel))}점, 빈도점수는 {(System.Math.Ceiling(this._CPRDataParaser.TotalCCILevel))}점, 자세점수는 {(System.Math.Ceiling(this._CPRDataParaser.TotalCCPLevel))}점입니다.");
                                 }
                             }
-                            catch (System.Exception) {
+                            catch (System.Exception ex) {
+                                this.ChatPELTAVIAViewPanelContent.Add((string)("Error: " + ex.Message), Colors.Red, true);
                             }
                             break;
                     }
