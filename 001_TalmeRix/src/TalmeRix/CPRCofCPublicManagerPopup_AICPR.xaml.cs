@@ -398,7 +398,8 @@ public partial class CPRCofCPublicManagerPopup : Popup, IDisposable
 
 
 
-                        var imagetoload = new Syncfusion.Pdf.Graphics.PdfBitmap(new FileStream(filePath, FileMode.Open, FileAccess.Read));
+                        using var photoStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+                        var imagetoload = new Syncfusion.Pdf.Graphics.PdfBitmap(photoStream);
                         // The photo's top edge is aligned with the name line at y=250, 180 points
                         // in from the right edge of the page.
                         graphics.DrawImage(imagetoload, paegWidth - 180, 250);

@@ -344,7 +344,8 @@ public partial class CPRCofCManagerPopup : Popup, IDisposable
                             left = margin + 80f;
                             graphics.DrawString("본 수료증은 개인소장용으로만 사용 가능하고, 기관 제출 등의 공식적인 효력은 없습니다.", noticeFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(left, top));
 
-                            var photo = new PdfBitmap(new FileStream(filePath, FileMode.Open, FileAccess.Read));
+                            using var photoStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+                            var photo = new PdfBitmap(photoStream);
                             // The photo's top edge is at 250, level with the name line. Its left
                             // edge is 180 from the right of the client area.
                             graphics.DrawImage(photo, pageWidth - 180f, 250f);

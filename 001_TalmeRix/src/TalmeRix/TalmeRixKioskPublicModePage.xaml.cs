@@ -174,7 +174,8 @@ namespace TalmeRix
                                  new PointF(cx, cy));
                         cy += h1Font.Height + gap;
 
-                        var imageFile = new PdfBitmap(new FileStream(filePath, FileMode.Open, FileAccess.Read));
+                        using var photoStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+                        var imageFile = new PdfBitmap(photoStream);
                         // The photo is drawn at its own size, 160 points in from the right edge
                         // and level with the name line at y = 250.
                         graphics.DrawImage(imageFile, width - 160, 250);
@@ -262,6 +263,10 @@ namespace TalmeRix
             }
             catch (Exception ex)
             {
+                Dispatcher.Dispatch(() =>
+                {
+                    busyindicator.IsVisible = false;
+                });
                 await Application.Current.MainPage.DisplayAlert("Alert", $"{GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}", "OK");
             }
         }
