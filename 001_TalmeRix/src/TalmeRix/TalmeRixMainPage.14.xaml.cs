@@ -32,7 +32,8 @@ public partial class TalmeRixMainPage : ContentPage
                 FontAutoScalingEnabled = true,
                 FontSize = 24d,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                IsTextPredictionEnabled = true,
+                IsPassword = true,
+                IsTextPredictionEnabled = false,
                 TextColor = Colors.Black,
                 VerticalOptions = LayoutOptions.Center,
                 VerticalTextAlignment = Microsoft.Maui.TextAlignment.Center
