@@ -343,7 +343,7 @@ public partial class TalmeRixMainPage : ContentPage
                                     SystemMessageHelper.ToastMessage($"{name}님의 등록 시간이 경과되었습니다. 다시 예약하시고 늦지 않게 방문해 주세요. ", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
 
                                     await TextToSpeech.Default.SpeakAsync(
-                                        $"{name}님의 등록 시간이 경과되었습니다. 다시 예약하시고 늦지 않게 방문해 주세요. ").ConfigureAwait(false);
+                                        $"{name}님의 등록 시간이 경과되었습니다. 다시 예약하시고 늦지 않게 방문해 주세요. ").ConfigureAwait(true);
                                     busyindicator.IsVisible = false;
                                     return;
                                 }
@@ -354,7 +354,7 @@ public partial class TalmeRixMainPage : ContentPage
                                 SystemMessageHelper.ToastMessage($"등록하신 {name}님이 확인되지 않습니다. 예약하신 녹스 메일과 시간을 확인해 주세요.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
 
                                 await TextToSpeech.Default.SpeakAsync(
-                                    $"등록하신 {name}님이 확인되지 않습니다. 예약하신 녹스 메일과 시간을 확인해 주세요.").ConfigureAwait(false);
+                                    $"등록하신 {name}님이 확인되지 않습니다. 예약하신 녹스 메일과 시간을 확인해 주세요.").ConfigureAwait(true);
                                 busyindicator.IsVisible = false;
                                 return;
                             }
@@ -369,12 +369,12 @@ public partial class TalmeRixMainPage : ContentPage
                         if (string.Equals(editRegCode.Text, "00000000"))
                         {
                             EvalUserInfo =
-                                $"{entity.ReservationStartDate.Date.ToString("MMMM dddd, yyyy")}에 {entity.ReservationStartDate.ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
+                                $"{entity.ReservationStartDate.Date.ToString("MMMM d, dddd, yyyy")}에 {entity.ReservationStartDate.ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
                         }
                         else
                         {
                             EvalUserInfo =
-                                $"{entity.ReservationStartDate.Date.ToString("MMMM dddd, yyyy")}에 {entity.ReservationStartDate.ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
+                                $"{entity.ReservationStartDate.Date.ToString("MMMM d, dddd, yyyy")}에 {entity.ReservationStartDate.ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
                         }
 
                         
