@@ -127,6 +127,7 @@ public partial class TalmeRixMainPage : ContentPage
                         OnPropertyChanged("MicroQRCode");
 
                         await PELTAVIACuratorServiceManagerV2.Instance.SavePELTAVIACuratorDataEntityAsync(newentity);
+                        checkentity = newentity;
                     }
                     else
                     {
@@ -228,6 +229,9 @@ public partial class TalmeRixMainPage : ContentPage
 
                     _currentDataItems.Properties.Set<string>("Name", entity.CuratorName);
                     _currentDataItems.Properties.Set<string>("Description", entity.CuratorDescription);
+                    DeviceName = entity.CuratorName;
+                    DeviceDescription = entity.CuratorDescription;
+                    MicroCode = entity.MicroCode;
                     OnPropertyChanged("MicroCode");
                     OnPropertyChanged("AdminID");
                     OnPropertyChanged("DeviceName");
@@ -309,15 +313,16 @@ public partial class TalmeRixMainPage : ContentPage
 
             List<string> existlist = new List<string>();
             List<string> removelist = new List<string>();
+            bool postingsLoaded = false;
 
             if (Connectivity.Current.NetworkAccess == NetworkAccess.Internet)
             {
                 var myKiosk = await ElleRelCloudServiceManagerV2.Instance.GetMicroSpotPostingItemEntityByMachineID(machineid);
                 if (myKiosk != null)
                 {
-                    // The cached container is cleared and refilled from the posting list, and only
-                    // items not already shown get written back. After a run with no new items, the
-                    // saved cache is empty.
+                    postingsLoaded = true;
+                    // The cached container is cleared and refilled from the posting list. Items
+                    // already shown are written back from their view models.
                     currentContentsDataItems.Items.Clear();
                     // Postings with a SortIndex come first in numeric order, with ties broken by
                     // registration time. Postings without an index follow in their returned order.
@@ -376,6 +381,10 @@ public partial class TalmeRixMainPage : ContentPage
                                     }
                                 }
                             }
+                            else
+                            {
+                                currentContentsDataItems.Items.Add(vm.Data);
+                            }
                         }
 
                         LocalStorageController.Instance.SaveFileContainerDataItem();
@@ -402,7 +411,7 @@ public partial class TalmeRixMainPage : ContentPage
                             AbstractText = contentdata.Properties.Get("AbstractText") as string,
                             TimeStamp = DateTime.Parse(contentdata.Properties.Get("TimeStamp") as string).ToLocalTime().ToLongDateString(),
                             MicroCode = contentdata.Properties.Get("MicroCode") as string,
-                            PELTAVIABookKind = contentdata.Properties.Get("PELTAVIABookKind") as string,
+                            PELTAVIABookKind = contentdata.Properties.Get("PELTAVIABookKKind") as string,
                             User = contentdata.Properties.Get("UserID") as string,
                             CoverImage = await SCUtility.Instance.GetImageFileAsync(microdocumentblobcontainer, contentdata.Properties.Get("CoverImage") as string, false),
                             MicroQRCode = "https://www.docs-portal.example/?mpath=q&qncode=" + (contentdata.Properties.Get("MicroCode") as string)
@@ -414,11 +423,11 @@ public partial class TalmeRixMainPage : ContentPage
 
             // View models whose key is no longer in the current posting list are collected first
             // and removed afterwards, because removing them while enumerating the collection would
-            // throw. When offline, existlist stays empty, so this removes every item shown.
+            // throw. When offline, or when the posting lookup returns nothing, nothing is removed.
             List<PELTAVIABookViewModel> core = new List<PELTAVIABookViewModel>();
             foreach(var contentitem in Contentltems)
             {
-                if (existlist.Find(delegate (string s)
+                if (postingsLoaded && existlist.Find(delegate (string s)
                 {
                     return s == contentitem.Guid;
                 }) == null)
