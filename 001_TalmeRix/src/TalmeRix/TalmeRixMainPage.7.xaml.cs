@@ -338,7 +338,7 @@ public partial class TalmeRixMainPage : ContentPage
 
 											// Start and end are converted to local time. The clock
 											// uses "hh", a 12-hour format with no AM/PM marker.
-											this.EvalUserInfo = $"{result.ReservationStartDate.ToLocalTime().Date.ToString("MMMM dddd, yyyy")}에 {result.ReservationStartDate.ToLocalTime().ToString("hh:mm:ss")} - {result.ReservationEndDate.ToLocalTime().ToString("hh:mm:ss")} 시간에 평가가 예약되었습니다.";
+											this.EvalUserInfo = $"{result.ReservationStartDate.ToLocalTime().Date.ToString("MMMM d, dddd, yyyy")}에 {result.ReservationStartDate.ToLocalTime().ToString("hh:mm:ss")} - {result.ReservationEndDate.ToLocalTime().ToString("hh:mm:ss")} 시간에 평가가 예약되었습니다.";
 
 											this.OnPropertyChanged(nameof(EvalUserInfo));
 											this.OnPropertyChanged(nameof(UserName));
@@ -1107,11 +1107,13 @@ public partial class TalmeRixMainPage : ContentPage
 
 								this.TimeChartPanelList.Add(view);
 
+								var cycle = index + 1;
+
 								this.Dispatcher.Dispatch(() =>
 								{
 									// Each cycle panel is filled from the local sequence list on
 									// the UI thread.
-									view.Content.Update(this._cprseqlist.Where(s => s.CycleCount == index + 1).ToList());
+									view.Content.Update(this._cprseqlist.Where(s => s.CycleCount == cycle).ToList());
 								});
 
 								Trace.WriteLine($"TimeChartPanelList ={index}");
