@@ -353,6 +353,9 @@ namespace TalmeRix
                         // save after this branch.
                         _currentDataItems.Properties.Set("Name",            entity.KioskName);
                         _currentDataItems.Properties.Set("Description",     entity.KioskDescription);
+                        MicroCode = entity.UKey;
+                        DeviceName = entity.KioskName;
+                        DeviceDescription = entity.KioskDescription;
 
                         OnPropertyChanged("MicroCode");
                         OnPropertyChanged("AdminID");
@@ -415,6 +418,7 @@ namespace TalmeRix
                     _currentDataItems.Properties.Set("Name", DeviceName);
                     _currentDataItems.Properties.Set("Description", DeviceDescription);
                     _currentDataItems.Properties.Set("KioskAdminID", AdminID);
+                    LocalStorageController.Instance.SaveCommonDataItem();
 
                     entity.KioskAdminID = AdminID;
                     entity.KioskName = DeviceName;
