@@ -99,6 +99,7 @@ public partial class TalmeRixMultiUserPage : ContentPage
                     // only the busy indicator is toggled.
                     var bluetoothDatSection  = LocalStorageController.Instance.GetAXICPRDataItem().GetDataItemByName("BluetoothDeviceList");
                     List<string> knownDevices = new List<string>();
+                    if (bluetoothDatSection != null)
                     foreach (var item in bluetoothDatSection.Items)
                     {
                         var lastconnected = item.Properties.Get("LastConnectedDevice");
@@ -400,6 +401,9 @@ public partial class TalmeRixMultiUserPage : ContentPage
                 }
                 catch (Exception ex)
                 {
+                    BluetoothDeviceServiceManager.Instance.IsAutoConnect = true;
+                    this.busyindicator.IsRunning = false;
+                    this.busyindicator.IsVisible = false;
                     {
                         // Any failure during the scan is shown as a toast, written to the trace,
                         // and then followed by another access request.
