@@ -294,12 +294,13 @@ public partial class TalmeRixMultiUserPage : ContentPage
                                         System.Diagnostics.Trace.WriteLine($"x={d.Width}, y ={d.Height}");
                                     }
 
-                                    // Only square resolutions narrower than 1200 are used. First
-                                    // throws if the camera offers none, and then recording does
-                                    // not start and the flags below are not set.
+                                    // Only square resolutions narrower than 1200 are used. If the
+                                    // camera offers none, the default size is passed and the
+                                    // camera picks its own resolution.
                                     var list = cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200);
-                                    System.Diagnostics.Trace.WriteLine($"first x={list.First().Width}, y ={list.First().Height}");
-                                    await cameraView.StartRecordingAsync(filePath, new Size(list.First().Width, list.First().Height));
+                                    var res = list.FirstOrDefault();
+                                    System.Diagnostics.Trace.WriteLine($"first x={res.Width}, y ={res.Height}");
+                                    await cameraView.StartRecordingAsync(filePath, new Size(res.Width, res.Height));
                                 }
 
                                 timerTimElpased.Stop();
