@@ -92,10 +92,16 @@ public partial class TalmeRixProPage : ContentPage
                             // sent of a 4,000,000 byte file is half way.
                             long length = new FileInfo(filePath).Length;
 
-                            // The boolean result of the upload is not checked here, unlike in
-                            // LinkToSNS, so the share link is shown even when the upload reports
-                            // failure.
-                            await CloudServices.AICPRCloudServiceManagerV2.Instance.UploadFileToContainerAsync(filePath, evalVideoFile, axicprdatacontainer, new Progress<long>(uploaded => UpdateUploadProgress(length, uploaded)), null);
+                            // The boolean result of the upload is checked here, as in
+                            // LinkToSNS, so the share link is shown only after a successful
+                            // upload.
+                            bool isUploaded = await CloudServices.AICPRCloudServiceManagerV2.Instance.UploadFileToContainerAsync(filePath, evalVideoFile, axicprdatacontainer, new Progress<long>(uploaded => UpdateUploadProgress(length, uploaded)), null);
+
+                            if (!isUploaded)
+                            {
+                                await DisplayAlert("전송오류", "영상전송중 오류가 발생했습니다. 인터넷 연결을 확인하세요", "확인");
+                                break;
+                            }
 
                             Trace.WriteLine($"length ={length}");
                         }
@@ -339,6 +345,7 @@ public partial class TalmeRixProPage : ContentPage
 
                     List<string> deviceNames = new List<string>();
 
+                    if (bluetoothDeviceList != null)
                     foreach (DataItem deviceItem in bluetoothDeviceList.Items)
                     {
                         string deviceName = deviceItem.Properties.Get("LastConnectedDeviceName") as string;
@@ -593,9 +600,12 @@ public partial class TalmeRixProPage : ContentPage
 
                         try
                         {
-                            // Every connection is dropped, not only the selected one, although
-                            // only the selected device is removed from storage and from the lists.
-                            DeviceService.BluetoothDeviceServiceManager.Instance.DisconnectAll();
+                            // Only the selected device is disconnected, and removed from storage
+                            // and from the lists.
+                            if (selected.Device != null)
+                            {
+                                await DeviceService.BluetoothDeviceServiceManager.Instance.Disconnect(selected.Device);
+                            }
 
                             DataItem bluetoothDeviceList = LocalStorageController.Instance.GetAXICPRDataItem().GetDataItemByName("BluetoothDeviceList");
 
@@ -779,8 +789,8 @@ public partial class TalmeRixProPage : ContentPage
                             BTDeviceltems.Add(btDevice);
                         }
 
-                        // Auto-connect and the busy indicator are restored only on success; when
-                        // an exception is thrown, auto-connect stays off.
+                        // Auto-connect and the busy indicator are restored here on success and in
+                        // the catch block when an exception is thrown.
                         DeviceService.BluetoothDeviceServiceManager.Instance.IsAutoConnect = true;
                         busyindicator.IsVisible = false;
                     }
@@ -791,6 +801,9 @@ public partial class TalmeRixProPage : ContentPage
                 }
                 catch (Exception ex)
                 {
+                    DeviceService.BluetoothDeviceServiceManager.Instance.IsAutoConnect = true;
+                    busyindicator.IsVisible = false;
+
                     SystemMessageHelper.ToastMessage($"{GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}", ToastDuration.Long, 18);
                     Trace.WriteLine($"{GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}");
 
