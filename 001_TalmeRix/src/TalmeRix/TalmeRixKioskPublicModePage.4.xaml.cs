@@ -241,7 +241,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
 
                                 UserName = string.IsNullOrEmpty(entity.Name) ? "평가참여자" : entity.Name;
 
-                                EvalUserInfo = $"{entity.ReservationStartDate.ToLocalTime().Date.ToString("MMMM dddd, yyyy")}에 {entity.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToLocalTime().ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
+                                EvalUserInfo = $"{entity.ReservationStartDate.ToLocalTime().Date.ToString("MMMM d, dddd, yyyy")}에 {entity.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToLocalTime().ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
 
                                 this.OnPropertyChanged("EvalUserInfo");
                                 this.OnPropertyChanged("UserName");

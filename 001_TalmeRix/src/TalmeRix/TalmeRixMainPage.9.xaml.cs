@@ -81,7 +81,7 @@ public partial class TalmeRixMainPage : ContentPage
                                                         // Times are converted to local time. "hh" is a
                                                         // 12-hour clock without an AM/PM marker, so 14:30
                                                         // shows as 02:30:00.
-                                                        EvalUserInfo = $"{entity.ReservationStartDate.ToLocalTime().Date.ToString("MMMM dddd, yyyy")}에 {entity.ReservationStartDate.ToLocalTime().ToString("hh:mm:ss")} - {entity.ReservationEndDate.ToLocalTime().ToString("hh:mm:ss")} 시간에 평가가 예약되었습니다.";
+                                                        EvalUserInfo = $"{entity.ReservationStartDate.ToLocalTime().Date.ToString("MMMM d, dddd, yyyy")}에 {entity.ReservationStartDate.ToLocalTime().ToString("hh:mm:ss")} - {entity.ReservationEndDate.ToLocalTime().ToString("hh:mm:ss")} 시간에 평가가 예약되었습니다.";
 
                                                         OnPropertyChanged("EvalUserInfo");
                                                         OnPropertyChanged("UserName");

@@ -74,7 +74,7 @@ namespace TalmeRix
                                         item.EvalUserGender = ((int)data.Gnder).ToString();
                                         item.Update();
 
-                                        await TextToSpeech.Default.SpeakAsync($"{item.EvalUserName}님을  등록하였습니다. ", null, cancelToken: CancellationToken.None).ConfigureAwait(false);
+                                        await TextToSpeech.Default.SpeakAsync($"{item.EvalUserName}님을  등록하였습니다. ", null, cancelToken: CancellationToken.None);
                                     }
                                 }
                                 else //new User
@@ -96,7 +96,7 @@ namespace TalmeRix
                                         item.EvalUserGender = ((int)data.Gnder).ToString();
                                         item.Update();
 
-                                        await TextToSpeech.Default.SpeakAsync($"{item.EvalUserName}님을 등록하였습니다. ", null, cancelToken: CancellationToken.None).ConfigureAwait(false);
+                                        await TextToSpeech.Default.SpeakAsync($"{item.EvalUserName}님을 등록하였습니다. ", null, cancelToken: CancellationToken.None);
 
                                     }
                                 }
@@ -248,7 +248,7 @@ namespace TalmeRix
                                                         item.EvalUserID = reservationEntity.ID;
                                                         item.Update();
 
-                                                        await TextToSpeech.Default.SpeakAsync($"{item.EvalUserName}님을  등록하였습니다. ", null, cancelToken: CancellationToken.None).ConfigureAwait(false);
+                                                        await TextToSpeech.Default.SpeakAsync($"{item.EvalUserName}님을  등록하였습니다. ", null, cancelToken: CancellationToken.None);
                                                     }
 
 
@@ -273,7 +273,7 @@ namespace TalmeRix
                                                         item.EvalUserID = reservationEntity.ID;
                                                         item.Update();
 
-                                                        await TextToSpeech.Default.SpeakAsync($"{item.EvalUserName}님을 등록하였습니다. ", null, cancelToken: CancellationToken.None).ConfigureAwait(false);
+                                                        await TextToSpeech.Default.SpeakAsync($"{item.EvalUserName}님을 등록하였습니다. ", null, cancelToken: CancellationToken.None);
 
                                                     }
                                                 }
@@ -292,7 +292,7 @@ namespace TalmeRix
                                                 // The start and end times are shown in local time,
                                                 // and the month, weekday and AM/PM parts follow the
                                                 // current culture.
-                                                this.EvalUserInfo = $"{reservationEntity.ReservationStartDate.ToLocalTime().Date.ToString("MMMM dddd, yyyy")}에 {reservationEntity.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {reservationEntity.ReservationEndDate.ToLocalTime().ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
+                                                this.EvalUserInfo = $"{reservationEntity.ReservationStartDate.ToLocalTime().Date.ToString("MMMM d, dddd, yyyy")}에 {reservationEntity.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {reservationEntity.ReservationEndDate.ToLocalTime().ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
                                                 // A newly confirmed reservation starts with video
                                                 // education marked not done. Only a later
                                                 // "VideoEducationComplete" command sets it true
