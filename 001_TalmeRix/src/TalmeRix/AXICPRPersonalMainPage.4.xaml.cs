@@ -628,13 +628,14 @@ public partial class AXICPRPersonalMainPage : ContentPage
 
                     currentDataItems.Properties.Set<string>("Name", entity.CuratorName);
                     currentDataItems.Properties.Set<string>("Description", entity.CuratorDescription);
+                    this.DeviceName = entity.CuratorName;
+                    this.DeviceDescription = entity.CuratorDescription;
+                    this.MicroCode = entity.MicroCode;
                     this.OnPropertyChanged(nameof(MicroCode));
                     this.OnPropertyChanged(nameof(AdminID));
                     this.OnPropertyChanged(nameof(DeviceName));
                     this.OnPropertyChanged(nameof(DeviceDescription));
-                    // Here MicroCode and the QR link still hold the locally stored code. The
-                    // registry's code is written to Ukey only below, so it shows from the next
-                    // load.
+                    // MicroCode and the QR link take the registry's code.
                     if (string.Equals(MicroCode, "00000000"))
                     {
                         MicroQRCode = "https://www.curator-link.example/default";

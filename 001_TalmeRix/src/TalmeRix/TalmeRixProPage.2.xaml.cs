@@ -254,6 +254,9 @@ public partial class TalmeRixProPage : ContentPage
                         }
                         currentDataItems.Properties.Set("Name", entity.CuratorName);
                         currentDataItems.Properties.Set("Description", entity.CuratorDescription);
+                        DeviceName = entity.CuratorName;
+                        DeviceDescription = entity.CuratorDescription;
+                        MicroCode = entity.MicroCode;
                         OnPropertyChanged("MicroCode");
                         OnPropertyChanged("AdminID");
                         OnPropertyChanged("DeviceName");

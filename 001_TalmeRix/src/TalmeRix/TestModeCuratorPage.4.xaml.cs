@@ -377,6 +377,9 @@ public partial class TestModeCuratorPage : ContentPage
 
                     _currentDataItems.Properties.Set<string>("Name", entity.CuratorName);
                     _currentDataItems.Properties.Set<string>("Description", entity.CuratorDescription);
+                    DeviceName = entity.CuratorName;
+                    DeviceDescription = entity.CuratorDescription;
+                    MicroCode = entity.MicroCode;
 
                     
 
@@ -400,8 +403,6 @@ public partial class TestModeCuratorPage : ContentPage
                     }
                     this.OnPropertyChanged("MicroQRCode");
 
-                    // "Ukey" is updated after the QR link above was built, so the link still uses
-                    // the MicroCode read in LoadContentAndConfig.
                     _currentDataItems.Properties.Set<string>("Ukey", entity.MicroCode);
 
 
