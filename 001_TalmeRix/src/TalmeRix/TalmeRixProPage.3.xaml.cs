@@ -287,14 +287,14 @@ public partial class TalmeRixProPage : ContentPage
 						loc_depthlevelsum += CPRDataParaser.GetCompressionDepthLevel(raw.CompressDept / 100.0);
 						loc_relaxsum += CPRDataParaser.GetCompressionRelaxationLevel(raw.RelaxationHeight / 10.0);
 						loc_pstlevel += CPRDataParaser.GetCompressionLocationLevel(raw.IsCompressPostureStatus ? 3.0 : 0.0);
-						// Cycle time runs from the first run's timestamp to the last run's. Either
-						// end stays 0 if that run is absent. Example: ut = 1200 and vt = 2700 give
-						// rt = 1500.
+						// Cycle time runs from the first run's timestamp to the last run's. The
+						// start stays 0 if the first run is absent, and the end falls back to the
+						// latest run found. Example: ut = 1200 and vt = 2700 give rt = 1500.
 						if (i == 1)
 						{
 							ut = raw.EventTimestamp;
 						}
-						if (i == _CPRDataParaser.MAXCCRunCount)
+						if (i == _CPRDataParaser.MAXCCRunCount || raw.EventTimestamp > vt)
 						{
 							vt = raw.EventTimestamp;
 						}
