@@ -173,10 +173,17 @@ namespace TalmeRix
                 OnPropertyChanged("IsEvalCompleted");
                 CPREvalPanelContent?.UpdateCompleteData(data);
 
-                // Data must already exist from a message with run count 1. These writes
-                // dereference it directly. They also overwrite Timeestamp with the completion
+                // If no message with run count 1 started a record, an empty one is created here.
+                // These writes also overwrite Timeestamp with the completion
                 // time, so the root record ends with the completion time in both Timeestamp and
                 // LastTimeestamp.
+                Data ??= new DataItem()
+                {
+                    Name = "CPRData",
+                    Guid = System.Guid.NewGuid().ToString().ToUpper(),
+                    Properties = new DravaRen.Data.Properties(),
+                    Items = new List<DataItem>(),
+                };
                 Data.Properties.Set("DeviceID", Device.Id.ToString());
                 Data.Properties.Set("DeviceName", Device.Name);
                 Data.Properties.Set("Timeestamp", DateTime.UtcNow.ToString("O"));
@@ -320,7 +327,7 @@ namespace TalmeRix
                             IsEvalCompleted = false;
                             _CPRDataParaser.IsEvaluationMode = false;
                             var locales = await TextToSpeech.GetLocalesAsync();
-                            await TextToSpeech.Default.SpeakAsync("교육 모드로 전환합니다.").ConfigureAwait(false);
+                            await TextToSpeech.Default.SpeakAsync("교육 모드로 전환합니다.");
                             CPREvalPanelContent.InitView();
                             ChatPELTAVIAViewPanelContent.Add("AddStartEval");
                             ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, "교육모드입니다. 가슴압박을 시작하세요");
@@ -350,9 +357,9 @@ namespace TalmeRix
                                             // compressions-only announcement. The trace line below
                                             // always logs the wording with breathing counts.
                                             if (_CPRDataParaser.MAXARRunCount > 0)
-                                                await TextToSpeech.Default.SpeakAsync($"가슴압박 {_CPRDataParaser.MAXCCRunCount}회와 인공호흡{_CPRDataParaser.MAXARRunCount}회로  {_CPRDataParaser.MaxCycleCount}회 반복합니다.").ConfigureAwait(false);
+                                                await TextToSpeech.Default.SpeakAsync($"가슴압박 {_CPRDataParaser.MAXCCRunCount}회와 인공호흡{_CPRDataParaser.MAXARRunCount}회로  {_CPRDataParaser.MaxCycleCount}회 반복합니다.");
                                             else
-                                                await TextToSpeech.Default.SpeakAsync($"가슴압박 {_CPRDataParaser.MAXCCRunCount}회와 {_CPRDataParaser.MaxCycleCount} 싸이클을 반복합니다.").ConfigureAwait(false);
+                                                await TextToSpeech.Default.SpeakAsync($"가슴압박 {_CPRDataParaser.MAXCCRunCount}회와 {_CPRDataParaser.MaxCycleCount} 싸이클을 반복합니다.");
                                             Trace.WriteLine($"가슴압박 {_CPRDataParaser.MAXCCRunCount}회와 인공호흡{_CPRDataParaser.MAXARRunCount}회로  {_CPRDataParaser.MaxCycleCount}회 반복합니다.");
                                             ChatPELTAVIAViewPanelContent.Add("AddStartEval");
                                             ChatPELTAVIAViewPanelContent.Add("AddStartEvalMsg", null, "CPR 평가를 시작합니다. 자세를 준비하고 3초후 가슴압박을 시작하세요");
