@@ -186,7 +186,7 @@ namespace TalmeRix
                         case DeviceService.Command.CPREvalComplete:
                             {
                                 if (endData == null) return;
-                                await TextToSpeech.Default.SpeakAsync("훈련이 완료되었습니다.", null, CancellationToken.None).ConfigureAwait(false);
+                                await TextToSpeech.Default.SpeakAsync("훈련이 완료되었습니다.", null, CancellationToken.None);
                                 LogServiceHelper.Instance.Log(MicroCode, "Trace", GetType().FullName, $" CPREvalComplete");
 
                                 var cPREvalPanels = CPREvalltems.Where(s => s.Device?.Id.ToString() == endData?.DeviceID);
@@ -388,6 +388,7 @@ namespace TalmeRix
             {
                 if (CPREvalltems != null)
                 {
+                    var assignedPanels = new HashSet<CPREvalPanel>();
                     foreach (var item in DeviceService.DeviceList)
                     {
                         if (CPREvalltems.Where(s => s.Device?.Id.ToString() == item.Device?.Id.ToString()).Count() <= 0)
@@ -395,7 +396,7 @@ namespace TalmeRix
                             for (int i = 0; i < CPREvalltems.Count; i++)
                             {
                                 var cPREval = CPREvalltems[i];
-                                if (cPREval != null && cPREval.Device == null)
+                                if (cPREval != null && cPREval.Device == null && assignedPanels.Add(cPREval))
                                 {
                                     var dispatcher = cPREval.Dispatcher;
 
@@ -403,6 +404,7 @@ namespace TalmeRix
                                     {
                                         cPREval.SetDevice(item.Device, item.DeviceState);
                                     });
+                                    break;
                                 }
                             }
                         }
@@ -624,6 +626,8 @@ namespace TalmeRix
                             {
                                 return s.Width == s.Height && s.Width < 1200;
                             });
+                            if (!fff.Any())
+                                fff = cameraView.Camera.AvailableResolutions;
 
                             System.Diagnostics.Trace.WriteLine($"first x=" + fff.First().Width + ", y =" + fff.First().Height);
 
