@@ -182,6 +182,8 @@ namespace TalmeRix
                                     Result = "CCEventCompression",
                                     Data = new CPRSequenceDataTR((CPRSequenceData)e.Data)
                                 };
+                                string strData = JSONDataController.GetJSONStringFromData(parser);
+                                await DeviceService.ServiceBLEManager.Instance.SendData(strData);
                             }
                             else
                             {
@@ -190,6 +192,8 @@ namespace TalmeRix
                                     Result = "CCEventCompression",
                                     Data = (CPRSequenceData)e.Data,
                                 };
+                                string strData = JSONDataController.GetJSONStringFromData(parser);
+                                VelleRio.CloudService.Azure.CloudServices.MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, strData);
                             }
                         }
                         catch (Exception ex)
@@ -466,6 +470,8 @@ namespace TalmeRix
                             // it are not caught by this method's try block.
                             this.Dispatcher.Dispatch(async () =>
                             {
+                                try
+                                {
                                 // This uses DeviceUUID, not ActiveDeviceUUID as Reconnect does,
                                 // and goes through ServiceBLEManager rather than
                                 // BluetoothDeviceServiceManager.
@@ -491,10 +497,9 @@ namespace TalmeRix
                                             this.Dispatcher.Dispatch(async () =>
                                             {
                                                 var rPage = new PELTAVIADocTemplete.PELTAVIAPage.CPRCuratorCheckPage();
-                                                // Inside the Closed handler, sender is the popup's
-                                                // sender, not the page's. Its StyleId is taken as
-                                                // the RowKey of the record to check.
-                                                rPage.RowKey = ((Microsoft.Maui.Controls.View)sender).StyleId;
+                                                // The selected panel's record RowKey is taken as
+                                                // the record to check.
+                                                rPage.RowKey = selecteditem.CurrentAICPRDataItemEntity?.RowKey;
                                                 rPage.VisiabledCompleteBtn = true;
                                                 // When the check page reports that evaluation is
                                                 // complete, the busy indicator is hidden, the list
@@ -522,6 +527,11 @@ namespace TalmeRix
                                     // that is not a Page makes the cast throw inside the
                                     // dispatched lambda.
                                     await ((Page)sender).ShowPopupAsync<ReconnectCPRCuractorPopupPage>(reconnectPage, Shell.Current.CurrentPage.Handler.PlatformView as View);
+                                }
+                                }
+                                catch (Exception ex)
+                                {
+                                    LogServiceHelper.Instance.Log(this.MicroCode, "Error", this.GetType().FullName, ex.Message + ex.InnerException?.Message + " " + ex.StackTrace);
                                 }
                             });
                         }

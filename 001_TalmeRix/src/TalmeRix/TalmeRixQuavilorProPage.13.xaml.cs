@@ -111,7 +111,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                     {
                         timerTimElpased.Stop();
                         timerTimElpased.Start();
-                        // Compression events build a payload but send it over neither channel.
+                        // Compression events are forwarded like relaxation events.
                         if ((CurrentCPROperationState == CPROperationState.Evaulation || CurrentCPROperationState == CPROperationState.SelfTranining))
                         {
                             try
@@ -119,12 +119,12 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                 if (ServiceBLEManager.Instance.IsConnected == true)
                                 {
                                     var data = new ParserResult { Result = "CCEventCompression", Data = new CPRSequenceDataTR((CPRSequenceData)e.Data) };
-                                    
+                                    await ServiceBLEManager.Instance.SendData(JSONDataController.GetJSONStringFromData(data));
                                 }
                                 else
                                 {
                                     var data = new ParserResult { Result = "CCEventCompression", Data = (CPRSequenceData)e.Data };
-                                    
+                                    MicroPlatformPubSub.Instance.SendTo(BluetoothDeviceServiceManager.Instance.CurrentMicroCode, JSONDataController.GetJSONStringFromData(data));
                                 }
                             }
                             catch (Exception ex)
