@@ -135,6 +135,8 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
     {
         this.Dispatcher.Dispatch(async () =>
         {
+          try
+          {
             busyindicator.IsVisible = true;
             foreach (var item in CPREvalltems)
             {
@@ -162,6 +164,12 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
             }
             await Task.Delay(1000);
             busyindicator.IsVisible = false;
+          }
+          catch (System.Exception ex)
+          {
+            busyindicator.IsVisible = false;
+            await Application.Current.MainPage.DisplayAlert("Alert", $"{this.GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}", "OK");
+          }
         });
     }
 

@@ -92,7 +92,7 @@ namespace TalmeRix
                 DravaRen.Helpers.SystemMessageHelper.ToastMessage(tssmsg, CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
 
                 
-                await TextToSpeech.Default.SpeakAsync(tssmsg).ConfigureAwait(false);
+                await TextToSpeech.Default.SpeakAsync(tssmsg);
             }
             catch (Exception e2)
             {
@@ -175,7 +175,7 @@ namespace TalmeRix
 
                         DravaRen.Helpers.SystemMessageHelper.ToastMessage("평가를 완료하였습니다.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
 
-                        await TextToSpeech.Default.SpeakAsync($"최고점수 {(Math.Ceiling(foundmax.TotalCPRLevel))}점으로  평가를 완료합니다.").ConfigureAwait(false);
+                        await TextToSpeech.Default.SpeakAsync($"최고점수 {(Math.Ceiling(foundmax.TotalCPRLevel))}점으로  평가를 완료합니다.");
 
                         // The local mode goes to StandBy before the device is told. The command is
                         // sent over Bluetooth plus the cloud when Bluetooth is connected, and over
@@ -247,6 +247,8 @@ namespace TalmeRix
         {
             Dispatcher.Dispatch(async () =>
             {
+              try
+              {
                 if (IsReservationEvalMode)
                 {
                     if (CanEvalOrTraining)
@@ -371,6 +373,16 @@ namespace TalmeRix
                 await Task.Delay(1000);
 
                 busyindicator.IsVisible = false;
+              }
+              catch (Exception e2)
+              {
+                  Dispatcher.Dispatch(() =>
+                  {
+                      string strLogMessage = e2.Message + e2.InnerException?.Message + " " + e2.StackTrace;
+                      Helpers.LogServiceHelper.Instance.Log(MicroCode, "Error", this.GetType().FullName, strLogMessage);
+                      busyindicator.IsVisible = false;
+                  });
+              }
 
             });
         }
