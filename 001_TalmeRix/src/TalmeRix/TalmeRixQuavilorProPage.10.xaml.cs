@@ -230,10 +230,10 @@ public partial class TalmeRixQuavilorProPage : ContentPage
 
                             }
                         }
-                        // The first entry is a device name, but it is parsed as a Guid here. A
-                        // name that is not in GUID form throws, and the remaining steps inside the
-                        // try block are skipped.
-                        var finddevice = await BluetoothDeviceServiceManager.Instance.ConnectKnown(new System.Guid(deviceuuidList.FirstOrDefault()));
+                        // The first entry is a device name, so the stored UUID of the device with
+                        // that name is used here.
+                        var firstDeviceUUID = bledeviceInfoList.FirstOrDefault(i => i.DeviceName == deviceuuidList.FirstOrDefault())?.ServiceUUID;
+                        var finddevice = await BluetoothDeviceServiceManager.Instance.ConnectKnown(new System.Guid(firstDeviceUUID));
                         if (finddevice == null)
                         {
                             SystemMessageHelper.ToastMessage("CPR 장치" + deviceuuidList.FirstOrDefault() + "에  연결할수 없습니다.", ToastDuration.Long, 18);
