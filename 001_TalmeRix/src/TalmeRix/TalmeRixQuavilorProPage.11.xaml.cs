@@ -92,10 +92,10 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                     foreach (var size in cameraView.Camera.AvailableResolutions)
                         System.Diagnostics.Trace.WriteLine($"x={size.Width}, y ={size.Height}");
 
-                    var square = cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200);
-                    System.Diagnostics.Trace.WriteLine($"first x={square.First().Width}, y ={square.First().Height}");
+                    var square = cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200).FirstOrDefault();
+                    System.Diagnostics.Trace.WriteLine($"first x={square.Width}, y ={square.Height}");
                     
-                    await cameraView.StartRecordingAsync(filePath, new Size(square.First().Width, square.First().Height));
+                    await cameraView.StartRecordingAsync(filePath, new Size(square.Width, square.Height));
                 }
             }
             timerTimElpased.Stop();
