@@ -208,6 +208,8 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                         }
                         CPREvalltems.Where(s => s.Device?.Id.ToString() == Device.Id.ToString()).ForAll(async s =>
                         {
+                            try
+                            {
                             // This toggles the panel. A visible panel is hidden, disconnected and
                             // has every input cleared. A hidden panel is shown, its completion
                             // flag is reset, and the inputs are filled from its saved evaluation
@@ -261,6 +263,12 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                
                             }
 
+                            }
+                            catch (Exception ex)
+                            {
+                                LogServiceHelper.Instance.Log(MicroCode, "Error", this.GetType().FullName, ex.Message + ex.InnerException?.Message + " " +
+                                       ex.StackTrace);
+                            }
                         });
 
                         return;
