@@ -419,8 +419,12 @@ public partial class TalmeRixQuavilorProPage : ContentPage
         String RspCode = SelectedDataItem.Properties.Get("PatID") as String;
         DravaRen.Data.DataItem ResultDataItem = LastResultPool.Where(d => d.Properties.Where(p => p.Key == "PatID").Where(p => p.Value as string == RspCode).Count() > 0).LastOrDefault();
         // This expects the result item to have a sub-item whose ListItem is "MEDForCertification".
-        // Without that sub-item, or without a result for the PatID, this line throws.
-        DravaRen.Data.DataPool MedDetailPool = ResultDataItem.SubDataItems.Where(ditem => ditem.Properties.Where(prop => "ListItem".Equals(prop.Key) && "MEDForCertification".Equals(prop.Value as System.String)).Count() > 0).FirstOrDefault().SubDataItems;
+        // Without that sub-item, or without a result for the PatID, no report is built.
+        DravaRen.Data.DataPool MedDetailPool = ResultDataItem?.SubDataItems.Where(ditem => ditem.Properties.Where(prop => "ListItem".Equals(prop.Key) && "MEDForCertification".Equals(prop.Value as System.String)).Count() > 0).FirstOrDefault()?.SubDataItems;
+        if (MedDetailPool == null)
+            {
+            return null;
+            }
         // "BOTH" asks for results without a team filter, and any other code is passed through as
         // the filter.
         TalmeRix.ApiResultItem resultItem = await GetApiResultItem(true, TeamCode.Equals("BOTH") ? null : TeamCode, isDetailed);
@@ -591,6 +595,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                                                         Properties = u.DataItemRef.Properties,
                                                                         Status = "L" + u.LastEvalCode
                                                                         });
+        this.OnPropertyChanged(nameof(DataViewItems));
         }
 
     }
