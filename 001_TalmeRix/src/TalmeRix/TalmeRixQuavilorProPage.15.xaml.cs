@@ -297,10 +297,9 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                             {
 
                                 // Scores are rounded up before the check, so 79.2 becomes 80 and
-                                // passes, while 79.0 stays 79 and fails. The pass mark here is the
-                                // literal 80, and the loop stops at the first panel it checks,
-                                // whether that panel passes or fails.
-                                if (80.0d <= Math.Ceiling(selecteditem.CurrentCPRDataParaser.TotalCPRLevel))
+                                // passes a pass level of 80. The loop stops at the first panel it
+                                // checks, whether that panel passes or fails.
+                                if (this.CurrentCPREnvData.EvalPracticeLevel <= Math.Ceiling(selecteditem.CurrentCPRDataParaser.TotalCPRLevel))
                                 {
                                     Dispatcher.Dispatch(() => { btnEvalStart.Text = "평가 다시하기"; });
                                     break;
