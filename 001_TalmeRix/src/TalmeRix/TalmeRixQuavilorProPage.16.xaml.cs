@@ -74,15 +74,23 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                 selecteditem.InitView();
                 // The commands go in a fixed order, 500 ms apart: SendDummy to wake the manikin,
                 // then Eval control, a bare control command, and a status query.
-                if (DeviceService.BluetoothDeviceServiceManager.Instance.IsConnected)
+                try
                 {
-                    await DeviceService.BluetoothDeviceServiceManager.Instance.RequestCommand("SendDummy", payload: null, storyNumber: selecteditem.Device.Id.ToString());
-                    await Task.Delay(500);
-                    await DeviceService.BluetoothDeviceServiceManager.Instance.RequestCommand("ControlCommand", "Eval", storyNumber: selecteditem.Device.Id.ToString());
-                    await Task.Delay(500);
-                    await DeviceService.BluetoothDeviceServiceManager.Instance.RequestCommand("ControlCommand", payload: null, storyNumber: selecteditem.Device.Id.ToString());
-                    await Task.Delay(500);
-                    await DeviceService.BluetoothDeviceServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", storyNumber: selecteditem.Device.Id.ToString());
+                    if (DeviceService.BluetoothDeviceServiceManager.Instance.IsConnected)
+                    {
+                        await DeviceService.BluetoothDeviceServiceManager.Instance.RequestCommand("SendDummy", payload: null, storyNumber: selecteditem.Device.Id.ToString());
+                        await Task.Delay(500);
+                        await DeviceService.BluetoothDeviceServiceManager.Instance.RequestCommand("ControlCommand", "Eval", storyNumber: selecteditem.Device.Id.ToString());
+                        await Task.Delay(500);
+                        await DeviceService.BluetoothDeviceServiceManager.Instance.RequestCommand("ControlCommand", payload: null, storyNumber: selecteditem.Device.Id.ToString());
+                        await Task.Delay(500);
+                        await DeviceService.BluetoothDeviceServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", storyNumber: selecteditem.Device.Id.ToString());
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Debug.WriteLine(ex);
+                    PELTAVIALoggerManager.Instance.AddCustomLog(string.Format("CPRCuratorV3 - OnSelectionChanged: {0}", ex.ToString()));
                 }
                 // The busy indicator stays up for one more second after the last command, or for
                 // one second when nothing is sent.
