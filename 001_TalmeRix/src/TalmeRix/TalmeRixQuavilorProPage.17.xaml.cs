@@ -74,9 +74,9 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                     evalPanel.EvalUserGender = data.Gnder.ToString();
                                     evalPanel.Update();
                                     // The announcement is awaited per panel, so N panels speak N
-                                    // times in sequence. ConfigureAwait(false) means the loop and
-                                    // the code after it can resume off the UI thread.
-                                    await TextToSpeech.Default.SpeakAsync(evalPanel.EvalUserName + "님을  등록하였습니다. ").ConfigureAwait(false);
+                                    // times in sequence. The loop and the code after it resume on
+                                    // the captured context.
+                                    await TextToSpeech.Default.SpeakAsync(evalPanel.EvalUserName + "님을  등록하였습니다. ");
                                 }
                             }
                             else
@@ -95,7 +95,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                     evalPanel.EvalUserContact = data.MPValue;
                                     evalPanel.EvalUserGender = data.Gnder.ToString();
                                     evalPanel.Update();
-                                    await TextToSpeech.Default.SpeakAsync(evalPanel.EvalUserName + "님을 등록하였습니다. ").ConfigureAwait(false);
+                                    await TextToSpeech.Default.SpeakAsync(evalPanel.EvalUserName + "님을 등록하였습니다. ");
                                 }
                             }
                             // The list has just gained or kept an entry, so this always sets true
@@ -229,7 +229,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                                 evalPanel.EvalUserKey = reservation.ReservationCode;
                                                 evalPanel.EvalUserID = reservation.ID;
                                                 evalPanel.Update();
-                                                await TextToSpeech.Default.SpeakAsync(evalPanel.EvalUserName + "님을  등록하였습니다. ").ConfigureAwait(false);
+                                                await TextToSpeech.Default.SpeakAsync(evalPanel.EvalUserName + "님을  등록하였습니다. ");
                                             }
                                         }
                                         else
@@ -248,7 +248,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                                 evalPanel.EvalUserKey = reservation.ReservationCode;
                                                 evalPanel.EvalUserID = reservation.ID;
                                                 evalPanel.Update();
-                                                await TextToSpeech.Default.SpeakAsync(evalPanel.EvalUserName + "님을 등록하였습니다. ").ConfigureAwait(false);
+                                                await TextToSpeech.Default.SpeakAsync(evalPanel.EvalUserName + "님을 등록하였습니다. ");
                                             }
                                         }
                                         if (EvalUserltems?.Count > 0)
@@ -265,7 +265,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                         // Builds a localized line such as "... 오후 2:00:00 - 3오후
                                         // 3:00:00 ..." from start and end converted to local time.
                                         // The end format "htt h:mm:ss" prints the hour twice.
-                                        EvalUserInfo = $"{reservation.ReservationStartDate.ToLocalTime().Date.ToString("MMMM dddd, yyyy")}에 {reservation.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {reservation.ReservationEndDate.ToLocalTime().ToString("htt h:mm:ss")} 시간에 평가가 예약되었습니다.";
+                                        EvalUserInfo = $"{reservation.ReservationStartDate.ToLocalTime().Date.ToString("MMMM d, dddd, yyyy")}에 {reservation.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {reservation.ReservationEndDate.ToLocalTime().ToString("htt h:mm:ss")} 시간에 평가가 예약되었습니다.";
                                         _videoEducationModeComplete = false;                     
                                         OnPropertyChanged(nameof(EvalUserInfo));
                                         OnPropertyChanged(nameof(UserName));
@@ -277,9 +277,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                         // reservation.
                                         InitReservationTimer(reservation.ReservationStartDate, reservation.ReservationEndDate);
 
-                                        // Layout work must run on the UI thread, because the
-                                        // awaits above may have resumed elsewhere after
-                                        // ConfigureAwait(false).
+                                        // Layout work is dispatched to the UI thread.
                                         Dispatcher.Dispatch(async () =>
                                         {
                                             //INIT Weights
@@ -506,10 +504,10 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                 logListView.IsVisible = false;
                                 logGraphView.IsVisible = false;
 
-                                // Reads CurrentPELTAVIACuratorReservationDataEntity.ID with no
-                                // null check. If no reservation is loaded this throws inside the
-                                // dispatched action, which the handler's catch does not cover.
-                                _evalLogDataSourceGroup = await EvalLogFileSaver.GetEvalLogFileInfoByGuid(CurrentPELTAVIACuratorReservationDataEntity.ID);
+                                // Reads CurrentPELTAVIACuratorReservationDataEntity.ID only when a
+                                // reservation is loaded; otherwise no log is fetched and the list
+                                // view is shown.
+                                _evalLogDataSourceGroup = CurrentPELTAVIACuratorReservationDataEntity == null ? null : await EvalLogFileSaver.GetEvalLogFileInfoByGuid(CurrentPELTAVIACuratorReservationDataEntity.ID);
 
                                 logGraphView.Update(_evalLogDataSourceGroup);
                                 if (_evalLogDataSourceGroup == null)
