@@ -128,9 +128,12 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                                                                 System.Diagnostics.Trace.WriteLine($"x={size.Width}, y ={size.Height}");
 
                                                             var square = cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200);
-                                                            System.Diagnostics.Trace.WriteLine($"first x={square.First().Width}, y ={square.First().Height}");
+                                                            if (square.Any())
+                                                            {
+                                                                System.Diagnostics.Trace.WriteLine($"first x={square.First().Width}, y ={square.First().Height}");
 
-                                                            await cameraView.StartRecordingAsync(filePath, new Size(square.First().Width, square.First().Height));
+                                                                await cameraView.StartRecordingAsync(filePath, new Size(square.First().Width, square.First().Height));
+                                                            }
                                                         }
                                                     }
 
