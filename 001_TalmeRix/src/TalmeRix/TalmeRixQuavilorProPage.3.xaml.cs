@@ -101,7 +101,7 @@ public partial class TalmeRixProPage : ContentPage
 
                     Trace.WriteLine($"{DravaRen.Helpers.JsonDataController.GetJSONStringFromData(lastconnected)}");
 
-                    await TextToSpeech.Default.SpeakAsync("마네킹과 통신이 연결되었습니다. ").ConfigureAwait(false);
+                    await TextToSpeech.Default.SpeakAsync("마네킹과 통신이 연결되었습니다. ");
 
                     LocalStorageController.Instance.SaveAXICPRDataItem();
 
@@ -121,7 +121,7 @@ public partial class TalmeRixProPage : ContentPage
                     newdata.Properties.Set<string>("LastConnectedDevice", device?.Id.ToString());
                     newdata.Properties.Set<string>("LastConnectedDeviceName", device?.Name);
 
-                        await TextToSpeech.Default.SpeakAsync("마네킹과 통신이 연결되었습니다. ").ConfigureAwait(false);
+                        await TextToSpeech.Default.SpeakAsync("마네킹과 통신이 연결되었습니다. ");
 
                         lastconnected.Items.Add(newdata);
                     LocalStorageController.Instance.SaveAXICPRDataItem();
@@ -491,6 +491,7 @@ public partial class TalmeRixProPage : ContentPage
                                 }
                                 else if (this.CurrentCPROperationState == CPROperationState.VideoEducation)
                                 {
+                                    _reservationTimer.Stop();
                                     
                                     // true is passed on the cancel paths. false is passed only
                                     // when a score is reported.
@@ -552,7 +553,7 @@ public partial class TalmeRixProPage : ContentPage
 
                                     }
                                     DravaRen.Helpers.SystemMessageHelper.ToastMessage("비디오 시청이 시간이 부족하여  평가를 더이상 진행할수 없습니다.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-                                    await TextToSpeech.Default.SpeakAsync("비디오 시청이 시간이 부족하여  평가를 더이상 진행할수 없습니다. 다시 평가를 예약해 주세요").ConfigureAwait(false);
+                                    await TextToSpeech.Default.SpeakAsync("비디오 시청이 시간이 부족하여  평가를 더이상 진행할수 없습니다. 다시 평가를 예약해 주세요");
                                     await this.SetCheckCPROperationMode(CPROperationState.StandBy, false);
 
 
@@ -621,7 +622,7 @@ public partial class TalmeRixProPage : ContentPage
 
                                 await this.CompleteReservationEval(false);
                                 DravaRen.Helpers.SystemMessageHelper.ToastMessage("평가 시간이 완료되어 최종 평가점수를 기록하고 평가를 종료합니다.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-                                await TextToSpeech.Default.SpeakAsync("평가 시간이 완료되어 최종 평가점수를 기록하고 평가를 종료합니다.").ConfigureAwait(false);
+                                await TextToSpeech.Default.SpeakAsync("평가 시간이 완료되어 최종 평가점수를 기록하고 평가를 종료합니다.");
                                 // StandBy is entered with true only here, after a scored
                                 // completion.
                                 await this.SetCheckCPROperationMode(CPROperationState.StandBy, true);
@@ -631,7 +632,7 @@ public partial class TalmeRixProPage : ContentPage
 
                                 await this.CompleteReservationEval(true);
                                 DravaRen.Helpers.SystemMessageHelper.ToastMessage("평가 시간이 완료되었으나, 평가가 진행되지 않아서 평가를 취소합니다.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-                                await TextToSpeech.Default.SpeakAsync("평가 시간이 완료되었으나, 평가가 진행되지 않아서 평가를 취소합니다.").ConfigureAwait(false);
+                                await TextToSpeech.Default.SpeakAsync("평가 시간이 완료되었으나, 평가가 진행되지 않아서 평가를 취소합니다.");
                                 await this.SetCheckCPROperationMode(CPROperationState.StandBy, false);
 
 
