@@ -53,7 +53,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
             await this.CompleteReservationEval(true);
             
             DravaRen.Helpers.SystemMessageHelper.ToastMessage(msgtts, CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-            await TextToSpeech.Default.SpeakAsync(msgtts).ConfigureAwait(false);
+            await TextToSpeech.Default.SpeakAsync(msgtts).ConfigureAwait(true);
         }
         catch (Exception ex)
         {
