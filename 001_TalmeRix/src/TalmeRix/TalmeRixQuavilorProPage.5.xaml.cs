@@ -117,7 +117,7 @@ public partial class TalmeRixProPage : ContentPage
                                   {
                                         SystemMessageHelper.ToastMessage("예약된 시간이 5분이상 경과해서 교육에 참여할 수없습니다. 다시 예약하시고 예약시간에 늦지 않도록 주의하세요.",
                                             CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-                                        await TextToSpeech.Default.SpeakAsync("예약된 시간이 5분이상 경과해서 교육에 참여할 수없습니다. 다시 예약하시고 예약시간에 늦지 않도록 주의하세요.").ConfigureAwait(false);
+                                        await TextToSpeech.Default.SpeakAsync("예약된 시간이 5분이상 경과해서 교육에 참여할 수없습니다. 다시 예약하시고 예약시간에 늦지 않도록 주의하세요.").ConfigureAwait(true);
                                         busyindicator.IsVisible = false;
                                         return;
                                   }
@@ -127,7 +127,7 @@ public partial class TalmeRixProPage : ContentPage
                                     string name = string.IsNullOrEmpty(entity.Name) ? "평가참여자": entity.Name;  
                                     SystemMessageHelper.ToastMessage($"{name}님의 예약된 평가시간대가 아닙니다.",
                                         CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-                                    await TextToSpeech.Default.SpeakAsync( $"{name}님의 예약된 평가시간대가 아닙니다.").ConfigureAwait(false);
+                                    await TextToSpeech.Default.SpeakAsync( $"{name}님의 예약된 평가시간대가 아닙니다.").ConfigureAwait(true);
                                     busyindicator.IsVisible = false;
                                     return;
                                 }
@@ -155,7 +155,7 @@ public partial class TalmeRixProPage : ContentPage
                                     item1.EvalUserKey = entity.ReservationCode;
                                     item1.EvalUserID = entity.ID;
                                     item1.Update();
-                                    await TextToSpeech.Default.SpeakAsync(item1.EvalUserName + "님을  등록하였습니다. ").ConfigureAwait(false);
+                                    await TextToSpeech.Default.SpeakAsync(item1.EvalUserName + "님을  등록하였습니다. ").ConfigureAwait(true);
                                     break;
                                 }
                             }
@@ -171,7 +171,7 @@ public partial class TalmeRixProPage : ContentPage
                                     item1.EvalUserKey = entity.ReservationCode;
                                     item1.EvalUserID = entity.ID;
                                     item1.Update();
-                                    await TextToSpeech.Default.SpeakAsync(item1.EvalUserName + "님을 등록하였습니다. ").ConfigureAwait(false);
+                                    await TextToSpeech.Default.SpeakAsync(item1.EvalUserName + "님을 등록하였습니다. ").ConfigureAwait(true);
                                     break;
                                 }
                             }
@@ -192,11 +192,11 @@ public partial class TalmeRixProPage : ContentPage
 
                             if (string.Equals(editRegCode.Text, "00000000"))
                             {
-                                EvalUserInfo = $"{entity.ReservationStartDate.Date.ToString("MMMM dddd, yyyy")}에 {entity.ReservationStartDate.ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
+                                EvalUserInfo = $"{entity.ReservationStartDate.Date.ToString("MMMM d, dddd, yyyy")}에 {entity.ReservationStartDate.ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
                             }
                             else
                             {
-                                EvalUserInfo = $"{entity.ReservationStartDate.Date.ToString("MMMM dddd, yyyy")}에 {entity.ReservationStartDate.ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
+                                EvalUserInfo = $"{entity.ReservationStartDate.Date.ToString("MMMM d, dddd, yyyy")}에 {entity.ReservationStartDate.ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
                             }
 
                             OnPropertyChanged(nameof(EvalUserInfo));
@@ -276,12 +276,12 @@ public partial class TalmeRixProPage : ContentPage
                         case "Cancel":
                             CurrentPELTAVIACuratorReservationDataEntity = null;
                             SystemMessageHelper.ToastMessage("평가가 취소된 예약입니다.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-                            await TextToSpeech.Default.SpeakAsync("평가가 취소된 예약입니다.").ConfigureAwait(false);
+                            await TextToSpeech.Default.SpeakAsync("평가가 취소된 예약입니다.").ConfigureAwait(true);
                             break;
                         case "Complete":
                             CurrentPELTAVIACuratorReservationDataEntity = null;
                             SystemMessageHelper.ToastMessage("평가가 완료된 예약입니다.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-                            await TextToSpeech.Default.SpeakAsync("평가가 완료된 예약입니다.").ConfigureAwait(false);
+                            await TextToSpeech.Default.SpeakAsync("평가가 완료된 예약입니다.").ConfigureAwait(true);
                             break;
 
                     }
