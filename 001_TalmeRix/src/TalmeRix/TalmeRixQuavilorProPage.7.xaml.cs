@@ -190,6 +190,9 @@ public partial class TalmeRixQuavilorProPage : ContentPage
             
             foreach (var item in CPREvalltems)
             {
+                if (item.Device == null)
+                    continue;
+
                 switch (item.Version)
                 {
                     case "P400":
@@ -501,7 +504,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                             starteventtimestamp = ccEventData.EventTimestamp;
                         }
 
-                        if (j == _CPRDataParaser.MAXCCRunCount)
+                        if (ccEventData.EventTimestamp > completeventtimestamp)
                         {
                             completeventtimestamp = ccEventData.EventTimestamp;
                         }
