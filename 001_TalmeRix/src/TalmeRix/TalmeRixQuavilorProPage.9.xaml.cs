@@ -145,6 +145,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
             OnPropertyChanged(nameof(this.IsEvalCompleted));
 
             CPREvalPanelContent?.UpdateCompleteData(data);
+            if (Data == null) Data = new DataItem() { Name = "CPRData", Guid = System.Guid.NewGuid().ToString().ToUpper(), Properties = new Properties(), Items = new List<DataItem>() };
             Data.Properties.Set("DeviceID", Device.Id.ToString());
             Data.Properties.Set("DeviceName", Device.Name);
             Data.Properties.Set("Timeestamp", DateTime.UtcNow.ToString("O"));
