@@ -312,13 +312,16 @@ public partial class TalmeRixProPage : ContentPage
                                 break;
                         }
                     }
-                    ClearIcons();
-                    IsReservationCheckMode = true;
-                    OnPropertyChanged(nameof(IsReservationCheckMode));
-                    IsStandByMode = true;
-                    OnPropertyChanged(nameof(IsStandByMode));
+                    await MainThread.InvokeOnMainThreadAsync(() =>
+                    {
+                        ClearIcons();
+                        IsReservationCheckMode = true;
+                        OnPropertyChanged(nameof(IsReservationCheckMode));
+                        IsStandByMode = true;
+                        OnPropertyChanged(nameof(IsStandByMode));
 
-                    InitEvalResult();
+                        InitEvalResult();
+                    });
                     break;
                 default:
                     break;
