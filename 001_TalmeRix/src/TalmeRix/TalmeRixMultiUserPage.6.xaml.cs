@@ -96,7 +96,7 @@ namespace TalmeRix
                                             ccDepth.Text = $"{((double)data.Depth / 10)} mm";
                                             arBC.Text = $"{data.BreathingCapacity}ml";
 
-                                            postureData.Text = data.IsNormalPressurePosture ? "오류" : "정상";
+                                            postureData.Text = data.IsNormalPressurePosture ? "정상" : "오류";
                                         }
                                     }
                                 }

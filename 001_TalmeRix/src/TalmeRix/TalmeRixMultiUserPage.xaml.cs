@@ -162,7 +162,7 @@ public partial class TalmeRixMultiUserPage : ContentPage
 
                             ccDepth.Text = $"{data.Depth / 10.0} mm";
                             arBC.Text = $"{data.BreathingCapacity}ml";
-                            postureData.Text = data.IsNormalPressurePosture == true ? "오류" : "정상";
+                            postureData.Text = data.IsNormalPressurePosture == true ? "정상" : "오류";
                         }
                     }
                     catch (Exception ) { }

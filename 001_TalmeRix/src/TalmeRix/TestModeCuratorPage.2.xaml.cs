@@ -209,7 +209,7 @@ public partial class TestModeCuratorPage : ContentPage
 
                         arBC.Text = $"{data.BreathingCapacity}ml";
 
-                        postureData.Text = data.IsNormalPressurePosture ? "오류" : "정상";
+                        postureData.Text = data.IsNormalPressurePosture ? "정상" : "오류";
                     }
                     break;
                 case "CPRCompleteStatusExtData":
