@@ -455,8 +455,8 @@ public partial class TestModeCuratorPage : ContentPage
             OnPropertyChanged(nameof(IsEvalCompleted));
             this.CPREvalPanelContent?.UpdateCompleteData(data);
 
-            // This needs a record already started by a run count of 1, because Data is
-            // dereferenced here before the later null check.
+            // A record is started here when no run count of 1 has started one.
+            this.Data ??= new DataItem() { Name = "CPRData", Guid = System.Guid.NewGuid().ToString().ToUpper(), Properties = new DravaRen.Data.Properties(), Items = new List<DataItem>() };
             Data.Properties.Set("DeviceID", Device.Id.ToString());
             Data.Properties.Set("DeviceName", Device.Name);
             Data.Properties.Set("Timeestamp", DateTime.UtcNow.ToString("O"));
