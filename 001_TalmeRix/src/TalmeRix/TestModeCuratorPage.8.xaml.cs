@@ -205,6 +205,7 @@ public partial class TestModeCuratorPage : ContentPage
 
                     List<string> deviceNames = new List<string>();
 
+                    if (bluetoothDeviceList != null)
                     foreach (DataItem dataItem in bluetoothDeviceList.Items)
                     {
                         var deviceId = dataItem.Properties.Get("LastConnectedDevice") as Guid?;
@@ -395,6 +396,9 @@ public partial class TestModeCuratorPage : ContentPage
                     // and the trace, and then Bluetooth access is requested again.
                     SystemMessageHelper.ToastMessage($"{this.GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}");
                     System.Diagnostics.Trace.WriteLine($"{this.GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}");
+                    BluetoothDeviceServiceManager.Instance.IsAutoConnect = true;
+                    busyindicator.IsRunning = false;
+                    busyindicator.IsVisible = false;
                     await RequestBluetoothAccess();
                 }
                 break;
@@ -485,7 +489,10 @@ public partial class TestModeCuratorPage : ContentPage
                     {
                         busyindicator.IsRunning = true;
                         busyindicator.IsVisible = true;
-                        DeviceService.BluetoothDeviceServiceManager.Instance.DisconnectAll();
+                        if (selected.Device != null)
+                        {
+                            await DeviceService.BluetoothDeviceServiceManager.Instance.Disconnect(selected.Device);
+                        }
                         {
                             var itemCprdevice = DravaRen.Helpers.LocalStorageController.Instance.GetAXICPRDataItem().GetDataItemByName("BluetoothDeviceList");
                             if (itemCprdevice != null)
