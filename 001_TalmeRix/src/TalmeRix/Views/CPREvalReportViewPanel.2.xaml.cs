@@ -156,9 +156,10 @@ public partial class CPREvalReportViewPanel : ContentView
     {
         try
         {
-            // Only the full list is cleared. After a CC-only Update, the CC-only list keeps its
-            // old rows until Init or the parser overload clears it.
+            // Both lists are cleared; this overload always fills the full list and shows it.
             CPREvalCycleReportViewItemList.Clear();
+            CCOnlyCPREvalCycleReportViewItemList.Clear();
+            IsCCOnlyMode = false;
             // Totals are taken as given strings, with no rounding or scaling, unlike the parser
             // overload.
             TotalCPRLevel = tcpr;
@@ -183,8 +184,9 @@ public partial class CPREvalReportViewPanel : ContentView
                 item.HOTLevel = Math.Round(result.HOTLevel * 100).ToString();
                 CPREvalCycleReportViewItemList.Add(item);
             }
-            // IsCCOnlyMode is neither set nor announced here, so the view keeps whichever mode the
-            // previous call left, and only the full list is refreshed.
+            // IsCCOnlyMode is set to the full-list mode above and announced here, so the view
+            // switches to the refreshed full list.
+            OnPropertyChanged(nameof(IsCCOnlyMode));
             OnPropertyChanged(nameof(TotalCPRLevel));
             OnPropertyChanged(nameof(TotalCCLevel));
             OnPropertyChanged(nameof(TotalARLevel));
