@@ -71,6 +71,7 @@ public class ChatPELTAVIAViewItem : System.ComponentModel.INotifyPropertyChanged
     public ChatPELTAVIAViewItem(string kind, string subkind, DataItem data, ICommand command, bool ispeer)
     {
         this.MDXItemCommand = command;
+        this.Data = data;
         this.IsPeer = ispeer;
         this.DataKind = kind;
         this.SubDataKind = subkind;
