@@ -39,29 +39,37 @@ namespace VelleRio.CloudService.Azure.CloudServices
                     // Specifying -1 for the lease interval creates an infinite lease.
                     await lease.AcquireAsync(TimeSpan.FromSeconds(-1));
 
-                    // Get the source blob's properties and display the lease state.
-                    var sourceProperties = await sourceBlob.GetPropertiesAsync();
-                    Console.WriteLine($"Lease state: {sourceProperties.Value.LeaseState}");
-
-                    // Get a BlobClient representing the destination blob with a unique name.
-                    var destBlob = container.GetBlobClient(Guid.NewGuid() + "-" + sourceBlob.Name);
-
-                    // Start the copy operation.
-                    await destBlob.StartCopyFromUriAsync(sourceBlob.Uri);
-
-                    // Get the destination blob's properties.
-                    var destProperties = await destBlob.GetPropertiesAsync();
-
-                    // The lease state is read again so the break is attempted only while the blob
-                    // is still leased.
-                    sourceProperties = await sourceBlob.GetPropertiesAsync();
-                    if (sourceProperties.Value.LeaseState == LeaseState.Leased)
+                    try
                     {
-                        // Break the lease on the source blob.
-                        await lease.BreakAsync();
+                        // Get the source blob's properties and display the lease state.
+                        var sourceProperties = await sourceBlob.GetPropertiesAsync();
+                        Console.WriteLine($"Lease state: {sourceProperties.Value.LeaseState}");
 
-                        // Update the source blob's properties.
+                        // Get a BlobClient representing the destination blob with a unique name.
+                        var destBlob = container.GetBlobClient(Guid.NewGuid() + "-" + sourceBlob.Name);
+
+                        // Start the copy operation.
+                        await destBlob.StartCopyFromUriAsync(sourceBlob.Uri);
+
+                        // Get the destination blob's properties.
+                        var destProperties = await destBlob.GetPropertiesAsync();
+
+                        // The lease state is read again so the break is attempted only while the blob
+                        // is still leased.
                         sourceProperties = await sourceBlob.GetPropertiesAsync();
+                        if (sourceProperties.Value.LeaseState == LeaseState.Leased)
+                        {
+                            // Break the lease on the source blob.
+                            await lease.BreakAsync();
+
+                            // Update the source blob's properties.
+                            sourceProperties = await sourceBlob.GetPropertiesAsync();
+                        }
+                    }
+                    catch
+                    {
+                        await lease.BreakAsync();
+                        throw;
                     }
                 }
             }
