@@ -311,8 +311,8 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
         #region MicroDocYCollaboratorWithMe
         /// <summary>
-        /// Filters one partition on both the partition key and the collaborator guid, each set to
-        /// the same user guid. Only rows where both fields hold that guid are returned.
+        /// Filters on the collaborator guid across all owners' partitions. Only rows where the
+        /// collaborator field holds the user guid are returned.
         /// </summary>
         public async Task<List<MicroDocXCollabotatorDataItemEntity>> GetMicroDocumentCollaboratorWithMeDataEntityList(string userguid)
         {
@@ -320,7 +320,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             try
             {
                 List<MicroDocXCollabotatorDataItemEntity> listmicrodocxcollaborator = new List<MicroDocXCollabotatorDataItemEntity>();
-                var queryResultsFilter = tableClient.QueryAsync<MicroDocXCollabotatorDataItemEntity>(n => n.PartitionKey == userguid && n.CollaboratorUserGuid == userguid);
+                var queryResultsFilter = tableClient.QueryAsync<MicroDocXCollabotatorDataItemEntity>(n => n.CollaboratorUserGuid == userguid);
                 await foreach (MicroDocXCollabotatorDataItemEntity interestitem in queryResultsFilter)
                 {
                     listmicrodocxcollaborator.Add(interestitem);
