@@ -113,6 +113,8 @@ namespace Syncfusion.Maui.PdfViewer
 
         private List<int>? parsingAnnotationPageNumbers = new List<int>();
 
+        private readonly object annotationParsingLock = new object();
+
         private Dictionary<int, List<Annotation>>? pageWiseAnnotations = new Dictionary<int, List<Annotation>>();
 
         #endregion
@@ -583,7 +585,7 @@ namespace Syncfusion.Maui.PdfViewer
         private void SaveCustomBookmarks()
         {
             string allBookmarks = string.Empty;
-            if (CustomBookmarks != null && CustomBookmarks.Count > 0)
+            if (CustomBookmarks != null && (CustomBookmarks.Count > 0 || documentManager?.LoadedDocument?.Catalog?.Names?.m_dictionary.ContainsKey("CustomBookmarks") == true))
             {
                 for (int i = 0; i < CustomBookmarks.Count; i++)
                 {
@@ -731,7 +733,7 @@ namespace Syncfusion.Maui.PdfViewer
                     // A mapped annotation object belongs to the open document. For the copy, the
                     // matching annotation is found by its index on the same page, which relies on
                     // both documents keeping the same annotation order.
-                    if ((annotation.FlattenOnSave || isPrinting) && pdfAnnotation != null && page != null && documentManager != null && documentManager.LoadedDocument != null)
+                    if ((this.isFlattenRequiredOnSave || isPrinting) && pdfAnnotation != null && page != null && documentManager != null && documentManager.LoadedDocument != null)
                     {
                         int index = -1;
                         PdfLoadedPage? loadedPage = documentManager.LoadedDocument.Pages[pageNumber] as PdfLoadedPage;
@@ -1161,11 +1163,14 @@ namespace Syncfusion.Maui.PdfViewer
         {
             // A page is parsed at most once. A page that is already parsed, or is being parsed on
             // another thread, is skipped, so its annotations are not added to Annotations twice.
-            if ((parsedAnnotationPageNumbers != null && parsedAnnotationPageNumbers.Contains(pageNumber)) || (parsingAnnotationPageNumbers != null && parsingAnnotationPageNumbers.Contains(pageNumber)))
-                return;
-            // The page is marked as in progress before any work starts. RenderAnnotations checks
-            // this list to decide whether to wait rather than start a second parse.
-            parsingAnnotationPageNumbers?.Add(pageNumber);
+            lock (annotationParsingLock)
+            {
+                if ((parsedAnnotationPageNumbers != null && parsedAnnotationPageNumbers.Contains(pageNumber)) || (parsingAnnotationPageNumbers != null && parsingAnnotationPageNumbers.Contains(pageNumber)))
+                    return;
+                // The page is marked as in progress before any work starts. RenderAnnotations checks
+                // this list to decide whether to wait rather than start a second parse.
+                parsingAnnotationPageNumbers?.Add(pageNumber);
+            }
             var addedAnnotations = new List<Annotation>();
 
             #region To load Annotation
@@ -1234,8 +1239,11 @@ namespace Syncfusion.Maui.PdfViewer
             // The page is added to the parsed list before it is removed from the in-progress list.
             // This keeps it from being absent from both lists, which would let another caller
             // start parsing it again.
-            parsedAnnotationPageNumbers?.Add(pageNumber);
-            parsingAnnotationPageNumbers?.Remove(pageNumber);
+            lock (annotationParsingLock)
+            {
+                parsedAnnotationPageNumbers?.Add(pageNumber);
+                parsingAnnotationPageNumbers?.Remove(pageNumber);
+            }
         }
         internal void GetLoadedCustomBookmarks()
         {
@@ -1743,7 +1751,11 @@ namespace Syncfusion.Maui.PdfViewer
                 if (parsingAnnotationPageNumbers != null && parsingAnnotationPageNumbers.Contains(page.PageNumber))
                     this.WaitForParsingPageAnnotations(page.PageNumber);
                 else if (documentManager?.LoadedDocument != null)
+                {
                     this.LoadAnnotations(documentManager.LoadedDocument.Pages[page.PageNumber - 1], page.PageNumber);
+                    // Another thread may have claimed the page after the check above; wait for its parse.
+                    this.WaitForParsingPageAnnotations(page.PageNumber);
+                }
             }
 
             // Once every page has been parsed, the live Annotations collection is used, so
