@@ -256,6 +256,8 @@ public class DeviceTests
     public void J7_Rules_RelaxationTableAndBreathLookup()
     {
         Assert.Equal(new[] { 1, 0.9, 0.5, 0.3, 0 }, new[] { 0, 2.5, 3.5, 5, 8 }.Select(mm => CPRDataParaser.GetCompressionRelaxationLevel(mm)));
+        // A 4.95 cm stroke and a 5.5 mm recoil sit between the bands: both score, neither falls to 0.
+        Assert.Equal((0.975, 0.975), (Math.Round(CPRDataParaser.GetCompressionDepthLevel(4.95), 3), Math.Round(CPRDataParaser.GetCompressionRelaxationLevel(1, 5.5), 3)));
 
         var p = Scored(new List<CPRState>());
         Assert.Equal(2, p.GetAREventDataOnCycle(1).List.Count);

@@ -30,6 +30,14 @@ public class MultiPersonalTests
         return frame;
     }
 
+    // The manikin's own result (CPRStatusExt frame): overall 80, then level and count for depth, speed, relax, posture.
+    static byte[] Result()
+    {
+        byte[] frame = { 0xFE, 0x0C, EvvaZoCommand.CPRStatusExt, 80, 60, 4, 70, 4, 50, 4, 90, 4, 0x00 };
+        for (int i = 0; i < frame.Length - 1; i++) frame[^1] ^= frame[i];
+        return frame;
+    }
+
     static async Task Connect(params SimulatedPeripheral[] manikins)
     {
         var manager = BluetoothDeviceServiceManager.Instance;
@@ -66,7 +74,12 @@ public class MultiPersonalTests
 
             var cardB = cards.Single(c => c.Name == b.manikin.Name);
             Assert.Equal(b.manikin.Id.ToString(), cardB.Data?.Properties.Get("DeviceID") as string);
-            Assert.Null(cards.Single(c => c.Name == a.manikin.Name).Data);
+            var cardA = cards.Single(c => c.Name == a.manikin.Name);
+            Assert.Null(cardA.Data);
+            // A's own result, with no compression before it, still starts A's record.
+            a.notify.Notify(Result());
+            await Task.Delay(300);
+            Assert.Equal(a.manikin.Id.ToString(), cardA.Data?.Properties.Get("DeviceID") as string);
         }
         finally
         {
@@ -86,6 +99,10 @@ public class MultiPersonalTests
             await Task.Delay(300);
             var card = HeadlessHost.Run(() => Assert.Single(page.CPREvalltems));
 
+            // The manikin's own result comes first, with no compression before it: the card still records it.
+            m.notify.Notify(Result());
+            await Task.Delay(300);
+            Assert.Equal(m.manikin.Id.ToString(), card.Data?.Properties.Get("DeviceID") as string);
             m.notify.Notify(Compression());
             await Task.Delay(300);
             Assert.Equal(m.manikin.Id.ToString(), card.Data?.Properties.Get("DeviceID") as string);
@@ -169,6 +186,10 @@ public class MultiPersonalTests
             reading.Properties.Set("IsCPRPosturError", "True");
             session.Items.Add(reading);
         }
+        foreach (var (key, value) in new[] { ("CPREvalLevel", 80), ("CPRDeptLevel", 60), ("CPRSpeedLevel", 70), ("CPRRelaxLevel", 50), ("CPRPostureLevel", 90) })
+            session.Properties.Set(key, $"{value}");
+        foreach (var count in new[] { "CPRDeptSucessCount", "CPRSpeedSucessCount", "CPRRelaSucessCount", "CPRPostureSucessCount" })
+            session.Properties.Set(count, "3");
         var summary = new DataItem { Name = "LocalCPREvalResult", Guid = session.Guid, Properties = new Properties(), Items = new List<DataItem>() };
         summary.Properties.Set("FileName", session.Guid + ".CPR.JSON");
         DataController.SaveDataItem(Path.Combine(FileSystem.AppDataDirectory, session.Guid + ".CPR.JSON"), session);
@@ -180,9 +201,12 @@ public class MultiPersonalTests
         HeadlessHost.Run(() => page.NavigateCommand.Execute("StartSimulator"));
         await Task.Delay(1500);
         var (shown, postureErrors) = HeadlessHost.Run(() => (page.PointerValue, page.CPRErrorDataList.Single(e => e.ErrorKind == "자세이상").ErrorCount));
+        // The full analysis shows the stored levels, not a perfect score.
+        var levels = HeadlessHost.Run(() => ((CPRResultFullAanalyticPage)page.FindByName<CPRResultFullAanalyticViewModel>("fullAanalyticViewModel").Content.BindingContext).CPResultDataList.Select(d => d.Level).ToList());
         HeadlessHost.Await(() => HeadlessHost.Window.Navigation.PopModalAsync());
 
         Assert.Equal((3, 3), (shown, (int)postureErrors));
+        Assert.Equal([60, 70, 50, 90], levels);
         Assert.DoesNotContain("[host] unhandled", output.ToString());
     }
 }

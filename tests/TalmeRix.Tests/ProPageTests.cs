@@ -228,6 +228,62 @@ public class ProPageTests
         }
     }
 
+    // Two manikins picked from the list; the operator taps one and presses 선택연결끊기, answering yes:
+    // only that manikin loses its panel and its connection, the other stays connected.
+    [Fact]
+    public async Task J19_DisconnectSelected_LeavesTheOtherManikinConnected()
+    {
+        var a = Manikin("FBL601_H(PRO09)");
+        var b = Manikin("FBL601_H(PRO10)");
+        try
+        {
+            var page = NewPage();
+            ScanAndSelect(page, a.Device.Name);
+            Until(() => page.CPREvalltems.SingleOrDefault(p => p.Device == a.Device));
+            ScanAndSelect(page, b.Device.Name);
+            var panel = Until(() => page.CPREvalltems.SingleOrDefault(p => p.Device == b.Device));
+            HeadlessHost.AlertAnswer = true;
+            HeadlessHost.Run(() =>
+            {
+                Finger.TapItem(page.FindByName<Syncfusion.Maui.ListView.SfListView>("btDeviceItemsListView"), page.BTDeviceltems.First(d => d.Name == a.Device.Name));
+                Finger.Press(page.FindByName<Syncfusion.Maui.NavigationDrawer.SfNavigationDrawer>("navigationDrawer").DrawerContentView, "선택연결끊기");
+            });
+            Until(() => page.CPREvalltems.Count == 1 && a.Device.State == Plugin.BLE.Abstractions.DeviceState.Disconnected);
+            Assert.Equal(Plugin.BLE.Abstractions.DeviceState.Connected, HeadlessHost.Run(() => panel.Device.State));
+        }
+        finally
+        {
+            HeadlessHost.AlertAnswer = false;
+            await Cleanup(a.Device, b.Device);
+        }
+    }
+
+    // An older manikin sends its own result (CPRStatusExt) with no readings before it: the panel still
+    // starts a record and keeps the result.
+    [Fact]
+    public Task J19_ManikinsOwnResult_WithoutReadings_IsRecorded() => WithManikin("FBL601_H(PRO11)", async (page, write, notify) =>
+    {
+        var panel = HeadlessHost.Run(() => page.CPREvalltems.Single());
+        notify.Notify(Frame(EvvaZoCommand.CPRStatusExt, 80, 60, 4, 70, 4, 50, 4, 90, 4));
+        Until(() => panel.Data?.Properties.Get("DataKind") as string == "CRPEvalCompleteData");
+        await Task.CompletedTask;
+    });
+
+    // The manikin starts an evaluation (status: mode 1, version 17) on a console whose camera has no square
+    // size: the evaluation is recorded all the same, at the camera's own size.
+    [Fact]
+    public Task J19_EvaluationStart_RecordsOnACameraWithoutSquareSizes() => WithManikin("FBL601_H(PRO12)", async (page, write, notify) =>
+    {
+        using var output = new Printed();
+        DateTime start = DateTime.UtcNow;
+        HeadlessHost.Run(() => page.FindByName<Camera.MAUI.CameraView>("cameraView").Camera = new Camera.MAUI.CameraInfo { Name = "Back Camera", AvailableResolutions = { new Size(640, 480) } });
+        notify.Notify(Frame(EvvaZoCommand.CPRStatus, 0x08, 0x00, 0x00, 0x11));
+        Until(() => page.FindByName<Image>("recordStatus").Source is FileImageSource { File: "startrecord_60.png" });
+        Assert.Contains(Directory.GetFiles(FileSystem.CacheDirectory, "*.mp4"), f => File.GetLastWriteTimeUtc(f) >= start.AddSeconds(-1));
+        Assert.DoesNotContain("[host] unhandled", output.ToString());
+        await Task.CompletedTask;
+    });
+
     // A P400 in real-time evaluation (1 cycle of 2 compressions): after the readings its Result
     // button shows the panel's scores as SaveStreamingData wrote them.
     [Fact]

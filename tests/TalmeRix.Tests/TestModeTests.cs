@@ -95,7 +95,8 @@ public class TestModeTests
         notify.Notify(RealTime(5));
         await Until(() => page.CPRDataList.Count == 1);
         Assert.Equal(("0.05", 83.0, 2576.0), (page.CPRDataList[0].Time, page.CPRDataList[0].Height, page.CPRBCDataList[0].Height));
-        Assert.Equal("8.3 mm", HeadlessHost.Run(() => page.FindByName<Label>("ccDepth").Text));
+        // The reading's posture bit is set: the posture is shown as right (정상).
+        Assert.Equal(("8.3 mm", "정상"), HeadlessHost.Run(() => (page.FindByName<Label>("ccDepth").Text, page.FindByName<Label>("postureData").Text)));
 
         var log = HeadlessHost.Run(() => page.FindByName<ChatPELTAVIAViewPanel>("chatPELTAVIAViewPanel").TalkDataItemViewList);
         notify.Notify(Status);

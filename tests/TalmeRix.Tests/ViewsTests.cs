@@ -23,6 +23,9 @@ public class ViewsTests
         Assert.Equal(1, panel.CPRErrorDataList[3].ErrorCount);
         HeadlessHost.Run(() => panel.UpdateRealtimeData(new ChestCompressionEvData { CPRRunCount = 2 }));
         Assert.Equal(("정상입니다.", 2), (panel.Message, panel.PointerValue));
+        // Breaths put the gauge on the breath scale; the next compression puts the depth scale (70 to 0) back.
+        HeadlessHost.Run(() => { panel.UpdateRealtimeData("AR", 1, 1, null); panel.UpdateRealtimeData("CC", 2, 1, null); });
+        Assert.Equal((70, 0), (panel.PointerValueMin, panel.PointerValueMax));
 
         HeadlessHost.Run(() => panel.CompleteCPRData(new CPRDataParaser { TotalCPRLevel = 72.1, TotalCCCLevel = 80 }));
         Assert.True(panel.IsEvalComplete);
