@@ -135,6 +135,8 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
     {
         this.Dispatcher.Dispatch(async () =>
         {
+          try
+          {
             busyindicator.IsVisible = true;
             foreach (var item in CPREvalltems)
             {
@@ -162,6 +164,12 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
             }
             await Task.Delay(1000);
             busyindicator.IsVisible = false;
+          }
+          catch (System.Exception ex)
+          {
+            busyindicator.IsVisible = false;
+            await Application.Current.MainPage.DisplayAlert("Alert", $"{this.GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}", "OK");
+          }
         });
     }
 
@@ -241,7 +249,7 @@ public partial class TalmeRixKioskPublicModePage : ContentPage
 
                                 UserName = string.IsNullOrEmpty(entity.Name) ? "평가참여자" : entity.Name;
 
-                                EvalUserInfo = $"{entity.ReservationStartDate.ToLocalTime().Date.ToString("MMMM dddd, yyyy")}에 {entity.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToLocalTime().ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
+                                EvalUserInfo = $"{entity.ReservationStartDate.ToLocalTime().Date.ToString("MMMM d, dddd, yyyy")}에 {entity.ReservationStartDate.ToLocalTime().ToString("tt h:mm:ss")} - {entity.ReservationEndDate.ToLocalTime().ToString("tt h:mm:ss")} 시간에 평가가 예약되었습니다.";
 
                                 this.OnPropertyChanged("EvalUserInfo");
                                 this.OnPropertyChanged("UserName");
