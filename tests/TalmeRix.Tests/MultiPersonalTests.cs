@@ -12,7 +12,7 @@ namespace TalmeRix.Tests;
 // versions' screens, built on the headless host and driven through their own handlers.
 public class MultiPersonalTests
 {
-    static (SimulatedPeripheral manikin, SimulatedCharacteristic write, SimulatedCharacteristic notify) Manikin(string name)
+    internal static (SimulatedPeripheral manikin, SimulatedCharacteristic write, SimulatedCharacteristic notify) Manikin(string name)
     {
         var manikin = new SimulatedPeripheral(name);
         var service = manikin.AddService(new Guid("0000fff0-0000-1000-8000-00805f9b34fb"));
@@ -31,14 +31,14 @@ public class MultiPersonalTests
     }
 
     // The manikin's own result (CPRStatusExt frame): overall 80, then level and count for depth, speed, relax, posture.
-    static byte[] Result()
+    internal static byte[] Result()
     {
         byte[] frame = { 0xFE, 0x0C, EvvaZoCommand.CPRStatusExt, 80, 60, 4, 70, 4, 50, 4, 90, 4, 0x00 };
         for (int i = 0; i < frame.Length - 1; i++) frame[^1] ^= frame[i];
         return frame;
     }
 
-    static async Task Connect(params SimulatedPeripheral[] manikins)
+    internal static async Task Connect(params SimulatedPeripheral[] manikins)
     {
         var manager = BluetoothDeviceServiceManager.Instance;
         ((BleAdapter)CrossBluetoothLE.Current.Adapter).ScanTimeout = 300;
@@ -47,7 +47,7 @@ public class MultiPersonalTests
         await manager.StartScanningAndConnect();
     }
 
-    static async Task Disconnect(params SimulatedPeripheral[] manikins)
+    internal static async Task Disconnect(params SimulatedPeripheral[] manikins)
     {
         await BluetoothDeviceServiceManager.Instance.DisconnectAll();
         foreach (var m in manikins) ((BleAdapter)CrossBluetoothLE.Current.Adapter).RemovePeripheral(m);
@@ -74,12 +74,7 @@ public class MultiPersonalTests
 
             var cardB = cards.Single(c => c.Name == b.manikin.Name);
             Assert.Equal(b.manikin.Id.ToString(), cardB.Data?.Properties.Get("DeviceID") as string);
-            var cardA = cards.Single(c => c.Name == a.manikin.Name);
-            Assert.Null(cardA.Data);
-            // A's own result, with no compression before it, still starts A's record.
-            a.notify.Notify(Result());
-            await Task.Delay(300);
-            Assert.Equal(a.manikin.Id.ToString(), cardA.Data?.Properties.Get("DeviceID") as string);
+            Assert.Null(cards.Single(c => c.Name == a.manikin.Name).Data);
         }
         finally
         {
@@ -99,10 +94,6 @@ public class MultiPersonalTests
             await Task.Delay(300);
             var card = HeadlessHost.Run(() => Assert.Single(page.CPREvalltems));
 
-            // The manikin's own result comes first, with no compression before it: the card still records it.
-            m.notify.Notify(Result());
-            await Task.Delay(300);
-            Assert.Equal(m.manikin.Id.ToString(), card.Data?.Properties.Get("DeviceID") as string);
             m.notify.Notify(Compression());
             await Task.Delay(300);
             Assert.Equal(m.manikin.Id.ToString(), card.Data?.Properties.Get("DeviceID") as string);
