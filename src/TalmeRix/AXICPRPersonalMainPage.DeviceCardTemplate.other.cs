@@ -1,4 +1,4 @@
-// Out of the build (README.md, TalmeRix.csproj): the constructor of AXICPRPersonalMainPage.6.xaml.cs, another
+// Out of the build (README.md, TalmeRix.csproj): the constructor of AXICPRPersonalMainPage.DeviceCardTemplate.xaml.cs, another
 // version of the one AXICPRPersonalMainPage.xaml.cs builds; its view model (ViewModels.PersonalInformationViewModel)
 // exists nowhere. Moved here unchanged.
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Out of the build (README.md, TalmeRix.csproj): the member of AXICPRPersonalMainPage.4.xaml.cs that calls
+// Out of the build (README.md, TalmeRix.csproj): the member of AXICPRPersonalMainPage.PageLifecycle.xaml.cs that calls
 // NavigateMicroCPRReSourceCenterPage and NavigateAXICPRPersonalMainPage, which exist nowhere; moved here unchanged.
 #pragma warning disable CS1591
 using System;

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 
 // OUT OF THE BUILD (TalmeRix.csproj): the first commit's plain CPRErrorData of CPREvalSimulatorPage.xaml.cs,
-// kept unchanged. It is another version of the nested class CPREvalSimulatorPage.3.xaml.cs holds; the page
+// kept unchanged. It is another version of the nested class CPREvalSimulatorPage.PlaybackAndSharing.xaml.cs holds; the page
 // builds that fuller one (it raises change notices; nothing reads ArgbColor).
 namespace TalmeRix;
 

@@ -4,7 +4,7 @@
 //   CPRDeviceStatus.Command, StartCompressionTimeSpan, StartColorChange, TimeRecALL, CheckCompressProc,
 //   CPRDataList1/2, CEQID, CEQN, GetCPRData, CPRDeviceContect, CCPRControllerBR ...). MainPage.xaml.cs builds
 //   the method with the branches whose members exist.
-// - EnterAdminPopupAccept (the admin password): another version of the member TalmeRixMainPage.4.xaml.cs
+// - EnterAdminPopupAccept (the admin password): another version of the member TalmeRixMainPage.Commands.xaml.cs
 //   holds; the page builds that fuller one (the SafeConnect QR code), which the page's admin popup asks for.
 namespace TalmeRix;
 

@@ -1,4 +1,4 @@
-// Out of the build (README.md): the nested CPRData of TalmeRixKioskPublicModePage.3.xaml.cs, moved here
+// Out of the build (README.md): the nested CPRData of TalmeRixKioskPublicModePage.DeviceEvents.xaml.cs, moved here
 // unchanged. The class builds the other version, CPRData {Name, Height} of .8.xaml.cs.
 namespace TalmeRix;
 

@@ -1,4 +1,4 @@
-// Out of the build (README.md, TalmeRix.csproj): the members of TalmeRixMultiUserPage.6.xaml.cs that name
+// Out of the build (README.md, TalmeRix.csproj): the members of TalmeRixMultiUserPage.SerialMessageHandling.xaml.cs that name
 // what exists nowhere (another app's patient list, history, recording, language, stream and settings code),
 // moved here unchanged with the first commit's usings.
 using System.Diagnostics;

@@ -2,10 +2,10 @@ using DeviceService;
 using DravaRen.Data;
 using Plugin.BLE.Abstractions.Contracts;
 
-// OUT OF THE BUILD (TalmeRix.csproj): the first commit's OnCommandBtClicked of TestModeCuratorPage.8.xaml.cs,
+// OUT OF THE BUILD (TalmeRix.csproj): the first commit's OnCommandBtClicked of TestModeCuratorPage.CommandButtons.xaml.cs,
 // kept unchanged. Its "DoEvalCPR" case opens a panel with `new CPREvalPanel(this)` and `AnimateToCenter()`,
 // which exist nowhere (the page's CPREvalPanel is a model with no such constructor or method).
-// TestModeCuratorPage.8.xaml.cs builds the method without those lines.
+// TestModeCuratorPage.CommandButtons.xaml.cs builds the method without those lines.
 namespace TalmeRix;
 
 public partial class TestModeCuratorPage : ContentPage

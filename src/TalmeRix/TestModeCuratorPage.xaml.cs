@@ -112,7 +112,7 @@ public partial class TestModeCuratorPage : ContentPage
 
         };
         Loaded += TalmeRixProPage_Loaded;
-        // The page's Loaded handler (TestModeCuratorPage.9) reconnects the stored manikins.
+        // The page's Loaded handler (TestModeCuratorPage.PageLoaded) reconnects the stored manikins.
         Loaded += ContentPage_Loaded;
     }
 
