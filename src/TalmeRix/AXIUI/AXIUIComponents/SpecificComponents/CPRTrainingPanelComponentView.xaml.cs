@@ -99,7 +99,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
       this.timer4Registration = Application.Current.Dispatcher.CreateTimer();
       this.timer4Registration.Interval = TimeSpan.FromSeconds(1.0);
       // The tick only counts while timerstarted is set. For example, 125 ticks show "02 : 05".
-      this.timer4Registration.Tick += (EventHandler) ((sender, e) =>
+      this.timer4Registration.Tick += (sender, e) =>
       {
         if (!this.timerstarted)
           return;
@@ -107,11 +107,11 @@ public partial class CPRTrainingPanelComponentView : ContentView
         ++this.timecounter;
         this.TimeStamp = $"{this.timecounter / 60:D2} : {this.timecounter % 60:D2}";
         this.OnPropertyChanged("TimeStamp");
-      });
+      };
     }
     // The commands go out in a fixed order with pauses between them: SendDummy, then Training
     // control, then a Status inquiry. They are sent only when a device is set.
-    this.Dispatcher.Dispatch((Action) (async () =>
+    this.Dispatcher.Dispatch(async () =>
     {
       if (this.Device == null)
         return;
@@ -121,7 +121,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
       await BluetoothDeviceServiceManager.Instance.RequestCommand("ControlCommand", "Training", this.Device.Id.ToString());
       await Task.Delay(500);
       await BluetoothDeviceServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", this.Device.Id.ToString());
-    }));
+    });
   }
 
   public IDevice Device { get; set; }
@@ -165,20 +165,20 @@ public partial class CPRTrainingPanelComponentView : ContentView
       ErrorCount = 0.0
     });
     this.CustomBrushes = new List<Brush>();
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Green));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Red));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.OrangeRed));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Yellow));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.DarkBlue));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Green));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Red));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.OrangeRed));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Yellow));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.DarkBlue));
     this.InitCPREval();
     // Bindings in the XAML resolve against this view. Its properties are plain auto-properties, so
     // every change must be followed by OnPropertyChanged with the exact property name.
-    this.Content.BindingContext = (object) this;
+    this.Content.BindingContext = this;
     if (this.Device != null)
     {
       this.timer4Registration = Application.Current.Dispatcher.CreateTimer();
       this.timer4Registration.Interval = TimeSpan.FromSeconds(1.0);
-      this.timer4Registration.Tick += (EventHandler) ((sender, e) =>
+      this.timer4Registration.Tick += (sender, e) =>
       {
         if (!this.timerstarted)
           return;
@@ -186,16 +186,16 @@ public partial class CPRTrainingPanelComponentView : ContentView
         ++this.timecounter;
         this.TimeStamp = $"{this.timecounter / 60:D2} : {this.timecounter % 60:D2}";
         this.OnPropertyChanged("TimeStamp");
-      });
+      };
       this.timer4Registration.Start();
     }
-    this.Dispatcher.Dispatch((Action) (async () =>
+    this.Dispatcher.Dispatch(async () =>
     {
       if (this.Device == null)
         return;
       await Task.Delay(500);
       await BluetoothDeviceServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", this.Device.Id.ToString());
-    }));
+    });
   }
 
   public CPRTrainingPanelComponentView(IDevice device)
@@ -235,17 +235,17 @@ public partial class CPRTrainingPanelComponentView : ContentView
       ErrorCount = 0.0
     });
     this.CustomBrushes = new List<Brush>();
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Green));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Red));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.OrangeRed));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Yellow));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.DarkBlue));
-    this.Content.BindingContext = (object) this;
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Green));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Red));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.OrangeRed));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Yellow));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.DarkBlue));
+    this.Content.BindingContext = this;
     if (this.Device != null)
     {
       this.timer4Registration = Application.Current.Dispatcher.CreateTimer();
       this.timer4Registration.Interval = TimeSpan.FromSeconds(1.0);
-      this.timer4Registration.Tick += (EventHandler) ((sender, e) =>
+      this.timer4Registration.Tick += (sender, e) =>
       {
         if (!this.timerstarted)
           return;
@@ -253,16 +253,16 @@ public partial class CPRTrainingPanelComponentView : ContentView
         ++this.timecounter;
         this.TimeStamp = $"{this.timecounter / 60:D2} : {this.timecounter % 60:D2}";
         this.OnPropertyChanged("TimeStamp");
-      });
+      };
     }
-    this.Dispatcher.Dispatch((Action) (async () =>
+    this.Dispatcher.Dispatch(async () =>
     {
       if (this.Device == null)
         return;
       await Task.Delay(500);
       await BluetoothDeviceServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", this.Device.Id.ToString());
       this.InitCPREval();
-    }));
+    });
   }
 
   public CPRTrainingPanelComponentView()
@@ -301,17 +301,17 @@ public partial class CPRTrainingPanelComponentView : ContentView
       ErrorCount = 0.0
     });
     this.CustomBrushes = new List<Brush>();
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Green));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Red));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.OrangeRed));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Yellow));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.DarkBlue));
-    this.Content.BindingContext = (object) this;
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Green));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Red));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.OrangeRed));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Yellow));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.DarkBlue));
+    this.Content.BindingContext = this;
     if (this.Device != null)
     {
       this.timer4Registration = Application.Current.Dispatcher.CreateTimer();
       this.timer4Registration.Interval = TimeSpan.FromSeconds(1.0);
-      this.timer4Registration.Tick += (EventHandler) ((sender, e) =>
+      this.timer4Registration.Tick += (sender, e) =>
       {
         if (!this.timerstarted)
           return;
@@ -319,16 +319,16 @@ public partial class CPRTrainingPanelComponentView : ContentView
         ++this.timecounter;
         this.TimeStamp = $"{this.timecounter / 60:D2} : {this.timecounter % 60:D2}";
         this.OnPropertyChanged("TimeStamp");
-      });
+      };
     }
-    this.Dispatcher.Dispatch((Action) (async () =>
+    this.Dispatcher.Dispatch(async () =>
     {
       if (this.Device == null)
         return;
       await Task.Delay(500);
       await BluetoothDeviceServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", this.Device.Id.ToString());
       this.InitCPREval();
-    }));
+    });
   }
 
   /// <summary>
@@ -361,7 +361,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
   public void InitView()
   {
     Trace.WriteLine("InitView-----------------");
-    this.Dispatcher.Dispatch((Action) (async () => this.InitCPREval()));
+    this.Dispatcher.Dispatch(async () => this.InitCPREval());
   }
 
   public string Mode { get; set; }
@@ -376,10 +376,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
   /// </summary>
   public void UdapteStatus(CPRDeviceStatus data)
   {
-    string str;
-    int num = data.Version;
-    str = num.ToString();
-    switch (str)
+    switch (data.Version.ToString())
     {
       case "32":
         this.Version = "P400";
@@ -390,8 +387,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
         this.timecounter = 0;
         break;
     }
-    num = data.Mode;
-    switch (num)
+    switch (data.Mode)
     {
       case 0:
         this.timecounter = 0;
@@ -446,7 +442,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
         // Playback is stopped before the source is swapped and started after it, so the new GIF
         // begins playing from its source.
         this.cprAnmation.IsAnimationPlaying = false;
-        this.cprAnmation.Source = (ImageSource) "runcprsm.gif";
+        this.cprAnmation.Source = "runcprsm.gif";
         this.cprAnmation.IsAnimationPlaying = true;
         this.CycleValue = cycle;
         this.PointerValueCoount = this.PointerValue = runcount;
@@ -496,7 +492,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
           ErrorCount = 0.0
         });
         this.cprAnmation.IsAnimationPlaying = false;
-        this.cprAnmation.Source = (ImageSource) "runresm.gif";
+        this.cprAnmation.Source = "runresm.gif";
         this.cprAnmation.IsAnimationPlaying = true;
         this.CycleValue = cycle;
         this.PointerValueCoount = this.PointerValue = runcount;
@@ -544,7 +540,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
           ErrorCount = 0.0
         });
         this.cprAnmation.IsAnimationPlaying = false;
-        this.cprAnmation.Source = (ImageSource) "runcprsm.gif";
+        this.cprAnmation.Source = "runcprsm.gif";
         this.cprAnmation.IsAnimationPlaying = true;
         this.CycleValue = cycle;
         this.PointerValueCoount = this.PointerValue = runcount;
@@ -617,7 +613,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
           ErrorCount = 0.0
         });
         this.cprAnmation.IsAnimationPlaying = false;
-        this.cprAnmation.Source = (ImageSource) "runcprsm.gif";
+        this.cprAnmation.Source = "runcprsm.gif";
         break;
     }
   }
@@ -628,13 +624,12 @@ public partial class CPRTrainingPanelComponentView : ContentView
   /// </summary>
   public void UpdateRealtimeData(string kind, int cycle, int runcount, object obj)
   {
-    int num1;
     switch (kind)
     {
       case "CC":
         this.CycleValue = cycle;
-        this.PointerValue = num1 = runcount;
-        this.PointerValueCoount = num1;
+        this.PointerValue = runcount;
+        this.PointerValueCoount = runcount;
         if (this.PointerValueMin != 70)
         {
           this.IsInverted = true;
@@ -741,47 +736,47 @@ public partial class CPRTrainingPanelComponentView : ContentView
         this.CPRErrorDataList[0] = new CPRTrainingPanelComponentView.CPRErrorData()
         {
           ErrorKind = "정상",
-          ErrorCount = (double) this.errornormal
+          ErrorCount = this.errornormal
         };
         this.CPRErrorDataList[1] = new CPRTrainingPanelComponentView.CPRErrorData()
         {
           ErrorKind = "이완부족",
-          ErrorCount = (double) this.errorrelaxundefloweval
+          ErrorCount = this.errorrelaxundefloweval
         };
         this.CPRErrorDataList[2] = new CPRTrainingPanelComponentView.CPRErrorData()
         {
           ErrorKind = "깊이초과",
-          ErrorCount = (double) this.errordepthoverfloweval
+          ErrorCount = this.errordepthoverfloweval
         };
         this.CPRErrorDataList[3] = new CPRTrainingPanelComponentView.CPRErrorData()
         {
           ErrorKind = "깊이부족",
-          ErrorCount = (double) this.errordepthunderfloweval
+          ErrorCount = this.errordepthunderfloweval
         };
         this.CPRErrorDataList[4] = new CPRTrainingPanelComponentView.CPRErrorData()
         {
           ErrorKind = "자세이상",
-          ErrorCount = (double) this.errorpostureval
+          ErrorCount = this.errorpostureval
         };
         this.CPRErrorDataList[5] = new CPRTrainingPanelComponentView.CPRErrorData()
         {
           ErrorKind = "속도부족",
-          ErrorCount = (double) this.errorinterval
+          ErrorCount = this.errorinterval
         };
         // The brush order follows the slot order (normal, relax, over-depth, under-depth, posture,
         // speed), because the chart pairs palette entries with items by position.
         this.CustomBrushes.Clear();
-        this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Green));
-        this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Red));
-        this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.OrangeRed));
-        this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Yellow));
-        this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.DarkBlue));
-        this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Black));
+        this.CustomBrushes.Add(new SolidColorBrush(Colors.Green));
+        this.CustomBrushes.Add(new SolidColorBrush(Colors.Red));
+        this.CustomBrushes.Add(new SolidColorBrush(Colors.OrangeRed));
+        this.CustomBrushes.Add(new SolidColorBrush(Colors.Yellow));
+        this.CustomBrushes.Add(new SolidColorBrush(Colors.DarkBlue));
+        this.CustomBrushes.Add(new SolidColorBrush(Colors.Black));
         break;
       case "AR":
         this.CycleValue = cycle;
-        this.PointerValue = num1 = runcount;
-        this.PointerValueCoount = num1;
+        this.PointerValue = runcount;
+        this.PointerValueCoount = runcount;
         if (this.PointerValueMax != 1000)
         {
           this.IsInverted = false;
@@ -834,7 +829,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
         }
         // The breath volume is truncated to int and drawn on the 0–1000 scale against the 500–600
         // band.
-        this.PointerLevelPercentValue = (int) data.BreathingCapacity;
+        this.PointerLevelPercentValue = data.BreathingCapacity;
         this.OnPropertyChanged("PointerLevelPercentValue");
       }
     }
@@ -866,10 +861,10 @@ public partial class CPRTrainingPanelComponentView : ContentView
     // TimerElasped is treated as a counter that wraps past byte.MaxValue. When the new reading is
     // below the last one, the step is 255 minus the gap. For example, timetag 250 and a reading of
     // 4 add 255 - (250 - 4) = 9; timetag 10 and a reading of 14 add 4.
-    this.timecounter += (int) data.TimerElasped < this.timetag ? (int) byte.MaxValue - (this.timetag - (int) data.TimerElasped) : (int) data.TimerElasped - this.timetag;
+    this.timecounter += data.TimerElasped < this.timetag ? byte.MaxValue - (this.timetag - data.TimerElasped) : data.TimerElasped - this.timetag;
     // The last reading has to be stored after the step is added, or the next step would be
     // measured from the wrong point.
-    this.timetag = (int) data.TimerElasped;
+    this.timetag = data.TimerElasped;
     this.UpdateTimer(this.timecounter);
   }
 
@@ -888,7 +883,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
       this.StartTimer();
     // Clearing to null works because concatenating a string onto null gives just that string, so
     // the first warning starts the message cleanly.
-    this.Message = (string) null;
+    this.Message = null;
     // Too shallow and too deep are exclusive, so at most one depth warning and one depth tally are
     // recorded per compression.
     if (data.IsCPRDeptInsufficent)
@@ -939,40 +934,40 @@ public partial class CPRTrainingPanelComponentView : ContentView
     this.CPRErrorDataList[0] = new CPRTrainingPanelComponentView.CPRErrorData()
     {
       ErrorKind = "정상",
-      ErrorCount = (double) this.errornormal
+      ErrorCount = this.errornormal
     };
     this.CPRErrorDataList[1] = new CPRTrainingPanelComponentView.CPRErrorData()
     {
       ErrorKind = "이완부족",
-      ErrorCount = (double) this.errorrelaxundefloweval
+      ErrorCount = this.errorrelaxundefloweval
     };
     this.CPRErrorDataList[2] = new CPRTrainingPanelComponentView.CPRErrorData()
     {
       ErrorKind = "깊이초과",
-      ErrorCount = (double) this.errordepthoverfloweval
+      ErrorCount = this.errordepthoverfloweval
     };
     this.CPRErrorDataList[3] = new CPRTrainingPanelComponentView.CPRErrorData()
     {
       ErrorKind = "깊이부족",
-      ErrorCount = (double) this.errordepthunderfloweval
+      ErrorCount = this.errordepthunderfloweval
     };
     this.CPRErrorDataList[4] = new CPRTrainingPanelComponentView.CPRErrorData()
     {
       ErrorKind = "자세이상",
-      ErrorCount = (double) this.errorpostureval
+      ErrorCount = this.errorpostureval
     };
     this.CPRErrorDataList[5] = new CPRTrainingPanelComponentView.CPRErrorData()
     {
       ErrorKind = "속도부족",
-      ErrorCount = (double) this.errorinterval
+      ErrorCount = this.errorinterval
     };
     this.CustomBrushes.Clear();
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Green));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Red));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.OrangeRed));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Yellow));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.DarkBlue));
-    this.CustomBrushes.Add((Brush) new SolidColorBrush(Colors.Black));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Green));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Red));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.OrangeRed));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Yellow));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.DarkBlue));
+    this.CustomBrushes.Add(new SolidColorBrush(Colors.Black));
     this.OnPropertyChanged("PointerValue");
     this.OnPropertyChanged("PointerValueCoount");
     this.OnPropertyChanged("PointerLevelPercentValue");
@@ -983,7 +978,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
     Task.Run((Func<Task>) (async () =>
     {
       await Task.Delay(500);
-      this.Dispatcher.Dispatch((Action) (() => this.cprAnmation.IsAnimationPlaying = false));
+      this.Dispatcher.Dispatch(() => this.cprAnmation.IsAnimationPlaying = false);
     })).ConfigureAwait(false);
   }
 
@@ -1020,7 +1015,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
       this.OnPropertyChanged("PointerValueMin");
     }
     this.cprAnmation.IsAnimationPlaying = false;
-    this.cprAnmation.Source = (ImageSource) "runcprsm.gif";
+    this.cprAnmation.Source = "runcprsm.gif";
     this.CycleValue = 1;
     this.PointerValueCoount = this.PointerValue = 1;
     this.PointerLevelPercentValue = 0;
@@ -1105,7 +1100,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, new PropertyChangedEventArgs(propertyName));
+      propertyChanged(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public void Update()
@@ -1132,7 +1127,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, new PropertyChangedEventArgs(propertyName));
+      propertyChanged(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public void Update()
