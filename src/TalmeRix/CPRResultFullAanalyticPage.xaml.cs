@@ -408,14 +408,14 @@ public partial class CPRResultFullAanalyticPage : ContentPage
             {
                 var date = DateTime.Parse(Data.Properties.Get("LastTimeestamp") as string);
                 date = date.ToLocalTime();
-                var aaa = date.ToLongDateString();
+                var longDate = date.ToLongDateString();
 
-                string bbb = " - ";
+                string separator = " - ";
 
                 date = DateTime.Parse(Data.Properties.Get("LastTimeestamp") as string);
                 date = date.ToLocalTime();
 
-                this.TimeStamp = aaa + bbb + date.ToLongTimeString();
+                this.TimeStamp = longDate + separator + date.ToLongTimeString();
             }
             catch (Exception ex)
             { 
