@@ -454,11 +454,11 @@ namespace TalmeRix
                                                     Trace.WriteLine($"x={item.Width}, y ={item.Height}");
                                                 }
 
-                                                var camslutions = cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200);
+                                                var squareResolutions = cameraView.Camera.AvailableResolutions.Where(s => s.Width == s.Height && s.Width < 1200);
 
-                                                Trace.WriteLine($"first x={camslutions.FirstOrDefault().Width}, y ={camslutions.FirstOrDefault().Height}");
+                                                Trace.WriteLine($"first x={squareResolutions.FirstOrDefault().Width}, y ={squareResolutions.FirstOrDefault().Height}");
 
-                                                await cameraView.StartRecordingAsync(filePath, new Microsoft.Maui.Graphics.Size(camslutions.FirstOrDefault().Width, camslutions.FirstOrDefault().Height));
+                                                await cameraView.StartRecordingAsync(filePath, new Microsoft.Maui.Graphics.Size(squareResolutions.FirstOrDefault().Width, squareResolutions.FirstOrDefault().Height));
                                             }
 
                                         }

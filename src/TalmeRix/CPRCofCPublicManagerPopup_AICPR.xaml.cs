@@ -339,7 +339,7 @@ public partial class CPRCofCPublicManagerPopup : Popup, IDisposable
                         var page = document.Sections.Add().Pages.Add();
 
                         var graphics = page.Graphics;
-                        var paegWidth = page.GetClientSize().Width;
+                        var pageWidth = page.GetClientSize().Width;
 
 
                         var assembly = System.Reflection.Assembly.GetExecutingAssembly();
@@ -402,7 +402,7 @@ public partial class CPRCofCPublicManagerPopup : Popup, IDisposable
                         var imagetoload = new Syncfusion.Pdf.Graphics.PdfBitmap(photoStream);
                         // The photo's top edge is aligned with the name line at y=250, 180 points
                         // in from the right edge of the page.
-                        graphics.DrawImage(imagetoload, paegWidth - 180, 250);
+                        graphics.DrawImage(imagetoload, pageWidth - 180, 250);
 
 
 

@@ -1419,11 +1419,11 @@ namespace TalmeRix
                                     {
                                         CCINTERVALTOTALLEVEL += GetCompressionIntervalLevel(cce.CompressInterval / 100.0d);
                                         // Raw depth / 100 gives cm for the depth table.
-                                        var lvel = GetCompressionDepthLevel(cce.CompressDept / 100.0d);
-                                        CCDEPTHTOTALLEVEL += lvel;
+                                        var depthLevel = GetCompressionDepthLevel(cce.CompressDept / 100.0d);
+                                        CCDEPTHTOTALLEVEL += depthLevel;
                                         // RelaxationHeight / 10 gives mm for the relaxation table.
-                                        CCRELAXESTOTALLEVEL += GetCompressionRelaxationLevel(lvel, cce.RelaxationHeight / 10.0d);
-                                        CCLOCATIONTOTALLEVEL += GetCompressionLocationLevel(lvel, cce.IsCompressPostureStatus == false ? 3d : 0d, donotpplay: true);//正常:0,不正常：3
+                                        CCRELAXESTOTALLEVEL += GetCompressionRelaxationLevel(depthLevel, cce.RelaxationHeight / 10.0d);
+                                        CCLOCATIONTOTALLEVEL += GetCompressionLocationLevel(depthLevel, cce.IsCompressPostureStatus == false ? 3d : 0d, donotpplay: true);//正常:0,不正常：3
                                         if (j == 1)
                                         {
                                             stime = cce.EventTimestamp;
@@ -1547,15 +1547,15 @@ namespace TalmeRix
                     if (cce != null)
                     {
                         CCINTERVALTOTALLEVEL += GetCompressionIntervalLevel(cce.CompressInterval / 100.0d);
-                        var lvel = GetCompressionDepthLevel(cce.CompressDept / 100.0d);
-                        CCDEPTHTOTALLEVEL += lvel;
-                        CCRELAXESTOTALLEVEL += GetCompressionRelaxationLevel(lvel, cce.RelaxationHeight / 10.0d);
-                        CCLOCATIONTOTALLEVEL += GetCompressionLocationLevel(lvel, cce.IsCompressPostureStatus == false ? 3d : 0d, donotpplay: true);//正常:0,不正常：3
+                        var depthLevel = GetCompressionDepthLevel(cce.CompressDept / 100.0d);
+                        CCDEPTHTOTALLEVEL += depthLevel;
+                        CCRELAXESTOTALLEVEL += GetCompressionRelaxationLevel(depthLevel, cce.RelaxationHeight / 10.0d);
+                        CCLOCATIONTOTALLEVEL += GetCompressionLocationLevel(depthLevel, cce.IsCompressPostureStatus == false ? 3d : 0d, donotpplay: true);//正常:0,不正常：3
 
                         CCINTERVALTOTALLEVEL1 += GetCompressionIntervalLevel(cce.CompressInterval / 100.0d);
-                        CCDEPTHTOTALLEVEL1 += lvel;
-                        CCRELAXESTOTALLEVEL1 += GetCompressionRelaxationLevel(lvel, cce.RelaxationHeight / 10.0d);
-                        CCLOCATIONTOTALLEVEL1 += GetCompressionLocationLevel(lvel, cce.IsCompressPostureStatus == false ? 3d : 0d, donotpplay: true);
+                        CCDEPTHTOTALLEVEL1 += depthLevel;
+                        CCRELAXESTOTALLEVEL1 += GetCompressionRelaxationLevel(depthLevel, cce.RelaxationHeight / 10.0d);
+                        CCLOCATIONTOTALLEVEL1 += GetCompressionLocationLevel(depthLevel, cce.IsCompressPostureStatus == false ? 3d : 0d, donotpplay: true);
 
 
                         if (j == 1)

@@ -628,7 +628,7 @@ namespace TalmeRix
                                     {
                                         if (device.HasHasAck == true)
                                         {
-                                            CPROperationControlMessageCommand mesage = new CPROperationControlMessageCommand() { CPROperationState = CPROperationState.SelfTranining };
+                                            CPROperationControlMessageCommand controlMessage = new CPROperationControlMessageCommand() { CPROperationState = CPROperationState.SelfTranining };
 
                                             foreach (var deviceitem in CPREvalltems)
                                             {
@@ -638,7 +638,7 @@ namespace TalmeRix
                                                     CloudServices.MicroPlatformPubSub.Instance.SendAckMessageToMicroPlatform(
                                                         device.HasHasAckCode,
                                                         deviceitem.Device.Id.ToString().ToUpper(),
-                                                        new CPRDeviceCommand() { Command = "CPROperationControlMessageCommand", Data = mesage });
+                                                        new CPRDeviceCommand() { Command = "CPROperationControlMessageCommand", Data = controlMessage });
                                                 }
                                                 // The break ends the loop after the first panel, so
                                                 // only the first panel in the list is checked for

@@ -244,7 +244,7 @@ namespace TalmeRix
 
                     DataController.SaveDataItem(Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, Data.Guid + ".CPR.JSON"), Data);
                     DataController.SaveDataObject(Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, Data.Guid + ".CPROD.JSON"), _CPRDataParaser.CurrentStreamingData);
-                    CPREvalP400CompleteData odeata = new CPREvalP400CompleteData()
+                    CPREvalP400CompleteData completeData = new CPREvalP400CompleteData()
                     {
                         DeviceID = Device?.Id.ToString() ?? BTSDevice?.DeviceID,
                         DeviceName = Device?.Name ?? Name,
@@ -262,7 +262,7 @@ namespace TalmeRix
                     // The summary goes to the cloud only after both JSON files are on disk. If
                     // this await throws, the save at the end of the method is skipped, so the
                     // summary just inserted into CPREvalResults stays in memory only.
-                    await UpdateOnCloud(odeata, Data.Guid);
+                    await UpdateOnCloud(completeData, Data.Guid);
                 }
                 LocalStorageController.Instance.SaveAXICPRDataItem();
             }

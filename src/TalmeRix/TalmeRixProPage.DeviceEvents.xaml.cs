@@ -171,11 +171,11 @@ public partial class TalmeRixProPage : ContentPage
                                                         // example, from 1920x1080, 1080x1080 and 1440x1440
                                                         // it takes 1080x1080. With none, the default size (0x0)
                                                         // lets the camera choose.
-                                                        var s_collection1 = cameraView.Camera.AvailableResolutions.Where(s => (s.Width == s.Height && s.Width < 1200));
+                                                        var squareResolutions = cameraView.Camera.AvailableResolutions.Where(s => (s.Width == s.Height && s.Width < 1200));
 
-                                                        System.Diagnostics.Trace.WriteLine($"first x={s_collection1.FirstOrDefault().Width}, y ={s_collection1.FirstOrDefault().Height}");
+                                                        System.Diagnostics.Trace.WriteLine($"first x={squareResolutions.FirstOrDefault().Width}, y ={squareResolutions.FirstOrDefault().Height}");
 
-                                                        var result = await cameraView.StartRecordingAsync(filePath, new Size(s_collection1.FirstOrDefault().Width, s_collection1.FirstOrDefault().Height));
+                                                        var result = await cameraView.StartRecordingAsync(filePath, new Size(squareResolutions.FirstOrDefault().Width, squareResolutions.FirstOrDefault().Height));
                                                     }
 
 

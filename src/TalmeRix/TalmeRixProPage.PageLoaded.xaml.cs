@@ -175,14 +175,14 @@ namespace TalmeRix;
                          newitem.CurrentCPRDataParaser.CCEventInterval = CurrentCPREnvData.CCStandbyInterval;
                          CPREvalltems.Add(newitem);
 
-                         var itmepp = new BTDevice()
+                         var listedDevice = new BTDevice()
                          {
                              Device = null,
                              Name = connecteddevicename,
                              Description = $"연결중...",
                              Icon = "internet_connection_x.png",
                          };
-                         BTDeviceltems.Add(itmepp);
+                         BTDeviceltems.Add(listedDevice);
                          System.Diagnostics.Trace.WriteLine($"{connecteddeviceAddress} is added");
                          // Only one panel is built, for the first stored entry with a name, so
                          // that the last used device is shown at the top.
@@ -297,14 +297,14 @@ namespace TalmeRix;
                          newitem.CurrentCPRDataParaser.CCEventInterval = CurrentCPREnvData.CCStandbyInterval;
                          CPREvalltems.Add(newitem);
 
-                         var itmepp = new BTDevice()
+                         var listedDevice = new BTDevice()
                          {
                              Device = null,
                              Name = connecteddevicename,
                              Description = $"연결중...",
                              Icon = "internet_connection_x.png",
                          };
-                         BTDeviceltems.Add(itmepp);
+                         BTDeviceltems.Add(listedDevice);
                          System.Diagnostics.Trace.WriteLine($"{connecteddeviceAddress} is added");
                          // As in the branch above, the loop stops after the first named entry, so
                          // only one panel is created.

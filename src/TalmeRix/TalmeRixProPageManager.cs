@@ -55,7 +55,7 @@ namespace TalmeRix
 
 
 
-                var tssmsg = namestring + "님은  현재 진행중인 심폐소생술평가를 취소하였습니다.";
+                var ttsMessage = namestring + "님은  현재 진행중인 심폐소생술평가를 취소하였습니다.";
                 // This text reaches the visitor only by SMS. The e-mail branch builds its own HTML
                 // body.
                 var evelsmsg =
@@ -89,10 +89,10 @@ namespace TalmeRix
                 // cancelled reservation from a completed one.
                 await CompleteReservationEval(true);
 
-                DravaRen.Helpers.SystemMessageHelper.ToastMessage(tssmsg, CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
+                DravaRen.Helpers.SystemMessageHelper.ToastMessage(ttsMessage, CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
 
                 
-                await TextToSpeech.Default.SpeakAsync(tssmsg);
+                await TextToSpeech.Default.SpeakAsync(ttsMessage);
             }
             catch (Exception e2)
             {
