@@ -61,9 +61,9 @@ namespace DeviceService
             resultLists.Add(currentResult);
             foreach (byte b in bytes)
             {   
-                // Any 0xFE byte, even in the middle of a frame, drops the partial frame and starts
-                // a new one at index 0.
-                if (b == 0xFE)
+                // A 0xFE byte outside a frame whose length byte is read starts a new one at index
+                // 0; within one, 0xFE is a payload or checksum byte.
+                if (b == 0xFE && (_index < 2 || _index > _data[1]))
                 {
                     _index = 0;
                     _data[_index] = b;

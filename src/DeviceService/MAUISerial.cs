@@ -68,7 +68,8 @@ namespace DeviceService
                 // subscription behind.
                 _serialPort.DataReceived += _serialPort_DataReceived;
 
-                // The timer is created once per instance. Tick reads the _serialPort field, so
+                // The timer is created once per instance and started on every connect, since a
+                // tick that finds the port gone stops it. Tick reads the _serialPort field, so
                 // after a reconnect it acts on the newest port.
                 if (timerToScan == null)
                 {
@@ -122,8 +123,8 @@ namespace DeviceService
                     };
 
                     timerToScan.IsRepeating = true;
-                    timerToScan.Start();
                 }
+                timerToScan.Start();
 
                 // The first scan goes out about a second after opening, so ConnectAsync returns
                 // only after that delay. The timer then rescans every 10 seconds.

@@ -284,12 +284,11 @@ namespace TalmeRix
                         comp_lv_cr_depth += depth;
                         comp_lv_cr_relax += CPRDataParaser.GetCompressionRelaxationLevel(depth, (cc_eval_event.RelaxationHeight / 10.0));
                         comp_lv_cr_loc += CPRDataParaser.GetCompressionLocationLevel(depth, cc_eval_event.IsCompressPostureStatus == false ? 3 : 0, true);
-                        // Cycle time only counts when both the first and last run exist; if the
-                        // last run is missing, last stays 0 and the span goes negative.
-                        if(r == 1)
+                        // Cycle time spans from the first to the last run recorded in the cycle,
+                        // so a missing first or last run shortens it instead of corrupting it.
+                        if(first_date_in_cycle == 0)
                             first_date_in_cycle = (double)cc_eval_event.EventTimestamp;
-                        if(r == this.MAXCCRunCount)
-                            last_date_in_cycle = (double)cc_eval_event.EventTimestamp;
+                        last_date_in_cycle = (double)cc_eval_event.EventTimestamp;
                     }
                 }
                 // Example: first run at 1000 and last at 2800 gives 1800, which is added to the
@@ -349,9 +348,8 @@ namespace TalmeRix
                     var ar_eval_event = this.GetAREventDataOnCycle(c);
                     if(ar_eval_event != null){
                         total_hot += ar_eval_event.HOT;
-                        // First() and Last() throw on an event with no breaths, which aborts
-                        // scoring through the swallowed exception.
-                        resp_lv_time_total += CPRDataParaser.GetRespirationIntervalTimeLevel((Double)(ar_eval_event.List.Last().EventTimestamp - ar_eval_event.List.First().EventTimestamp) / 100.0);
+                        // An event with no breaths spans no time, as one with a single breath.
+                        resp_lv_time_total += CPRDataParaser.GetRespirationIntervalTimeLevel((Double)((ar_eval_event.List.LastOrDefault()?.EventTimestamp - ar_eval_event.List.FirstOrDefault()?.EventTimestamp) ?? 0) / 100.0);
                         resp_lv_hot_total += CPRDataParaser.GetRespirationHOTLevel(ar_eval_event.HOT / 100.0);
                         resp_lv_posture1_total += CPRDataParaser.GetRespirationPostureChangeTime1Level(ar_eval_event.PostureChangeTime1 / 100.0);
                         resp_lv_posture2_total += CPRDataParaser.GetRespirationPostureChangeTime2Level(ar_eval_event.PostureChangeTime2 / 100.0);
@@ -359,7 +357,7 @@ namespace TalmeRix
 
                         // Underscored sums are per cycle and reset after each cycle; plain sums
                         // run over the whole session.
-                        resp_lv_time_total_  += CPRDataParaser.GetRespirationIntervalTimeLevel((Double)(ar_eval_event.List.Last().EventTimestamp - ar_eval_event.List.First().EventTimestamp) / 100.0);
+                        resp_lv_time_total_  += CPRDataParaser.GetRespirationIntervalTimeLevel((Double)((ar_eval_event.List.LastOrDefault()?.EventTimestamp - ar_eval_event.List.FirstOrDefault()?.EventTimestamp) ?? 0) / 100.0);
                         resp_lv_hot_total_ += CPRDataParaser.GetRespirationHOTLevel(ar_eval_event.HOT / 100.0);
                         resp_lv_posture1_total_ += CPRDataParaser.GetRespirationPostureChangeTime1Level(ar_eval_event.PostureChangeTime1 / 100.0);
                         resp_lv_posture2_total_ += CPRDataParaser.GetRespirationPostureChangeTime2Level(ar_eval_event.PostureChangeTime2 / 100.0);

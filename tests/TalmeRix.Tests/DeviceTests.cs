@@ -49,6 +49,9 @@ public class DeviceTests
         var bad = RealTime.ToArray();
         bad[^1] ^= 0x01;
         Assert.Equal("MoreNeed", Assert.Single(parser.Parse(bad)).Result);
+
+        // A data byte equal to the start byte is data, not a new frame.
+        Assert.Equal("CPRRealTimeData", parser.Parse(Frame(0xFE, EvvaZoCommand.CPRRealTimeCPRData, 0x85, 0xFE, 0x10, 0x05))[0].Result);
     }
 
     [Fact]
@@ -80,6 +83,10 @@ public class DeviceTests
         manikin.Parse(packed.Data);
         Assert.Equal(("CPRRealTimeData", "CPR-01"), (read.Command, read.DeviceName));
         Assert.Equal(83, Data<CPRRealTimeData>((ParserResult)read.Param).Depth);
+
+        // A relayed byte equal to the relay's start byte is data, not a new relay frame.
+        var reading = Frame(0xFE, EvvaZoCommand.CPRRealTimeCPRData, 0x85, 0xFA, 0x10, 0x05);
+        Assert.Equal(reading, Data<CPRSerialBTDeviceData>(new EvvaZoBTSerialParser().Parse(Packed(1, reading))[0]).Data);
     }
 
     [Fact]
@@ -312,6 +319,17 @@ public class DeviceTests
             new[] { replay.TotalCPRLevel, replay.TotalCCLevel, replay.TotalARLevel, replay.TotalHOTLevel, replay.TotalCCFLevel }.Select(v => Math.Round(v, 6)));
         // The replay keeps the compression sub-levels on a 0..1 scale.
         Assert.Equal(live.TotalCCCLevel / 100, replay.TotalCCCLevel, 6);
+
+        // Stored without the last ventilation's breaths and the first cycle's last compression, the
+        // session is still scored in full: every cycle gets its breathing levels, and the lost stroke
+        // shortens the compression time by one interval instead of turning it negative.
+        var ventilation = stored.Items.Last(i => i.Name == nameof(CRPEvalAREventData));
+        ventilation.Items.Clear();
+        stored.Items.Remove(stored.Items.Single(i => i.Name == nameof(CRPEvalCCEventData) && i.Properties.Get("CycleCount") as string == "1" && i.Properties.Get("CCRunCount") as string == "30"));
+        var partial = new CPREvalDataItemParser();
+        partial.Parse(stored);
+        Assert.True(partial.CycleResultList.All(c => c.HasAREval));
+        Assert.InRange(partial.TotalComressionTime, live.TotalComressionTime - 60, live.TotalComressionTime - 50);
     }
 
     [Fact]
