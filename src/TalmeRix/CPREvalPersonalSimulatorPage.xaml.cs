@@ -94,8 +94,9 @@ public partial class CPREvalPersonalSimulatorPage : ContentPage
                     DataItem? item = null;
                     // The tick count is used directly as the position in Data.Items, so readings
                     // are replayed one per tick in stored order rather than matched to the video
-                    // clock.
+                    // clock; the replay stops at the last one.
                     item = Data.Items[count];
+                    if (count >= Data.Items.Count - 1) timerTimElpased.Stop();
 
                     if (item != null)
                     {

@@ -236,7 +236,7 @@ public partial class CPREvalSimulatorPage : ContentPage, INotifyPropertyChanged 
                         errorintervalevaldelta = 0;
                     }
                 }
-                if (!IsCPRIntervalError && !IsCPRRelaxInsufficent && !isCPRPosturError && !isCPRPosturError && !IsCPRIntervalError)
+                if (!IsCPRIntervalError && !IsCPRRelaxInsufficent && !isCPRPosturError && !isCPRDeptInsufficent && !isCPRDeptOverflow)
                 {
                     errornormal++;
                 }

@@ -261,7 +261,7 @@ public partial class CPRResultFullAanalyticPage : ContentPage
             relaxPointer, "이완", "100", "%"));
 
         var posturePointer = new RangePointer();
-        posturePointer.SetBinding(RadialPointer.ValueProperty, "CPRRelaxLevel");
+        posturePointer.SetBinding(RadialPointer.ValueProperty, "CPRPostureLevel");
         // The last two cards use a thinner margin and a height of 120 instead of 150, so they
         // render smaller than the first three.
         gaugeGrid.Children.Add(CreateGaugeCard(3, 8, new Thickness(2), 120,

@@ -193,11 +193,15 @@ public class MultiPersonalTests
         await Task.Delay(1500);
         var (shown, postureErrors) = HeadlessHost.Run(() => (page.PointerValue, page.CPRErrorDataList.Single(e => e.ErrorKind == "자세이상").ErrorCount));
         // The full analysis shows the stored levels, not a perfect score.
-        var levels = HeadlessHost.Run(() => ((CPRResultFullAanalyticPage)page.FindByName<CPRResultFullAanalyticViewModel>("fullAanalyticViewModel").Content.BindingContext).CPResultDataList.Select(d => d.Level).ToList());
+        var analysis = HeadlessHost.Run(() => (Grid)page.FindByName<CPRResultFullAanalyticViewModel>("fullAanalyticViewModel").Content);
+        var levels = HeadlessHost.Run(() => ((CPRResultFullAanalyticPage)analysis.BindingContext).CPResultDataList.Select(d => d.Level).ToList());
+        var postureGauge = HeadlessHost.Run(() => ((Syncfusion.Maui.Gauges.SfRadialGauge)analysis.Children.OfType<Grid>().SelectMany(g => g.Children.OfType<Border>())
+            .Select(card => (Grid)card.Content).First(g => g.Children.OfType<Label>().Any(l => l.FormattedText?.Spans[0].Text == "자세")).Children[0]).Axes[0].Pointers[0].Value);
         HeadlessHost.Await(() => HeadlessHost.Window.Navigation.PopModalAsync());
 
         Assert.Equal((3, 3), (shown, (int)postureErrors));
         Assert.Equal([60, 70, 50, 90], levels);
+        Assert.Equal(90, postureGauge);
         Assert.DoesNotContain("[host] unhandled", output.ToString());
     }
 }

@@ -35,7 +35,11 @@ public class ScreensTests
         (string, string)[] header = [("EvalUserName", "Public"), ("Timeestamp", start.ToString("O")), ("LastTimeestamp", start.AddSeconds(40).ToString("O")),
             ("MaxCycleCount", "2"), ("MAXARRunCount", "2"), ("MAXCCRunCount", "30"), ("TotalCPRLevel", "55.6"), ("TotalCCLevel", "100"),
             ("TotalARLevel", "46.7"), ("TotalHOTLevel", "20"), ("TotalCCFLevel", "92.9")];
-        DataController.SaveDataItem(Path.Combine(FileSystem.AppDataDirectory, guid + ".CPR.JSON"), Item("CPRDataP400", header));
+        // One reading, a compression too shallow and otherwise right.
+        var session = Item("CPRDataP400", header);
+        session.Items.Add(Item("CPRDataEvent", ("Timeestamp", start.ToString("O")), ("CPRRunCount", "1"), ("CPREvResult", "80"), ("IsCPRDeptInsufficent", "True"),
+            ("IsCPRDeptOverflow", "False"), ("IsCPRPosturError", "False"), ("IsCPRRelaxInsufficent", "False"), ("IsCPRIntervalError", "False")));
+        DataController.SaveDataItem(Path.Combine(FileSystem.AppDataDirectory, guid + ".CPR.JSON"), session);
         // Its cloud record and the evaluation video, which sharing uploads.
         var record = new AICPRDataItemEntity(Guid.NewGuid().ToString("N").ToUpper(), guid) { BlobGuid = guid + ".CPR.JSON", MicroCodeLink = "K7Q2" };
         Assert.True(AICPRCloudServiceManagerV2.Instance.SaveAICPRDataItemEntityAsync(record).Result);
@@ -65,6 +69,9 @@ public class ScreensTests
             // The replay buttons reach the page's handler: start shows the stop button, stop the start one.
             HeadlessHost.Run(() => replay.NavigateCommand.Execute("StartSimulator"));
             Assert.True(HeadlessHost.Run(() => replay.FindByName<View>("StopCPRPlay").IsVisible && !replay.FindByName<View>("RunCPRPlay").IsVisible));
+            // The replayed reading counts as too shallow, not as right.
+            WaitFor(() => replay.CPRErrorDataList?.Single(e => e.ErrorKind == "깊이부족").ErrorCount == 1);
+            Assert.Equal(0, HeadlessHost.Run(() => replay.CPRErrorDataList.Single(e => e.ErrorKind == "정상").ErrorCount));
             HeadlessHost.Run(() => replay.NavigateCommand.Execute("StopSimulator"));
             Assert.True(HeadlessHost.Run(() => replay.FindByName<View>("RunCPRPlay").IsVisible));
 

@@ -174,7 +174,7 @@ public partial class CPRTrainingPanelComponentView : ContentView
     // Bindings in the XAML resolve against this view. Its properties are plain auto-properties, so
     // every change must be followed by OnPropertyChanged with the exact property name.
     this.Content.BindingContext = this;
-    if (this.Device != null)
+    if (this.BTSDevice != null)
     {
       this.timer4Registration = Application.Current.Dispatcher.CreateTimer();
       this.timer4Registration.Interval = TimeSpan.FromSeconds(1.0);
@@ -191,10 +191,10 @@ public partial class CPRTrainingPanelComponentView : ContentView
     }
     this.Dispatcher.Dispatch(async () =>
     {
-      if (this.Device == null)
+      if (this.BTSDevice == null)
         return;
       await Task.Delay(500);
-      await BluetoothDeviceServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", this.Device.Id.ToString());
+      await MAUISerialServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", this.BTSDevice.DeviceName);
     });
   }
 

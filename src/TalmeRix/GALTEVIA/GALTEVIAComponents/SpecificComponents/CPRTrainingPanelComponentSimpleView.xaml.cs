@@ -203,7 +203,7 @@ public partial class CPRTrainingPanelComponentSimpleView : ContentView
         InitCPREval();
         this.Content.BindingContext = this;
 
-        if (Device != null)
+        if (BTSDevice != null)
         {
             timer4Registration = Application.Current.Dispatcher.CreateTimer();
             timer4Registration.Interval = TimeSpan.FromSeconds(1);
@@ -221,10 +221,10 @@ public partial class CPRTrainingPanelComponentSimpleView : ContentView
         }
         this.Dispatcher.Dispatch(async () =>
         {
-            if (Device != null)
+            if (BTSDevice != null)
             {
                 await Task.Delay(500);
-                await BluetoothDeviceServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", Device.Id.ToString());
+                await MAUISerialServiceManager.Instance.RequestCommand("InqueryControlCommand", "Status", BTSDevice.DeviceName);
             }
         });
     }
