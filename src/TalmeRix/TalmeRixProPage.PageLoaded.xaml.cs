@@ -209,10 +209,6 @@ namespace TalmeRix;
                          // a GUID; the catch below then skips every remaining reconnect step.
                          var conremote = await BluetoothDeviceServiceManager.Instance.ConnectKnown(new Guid(connecteddevice));
                          if (conremote != null) device.IsConByServiceUUID = true;
-                         // Only the first named entry is tried by its stored UUID here; later
-                         // entries never enter knowndevices and so are never retried by name
-                         // either.
-                         break;
                      }
 
                      foreach (var item in knowndevices)

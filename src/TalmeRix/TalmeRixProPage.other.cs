@@ -108,7 +108,7 @@ public partial class TalmeRixProPage : ContentPage
                                        DravaRen.Helpers.SystemMessageHelper.ToastMessage("예약된 시간이 5분이상 경과해서 교육에 참여할 수없습니다. 다시 예약하시고 예약시간에 늦지 않도록 주의하세요.",
                                            CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
                                    
-                                       await TextToSpeech.Default.SpeakAsync("예약된 시간이 5분이상 경과해서 교육에 참여할 수없습니다. 다시 예약하시고 예약시간에 늦지 않도록 주의하세요.").ConfigureAwait(false);
+                                       await TextToSpeech.Default.SpeakAsync("예약된 시간이 5분이상 경과해서 교육에 참여할 수없습니다. 다시 예약하시고 예약시간에 늦지 않도록 주의하세요.").ConfigureAwait(true);
 
                                    
                                        busyindicator.IsVisible = false;
@@ -123,7 +123,7 @@ public partial class TalmeRixProPage : ContentPage
                                     DravaRen.Helpers.SystemMessageHelper.ToastMessage(evelusercur + "님의 예약된 평가시간대가 아닙니다.",
                                         CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
                                    
-                                   await TextToSpeech.Default.SpeakAsync(evelusercur + "님의 예약된 평가시간대가 아닙니다.").ConfigureAwait(false);
+                                   await TextToSpeech.Default.SpeakAsync(evelusercur + "님의 예약된 평가시간대가 아닙니다.").ConfigureAwait(true);
 
                                    
                                     busyindicator.IsVisible = false;
@@ -164,7 +164,7 @@ public partial class TalmeRixProPage : ContentPage
 
                                     panel.Update();
 
-                                    await TextToSpeech.Default.SpeakAsync(panel.EvalUserName + "님을  등록하였습니다. ").ConfigureAwait(false);
+                                    await TextToSpeech.Default.SpeakAsync(panel.EvalUserName + "님을  등록하였습니다. ").ConfigureAwait(true);
                                     break;
                                 }
                             }
@@ -187,7 +187,7 @@ public partial class TalmeRixProPage : ContentPage
                                     panel.EvalUserID = entity.ID;
 
                                     panel.Update();
-                                    await TextToSpeech.Default.SpeakAsync(panel.EvalUserName + "님을 등록하였습니다. ").ConfigureAwait(false);
+                                    await TextToSpeech.Default.SpeakAsync(panel.EvalUserName + "님을 등록하였습니다. ").ConfigureAwait(true);
                                     break;
                                 }
                             }
@@ -321,13 +321,13 @@ public partial class TalmeRixProPage : ContentPage
                         case "Cancel":
                             CurrentPELTAVIACuratorReservationDataEntity = null;
                             DravaRen.Helpers.SystemMessageHelper.ToastMessage("평가가 취소된 예약입니다.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-                                await TextToSpeech.Default.SpeakAsync("평가가 취소된 예약입니다.").ConfigureAwait(false);
+                                await TextToSpeech.Default.SpeakAsync("평가가 취소된 예약입니다.").ConfigureAwait(true);
                        
                             break;
                         case "Complete":
                             CurrentPELTAVIACuratorReservationDataEntity = null;
                             DravaRen.Helpers.SystemMessageHelper.ToastMessage("평가가 완료된 예약입니다.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-                                await TextToSpeech.Default.SpeakAsync("평가가 완료된 예약입니다.").ConfigureAwait(false);
+                                await TextToSpeech.Default.SpeakAsync("평가가 완료된 예약입니다.").ConfigureAwait(true);
                        
                             break;
                     }
@@ -337,8 +337,8 @@ public partial class TalmeRixProPage : ContentPage
                     // An unmatched code also clears any previously loaded reservation.
                     CurrentPELTAVIACuratorReservationDataEntity = null;
                     DravaRen.Helpers.SystemMessageHelper.ToastMessage("현재 위치의 부스에서 예약코드를 확인할수 없습니다.", CommunityToolkit.Maui.Core.ToastDuration.Long, 18);
-                        await TextToSpeech.Default.SpeakAsync("현재 위치의 부스에서 예약코드를 확인할수 없습니다.").ConfigureAwait(false);
-                        await TextToSpeech.Default.SpeakAsync("부스위치와 예약코드를 확인하세요").ConfigureAwait(false);
+                        await TextToSpeech.Default.SpeakAsync("현재 위치의 부스에서 예약코드를 확인할수 없습니다.").ConfigureAwait(true);
+                        await TextToSpeech.Default.SpeakAsync("부스위치와 예약코드를 확인하세요").ConfigureAwait(true);
                 }
             }
             catch(Exception e )

@@ -119,6 +119,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
 
                     DravaRen.Helpers.SystemMessageHelper.ToastMessage("평가가 완료되었습니다.",

@@ -374,7 +374,7 @@ public partial class TalmeRixProPage : ContentPage
 
     async void EnterAdminPopupAccept()
     {
-        if (string.Equals(Password, "evvazo"))
+        if (string.Equals(Password, Preferences.Default.Get("AdminPassword", "evvazo")))
         {
             navigationDrawer.IsOpen = true;
             Password = null;

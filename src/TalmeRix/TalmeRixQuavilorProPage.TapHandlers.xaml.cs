@@ -657,7 +657,7 @@ public partial class TalmeRixQuavilorProPage : ContentPage
     async void CompleteEvalPopupCanceld_Clicked(System.Object sender, System.EventArgs e)
     {
         
-        CompleteEvalPopupAccept();
+        completeReservationpopup.IsOpen = false;
     }
 
     async void ShowRunningPageButtonTouchDown(System.Object sender, System.EventArgs e)
