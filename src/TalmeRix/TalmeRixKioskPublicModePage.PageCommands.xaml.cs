@@ -250,8 +250,8 @@ namespace TalmeRix
                                             {
 
                                                 // Input is blocked while results are computed. It is
-                                                // only re-enabled inside the dispatched block, after
-                                                // a 10 s wait.
+                                                // re-enabled inside the dispatched block, after a
+                                                // 10 s wait, or by the catch below.
                                                 this.InputTransparent = true;
                                                 Dispatcher.Dispatch(async () =>
                                                 {
@@ -316,6 +316,7 @@ namespace TalmeRix
                             }
                             catch (Exception ex)
                             {
+                                this.InputTransparent = false;
                                 Dispatcher.Dispatch(async () =>
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Alert",

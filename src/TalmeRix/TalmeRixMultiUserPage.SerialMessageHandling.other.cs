@@ -418,7 +418,7 @@ namespace TalmeRix
 
             if (args1 is null)
             {
-                _currentVideoPositionIndex = int.Parse(args.Parameter as string);
+                _currentVideoPositionIndex = position;
 
                 var pathmsg = System.IO.Path.Combine(MicroPlatformSettings.LocalDataPath, "videos");
                 var path = System.IO.Path.Combine(pathmsg, $"study-{_currentPatientInfoForm.Guid.ToString()}-{_currentVideoPositionIndex}.mp4");
@@ -712,7 +712,7 @@ namespace TalmeRix
             await Task.Delay(200);
             var data = args.Parameter as PatientInfoForm;
 
-            if(data is not null)
+            if(data is not null && _currentPatientInfoForm is not null)
             {
                 _currentPatientInfoForm.IsAlreadyExist = true;
                 _currentPatientInfoForm.IsVisualAlreadyExist = true;

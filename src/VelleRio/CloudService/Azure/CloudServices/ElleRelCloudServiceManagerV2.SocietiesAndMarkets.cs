@@ -115,7 +115,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             return false;
         }
 
-        public async Task<bool> DeleteMicroADSPaymentItemEntity(MicroMailDataItemEntity entity)
+        public async Task<bool> DeleteMicroADSPaymentItemEntity(MicroADSPaymentItemEntity entity)
         {
             try
             {
