@@ -50,10 +50,10 @@ public class EvvaZoBTSerialParser
         resultLists.Add(currentResult);
         foreach (byte b in bytes)
         {
-            // Only 0xFA restarts framing here, and only outside a frame whose length byte is
-            // read: within one, 0xFA is a payload or checksum byte. A 0xFE byte is stored like
-            // any other byte.
-            if (b == 0xFA && (_index < 2 || _index > _data[1]))
+            // Only 0xFA restarts framing here, and only outside a frame that began with a start
+            // byte and whose length byte is read: within one, 0xFA is a payload or checksum byte.
+            // A 0xFE byte is stored like any other byte.
+            if (b == 0xFA && (_index < 2 || _index > _data[1] || (_data[0] != 0xFA && _data[0] != 0xFE)))
             {
                 _index = 0;
                 _data[_index] = b;

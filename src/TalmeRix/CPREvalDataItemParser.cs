@@ -266,6 +266,7 @@ namespace TalmeRix
                 double new_comp_time_total = 0;
                 double first_date_in_cycle = 0;
                 double last_date_in_cycle = 0;
+                bool has_first_date_in_cycle = false;
                 for (int r = 1; r <= this.MAXCCRunCount; r++){
                     var cc_eval_event = this.GetLastCCDataOnCycleAndRunCount(c, r);
                     if(cc_eval_event != null){
@@ -286,8 +287,9 @@ namespace TalmeRix
                         comp_lv_cr_loc += CPRDataParaser.GetCompressionLocationLevel(depth, cc_eval_event.IsCompressPostureStatus == false ? 3 : 0, true);
                         // Cycle time spans from the first to the last run recorded in the cycle,
                         // so a missing first or last run shortens it instead of corrupting it.
-                        if(first_date_in_cycle == 0)
+                        if(!has_first_date_in_cycle)
                             first_date_in_cycle = (double)cc_eval_event.EventTimestamp;
+                        has_first_date_in_cycle = true;
                         last_date_in_cycle = (double)cc_eval_event.EventTimestamp;
                     }
                 }

@@ -321,7 +321,7 @@ namespace TalmeRix;
                          System.Diagnostics.Trace.WriteLine($"{connecteddevicename}: {connecteddevice} is trying to connect");
 
 
-                         // In this branch every named entry is tried by UUID, because there is no
+                         // As in the branch above, every named entry is tried by UUID; there is no
                          // break after the attempt.
                          var conremote = await BluetoothDeviceServiceManager.Instance.ConnectKnown(new Guid(connecteddevice));
                          if (conremote != null) device.IsConByServiceUUID = true;
