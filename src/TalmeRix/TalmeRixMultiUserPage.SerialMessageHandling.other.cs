@@ -214,6 +214,11 @@ namespace TalmeRix
                     {
                         selitem.SetEvaluationFinished();
                     };
+
+                    Window postponedWindow = new Window(wp);
+                    postponedWindow.Destroying+= (sender, e) => { Application.Current!.OnAppThemeChanged(); wp.LowerCPREvalVisualProcess(); };
+
+                    Application.Current!.OpenWindow(postponedWindow);
                 }
                 return;
             }
@@ -280,8 +285,11 @@ namespace TalmeRix
                             DisplaySelectedPatientsEvalHistory(sender, args);
                         }
                     });
+                    return;
                 }
             }
+            busyindicator.IsVisible = false;
+            busyindicator.IsRunning = false;
         }
 
         async void DisplaySelectedPatientsEvalHistory(object sender, TappedEventArgs args)
@@ -305,6 +313,8 @@ namespace TalmeRix
 
         async void btnHistoryListCheckedHandler(object sender, CheckedEventArgs args)
         {
+            if (!args.Value)
+                return;
 
             busyindicator.IsVisible = true;
             busyindicator.IsRunning = true;
@@ -341,8 +351,11 @@ namespace TalmeRix
                         busyindicator.IsVisible = false;
                         busyindicator.IsRunning = false;
                     });
+                    return;
                 }
             }
+            busyindicator.IsVisible = false;
+            busyindicator.IsRunning = false;
         }
 
         async void OnRecorderTappedHandler(object sender, TappedEventArgs args)
@@ -663,18 +676,19 @@ namespace TalmeRix
             busyindicator.IsVisible = true;
             busyindicator.IsRunning = true;
 
-            _currentPatientInfoForm.IsAlreadyExist = true;
-            _currentPatientInfoForm.IsVisualAlreadyExist = true;
             CIRDeviceInfos.TID = _currentPatientInfoForm.Guid.ToString();
 
             // wrong selection.. force to select correct patient 
-            if(data.Guid != _currentPatientInfoForm.Guid)
+            if(data?.Guid != _currentPatientInfoForm.Guid)
             {
                 await DisplayAlert(LanguageResourceHelper.Get("STR_NUMBO1"), "평가 참석자가 현재 환자와 일치하지 않습니다.", LanguageResourceHelper.Get("STR_OK"));
                 busyindicator.IsVisible = false;
                 busyindicator.IsRunning = false;
                 return;
             }
+
+            _currentPatientInfoForm.IsAlreadyExist = true;
+            _currentPatientInfoForm.IsVisualAlreadyExist = true;
 
             BoundCPRDBRepository.Instance.LoadDataFromLocal();
             var data1 = _currentPatientInfoForm;

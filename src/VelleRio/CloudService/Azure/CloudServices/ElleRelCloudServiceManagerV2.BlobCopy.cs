@@ -76,9 +76,6 @@ namespace VelleRio.CloudService.Azure.CloudServices
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                // This blocks until a line is read from the console before the exception is
-                // rethrown.
-                Console.ReadLine();
                 throw;
             }
         }
